@@ -1,0 +1,172 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Boo.Lang;
+using Boo.Lang.Runtime;
+
+[Serializable]
+public class FacebookReward : MonoBehaviour
+{
+	public UILabel txtTitle;
+	public UILabel txtDesc;
+	public UILabel txtReward;
+	public UISprite kIcon; 
+	public ParticleSystem kParticles;
+	
+	protected string m_reward;
+	
+	[NonSerialized]
+	public static bool open;
+	
+	public FacebookReward()
+	{
+		m_reward = string.Empty;
+	}
+
+	// engine //////////////////////////////////////////////////
+	public virtual void Start()
+	{
+		StopParticles();
+		HideReward();
+		M3Model.instance.eventPendingReward = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventPendingReward, new DordaZo.EventDelegate(OnShowReward));
+	}
+	
+	public virtual void OnDestroy()
+	{
+		M3Model.instance.eventPendingReward = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventPendingReward, new DordaZo.EventDelegate(OnShowReward));
+	}
+	
+	public virtual void OnNavigation(InputNavigation navigation)
+	{
+		if (navigation == InputNavigation.ENTER) {
+		} else if (navigation == InputNavigation.CANCEL) {
+			CloseReward();
+		}
+	}
+	
+	public virtual bool ShowReward()
+	{
+		// Already open counts as shown and does nothing further.
+		if (open) return true;
+		string[] rewards = M3Model.instance.GetPendingRewards();
+		
+		int num = 0;
+		while (num < rewards.Length) {
+			m_reward = rewards[num];
+			
+			// Only REWARD_FACEBOOK entries are handled, and only the first match is processed;
+			// other entries are skipped.
+			if (m_reward == "REWARD_FACEBOOK") {
+				DebugInternal.LogWarning("ShowFBReward - " + m_reward);
+				Mgr<InputMgr>.inst.PushNavigation(InputDialog.FBREWARD, new BooCallable(index1 => OnNavigation((InputNavigation)index1)));
+				// The reward is granted and saved locally before the server consume call, so the
+				// grant happens even if that call fails.
+				UpdateReward();
+				StartCoroutine(M3Server.inst.ConsumePendingReward(m_reward, new BooCallable(index3 => onSuccess((Hashtable)index3)), new BooCallable(index2 => onFailure((string)index2))));
+				open = true;
+				M3Model.instance.eventFBRewardOpen.Dispatch();
+				return true;
+			}
+			
+			num++;
+		}
+		
+		HideReward();
+		return false;
+	}
+	
+	protected virtual void onFailure(string error)
+	{
+		// On failure all pending rewards are cleared, not just this one.
+		M3Model.instance.ClearPendingRewards();
+		HideReward();
+	}
+	
+	protected virtual void onSuccess(Hashtable result)
+	{
+	}
+	
+	protected virtual void UpdateReward()
+	{
+		// The reward list is cleared so that only this grant's entries are displayed.
+		M3Model.instance.ClearRewardList();
+		M3Model.instance.GrantReward(m_reward);
+		M3Model.instance.m_kPlayer.ForceSave();
+		
+		var rewardList = M3Model.instance.GetRewardList();
+		// If the grant produced nothing, the popup is never activated, although open is still set
+		// by the caller.
+		if (rewardList.Count == 0) return;
+		
+		var reward = rewardList[0];
+		
+		if (null != reward) {
+			RewardType type = reward.type;
+			
+			if (RewardType.GOLD == type) kIcon.spriteName = "coinBig";
+			else if (RewardType.WOOD == type) kIcon.spriteName = "justDiamond_HudIconLG";
+		}
+		
+		kIcon.gameObject.SetActive(true);
+		txtTitle.text = Mgr<LocalizationMgr>.inst.StringLookup("FBRewardTitle");
+		txtDesc.text = Mgr<LocalizationMgr>.inst.StringLookup("FBRewardDesc");
+		// The reward must not be null here; only the icon choice is guarded against null.
+		txtReward.text = reward.count.ToString();
+		// The punch waits until the popup has appeared.
+		Invoke("PunchReward", 0.4f);
+		
+		int num = 0;
+		// Centers the popup at local (0,0) before showing it.
+		Vector3 localPosition = gameObject.transform.localPosition;
+		float x = (float)num;
+		localPosition.x = x;
+		gameObject.transform.localPosition = localPosition;
+		int num2 = 0;
+		Vector3 localPosition2 = gameObject.transform.localPosition;
+		float num3 = (float)num2;
+		localPosition2.y = num3;
+		gameObject.transform.localPosition = localPosition2;
+		gameObject.SetActive(true);
+	}
+	
+	public virtual void HideReward()
+	{
+		gameObject.SetActive(false);
+		open = false;
+		// Fires even when the popup was never opened, including from Start.
+		M3Model.instance.eventFBRewardClosed.Dispatch();
+	}
+	
+	public virtual void CloseReward()
+	{
+		if (gameObject.activeSelf) {
+			Mgr<InputMgr>.inst.PopNavigation(InputDialog.FBREWARD);
+			// Refreshes the gold and wood displays once the reward is dismissed.
+			M3Model.instance.eventWood.Dispatch();
+			M3Model.instance.eventGold.Dispatch();
+			HideReward();
+		}
+	}
+	
+	protected virtual void PunchReward()
+	{
+		// Punch amount is 1.6 times the current x scale, e.g. 1 gives 1.6 on both axes.
+		float num = kIcon.gameObject.transform.localScale.x * 1.6f;
+		Hashtable args = iTween.Hash(new object[] { "x", num, "y", num, "time", 0.7f });
+        iTween.PunchScale(kIcon.gameObject, args);
+		kParticles.gameObject.SetActive(true);
+		kParticles.Emit(40);
+		Invoke("StopParticles", 1.8f);
+	}
+	
+	protected virtual void StopParticles()
+	{
+		kParticles.gameObject.SetActive(false);
+	}
+	
+	protected virtual void OnShowReward(EventData kEvent)
+	{
+		ShowReward();
+	}
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+[System.Serializable]
+public class SimMgr : Mgr< SimMgr >
+{
+	/// <summary>
+	/// Only stored and returned here; anything acting on simulation mode reads this flag.
+	/// </summary>
+	protected bool		m_bSimulation;
+
+	// ----------------------------------------------------------------------
+	public SimMgr()
+	{
+	}
+
+	// ----------------------------------------------------------------------
+	public override bool		simulation
+	{
+		get { return m_bSimulation; }
+		set { m_bSimulation = value; }
+	}
+}
