@@ -1,0 +1,7 @@
+namespace DordaZo
+{
+/// <summary>
+/// Handler of an EventAgent channel; it receives the dispatched event.
+/// </summary>
+public delegate void EventDelegate(EventData kEvent);
+}

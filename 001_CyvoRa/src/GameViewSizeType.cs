@@ -1,0 +1,8 @@
+/// <summary>
+/// How an OlGameViewSize reads its width and height.
+/// </summary>
+public enum GameViewSizeType
+{
+	AspectRatio,
+	FixedResolution,
+}

@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine (UnityEngine.Debug): the log goes to the console.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static bool isDebugBuild { get { return true; } }
+
+        public static void Log(object message) { Console.WriteLine(message); }
+        public static void Log(object message, Object context) { Console.WriteLine(message); }
+        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogError(object message) { Console.WriteLine("Error: " + message); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+        public static void Break() { }
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
+    }
+}
