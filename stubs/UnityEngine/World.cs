@@ -150,9 +150,10 @@ namespace UnityEngine
             foreach (Component c in clone.GetComponentsInChildren(typeof(Behaviour), false)) Wake((Behaviour)c);
         }
 
+        /// <summary>Enabled on an active object that is not waiting to be destroyed at the end of the frame.</summary>
         static bool Alive(Behaviour b)
         {
-            return !b.m_destroyed && b.m_enabled && b.m_gameObject.activeInHierarchy;
+            return !b.m_destroyed && b.m_enabled && b.m_gameObject.activeInHierarchy && !destroyQueue.Contains(b) && !destroyQueue.Contains(b.m_gameObject);
         }
 
         static List<Behaviour> ActiveBehaviours()
