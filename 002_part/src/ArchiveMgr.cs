@@ -30,7 +30,7 @@ public class ArchiveMgr : Mgr<ArchiveMgr>
 		BootMgr.inst.RegisterUpdate(this);
 	}
 	 
-	public override void RegisterPlatform(IArchivePlatform impl)
+	public virtual void RegisterPlatform(IArchivePlatform impl)
 	{
 		// Only the first registered backend is kept; later calls are ignored.
 		if (platform==null)
@@ -40,7 +40,7 @@ public class ArchiveMgr : Mgr<ArchiveMgr>
 		}
 	}
 	
-	public override IArchivePlatform platform 
+	public virtual IArchivePlatform platform 
 	{
 		get{ return archivePlatformImpl; }
 	}
@@ -56,8 +56,8 @@ public class ArchiveMgr : Mgr<ArchiveMgr>
 		platform.Save();
 	}
 	
-	public override int GetSlotCount() { return (int)Slots.Total; }
-	public override int GetSlotQuota(int slot)
+	public virtual int GetSlotCount() { return (int)Slots.Total; }
+	public virtual int GetSlotQuota(int slot)
 	{
 		DebugInternal.LogError("Needs game specific implementation");
 		return 0;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using Sony.Vita;
 using Sony.Vita.SavedGame;
+using CyvoRa;
 
 [System.Serializable]
 public class ArchivePlatformVita : IArchivePlatform
@@ -206,7 +207,7 @@ public class ArchivePlatformVita : IArchivePlatform
 
 		// error
 		archive.error = true;
-		Mgr<DialogMgr>.inst.platform.ShowDialogYesNo(Mgr<LocalizationMgr>.inst.StringLookup("DialogVitaLoadFailed", new Boo.Lang.Hash(){{"slot", m_active}}), BootMgr.JobPriority.Critical);
+		Mgr<DialogMgr>.inst.platform.ShowDialogYesNo(Mgr<LocalizationMgr>.inst.StringLookup("DialogVitaLoadFailed", new Boo.Lang.Hash(){{"slot", m_active}}), BootMgr.JobPriority.High);
 		// Each handler removes both subscriptions, so only one answer is acted on and repeated
 		// errors don't stack handlers.
 		Mgr<DialogMgr>.inst.eventButtonYes += OnRetryLoad;
@@ -328,7 +329,7 @@ public class ArchivePlatformVita : IArchivePlatform
 		}
 		else
 		{
-			Mgr<DialogMgr>.inst.platform.ShowDialogYesNo(Mgr<LocalizationMgr>.inst.StringLookup("DialogVitaSaveFailed", new Boo.Lang.Hash(){{"slot", m_active}}), BootMgr.JobPriority.Critical);
+			Mgr<DialogMgr>.inst.platform.ShowDialogYesNo(Mgr<LocalizationMgr>.inst.StringLookup("DialogVitaSaveFailed", new Boo.Lang.Hash(){{"slot", m_active}}), BootMgr.JobPriority.High);
 			Mgr<DialogMgr>.inst.eventButtonYes += OnSaveRetry;
 			Mgr<DialogMgr>.inst.eventButtonNo += OnSaveIgnore;
 		}

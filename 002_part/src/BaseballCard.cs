@@ -99,7 +99,7 @@ public class BaseballCard : MonoBehaviour
 	public virtual void ShowCard( M3Mob kMob )
 	{
 		gameObject.SetActive(true);
-		Mgr<InputMgr>.inst.PushDialog(InputDialog.CARD, new CompilerGenerated.na(CloseCard));
+		Mgr<InputMgr>.inst.PushDialog(InputDialog.CARD, CallableWrapper.From(CloseCard));
 		mob = kMob;
 		m_kName.text = Mgr<LocalizationMgr>.inst.StringLookup(mob.m_type.sName);
 		m_kDesc.text = Mgr<LocalizationMgr>.inst.StringLookup(mob.m_sDesc);

@@ -74,7 +74,7 @@ public class BloodMgr : Mgr< BloodMgr >
 			{
 				m_Decals = ((GameObject) Object.Instantiate( decalsPrefab )).GetComponentInChildren< DS_Decals >();
 				
-				DontDestroyOnLoad( m_Decals );
+				Object.DontDestroyOnLoad( m_Decals );
 				
 				m_DecalsMesh = new DecalsMesh( m_Decals );
 				m_DecalsMeshCutter = new DecalsMeshCutter();
@@ -83,7 +83,7 @@ public class BloodMgr : Mgr< BloodMgr >
 		}
 	}
 
-	public override void Clear()
+	public virtual void Clear()
 	{
 		InitDecal();
 		

@@ -1,5 +1,4 @@
 using UnityEngine;
-using JSonClasses;
 /// <summary>
 /// Pop-up listing up to five pending bridge-team invitations, filled from server invites first and
 /// social-network invites after.
@@ -95,7 +94,7 @@ public virtual void ShowPopup(string[] sInvites, string[] sFBInvites)
 	gameObject.transform.localPosition = vPosition;
 	iTween.ScaleTo (gameObject, iTween.Hash("scale", new Vector3(0.84f, 0.84f, 0.84f), "time", 0.3f, "easeType", "easeOutQuad"));
 	
-	Mgr<InputMgr>.inst.PushNavigation(InputDialog.BRIDGE, new InputReceiver(OnNavigation));
+	Mgr<InputMgr>.inst.PushNavigation(InputDialog.BRIDGE, CallableWrapper.From(OnNavigation));
 	}
 }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using JSonClasses;
 using System.Collections;
 using System.Collections.Generic;
 /// <summary>

@@ -39,7 +39,7 @@ public class BuyPowerupDialog : MonoBehaviour
 	public virtual void ShowBuyPowerup (M3ConsumableData kInfo)
 	{
 		// The pushed handler lets the input manager close this dialog through CloseButton.
-		Mgr< InputMgr >.inst.PushDialog( InputDialog.BUYPOWERUP, new CompilerGenerated.na(CloseButton) );
+		Mgr< InputMgr >.inst.PushDialog( InputDialog.BUYPOWERUP, CallableWrapper.From(CloseButton) );
 		// Subscriptions made on every show are removed in HideBuyPowerup, so each show must be
 		// matched by a hide.
 		M3Model.instance.eventStoreTransactionComplete += TransactionDone;
@@ -165,12 +165,12 @@ public class BuyPowerupDialog : MonoBehaviour
 				// Only a completed item triggers the server purchase; any other type is shown as a
 				// localized error keyed by that type.
 				if( transEvent.sType == M3TransactionEvent.EVENT_ITEM_COMPLETED )
-					StartCoroutine(M3Server.inst.BuyItem(transEvent.sItemId, new CompilerGenerated.na(OnStoreSuccess), new CompilerGenerated.nb(OnStoreFailure)));
+					StartCoroutine(M3Server.inst.BuyItem(transEvent.sItemId, CallableWrapper.From(OnStoreSuccess), CallableWrapper.From(OnStoreFailure)));
 				else if ((bool)ErrorDialog.inst)
-					ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE, Mgr< LocalizationMgr >.inst.StringLookup("StoreErrorTitle"), Mgr< LocalizationMgr >.inst.StringLookup(transEvent.sType), new CompilerGenerated.na(OnErrorClose));
+					ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE, Mgr< LocalizationMgr >.inst.StringLookup("StoreErrorTitle"), Mgr< LocalizationMgr >.inst.StringLookup(transEvent.sType), CallableWrapper.From(OnErrorClose));
 			}
 			else if( (bool)ErrorDialog.inst )
-				ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE, Mgr< LocalizationMgr >.inst.StringLookup("StoreErrorTitle"), Mgr< LocalizationMgr >.inst.StringLookup("StoreErrorGeneric"), new CompilerGenerated.na(OnErrorClose));
+				ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE, Mgr< LocalizationMgr >.inst.StringLookup("StoreErrorTitle"), Mgr< LocalizationMgr >.inst.StringLookup("StoreErrorGeneric"), CallableWrapper.From(OnErrorClose));
 			
 			// Refreshed after every transaction so gold and buttons match the new balance.
 			UpdateButton();
@@ -191,7 +191,7 @@ public class BuyPowerupDialog : MonoBehaviour
 	{
 		if( (bool)ErrorDialog.inst ) ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE,
 		                                                              Mgr< LocalizationMgr >.inst.StringLookup("StoreErrorTitle"),
-		                                                              Mgr< LocalizationMgr >.inst.StringLookup(error), new CompilerGenerated.na(OnErrorClose));
+		                                                              Mgr< LocalizationMgr >.inst.StringLookup(error), CallableWrapper.From(OnErrorClose));
 	}
 	
 	

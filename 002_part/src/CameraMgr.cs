@@ -26,7 +26,7 @@ public class CameraMgr : Mgr<CameraMgr>
 		}
 	}
 
-	public override Camera current
+	public virtual Camera current
 	{
 		get
 		{
@@ -38,7 +38,7 @@ public class CameraMgr : Mgr<CameraMgr>
 		}
 	}
 
-	protected override void SetCamera(Camera kCamera)
+	protected virtual void SetCamera(Camera kCamera)
 	{
 		this.currentCamera = kCamera;
 	}

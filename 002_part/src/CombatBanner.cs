@@ -16,7 +16,7 @@ public class CombatBanner : InputHandler
 		eventCombatReady = new EventAgent(this);
 	}
 	
-	protected override void Start()
+	protected virtual void Start()
 	{
 		M3Model.instance.eventPreStart += OnPreStart;
 		eventTouchDown += OnTouchDown;

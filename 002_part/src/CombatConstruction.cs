@@ -7,17 +7,17 @@ public class CombatConstruction : CombatActor
 	{
 	}
 	
-	public override void Awake()
+	protected override void Awake()
 	{
 		base.Awake();
 	}
 	
-	public override void Start()
+	protected override void Start()
 	{
 		base.Start();
 	}
 	
-	public override void OnDestroy()
+	protected override void OnDestroy()
 	{
 		base.OnDestroy();
 	}
@@ -37,11 +37,11 @@ public class CombatConstruction : CombatActor
 		kM3DamageEvent.victim.VillagerDamage(kM3DamageEvent.attacker, 0);
 	}	
 	
-	override protected void OnWood(EventData kEvent)
+	virtual protected void OnWood(EventData kEvent)
 	{
 	}
 	
-	override protected void OnStone(EventData kEvent)
+	virtual protected void OnStone(EventData kEvent)
 	{
 	}
 	

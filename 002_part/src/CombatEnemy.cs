@@ -10,20 +10,20 @@ public class CombatEnemy : CombatActor {
     public CombatEnemy() {
     }
 
-    public override void Awake() {
+    protected override void Awake() {
         base.Awake();
         child = transform.FindChild("Actor");
         walker = child.GetComponent<Walker>();
     }
 
-    public override void Start() {
+    protected override void Start() {
         base.Start();
         // Subscribed in Start, after base setup, and removed in OnDestroy so a destroyed enemy
         // never receives taps.
         actor.input.eventTouchClick += OnTouchClick;
     }
 
-    public override void OnDestroy() {
+    protected override void OnDestroy() {
         actor.input.eventTouchClick -= OnTouchClick;
         base.OnDestroy();
     }
@@ -111,7 +111,7 @@ public class CombatEnemy : CombatActor {
         base.OnMove(kEvent);
     }
 
-    protected override void OnTouchClick(EventData kEvent) {
+    protected virtual void OnTouchClick(EventData kEvent) {
         M3Model.instance.EnemyClicked(m_mob);
     }
 

@@ -24,8 +24,8 @@ public class CombatRangeBar : MonoBehaviour
 	{
 		// Only the eventAttack subscription is undone in OnDestroy; the Match3Board
 		// eventAttackRange handler stays attached after this object is destroyed.
-		M3Model.instance.eventAttack = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventAttack, new DordaZo.EventDelegate(OnAttack));
-		Match3Board.instance.eventAttackRange = (DordaZo.EventDelegate)Delegate.Combine(Match3Board.instance.eventAttackRange, new DordaZo.EventDelegate(OnAttackRange));
+		M3Model.instance.eventAttack += OnAttack;
+		Match3Board.instance.eventAttackRange += OnAttackRange;
 		
 		int num = 0;
 		Vector3 localPosition = transform.Find("Tick0").localPosition;
@@ -46,7 +46,7 @@ public class CombatRangeBar : MonoBehaviour
 	
 	public virtual void OnDestroy()
 	{
-		M3Model.instance.eventAttack = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventAttack, new DordaZo.EventDelegate(OnAttack));
+		M3Model.instance.eventAttack -= OnAttack;
 	}
 	
 	protected virtual void OnAttackRange(EventData kEvent)

@@ -63,7 +63,7 @@ public class M3ComputerPlayer
     private List<List<M3PotentialMatch>> m_matchesCol;
     protected List<M3PotentialMatch> m_ranked;
     private bool m_bJustChecking;
-    public DebugDuration m_duration;
+    public DebugDuration2 m_duration;
 
     public M3ComputerPlayer(int rows, int cols)
     {

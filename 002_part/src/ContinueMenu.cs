@@ -50,7 +50,7 @@ public class ContinueMenu : MonoBehaviour
 	/// </summary>
 	public virtual void ShowMenu( bool bFree, string sTitle )
 	{	
-		Mgr<InputMgr>.inst.PushNavigation( InputDialog.CONTINUE, OnNavigation );
+		Mgr<InputMgr>.inst.PushNavigation( InputDialog.CONTINUE, CallableWrapper.From(OnNavigation) );
 			
 		M3Model.instance.eventGold += OnGold;
 		

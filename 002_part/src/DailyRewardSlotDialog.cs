@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using DordaZo;
+using CyvoRa;
 
 /// <summary>
 /// Popup that spends one pending daily reward. The number of reels it spins depends on the
@@ -147,7 +148,7 @@ public class DailyRewardSlotDialog : RBPopup
         }
         else
         {
-            Mgr<InputMgr>.inst.PushNavigation( InputDialog.FBREWARD, OnNavigation );
+            Mgr<InputMgr>.inst.PushNavigation( InputDialog.FBREWARD, CallableWrapper.From(OnNavigation) );
 
             // The close button stays hidden until ResultIsDone, so the player cannot leave
             // mid-reward.

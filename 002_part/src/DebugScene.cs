@@ -55,7 +55,7 @@ public class DebugScene : RBWindow
 
     public override void ShowScene()
     {
-        Mgr<InputMgr>.inst.PushNavigation(InputDialog.DEBUG, OnNavigation);
+        Mgr<InputMgr>.inst.PushNavigation(InputDialog.DEBUG, CallableWrapper.From(OnNavigation));
     }
 
     public virtual void OnDestroy()

@@ -20,7 +20,7 @@ public class MaterialHandler : PerformanceHandler
 		StartCoroutine(JobUpdateProperties());
 	}
 
-	protected override IEnumerator JobUpdateProperties()
+	protected virtual IEnumerator JobUpdateProperties()
 	{
 		// Waits one frame so that renderers created or enabled in the same frame are included.
 		yield return null;
@@ -253,8 +253,8 @@ public class Waypoint : MonoBehaviour
 	/// </summary>
 	protected virtual void OnDrawGizmos()
 	{
-		GizmoUtils.DrawIcon(icon, transform.position, new Vector3(0f, 12f, 0f));
-		GizmoUtils.DrawText(name, transform.position, new Vector3(0f, 28f, -1f));
+		GizmoUtils2.DrawIcon(icon, transform.position, new Vector3(0f, 12f, 0f));
+		GizmoUtils2.DrawText(name, transform.position, new Vector3(0f, 28f, -1f));
 	}
 
 	/// <summary>
@@ -267,7 +267,7 @@ public class Waypoint : MonoBehaviour
 		{
 			Waypoint waypoint = array[i];
 			Gizmos.color = Color.green;
-			GizmoUtils.DrawArrowGizmo(transform.position, waypoint.transform.position);
+			GizmoUtils2.DrawArrowGizmo(transform.position, waypoint.transform.position);
 		}
 	}
 

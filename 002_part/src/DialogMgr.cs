@@ -48,7 +48,7 @@ public class DialogMgr : Mgr<DialogMgr>
 		base.OnAwake();
 	}
 
-	public override void RegisterPlatform(IDialogPlatform impl)
+	public virtual void RegisterPlatform(IDialogPlatform impl)
 	{
 		// Only the first registration counts; later calls are ignored and OnRegister runs once.
 		if (RuntimeServices.EqualityOperator(platform, null))
@@ -58,7 +58,7 @@ public class DialogMgr : Mgr<DialogMgr>
 		}
 	}
 
-	public override IDialogPlatform platform
+	public virtual IDialogPlatform platform
 	{
 		get
 		{

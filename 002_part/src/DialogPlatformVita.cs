@@ -102,7 +102,7 @@ public class DialogPlatformVita : IDialogPlatform
 		{
 		case DialogMgr.Msg.EmptyStore :
 			// Store notices go in at the highest job priority.
-			BootMgr.inst.PushJob(JobShowMsg(Common.EnumSystemMessageType.EMPTY_STORE, nValue), BootMgr.JobPriority.HIGHEST); 
+			BootMgr.inst.PushJob(JobShowMsg(Common.EnumSystemMessageType.EMPTY_STORE, nValue), BootMgr.JobPriority.High); 
 			break;
 		default :
 			bResult = false;

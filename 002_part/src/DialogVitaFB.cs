@@ -23,13 +23,13 @@ public class DialogVitaFB : RBPopup
 		base.Start();
 		// Guarded by the SocialMgr null check here and in OnDestroy, so scenes without SocialMgr
 		// still load.
-		if (Mgr<SocialMgr>.inst != null) Mgr<SocialMgr>.inst.facebook.eventFeedStarted = (DordaZo.EventDelegate)Delegate.Combine(Mgr<SocialMgr>.inst.facebook.eventFeedStarted, new DordaZo.EventDelegate(OnFeedStarted));
+		if (Mgr<SocialMgr>.inst != null) Mgr<SocialMgr>.inst.facebook.eventFeedStarted += OnFeedStarted;
 		Hide();
 	}
 
 	public override void OnDestroy()
 	{
-		if (Mgr<SocialMgr>.inst != null) Mgr<SocialMgr>.inst.facebook.eventFeedStarted = (DordaZo.EventDelegate)Delegate.Remove(Mgr<SocialMgr>.inst.facebook.eventFeedStarted, new DordaZo.EventDelegate(OnFeedStarted));
+		if (Mgr<SocialMgr>.inst != null) Mgr<SocialMgr>.inst.facebook.eventFeedStarted -= OnFeedStarted;
 	}
 	
 	public virtual void ShowVitaFB()
@@ -55,7 +55,7 @@ public class DialogVitaFB : RBPopup
 		if (gameObject.activeSelf) {
 			// Unsubscribes from eventFeedCompleted on close, although nothing here subscribes to
 			// it.
-			Mgr<SocialMgr>.inst.facebook.eventFeedCompleted = (DordaZo.EventDelegate)Delegate.Remove(Mgr<SocialMgr>.inst.facebook.eventFeedCompleted, new DordaZo.EventDelegate(OnFeedCompleted));
+			Mgr<SocialMgr>.inst.facebook.eventFeedCompleted -= OnFeedCompleted;
 			Mgr<InputMgr>.inst.PopDialog(InputDialog.GOLDSTORE);
 			Invoke("Hide", 0.5f);
 		}

@@ -91,10 +91,8 @@ public class EndOfLevelDialog : MonoBehaviour
 
 	public virtual void ShowContinueButton()
 	{
-		int iInputID = (int)InputDialog.LEVELEND;
-		Mgr<InputMgr>.inst.PushDialog(iInputID, delegate(int iButtonID) {
-			OnContinue();
-		});
+		InputDialog iInputID = InputDialog.LEVELEND;
+		Mgr<InputMgr>.inst.PushDialog(iInputID, CallableWrapper.From(OnContinue));
 		
 		m_kContinueButton.gameObject.SetActive(true);
 	
@@ -153,7 +151,7 @@ public class EndOfLevelDialog : MonoBehaviour
 	
 	public virtual void OnContinue()
 	{
-		int iInputID = (int)InputDialog.LEVELEND;
+		InputDialog iInputID = InputDialog.LEVELEND;
 		Mgr<InputMgr>.inst.PopDialog(iInputID);
 		
 		HideContinueButton();
@@ -385,7 +383,7 @@ public class EndOfLevelDialog : MonoBehaviour
 	
 	protected virtual void LoadNewScene()
 	{
-		int iInputID = (int)InputDialog.LEVELEND;
+		InputDialog iInputID = InputDialog.LEVELEND;
 		// The input dialog was already popped by OnContinue; it is popped again here before the
 		// scene changes.
 		Mgr<InputMgr>.inst.PopDialog(iInputID);

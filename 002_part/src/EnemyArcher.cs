@@ -88,7 +88,7 @@ public class EnemyArcher : HumanoidActor
 		// Example: a 20 unit shot takes 20 * 0.05 = 1 second.
 		float   nTotalTime       = vDeltaPosition.magnitude * 0.05f;	// Duration is proportional to distance of motion
 
-		Vector3 vInitialVelocity = GeomUtils.GetInitialVelocity( vInitialPosition, arrowLanding, vGravity, nTotalTime );
+		Vector3 vInitialVelocity = GeomUtils2.GetInitialVelocity( vInitialPosition, arrowLanding, vGravity, nTotalTime );
 
 		float   nDeltaTime       = 0f;
 		Vector3 vPrevPosition    = vInitialPosition;
@@ -102,7 +102,7 @@ public class EnemyArcher : HumanoidActor
 
 			// The previous position is needed so the arrow can face its direction of travel.
 			vPrevPosition  = arrow.position;
-			arrow.position = GeomUtils.GetTrajectory( vInitialPosition, vInitialVelocity, vGravity, nDeltaTime );
+			arrow.position = GeomUtils2.GetTrajectory( vInitialPosition, vInitialVelocity, vGravity, nDeltaTime );
 			arrow.rotation = Quaternion.LookRotation( arrow.position - vPrevPosition, Vector3.up );
 
 			// The final step can pass nTotalTime slightly, so the arrow may end just beyond the

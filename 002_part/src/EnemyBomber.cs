@@ -88,7 +88,7 @@ public class EnemyBomber : HumanoidActor
 		// Example: a 10 unit throw takes 10 * 0.1 = 1 second.
 		float   nTotalTime       = vDeltaPosition.magnitude * 0.1f;	// Duration is proportional to distance of motion
 
-		Vector3 vInitialVelocity = GeomUtils.GetInitialVelocity( vInitialPosition, bombLanding, vGravity, nTotalTime );
+		Vector3 vInitialVelocity = GeomUtils2.GetInitialVelocity( vInitialPosition, bombLanding, vGravity, nTotalTime );
 
 		float   nDeltaTime       = 0f;
 		Vector3 vPrevPosition    = vInitialPosition;
@@ -100,7 +100,7 @@ public class EnemyBomber : HumanoidActor
 			nDeltaTime     = Time.time - nInitialTime;
 
 			vPrevPosition  = bombThrown.position;
-			bombThrown.position = GeomUtils.GetTrajectory( vInitialPosition, vInitialVelocity, vGravity, nDeltaTime );
+			bombThrown.position = GeomUtils2.GetTrajectory( vInitialPosition, vInitialVelocity, vGravity, nDeltaTime );
 
 			if( nDeltaTime >= nTotalTime ) break;
 		}

@@ -87,7 +87,7 @@ public class EnemyDarkPriest : HumanoidActor
 		return base.JobRetreatEnd();
 	}
 
-	public override void VillagerAttacker( VillagerActor kVictim, int nDamage )
+	protected override void VillagerAttacker( VillagerActor kVictim, int nDamage )
 	{
 		// The hit effect appears at the victim's head bone, not at its root.
 		damageEffect.transform.position = RigUtils.FindChild( kVictim.transform, "bone_head" ).position;

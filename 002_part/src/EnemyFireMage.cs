@@ -50,7 +50,7 @@ public class EnemyFireMage : HumanoidActor
 	/// <summary>
 	/// Only the hit effect is played here. The base attacker handling is not called.
 	/// </summary>
-	public override void VillagerAttacker( VillagerActor kVictim, int nDamage )
+	protected override void VillagerAttacker( VillagerActor kVictim, int nDamage )
 	{
 		damageEffect.transform.position = kVictim.transform.position;
 		damageEffect.Pulse();

@@ -35,11 +35,11 @@ public class EnemyHealthBar : MonoBehaviour
 		// Handlers must be removed from the old mob first, or that mob's events would keep
 		// updating this bar.
 		if (m_mob != null) {
-			m_mob.eventDamage = (DordaZo.EventDelegate)Delegate.Remove(m_mob.eventDamage, new DordaZo.EventDelegate(OnDamage));
-			m_mob.eventKilled = (DordaZo.EventDelegate)Delegate.Remove(m_mob.eventKilled, new DordaZo.EventDelegate(OnKilled));
-			m_mob.eventHeal = (DordaZo.EventDelegate)Delegate.Remove(m_mob.eventHeal, new DordaZo.EventDelegate(OnHeal));
-			m_mob.eventVulnerable = (DordaZo.EventDelegate)Delegate.Remove(m_mob.eventVulnerable, new DordaZo.EventDelegate(OnVulnerable));
-			m_mob.eventInvulnerable = (DordaZo.EventDelegate)Delegate.Remove(m_mob.eventInvulnerable, new DordaZo.EventDelegate(OnInvulnerable));
+			m_mob.eventDamage -= OnDamage;
+			m_mob.eventKilled -= OnKilled;
+			m_mob.eventHeal -= OnHeal;
+			m_mob.eventVulnerable -= OnVulnerable;
+			m_mob.eventInvulnerable -= OnInvulnerable;
 			enabled = false;
 			m_mob = null;
 		}
@@ -47,11 +47,11 @@ public class EnemyHealthBar : MonoBehaviour
 		m_mob = mob;
 		// Passing null leaves the bar detached and disabled; a non-null mob refreshes it at once.
 		if (m_mob != null) {
-			m_mob.eventDamage = (DordaZo.EventDelegate)Delegate.Combine(m_mob.eventDamage, new DordaZo.EventDelegate(OnDamage));
-			m_mob.eventKilled = (DordaZo.EventDelegate)Delegate.Combine(m_mob.eventKilled, new DordaZo.EventDelegate(OnKilled));
-			m_mob.eventHeal = (DordaZo.EventDelegate)Delegate.Combine(m_mob.eventHeal, new DordaZo.EventDelegate(OnHeal));
-			m_mob.eventVulnerable = (DordaZo.EventDelegate)Delegate.Combine(m_mob.eventVulnerable, new DordaZo.EventDelegate(OnVulnerable));
-			m_mob.eventInvulnerable = (DordaZo.EventDelegate)Delegate.Combine(m_mob.eventInvulnerable, new DordaZo.EventDelegate(OnInvulnerable));
+			m_mob.eventDamage += OnDamage;
+			m_mob.eventKilled += OnKilled;
+			m_mob.eventHeal += OnHeal;
+			m_mob.eventVulnerable += OnVulnerable;
+			m_mob.eventInvulnerable += OnInvulnerable;
 			enabled = true;
 			UpdateSlider();
 		}

@@ -29,12 +29,12 @@ public class FacebookReward : MonoBehaviour
 	{
 		StopParticles();
 		HideReward();
-		M3Model.instance.eventPendingReward = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventPendingReward, new DordaZo.EventDelegate(OnShowReward));
+		M3Model.instance.eventPendingReward += OnShowReward;
 	}
 	
 	public virtual void OnDestroy()
 	{
-		M3Model.instance.eventPendingReward = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventPendingReward, new DordaZo.EventDelegate(OnShowReward));
+		M3Model.instance.eventPendingReward -= OnShowReward;
 	}
 	
 	public virtual void OnNavigation(InputNavigation navigation)

@@ -97,7 +97,7 @@ public class FactionHero : VillagerFaction
 
     protected override void OnStart(EventData kEvent)
     {
-        // Revive with zero amount marks the initial entry, which JobRevive treats as INITIAL
+        // Revive with zero amount marks the initial entry, which JobRevive treats as START
         // rather than REVIVE.
         VillagerRevive(0);
     }
@@ -219,7 +219,7 @@ public class FactionHero : VillagerFaction
 
     protected override IEnumerator JobRevive(int amount)
     {
-        M3CombatPauseReason kReason = (amount == 0 ? M3CombatPauseReason.INITIAL : M3CombatPauseReason.REVIVE);
+        M3CombatPauseReason kReason = (amount == 0 ? M3CombatPauseReason.START : M3CombatPauseReason.REVIVE);
         RigUtils.ReassignLayer(this.gameObject, LayerMask.NameToLayer("Heroes"));
         RigUtils.EnableRagdoll(this.gameObject, true, false, false);
         animationhandler.StopAllLayersAbove(2);

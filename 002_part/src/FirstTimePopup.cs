@@ -143,7 +143,7 @@ public class FirstTimePopup : RBPopup
 			
 			M3Model.instance.eventFPMode += OnFPMode;
 			
-			Mgr<InputMgr>.inst.PushDialog( InputDialog.FIRSTTIME, ResumeButton );
+			Mgr<InputMgr>.inst.PushDialog( InputDialog.FIRSTTIME, CallableWrapper.From(ResumeButton) );
 			
 			// The input dialog is pushed before the delayed show, so input is routed to the hint
 			// even while it is still invisible.

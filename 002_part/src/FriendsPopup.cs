@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using JSonClasses;
 /// <summary>
 /// Bridge-team screen: shows accepted, paid and invited helpers, sends social invites, buys helpers
 /// with gold and builds the bridge once complete.
@@ -55,7 +54,7 @@ public virtual void OnNavigation (InputNavigation navigation)
 /// </summary>
 public virtual void ShowRegionPopup(M3MapRegion kRegion)
 {
-	Mgr<InputMgr>.inst.PushNavigation(InputDialog.BRIDGE, new InputReceiver(OnNavigation));
+	Mgr<InputMgr>.inst.PushNavigation(InputDialog.BRIDGE, CallableWrapper.From(OnNavigation));
 	
 	gameObject.SetActive(true);
 	gameObject.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);

@@ -119,7 +119,7 @@ public class GameBootMgr : BootMgr
 		yield return ((MonoBehaviour)BootMgr.inst).StartCoroutine(base.JobInitMgrs());
 	}
 
-	protected override IEnumerator JobPhase(bool bDone)
+	protected virtual IEnumerator JobPhase(bool bDone)
 	{
 		// A no-op, so every phase yield above finishes at once.
 		yield break;
@@ -148,7 +148,7 @@ public class GameBootMgr : BootMgr
 		base.OnDestroy ();
 	}
 
-	protected override void OnBootCompleted(EventData kEvent)
+	protected virtual void OnBootCompleted(EventData kEvent)
 	{
 		// Start up networking services
 		ActivateSoundBanks();
@@ -162,7 +162,7 @@ public class GameBootMgr : BootMgr
 		Mgr<NetworkMgr>.inst.platform.eventOffline[500] += OnOffline;
 	}
 
-	protected override IEnumerator LoadSoundBanks()
+	protected virtual IEnumerator LoadSoundBanks()
 	{
 		yield return Mgr<SoundMgr>.inst.LoadBankLevel("SoundBanks");
 	}
@@ -170,7 +170,7 @@ public class GameBootMgr : BootMgr
 	/// <summary>
 	/// Shared banks are always active; one voice bank is added for the current language.
 	/// </summary>
-	protected override void ActivateSoundBanks()
+	protected virtual void ActivateSoundBanks()
 	{
 		Mgr<SoundMgr>.inst.ActivateBank("SoundBank_Music");
 		Mgr<SoundMgr>.inst.ActivateBank("SoundBank_Ui");
@@ -220,12 +220,12 @@ public class GameBootMgr : BootMgr
 		}
 	}
 
-	protected override void OnOffline(EventData kEvent)
+	protected virtual void OnOffline(EventData kEvent)
 	{
 		StartCoroutine(JobOffline());
 	}
 
-	protected override IEnumerator JobOffline()
+	protected virtual IEnumerator JobOffline()
 	{
 		// Waits for the dialog to exist, as going offline can happen before the UI is loaded.
 		while (null == ErrorDialog.inst)
@@ -243,7 +243,7 @@ public class GameBootMgr : BootMgr
 			                                 Mgr<LocalizationMgr>.inst.StringLookup("SignedOut_ErrorText"));
 	}
 
-	public override void OnApplicationPause (bool p)
+	public virtual void OnApplicationPause (bool p)
 	{
 		Chartboost.CBBinding.pause (p);
 	}

@@ -18,7 +18,7 @@ public class GameCameraMgr : CameraMgr
 
 		base.SetCamera(kCamera);
 
-		Mgr<TouchMgr>.inst.ActivateCamera(kCamera);
+		Mgr<TouchMgr>.inst.ActivateCamera(kCamera, false);
 
 		// Set correct camera for sound
         Mgr<SoundMgr>.inst.currentCamera = kCamera;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Security.Cryptography;
 
 using UnityEngine;
+using CyvoRa;
 
 [Serializable]
 public class GameModel : Mgr<GameModel>
@@ -38,15 +39,15 @@ public class GameModel : Mgr<GameModel>
 	}
 	[NonSerialized]
 	protected static string SESSION_CHARS = "0123456789ABCDEFGHJKMNPQRTWXYZ";
-	public override void Connect()
+	public virtual void Connect()
 	{
 	}
 	
-	public override void OnConnectCompleted( EventData kEvent )
+	public virtual void OnConnectCompleted( EventData kEvent )
 	{
 	}
 	
-	public override bool IsReady()
+	public virtual bool IsReady()
 	{
 		return m_bReady;
 	}
@@ -55,7 +56,7 @@ public class GameModel : Mgr<GameModel>
 	/// Always loads the "combat" resource; strFilename is not used. m_bReady is set and the ready
 	/// event fires only after all three config stages succeed.
 	/// </summary>
-	public override void LoadConfig( string strFilename )
+	public virtual void LoadConfig( string strFilename )
 	{
 		TextAsset configFile = Resources.Load( "combat", typeof(TextAsset) ) as TextAsset;
 		
@@ -79,7 +80,7 @@ public class GameModel : Mgr<GameModel>
 		eventGameReady.Dispatch();
 	}
 	
-	public override void ProcessConfig( Hashtable data )
+	public virtual void ProcessConfig( Hashtable data )
 	{
 		// Each section is read with "as", so a missing or non-table section is passed as null to
 		// its handler.
@@ -92,58 +93,58 @@ public class GameModel : Mgr<GameModel>
 		ProcessGameSpecific( data as Hashtable );
 	}
 	
-	protected override Hashtable GetJSON( string text )
+	protected virtual Hashtable GetJSON( string text )
 	{
 		return new Hashtable();
 	}
 	
-	protected override void PreProcessConfig( Hashtable data )
+	protected virtual void PreProcessConfig( Hashtable data )
 	{
 	}
 	
-	protected override void PostProcessConfig( Hashtable data )
+	protected virtual void PostProcessConfig( Hashtable data )
 	{
 	}
 	
-	protected override void ProcessData( Hashtable data )
+	protected virtual void ProcessData( Hashtable data )
 	{
 	}
 	
-	protected override void ProcessGameSpecific( Hashtable data )
+	protected virtual void ProcessGameSpecific( Hashtable data )
 	{
 	}
 	
-	protected override void ProcessContent( Hashtable data )
+	protected virtual void ProcessContent( Hashtable data )
 	{
 	}
 	
-	protected override void ProcessTrophies( Hashtable data )
+	protected virtual void ProcessTrophies( Hashtable data )
 	{
 	}
 	
-	protected override void ProcessFirstTime( Hashtable data )
+	protected virtual void ProcessFirstTime( Hashtable data )
 	{
 	}
 	
-	protected override void ProcessDaily( Hashtable data )
+	protected virtual void ProcessDaily( Hashtable data )
 	{
 	}
 	
-	protected override void ProcessLeaderboards( Hashtable data )
+	protected virtual void ProcessLeaderboards( Hashtable data )
 	{
 	}
 	
-	public override void SubmitScore( string kLeaderboardKey, int nScore )
+	public virtual void SubmitScore( string kLeaderboardKey, int nScore )
 	{
 		m_kLeaderboards.SubmitScore( kLeaderboardKey, nScore );
 	}
 	
-	public override void IncrementStat( string stat )
+	public virtual void IncrementStat( string stat )
 	{
 		IncrementStat( stat, string.Empty, 1 );
 	}
 	
-	public override void IncrementStat( string stat, string modifier )
+	public virtual void IncrementStat( string stat, string modifier )
 	{
 		IncrementStat( stat, modifier, 1 );
 	}
@@ -153,7 +154,7 @@ public class GameModel : Mgr<GameModel>
 	/// stats; a modifier adds a further "stat_modifier" entry. For example "kill" with modifier
 	/// "boss" updates kill, level_kill, kill_boss and level_kill_boss.
 	/// </summary>
-	public override void IncrementStat( string stat, string modifier, int delta )
+	public virtual void IncrementStat( string stat, string modifier, int delta )
 	{
 		m_kStats.IncrementStat( stat, delta );
 		m_kLevelStats.IncrementStat( "level_" + stat, delta );
@@ -165,7 +166,7 @@ public class GameModel : Mgr<GameModel>
 		}
 	}
 	
-	public override void SetStat( string stat, string modifier, int value, StatsCondition condition )
+	public virtual void SetStat( string stat, string modifier, int value, StatsCondition condition )
 	{
 		m_kStats.SetStat( stat, value, condition );
 		m_kLevelStats.SetStat( "level_" + stat, value, condition );
@@ -179,12 +180,12 @@ public class GameModel : Mgr<GameModel>
 	/// <summary>
 	/// Takes the stat name without its prefix and adds "level_" itself.
 	/// </summary>
-	public override int GetLevelStat( string stat, int defaultValue ) 
+	public virtual int GetLevelStat( string stat, int defaultValue ) 
 	{
 		return m_kLevelStats.GetStat( "level_" + stat, defaultValue );
 	}
 	
-	public override GameFirstTimeHandler GetFirstTimeHandler() 
+	public virtual GameFirstTimeHandler GetFirstTimeHandler() 
 	{
 		return m_kFirstTime;
 	}

@@ -35,7 +35,7 @@ public class GamePerformanceMgr : PerformanceMgr
 	/// Width is scaled to keep the aspect, with integer division: 1920x1080 becomes 1820x1024.
 	/// Under 768 lines nothing changes.
 	/// </summary>
-	public override void DownRes()
+	public virtual void DownRes()
 	{
 		// Downres (keep aspect)
 		if (Screen.height >= 1024)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using CyvoRa;
 
 /// <summary>
 /// m_hash caches the serialized form and is rebuilt only when dirty.
@@ -39,7 +40,7 @@ public class GameStatsHandler
 		DebugInternal.LogError( "GameStatsHandler.Parse not implemented" );
 	}
 	
-	public virtual int GetStat( string stat, int defaultValue )
+	public virtual int GetStat( string stat, int defaultValue = 0 )
 	{
 		if( !m_stats.ContainsKey( stat ) )
 			return defaultValue;

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityScript.Lang;
+using CyvoRa;
 
 /// <summary>
 /// Keys are the linked objects themselves and values are their GraphWebNode, so lookups rely on the

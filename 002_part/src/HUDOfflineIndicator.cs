@@ -23,18 +23,18 @@ public class HUDOfflineIndicator : MonoBehaviour
 		Hide();
 		// Without a server instance no handlers are attached and the indicator stays hidden.
 		if ((bool)M3Server.inst) {
-			M3Server.inst.eventSent = (DordaZo.EventDelegate)Delegate.Combine(M3Server.inst.eventSent, new DordaZo.EventDelegate(ShowOnline));
-			M3Server.inst.eventError = (DordaZo.EventDelegate)Delegate.Combine(M3Server.inst.eventError, new DordaZo.EventDelegate(ShowOffline));
-			M3Server.inst.eventBusy = (DordaZo.EventDelegate)Delegate.Combine(M3Server.inst.eventBusy, new DordaZo.EventDelegate(ShowBusy));
+			M3Server.inst.eventSent += ShowOnline;
+			M3Server.inst.eventError += ShowOffline;
+			M3Server.inst.eventBusy += ShowBusy;
 		}		
 	}
 	
 	public virtual void OnDestroy()
 	{
 		if ((bool)M3Server.inst) {
-			M3Server.inst.eventSent = (DordaZo.EventDelegate)Delegate.Remove(M3Server.inst.eventSent, new DordaZo.EventDelegate(ShowOnline));
-			M3Server.inst.eventError = (DordaZo.EventDelegate)Delegate.Remove(M3Server.inst.eventError, new DordaZo.EventDelegate(ShowOffline));
-			M3Server.inst.eventBusy = (DordaZo.EventDelegate)Delegate.Remove(M3Server.inst.eventBusy, new DordaZo.EventDelegate(ShowBusy));
+			M3Server.inst.eventSent -= ShowOnline;
+			M3Server.inst.eventError -= ShowOffline;
+			M3Server.inst.eventBusy -= ShowBusy;
 		}
 	}
 	

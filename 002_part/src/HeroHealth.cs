@@ -16,6 +16,7 @@ public partial class HeroHealth : MonoBehaviour
 		dying,
 		dead,
 	}
+	HealthState m_state;
 
 	[NonSerialized]
 	public HeroIndex heroindex;

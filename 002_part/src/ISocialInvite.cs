@@ -52,5 +52,5 @@ public class EventSocialInvite : EventData
 	}
 
 	// ----------------------------------------------------------------------
-	public override	void		AddTo( string fbid )						{ to.Add( fbid ); }
+	public virtual	void		AddTo( string fbid )						{ to.Add( fbid ); }
 }

@@ -68,7 +68,7 @@ public class LegendPopup : MonoBehaviour
 		
 		// The pushed dialog is popped in CloseButton. The activeSelf check there keeps a second
 		// close from popping twice.
-		Mgr<InputMgr>.inst.PushDialog(InputDialog.LEGEND, CloseButton);
+		Mgr<InputMgr>.inst.PushDialog(InputDialog.LEGEND, CallableWrapper.From(CloseButton));
 
     }
 	

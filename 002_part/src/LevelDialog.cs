@@ -51,7 +51,7 @@ public virtual void ShowLevelPopup (M3LevelData kLevel, M3LevelStatus kLevelStat
 {
 	// Pushed on every show; CloseLevelPopup pops only while active, so pushes and pops stay paired
 	// only if shows go through close.
-	Mgr<InputMgr>.inst.PushNavigation(InputDialog.MAPLEVEL, new InputReceiver(OnNavigation));
+	Mgr<InputMgr>.inst.PushNavigation(InputDialog.MAPLEVEL, CallableWrapper.From(OnNavigation));
 	
 	if(m_bInit)
 	{

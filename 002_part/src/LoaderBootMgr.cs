@@ -84,7 +84,7 @@ public class LoaderBootMgr : GameBootMgr
         BootMgr.inst.StartCoroutine( JobLoading () );
     }
 
-    protected override IEnumerator JobLoading () {
+    protected virtual IEnumerator JobLoading () {
         hide = true;
 
         async = BootMgr.inst.LoadLevelAsync("SceneMainMenu");
@@ -104,7 +104,7 @@ public class LoaderBootMgr : GameBootMgr
         }
     }
 
-    protected override IEnumerator JobActivation () {
+    protected virtual IEnumerator JobActivation () {
         Mgr<FadeMgr>.inst.fade = 1f;
         yield return new WaitForSeconds ( Mgr<FadeMgr>.inst.time );
 
@@ -116,7 +116,7 @@ public class LoaderBootMgr : GameBootMgr
         async.allowSceneActivation = true;
     }
 
-    protected override void LoadWarningResource () {
+    protected virtual void LoadWarningResource () {
         string sName = null;
         switch (Mgr<LocalizationMgr>.inst.language) {
         case LocalizationMgr.Language.fr:

@@ -50,7 +50,7 @@ public class LoadingMgr : Mgr<LoadingMgr>
 	
 	// Public
 
-	public override void LoadLevel(string strLevel)
+	public virtual void LoadLevel(string strLevel)
 	{
 		level = strLevel;
 		BootMgr.inst.StartCoroutine(JobLoadLevel());
@@ -58,7 +58,7 @@ public class LoadingMgr : Mgr<LoadingMgr>
 
 	// Protected
 
-	protected override IEnumerator JobLoadLevel()
+	protected virtual IEnumerator JobLoadLevel()
 	{
 		Mgr<SoundMgr>.inst.PlayMusic(null, true);
 
@@ -72,12 +72,12 @@ public class LoadingMgr : Mgr<LoadingMgr>
 			BootMgr.inst.LoadLevel(loadingLevel);
 	}
 
-	protected override void OnLoadingScreenCompleted(EventData kEvent)
+	protected virtual void OnLoadingScreenCompleted(EventData kEvent)
 	{
 		BootMgr.inst.StartCoroutine(JobLoading());
 	}
 	
-	protected override IEnumerator JobLoading()
+	protected virtual IEnumerator JobLoading()
 	{
 		// The fade back in only happens when a loading screen was loaded.
 		if (!string.IsNullOrEmpty(loadingLevel))
@@ -103,7 +103,7 @@ public class LoadingMgr : Mgr<LoadingMgr>
 		yield return BootMgr.inst.StartCoroutine(Mgr<LoadingMgr>.inst.JobActivating());
 	}
 
-	protected override IEnumerator JobActivating()
+	protected virtual IEnumerator JobActivating()
 	{
 		// Fades out again to hide the loading screen before the level is shown.
 		if (!string.IsNullOrEmpty(loadingLevel))

@@ -10,7 +10,7 @@ public class LoginScene : RBWindow
     public override void Start ()
     {
         // The last saved name is prefilled unless it is the "local" placeholder.
-        string sVal = (string) Mgr<ArchiveMgr>.inst.platform.GetString(ArchiveMgr.Scope.Device, "player", sUserName);
+        string sVal = (string) Mgr<ArchiveMgr>.inst.platform.GetString((int)ArchiveMgr.Slots.Player, "player", sUserName);
         txtName.characterLimit = 16;
         if (sVal != "local" ) {
             txtName.value = sVal;
@@ -29,7 +29,7 @@ public class LoginScene : RBWindow
             }
 
             // save the last used name
-            Mgr<ArchiveMgr>.inst.platform.SetString ( ArchiveMgr.Scope.Device, "player", sUserName );
+            Mgr<ArchiveMgr>.inst.platform.SetString ( (int)ArchiveMgr.Slots.Player, "player", sUserName );
             // Login runs as a coroutine and is not awaited, so the main menu loads while it is
             // still in progress.
             StartCoroutine ( M3Server.inst.Login() );

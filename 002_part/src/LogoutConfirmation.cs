@@ -18,7 +18,7 @@ public class LogoutConfirmation : RBPopup {
     public override void ShowLogoutConfirm () {
         // The error dialog slot is shared, and OnClose pops it whether the popup closed by logout
         // or by cancel.
-        Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, delegate() { OnClose(); });
+        Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, CallableWrapper.From(OnClose));
         Show();
 	}
 

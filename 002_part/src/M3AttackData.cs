@@ -1,4 +1,5 @@
 using System.Collections;
+using CyvoRa;
 
 [System.Serializable]
 public partial class M3AttackData 
@@ -163,6 +164,16 @@ public partial class M3AttackData
 			dmgMinAmount = (int)OlMathUtils.TryParse(values[0],1.0f);			
 			dmgMaxAmount = (int)OlMathUtils.TryParse(values[1],dmgMinAmount);
 		}		
+	}
+
+	/// <summary>
+	/// Same form as M3PowerupData.ParseRange: "4" gives 0 to 4000, "1-4" gives 1000 to 4000.
+	/// </summary>
+	protected virtual void ParseRange(string range)
+	{
+		string[] aRange = range.Split('-');
+		dmgMinRange = (aRange.Length == 1) ? 0 : (int)(OlMathUtils.TryParse(aRange[0], 0f) * 1000);
+		dmgMaxRange = (int)(OlMathUtils.TryParse(aRange[aRange.Length == 1 ? 0 : 1], 6f) * 1000);
 	}
 
 	/// <summary>

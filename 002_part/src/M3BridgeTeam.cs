@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using CyvoRa;
 
 /// <summary>
 /// Bridge goal built with friends, by star total or daily count.

@@ -1,3 +1,4 @@
+using CyvoRa;
 /// <summary>
 /// Timed player buff from a powerup, with settings read from its special args string.
 /// </summary>

@@ -1,4 +1,5 @@
 using System.Collections;
+using CyvoRa;
 
 /// <summary>
 /// Cell type read from game data; the tile type defaults to "any".

@@ -1,4 +1,5 @@
 using System.Collections;
+using CyvoRa;
 
 /// <summary>
 /// Multipliers for chain length read from game data; 1.0 means no change.

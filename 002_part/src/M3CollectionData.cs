@@ -1,4 +1,5 @@
 using System.Collections;
+using CyvoRa;
 
 /// <summary>
 /// Collection goal. A count of COUNT_ALL means every listed item is needed.

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Boo.Lang;
 using UnityEngine;
+using CyvoRa;
 
 [Serializable]
 public class M3Combat
@@ -244,7 +245,7 @@ public class M3Combat
     /// </summary>
     public Dictionary<string, Queue<M3Mob>> m_availableSpawnMob;
 
-    protected DebugDuration m_debugDuration;
+    protected DebugDuration2 m_debugDuration;
 
     public M3Combat(M3Model model, M3LevelData level)
     {
@@ -286,16 +287,16 @@ public class M3Combat
         HERO_RUNSPEED = model.GetData("HeroRunSpeed", HERO_RUNSPEED);
         HERO_TRANSIT = model.GetData("TransitDistance", HERO_TRANSIT);
         ALLOW_MOVEMENT_IN_COMBAT = model.GetData("AllowMovementInCombat", ALLOW_MOVEMENT_IN_COMBAT);
-        // Each handler added here is removed again in Deinit. Delegate.Remove matches on target
+        // Each handler added here is removed again in Deinit. -= matches on target
         // and method, so the fresh delegate instances there still remove these.
-        M3Model.instance.eventPause = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventPause, new DordaZo.EventDelegate(OnPause));
-        M3Model.instance.eventResume = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventResume, new DordaZo.EventDelegate(OnResume));
-        M3Model.instance.eventEnemyIntroductionBegin = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventEnemyIntroductionBegin, new DordaZo.EventDelegate(OnEnemyIntroductionBegin));
-        M3Model.instance.eventEnemyIntroductionEnd = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventEnemyIntroductionEnd, new DordaZo.EventDelegate(OnEnemyIntroductionEnd));
-        M3Model.instance.eventHeroAttackBegin = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventHeroAttackBegin, new DordaZo.EventDelegate(OnHeroAttackBegin));
-        M3Model.instance.eventHeroAttackNext = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventHeroAttackNext, new DordaZo.EventDelegate(OnHeroAttackEnd));
-        M3Model.instance.eventWeaponStrike = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventWeaponStrike, new DordaZo.EventDelegate(OnWeaponStrike));
-        M3Model.instance.eventHeroReady = (DordaZo.EventDelegate)Delegate.Combine(M3Model.instance.eventHeroReady, new DordaZo.EventDelegate(OnIntroductionComplete));
+        M3Model.instance.eventPause += OnPause;
+        M3Model.instance.eventResume += OnResume;
+        M3Model.instance.eventEnemyIntroductionBegin += OnEnemyIntroductionBegin;
+        M3Model.instance.eventEnemyIntroductionEnd += OnEnemyIntroductionEnd;
+        M3Model.instance.eventHeroAttackBegin += OnHeroAttackBegin;
+        M3Model.instance.eventHeroAttackNext += OnHeroAttackEnd;
+        M3Model.instance.eventWeaponStrike += OnWeaponStrike;
+        M3Model.instance.eventHeroReady += OnIntroductionComplete;
         // This runs here and again in Deinit, so a hidden princess-mode charge or a cooldown left
         // over from another level never carries into this one.
         ClearPreviousFPModeItems();
@@ -310,14 +311,14 @@ public class M3Combat
         m_buffs = null;
         // Deinit must run before the combat is dropped. Otherwise the model's events keep this
         // instance reachable and keep calling into it.
-        M3Model.instance.eventPause = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventPause, new DordaZo.EventDelegate(OnPause));
-        M3Model.instance.eventResume = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventResume, new DordaZo.EventDelegate(OnResume));
-        M3Model.instance.eventEnemyIntroductionBegin = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventEnemyIntroductionBegin, new DordaZo.EventDelegate(OnEnemyIntroductionBegin));
-        M3Model.instance.eventEnemyIntroductionEnd = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventEnemyIntroductionEnd, new DordaZo.EventDelegate(OnEnemyIntroductionEnd));
-        M3Model.instance.eventHeroAttackBegin = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventHeroAttackBegin, new DordaZo.EventDelegate(OnHeroAttackBegin));
-        M3Model.instance.eventHeroAttackNext = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventHeroAttackNext, new DordaZo.EventDelegate(OnHeroAttackEnd));
-        M3Model.instance.eventWeaponStrike = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventWeaponStrike, new DordaZo.EventDelegate(OnWeaponStrike));
-        M3Model.instance.eventHeroReady = (DordaZo.EventDelegate)Delegate.Remove(M3Model.instance.eventHeroReady, new DordaZo.EventDelegate(OnIntroductionComplete));
+        M3Model.instance.eventPause -= OnPause;
+        M3Model.instance.eventResume -= OnResume;
+        M3Model.instance.eventEnemyIntroductionBegin -= OnEnemyIntroductionBegin;
+        M3Model.instance.eventEnemyIntroductionEnd -= OnEnemyIntroductionEnd;
+        M3Model.instance.eventHeroAttackBegin -= OnHeroAttackBegin;
+        M3Model.instance.eventHeroAttackNext -= OnHeroAttackEnd;
+        M3Model.instance.eventWeaponStrike -= OnWeaponStrike;
+        M3Model.instance.eventHeroReady -= OnIntroductionComplete;
         ClearPreviousFPModeItems();
     }
 
@@ -2766,7 +2767,7 @@ public class M3Combat
     public virtual bool CreateBattleSequence(int battleIndex)
     {
         bool result = true;
-        m_debugDuration = new DebugDuration();
+        m_debugDuration = new DebugDuration2();
         int num = m_kLevel.battle.Length;
         if (battleIndex >= num)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using DordaZo;
+using CyvoRa;
 
 [System.Serializable]
 public class M3ConsumableData : M3StoreItem

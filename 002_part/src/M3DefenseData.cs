@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using DordaZo;
+using CyvoRa;
 
 /**
  * Data structure for defense unit spawner attacks/defenses

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using DordaZo;
+using CyvoRa;
 
 /**
  * This is the data for one damage over time effect... there can

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using CyvoRa;
 
 /**
  * Contains the first time event data... this is each message that appears in the

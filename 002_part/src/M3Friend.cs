@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Boo.Lang.Runtime;
+using CyvoRa;
 
 /// <summary>
 /// Friend record that wraps up to two social identities and keeps high scores under a key of

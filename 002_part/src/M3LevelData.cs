@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using Boo.Lang.Runtime;
+using CyvoRa;
 
 [Serializable]
 public class M3LevelData

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using CyvoRa;
 
 /// <summary>
 /// One map region's level range, unlock requirements, scoring limits and bonus tables, set to

@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 using DordaZo;
+using CyvoRa;
 
 /**
  * Defines the game specific server and client methods
@@ -368,7 +369,7 @@ public class M3Model : GameModel
         LeanTween.init(400);
     }
 
-    public override bool IsLoaded() { return m_bLoaded; }
+    public virtual bool IsLoaded() { return m_bLoaded; }
 
     public override void OnInit()
     {
@@ -389,7 +390,7 @@ public class M3Model : GameModel
     /**
      * @brief
      */
-    public override void NewPlayer()
+    public virtual void NewPlayer()
     {
         m_kPlayer = new M3PlayerData(m_kStats, m_kDailyStats, m_kWeeklyStats);
         RestorePlayer();
@@ -399,7 +400,7 @@ public class M3Model : GameModel
      * @brief Load the data (will create a new player if not available).
      * @info Does not load the player save file from the server until later
      */
-    public override void RestorePlayer()
+    public virtual void RestorePlayer()
     {
         m_kPlayer.Init(m_startingMagic, m_startingStamina, m_startingGold);
 
@@ -485,7 +486,7 @@ public class M3Model : GameModel
      * @param json the save data profile for the user
      * @see NetworkRestorePlayer
      */
-    public override void NetworkRestorePlayer(Hashtable data)
+    public virtual void NetworkRestorePlayer(Hashtable data)
     {
         m_kPlayer.Restore(data, false);
 
@@ -498,7 +499,7 @@ public class M3Model : GameModel
      * @brief Add an event that occurred offline
      * @param event the type of event and other info (e.g. chest rewards)
      */
-    public override void AddOfflineEvent(string @event, bool bEpoch, bool bChecksum)
+    public virtual void AddOfflineEvent(string @event, bool bEpoch, bool bChecksum)
     {
         DateTime now = DateTime.UtcNow;
         int epoch = TimeUtils.UTCDateTimeToUnixTimestamp(now);
@@ -539,7 +540,7 @@ public class M3Model : GameModel
         }
     }
 
-    protected override void OnIoErrorHandler(UnityEngine.Event kEvent)
+    protected virtual void OnIoErrorHandler(UnityEngine.Event kEvent)
     {
     }
 
@@ -560,7 +561,7 @@ public class M3Model : GameModel
     /**
      * @brief Restore the json file as player data.
      */
-    protected override bool OnRestore(string text, bool bLocal)
+    protected virtual bool OnRestore(string text, bool bLocal)
     {
         Hashtable data = MiniJSON.JsonDecode(text) as Hashtable;
         if (data == null)
@@ -587,7 +588,7 @@ public class M3Model : GameModel
     /**
      * @brief Save the player file if they have changed.
      */
-    public override void SaveIfDirty()
+    public virtual void SaveIfDirty()
     {
         m_kPlayer.SaveIfDirty();
     }
@@ -595,7 +596,7 @@ public class M3Model : GameModel
     /**
      * @brief Check for combat to halt auto-advancing if someone is dead.
      */
-    public override void StartCombat()
+    public virtual void StartCombat()
     {
         m_kCombat.CanMove(false);
         m_kCombat.IsAnyoneAlive();  // this will stop it
@@ -604,7 +605,7 @@ public class M3Model : GameModel
     /**
      * @brief Setup an autoplay run of N number of levels.
      */
-    public override void AutoplayStart()
+    public virtual void AutoplayStart()
     {
         // update some ranks
         for (int i = 0; i < 4; ++i)
@@ -628,7 +629,7 @@ public class M3Model : GameModel
     /**
      * @brief Disable the autoplay.
      */
-    public override void AutoplayStop()
+    public virtual void AutoplayStop()
     {
         m_autoplay = 0;
     }
@@ -636,7 +637,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the instantaneous shift of the field of play due to drag.
      */
-    public override float GetHeroShift()
+    public virtual float GetHeroShift()
     {
         return m_kCombat.GetHeroShift();
     }
@@ -644,7 +645,7 @@ public class M3Model : GameModel
     /**
      * @brief the distance the field of play has traveled since it started.
      */
-    public override float GetPosition()
+    public virtual float GetPosition()
     {
         return m_kCombat.GetPosition();
     }
@@ -652,7 +653,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieve the most current level name.
      */
-    public override string GetLevelName()
+    public virtual string GetLevelName()
     {
         return m_levelname;
     }
@@ -660,7 +661,7 @@ public class M3Model : GameModel
     /**
      * @brief Create a hero, add bonuses for aggressive reward collection
      */
-    public override M3Hero CreateHero(HeroIndex iHero, int rank, int healthBonus, int healthMultiplier, int damageBonus, int damageMultiplier)
+    public virtual M3Hero CreateHero(HeroIndex iHero, int rank, int healthBonus, int healthMultiplier, int damageBonus, int damageMultiplier)
     {
         int maxRank = m_kCombat.m_kLevel.iMaxRank;
         // A level cap on rank removes every health and damage bonus, so capped heroes cannot stack
@@ -690,7 +691,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieves the current hero rank data.
      */
-    public override M3Rank GetRank(HeroIndex iHero, int rank)
+    public virtual M3Rank GetRank(HeroIndex iHero, int rank)
     {
         if (rank >= M3Model.MAX_RANK)
         {
@@ -703,7 +704,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieves the hero type as stored in the ranks dictionary.
      */
-    public override int GetHeroRank(HeroIndex iHero)
+    public virtual int GetHeroRank(HeroIndex iHero)
     {
         int value = m_kPlayer.GetHeroRank(iHero);
         if (value >= M3Model.MAX_RANK)
@@ -717,7 +718,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieves the hero type as stored in the ranks dictionary.
      */
-    public override int GetNextHeroRank(HeroIndex iHero)
+    public virtual int GetNextHeroRank(HeroIndex iHero)
     {
         int value = m_kPlayer.GetNextHeroRank(iHero);
         if (value >= M3Model.MAX_RANK)
@@ -731,7 +732,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieves the hero gender.
      */
-    public override int GetHeroGender(HeroIndex iHero)
+    public virtual int GetHeroGender(HeroIndex iHero)
     {
         return (int)m_kPlayer.GetHeroGender(iHero);
     }
@@ -739,7 +740,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieves the hero type as stored in the ranks dictionary.
      */
-    public override string GetHeroType(HeroIndex iHero)
+    public virtual string GetHeroType(HeroIndex iHero)
     {
         return M3Model.aHeroTypes[(int)iHero];
     }
@@ -747,7 +748,7 @@ public class M3Model : GameModel
     /**
      * @brief Step the hero back one rank
      */
-    public override void RevertHeroRank(HeroIndex iHero)
+    public virtual void RevertHeroRank(HeroIndex iHero)
     {
         // The rank never drops below 1.
         int kRank = m_kPlayer.GetHeroRank(iHero);
@@ -762,7 +763,7 @@ public class M3Model : GameModel
     /**
      * @brief roll over to the next rank
      */
-    public override bool IncrementHeroRank(HeroIndex iHero, bool bGold)
+    public virtual bool IncrementHeroRank(HeroIndex iHero, bool bGold)
     {
         int kRank = m_kPlayer.GetHeroRank(iHero);
         if (kRank < M3Model.MAX_RANK)
@@ -837,7 +838,7 @@ public class M3Model : GameModel
      * @brief Run a task to spawn a chest reward.
      * @param someReward the reward to grant (manually loaded)
      */
-    public override void GrantOfflineChest(string reward)
+    public virtual void GrantOfflineChest(string reward)
     {
         GrantReward(reward);
     }
@@ -847,7 +848,7 @@ public class M3Model : GameModel
      * @brief Force the current level to end (if it was complete but still spawing).
      * @see CompletedLevel
      */
-    public override void TriggerEnd()
+    public virtual void TriggerEnd()
     {
         m_kCombat.TriggerEnd();
     }
@@ -856,12 +857,12 @@ public class M3Model : GameModel
     /**
      * @brief Handle end-level state.
      */
-    public override void CompletedLevel()
+    public virtual void CompletedLevel()
     {
         BootMgr.inst.StartCoroutine(JobCompletedLevel());
     }
 
-    protected override IEnumerator JobCompletedLevel()
+    protected virtual IEnumerator JobCompletedLevel()
     {
         IncrementStat(M3Stats.LEVEL_COMPLETE, m_levelname);
         m_analytics.SubmitAnalytics(M3Analytics.GA_DESIGN, "CompletedLevel:" + m_levelname, m_levelname, m_kCombat.GetPosition(), m_kCombat.GetRounds());
@@ -924,7 +925,7 @@ public class M3Model : GameModel
     /**
      * @brief Update data for a level
      */
-    public override void UpdateAfterLevelEnd()
+    public virtual void UpdateAfterLevelEnd()
     {
         // unlock unlisted decorations
         string toUnlock = m_kCombat.GetUnlockList();
@@ -985,7 +986,7 @@ public class M3Model : GameModel
     /**
      * @brief Look up the achieved objectives for a level and unlock the required stars.
      */
-    public override void UpdateStarsLevelEnd(M3LevelData kLevel)
+    public virtual void UpdateStarsLevelEnd(M3LevelData kLevel)
     {
         bool[] stars = new bool[3];
         // Stars are earned in order: a later objective is checked only when every earlier
@@ -1013,14 +1014,14 @@ public class M3Model : GameModel
     /**
      * @brief Update the player best level data
      */
-    public override void SetScore(int iLevel, int damage)
+    public virtual void SetScore(int iLevel, int damage)
     {
     }
 
     /**
      * @brief Update the player best level data
      */
-    public override int GetBestScore(int iLevel)
+    public virtual int GetBestScore(int iLevel)
     {
         return 37;
     }
@@ -1033,7 +1034,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the next level the player should play.
      */
-    public override M3LevelData GetNextLevel()
+    public virtual M3LevelData GetNextLevel()
     {
         return GetLevelByName(m_kPlayer.m_nextLevel);
     }
@@ -1041,7 +1042,7 @@ public class M3Model : GameModel
     /**
      * @brief Set the level for the next game to be played.
      */
-    public override void SetNextLevelName(string level)
+    public virtual void SetNextLevelName(string level)
     {
         eventLevelDeSelected.Dispatch(new M3Events(m_kPlayer.m_nextLevel));
         m_kPlayer.m_nextLevel = level;
@@ -1051,7 +1052,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the next level the player should play.
      */
-    public override string GetNextLevelName()
+    public virtual string GetNextLevelName()
     {
         return m_kPlayer.m_lastLevel;
     }
@@ -1067,7 +1068,7 @@ public class M3Model : GameModel
      *
      * Call this function when a princess tile reached the end.
      */
-    public override void PrincessTileAtBottom()
+    public virtual void PrincessTileAtBottom()
     {
         IncrementStat(M3Stats.PRINCESS_TILE, m_levelname);
         m_analytics.SubmitAnalytics(M3Analytics.GA_DESIGN, "PrincessTile:" + m_levelname, m_levelname, m_kCombat.GetPosition(), m_kCombat.GetRounds());
@@ -1082,7 +1083,7 @@ public class M3Model : GameModel
      * @see SetDestruction
      * @info safe to call with no parameters
      */
-    public override void SetDestruction(M3Mob mob)
+    public virtual void SetDestruction(M3Mob mob)
     {
         m_kCombat.SetDestruction(mob);
 
@@ -1105,7 +1106,7 @@ public class M3Model : GameModel
      * @see SetConstruction
      * @info safe to call with no parameters
      */
-    public override void SetConstruction(M3Mob mob)
+    public virtual void SetConstruction(M3Mob mob)
     {
         m_kCombat.SetConstruction(mob);
 
@@ -1123,7 +1124,7 @@ public class M3Model : GameModel
     /**
      * @brief construction counter when tile is placed.
      */
-    public override void ConstructionTileAtBottom()
+    public virtual void ConstructionTileAtBottom()
     {
         IncrementStat(M3Stats.CONSTRUCTION_TILE, m_levelname);
         m_analytics.SubmitAnalytics(M3Analytics.GA_DESIGN, "ConstructionTile:" + m_levelname, m_levelname, m_kCombat.GetPosition(), m_kCombat.GetRounds());
@@ -1134,7 +1135,7 @@ public class M3Model : GameModel
     /**
      * @brief Check for a construction object
      */
-    public override bool HasConstruction()
+    public virtual bool HasConstruction()
     {
         return (m_kCombat.m_mobConstruction != null);
     }
@@ -1148,7 +1149,7 @@ public class M3Model : GameModel
 
     /// Process JSON localization data overrides.
     /// @param data  JSON language override.
-    protected override void ProcessLocalization(Hashtable data)
+    protected virtual void ProcessLocalization(Hashtable data)
     {
         if (null == data)
             return;
@@ -1175,7 +1176,7 @@ public class M3Model : GameModel
     /**
      * @brief Handle the JSON parsing.
      */
-    protected override void ProcessStore(Hashtable data)
+    protected virtual void ProcessStore(Hashtable data)
     {
         if (null == data)
             return;
@@ -1202,7 +1203,7 @@ public class M3Model : GameModel
     /**
      * @brief Handle the JSON parsing.
      */
-    protected override void ProcessGoldCategory(Hashtable data)
+    protected virtual void ProcessGoldCategory(Hashtable data)
     {
         if (null == data)
             return;
@@ -1228,7 +1229,7 @@ public class M3Model : GameModel
     /**
      * @brief Handle the JSON parsing.
      */
-    protected override void ProcessGoldItems(Hashtable data)
+    protected virtual void ProcessGoldItems(Hashtable data)
     {
         if (m_goldStore == null)
         {
@@ -1262,7 +1263,7 @@ public class M3Model : GameModel
     /**
      * @brief Handle the JSON parsing.
      */
-    protected override void ProcessConsumables(Hashtable data)
+    protected virtual void ProcessConsumables(Hashtable data)
     {
         if (m_consumables == null)
         {
@@ -1322,7 +1323,7 @@ public class M3Model : GameModel
         }
     }
 
-    protected override int StoreItemSort(M3StoreItem a, M3StoreItem b)
+    protected virtual int StoreItemSort(M3StoreItem a, M3StoreItem b)
     {
         // Sorts by category, then display order, then cost, all ascending.
         if (a.m_category > b.m_category) return 1;
@@ -1340,12 +1341,12 @@ public class M3Model : GameModel
     /**
      * @brief add a category to a sales index
      */
-    public override void AddSaleItem(int category)
+    public virtual void AddSaleItem(int category)
     {
         m_consumableSales.Add(category);
     }
 
-    public override bool HasSaleItem(int category)
+    public virtual bool HasSaleItem(int category)
     {
         if (category == 0)
         {
@@ -1357,7 +1358,7 @@ public class M3Model : GameModel
         }
     }
 
-    public override int GetStoreItemCount(int category)
+    public virtual int GetStoreItemCount(int category)
     {
         List<M3ConsumableData> lst = m_consumableStore[category];
         return lst.Count;
@@ -1368,7 +1369,7 @@ public class M3Model : GameModel
      * @param category the category index for the type of item
      * @param categoryIndex the item in the category list
      */
-    public override M3ConsumableData GetStoreItem(int category, int index)
+    public virtual M3ConsumableData GetStoreItem(int category, int index)
     {
         List<M3ConsumableData> lst;
         m_consumableStore.TryGetValue(category, out lst);
@@ -1386,7 +1387,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the gold store category.
      */
-    public override string GetGoldStoreCategory()
+    public virtual string GetGoldStoreCategory()
     {
         return m_goldStoreCategory;
     }
@@ -1395,7 +1396,7 @@ public class M3Model : GameModel
      * @brief Get the gold store item at the index.
      * @param index the item in the gold store list
      */
-    public override M3StoreItem GetGoldStoreItem(int index)
+    public virtual M3StoreItem GetGoldStoreItem(int index)
     {
         if (index >= m_goldStore.Count)
             return null;
@@ -1408,7 +1409,7 @@ public class M3Model : GameModel
      * @brief Find the store item by the sony identifier.
      * @param id the sony identifier
      */
-    public override M3StoreItem GetGoldStoreItemById(string id)
+    public virtual M3StoreItem GetGoldStoreItemById(string id)
     {
         M3StoreItem kItem = null;
 
@@ -1426,7 +1427,7 @@ public class M3Model : GameModel
      * @brief Start the online transation
      * @param kItem the item to transact with
      */
-    public override string BuyStoreItem(M3StoreItem kItem)
+    public virtual string BuyStoreItem(M3StoreItem kItem)
     {
         // all transactions carry a transaction id
         m_nextTransactionId++;
@@ -1532,7 +1533,7 @@ public class M3Model : GameModel
     }
 
     /// Rewards
-    protected override void OnTrophyUnlocked(EventData kEvent)
+    protected virtual void OnTrophyUnlocked(EventData kEvent)
     {
         string kKey = kEvent.data["key"] as string;
         ITrophy kTrophy = Mgr<TrophyMgr>.inst.GetTrophy(kKey);
@@ -1551,7 +1552,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the cost to continue.
      */
-    public override int GetContinueGold()
+    public virtual int GetContinueGold()
     {
         M3StoreItem kItem = GetConsumableByName("HIDDEN_CONTINUE");
         return kItem.m_cost;
@@ -1561,7 +1562,7 @@ public class M3Model : GameModel
      * @brief Restart a level from the post 'orb nearly complete' state.
      * @info Basically reloads the game with a bonus of 5 rounds
      */
-    public override void Continue(bool bFree)
+    public virtual void Continue(bool bFree)
     {
         // A paid continue charges the continue price even when gold is short, since UseGold's
         // result is not checked.
@@ -1598,7 +1599,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the cost to unlock the map region with gold.
      */
-    public override int GetMapRegionGold(M3MapRegion kRegion)
+    public virtual int GetMapRegionGold(M3MapRegion kRegion)
     {
         string sKey = "HIDDEN_UNLOCK" + kRegion.sId;
         M3StoreItem kItem = GetConsumableByName(sKey);
@@ -1609,7 +1610,7 @@ public class M3Model : GameModel
      * @brief When a level is setup, perform any helpful suggestions
      * @return true indicates the level was setup
      */
-    public override bool CheckConsumableFirstTime()
+    public virtual bool CheckConsumableFirstTime()
     {
         // 1st time messages are disabled
         if (!ShowFirstTimeEvents())
@@ -1671,7 +1672,7 @@ public class M3Model : GameModel
      * @brief Check if the current level has a given consumable.
      * @param key  The item key.
      */
-    public override bool HasConsumable(string key)
+    public virtual bool HasConsumable(string key)
     {
         M3ConsumableData item = GetConsumableByName(key);
 
@@ -1688,7 +1689,7 @@ public class M3Model : GameModel
     /**
      * @brief invoke an action on the orb, used by hud only
      */
-    public override bool StartConsumable(M3ConsumableData kItem)
+    public virtual bool StartConsumable(M3ConsumableData kItem)
     {
         if (m_kCombat == null)
             return false;
@@ -1705,7 +1706,7 @@ public class M3Model : GameModel
     /**
      * @brief Consume an item.
      */
-    public override bool UseConsumable(M3ConsumableData kItem)
+    public virtual bool UseConsumable(M3ConsumableData kItem)
     {
         if (m_kCombat == null)
             return false;
@@ -1725,7 +1726,7 @@ public class M3Model : GameModel
     /**
      * @brief Enable princess mode, with the levels count.
      */
-    public override bool UseFatPrincess(M3ConsumableData kItem)
+    public virtual bool UseFatPrincess(M3ConsumableData kItem)
     {
         if (m_kCombat == null)
             return false;
@@ -1746,7 +1747,7 @@ public class M3Model : GameModel
     /// @param col the column of the tile
     /// @param row the row of the title
     /// @param type the magic type to execute
-    public override int UseMagic(int col, int row, M3PowerupData powerup)
+    public virtual int UseMagic(int col, int row, M3PowerupData powerup)
     {
         if (m_kCombat == null)
             return 0;
@@ -1770,7 +1771,7 @@ public class M3Model : GameModel
     /**
      * @brief tell the quick time event a user picked a match
      */
-    public override bool CheckQuickTimeMatch(int type)
+    public virtual bool CheckQuickTimeMatch(int type)
     {
         if (m_activeQuickTime != null)
         {
@@ -1781,7 +1782,7 @@ public class M3Model : GameModel
         return false;
     }
 
-    public override bool HasQuickTimeEvent() 
+    public virtual bool HasQuickTimeEvent() 
     {
 
         return (m_activeQuickTime != null);
@@ -1790,7 +1791,7 @@ public class M3Model : GameModel
     /**
      * @brief force the quick time event to a state based on the orb results
      */
-    public override void SetQuickTimeTile(int type)
+    public virtual void SetQuickTimeTile(int type)
     {
         if (m_activeQuickTime != null)
             m_activeQuickTime.UpdateTile(type);
@@ -1801,7 +1802,7 @@ public class M3Model : GameModel
      * @param mob the character to be consuming the quick time event
      * @param bFirst is this the first time the event is starting (important for analytics)
      */
-    public override bool StartQuickTimeEvent(M3Mob mob, string QTEKey, bool bFirst)
+    public virtual bool StartQuickTimeEvent(M3Mob mob, string QTEKey, bool bFirst)
     {
         // A first start is refused while another event is active; a follow-up start (bFirst false)
         // always replaces the active event.
@@ -1828,7 +1829,7 @@ public class M3Model : GameModel
         return false;
     }
 
-    public override void StopQuickTimeEvent(M3Mob mob, string QTEKey, bool bFailed)
+    public virtual void StopQuickTimeEvent(M3Mob mob, string QTEKey, bool bFailed)
     {
         if (m_activeQuickTime != null)
         {
@@ -1848,12 +1849,12 @@ public class M3Model : GameModel
         }
     }
 
-    public override void MatchedQuickTimeEvent(M3Mob mob, string QTEKey)
+    public virtual void MatchedQuickTimeEvent(M3Mob mob, string QTEKey)
     {
         m_analytics.SubmitAnalytics(M3Analytics.GA_DESIGN, "QuickTimeMatched:" + QTEKey + ":" + mob.GetNPCType(), m_levelname, m_kCombat.GetPosition(), m_kCombat.GetRounds());
     }
 
-    public override void FinishedQuickTimeEvent(M3Mob mob, string QTEKey)
+    public virtual void FinishedQuickTimeEvent(M3Mob mob, string QTEKey)
     {
         m_analytics.SubmitAnalytics(M3Analytics.GA_DESIGN, "QuickTimeFinal:" + QTEKey + ":" + mob.GetNPCType(), m_levelname, m_kCombat.GetPosition(), m_kCombat.GetRounds());
         IncrementStat(M3Stats.QTE_FINISHED, QTEKey);
@@ -1864,7 +1865,7 @@ public class M3Model : GameModel
     /**
      * @brief Queuing powerups for an attack.
      */
-    public override void QueueAttack(M3HeroAttack kAttack)
+    public virtual void QueueAttack(M3HeroAttack kAttack)
     {
         if (kAttack.aPowerups.Count > 0)
         {
@@ -1880,7 +1881,7 @@ public class M3Model : GameModel
      * @param length the match length, longer combos mean heavier hits
      * @param the cascades
      */
-    public override void MatchAttack(M3HeroAttack kAttack, int tile, string type, int length, int cascades, M3ChainData kChain)
+    public virtual void MatchAttack(M3HeroAttack kAttack, int tile, string type, int length, int cascades, M3ChainData kChain)
     {
         if (m_kCombat == null)
             return;
@@ -1916,7 +1917,7 @@ public class M3Model : GameModel
      * When a human swaps a tile with an orb, the orb is checking the match
      * before its entered the grid; this will trigger the processing
      */
-    public override string MatchAt(string tile, int col, int row)
+    public virtual string MatchAt(string tile, int col, int row)
     {
         if (m_kCombat == null)
             return string.Empty;
@@ -1928,7 +1929,7 @@ public class M3Model : GameModel
     /**
      * @brief Increment damage done to an NPC.
      */
-    public override void NPCDamaged(M3Mob mob, int value, M3AttackType iType)
+    public virtual void NPCDamaged(M3Mob mob, int value, M3AttackType iType)
     {
         IncrementStat(M3Stats.DAMAGE, string.Empty, value);
         m_kPlayer.m_levelDamage += value;
@@ -1940,7 +1941,7 @@ public class M3Model : GameModel
     /**
      * @brief Deal N points of damage to all NPCs within range
      */
-    public override void DamageAll(M3Mob mobAttacker, int value, M3AttackType iType, int minRange, int maxRange)
+    public virtual void DamageAll(M3Mob mobAttacker, int value, M3AttackType iType, int minRange, int maxRange)
     {
         m_kCombat.DamageAll(mobAttacker, value, iType, minRange, maxRange);
     }
@@ -1948,7 +1949,7 @@ public class M3Model : GameModel
     /**
      * @brief Trigger the combat mode to disable abilities of 'slim' heroes.
      */
-    public override void Defense(string type)
+    public virtual void Defense(string type)
     {
         // Defense always applies to hero 0; the config value is in seconds and is passed on in
         // milliseconds, e.g. 1.5 becomes 1500.
@@ -1960,7 +1961,7 @@ public class M3Model : GameModel
     /**
      * @brief Inflict damage on N heroes based on a damage mask
      */
-    public override int DamageHeroes(bool[] aTargets, int value, int duration, M3Mob mob)
+    public virtual int DamageHeroes(bool[] aTargets, int value, int duration, M3Mob mob)
     {
         int count = 0;
         if (aTargets != null)
@@ -1984,7 +1985,7 @@ public class M3Model : GameModel
      * @brief Inflict damage on a hero.
      * @return The actual points taken from opponent
      */
-    protected override int DamageHero(HeroIndex iHero, int value, int duration, M3Mob mob)
+    protected virtual int DamageHero(HeroIndex iHero, int value, int duration, M3Mob mob)
     {
         int actual = 0;
         // Heroes already at zero health and invulnerable heroes take no damage and send no events,
@@ -2040,7 +2041,7 @@ public class M3Model : GameModel
     /**
      * @brief Wait one fixed update so the animations have had a chance to finalize
      */
-    public override IEnumerator FailedLevelPrep()
+    public virtual IEnumerator FailedLevelPrep()
     {
         yield return new WaitForFixedUpdate();  
         FailedLevel();
@@ -2050,7 +2051,7 @@ public class M3Model : GameModel
      * @brief Handler when the game is lost.
      * @info broadcast game state message to all that the level is failed
      */
-    public override void FailedLevel()
+    public virtual void FailedLevel()
     {
         // Guards against running the failure handler twice, e.g. when a second hero dies in the
         // same frame.
@@ -2105,7 +2106,7 @@ public class M3Model : GameModel
     /**
      * @brief retrieve a chain by its unique identifier
      */
-    public override M3ChainData GetChain(string sId)
+    public virtual M3ChainData GetChain(string sId)
     {
         if (!m_chains.ContainsKey(sId))
             return null;
@@ -2116,7 +2117,7 @@ public class M3Model : GameModel
     /**
      * @brief retrieve a powerup by its unique identifier
      */
-    public override M3PowerupData GetPowerup(string sId)
+    public virtual M3PowerupData GetPowerup(string sId)
     {
         if (!m_powerups.ContainsKey(sId))
             return null;
@@ -2127,7 +2128,7 @@ public class M3Model : GameModel
     /**
      * @brief test whether a purchasable item is unlocked
      */
-    public override bool IsConsumableUnlocked(string sId)
+    public virtual bool IsConsumableUnlocked(string sId)
     {
         return (m_kPlayer.IsConsumableUnlocked(sId));
     }
@@ -2136,7 +2137,7 @@ public class M3Model : GameModel
      * @brief Find the consumable by its name/id.
      * @param name  The item id.
      */
-    public override M3ConsumableData GetConsumableByName(string name)
+    public virtual M3ConsumableData GetConsumableByName(string name)
     {
         if (!m_consumables.ContainsKey(name))
             return null;
@@ -2147,7 +2148,7 @@ public class M3Model : GameModel
     /**
      * @brief get the number of consumables that are unlocked.
      */
-    public override int GetNumConsumablesUnlocked()
+    public virtual int GetNumConsumablesUnlocked()
     {
         return m_kPlayer.m_aConsumables.Count;
     }
@@ -2155,7 +2156,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the number of days the player has won in a row.
      */
-    public override int GetConsecutiveDays()
+    public virtual int GetConsecutiveDays()
     {
         return m_kPlayer.m_iConsecutiveDays;
     }
@@ -2163,7 +2164,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the pending rewards queue
      */
-    public override string[] GetPendingRewards()
+    public virtual string[] GetPendingRewards()
     {
         return m_kPlayer.m_aPendingRewards;
     }
@@ -2171,7 +2172,7 @@ public class M3Model : GameModel
     /**
      * @brief Redeem all pending rewards: clears all pending rewards queue
      */
-    public override void ClearPendingRewards()
+    public virtual void ClearPendingRewards()
     {
         m_kPlayer.m_aPendingRewards = new string[] { };
     }
@@ -2179,7 +2180,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the vip voucher code.
      */
-    public override string GetVoucherCode()
+    public virtual string GetVoucherCode()
     {
         return m_kPlayer.m_voucher;
     }
@@ -2187,7 +2188,7 @@ public class M3Model : GameModel
     /**
      * @brief Set the vip voucher code.
      */
-    public override void GrantVoucherCode()
+    public virtual void GrantVoucherCode()
     {
         m_kPlayer.m_voucher = "UNLOCKED";
         m_kPlayer.SetDirty();
@@ -2196,7 +2197,7 @@ public class M3Model : GameModel
     /**
      * @brief Set the vip voucher code.
      */
-    public override void AssignVoucherCode(string voucher)
+    public virtual void AssignVoucherCode(string voucher)
     {
         m_kPlayer.m_voucher = voucher;
         m_kPlayer.SetDirty();
@@ -2206,7 +2207,7 @@ public class M3Model : GameModel
      * @brief Set gore level.
      * @param blood  Is gore enabled.
      */
-    public override void SetBlood(bool blood)
+    public virtual void SetBlood(bool blood)
     {
         MortalActor.bloodEnabled = blood;
     }
@@ -2214,12 +2215,12 @@ public class M3Model : GameModel
     /**
      * @brief Bluebar enable or not
      */
-    public override void SetBlueBar(bool bluebar)
+    public virtual void SetBlueBar(bool bluebar)
     {
         m_showBluebar = bluebar;
     }
 
-    public override bool ShowBlueBar()
+    public virtual bool ShowBlueBar()
     {
         return m_showBluebar;
     }
@@ -2227,12 +2228,12 @@ public class M3Model : GameModel
     /**
      * @brief Hints (glow and move) enable or not
      */
-    public override void SetHints(bool hints)
+    public virtual void SetHints(bool hints)
     {
         m_showHints = hints;
     }
 
-    public override bool ShowHints()
+    public virtual bool ShowHints()
     {
         return m_showHints;
     }
@@ -2240,12 +2241,12 @@ public class M3Model : GameModel
     /**
      * @brief First Time events enable or not
      */
-    public override void SetFirstTimeEvents(bool firstTimeEvents)
+    public virtual void SetFirstTimeEvents(bool firstTimeEvents)
     {
         m_showFirstTimeEvents = firstTimeEvents;
     }
 
-    public override bool ShowFirstTimeEvents()
+    public virtual bool ShowFirstTimeEvents()
     {
         return m_showFirstTimeEvents;
     }
@@ -2253,7 +2254,7 @@ public class M3Model : GameModel
     /**
      * @brief Set the sony regional heritage.
      */
-    public override void SetSonyRegion(string region)
+    public virtual void SetSonyRegion(string region)
     {
         m_kPlayer.m_sonyRegion = region;
         m_kPlayer.SetDirty();
@@ -2262,7 +2263,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the sony regional heritage.
      */
-    public override string GetSonyRegion()
+    public virtual string GetSonyRegion()
     {
         return m_kPlayer.m_sonyRegion;
     }
@@ -2270,7 +2271,7 @@ public class M3Model : GameModel
     /**
      * @brief Set the promo code.
      */
-    public override void SetSupport(string supportId)
+    public virtual void SetSupport(string supportId)
     {
         m_kPlayer.m_support = supportId;
     }
@@ -2278,12 +2279,12 @@ public class M3Model : GameModel
     /**
      * @brief Get the promo code.
      */
-    public override string GetSupportId()
+    public virtual string GetSupportId()
     {
         return m_kPlayer.m_support;
     }
 
-    public override int GetRankPoints()
+    public virtual int GetRankPoints()
     {
         return m_kPlayer.m_iRankPoints;
     }
@@ -2293,7 +2294,7 @@ public class M3Model : GameModel
      * @brief Retreive the powerup info by searching all catalogs.
      * @param sId the identifier of the powerup
      */
-    public override M3PowerupData GetMatch(string sId)
+    public virtual M3PowerupData GetMatch(string sId)
     {
         M3PowerupData kData = null;
         if (m_matches.ContainsKey(sId))
@@ -2309,7 +2310,7 @@ public class M3Model : GameModel
     /**
      * @brief bring the given hero into combat
      */
-    public override void IntroduceHero(HeroIndex iHero)
+    public virtual void IntroduceHero(HeroIndex iHero)
     {
         // The 5000 passed to Revive brings in the hero without counting as a paid or free revive,
         // so no stats or revive analytics are recorded.
@@ -2326,7 +2327,7 @@ public class M3Model : GameModel
     /**
      * @brief Revive a hero
      */
-    public override int Revive(int value, HeroIndex iHero, bool freeAttack)
+    public virtual int Revive(int value, HeroIndex iHero, bool freeAttack)
     {
         int result = m_kCombat.m_aHero[(int)iHero].Revive(value, freeAttack);
         if (result > 0)
@@ -2355,7 +2356,7 @@ public class M3Model : GameModel
         return result;
     }
 
-    public override int AddHealth(int value, int revive, HeroIndex iHero)
+    public virtual int AddHealth(int value, int revive, HeroIndex iHero)
     {
         // HERO_ALL fans out to the four heroes one by one; its own return value is 0.
         if (iHero == HeroIndex.HERO_ALL)
@@ -2385,20 +2386,20 @@ public class M3Model : GameModel
         return 0;
     }
 
-    public override int GetHealth(HeroIndex iHero)
+    public virtual int GetHealth(HeroIndex iHero)
     {
         // Indices 4 and above (including HERO_ALL) have no hero slot, so health reads as 0.
         return (m_kCombat == null) || ((int)iHero >= 4) ? 0 : m_kCombat.m_aHero[(int)iHero].m_health;
     }
 
-    public override int GetMaxHealth(HeroIndex iHero)
+    public virtual int GetMaxHealth(HeroIndex iHero)
     {
         // Returns 1 rather than 0 when there is no hero, so callers dividing by max health never
         // divide by zero.
         return (m_kCombat == null) || ((int)iHero >= 4) ? 1 : m_kCombat.m_aHero[(int)iHero].m_maxHealth;
     }
 
-    public override bool IsHeroStunned(HeroIndex iHero)
+    public virtual bool IsHeroStunned(HeroIndex iHero)
     {
         if (m_kCombat == null)
             return false;
@@ -2415,7 +2416,7 @@ public class M3Model : GameModel
     /// Add some experience points.
     /// @param value Value to add.
     /// @return        Total XP.
-    public override int AddXP(int value)
+    public virtual int AddXP(int value)
     {
         m_kPlayer.m_xp += value;
         m_kPlayer.m_levelXP += value;
@@ -2428,7 +2429,7 @@ public class M3Model : GameModel
 
     /// Use XP for any reason.
     /// @return        True:consumed.
-    public override bool ConsumeXP(int value)
+    public virtual bool ConsumeXP(int value)
     {
         if (value > 0 && m_kPlayer.m_xp >= value)
         {
@@ -2443,22 +2444,22 @@ public class M3Model : GameModel
         return false;
     }
 
-    public override float GetXP()
+    public virtual float GetXP()
     {
         return m_kPlayer.m_xp;
     }
 
-    public override int GetLevelXP()
+    public virtual int GetLevelXP()
     {
         return m_kPlayer.m_levelXP;
     }
 
-    public override int GetLevelRounds()
+    public virtual int GetLevelRounds()
     {
         return (m_kCombat) == null ? 0 : m_kCombat.GetRounds();
     }
 
-    public override bool CanShareFeed(string sKey)
+    public virtual bool CanShareFeed(string sKey)
     {
         ISocialPlatform kPlatform = Mgr<SocialMgr>.inst.facebook;
         if (kPlatform == null)
@@ -2478,7 +2479,7 @@ public class M3Model : GameModel
     /**
      * @brief Share online.
      */
-    public override bool ShareFeed(string sKey, Hashtable data)
+    public virtual bool ShareFeed(string sKey, Hashtable data)
     {
         if (M3Server.inst.IsConnected())
         {
@@ -2503,13 +2504,13 @@ public class M3Model : GameModel
     /**
      * @brief Reset the moves for first time quests.
      */
-    public override void ResetTutorial()
+    public virtual void ResetTutorial()
     {
         M3Model.instance.GetFirstTimeHandler().ClearAll();
     }
 
     /// Reset the magic meter.
-    public override void ResetMagic()
+    public virtual void ResetMagic()
     {
         m_kPlayer.m_magic = 0;
     }
@@ -2517,7 +2518,7 @@ public class M3Model : GameModel
     /// Add the mana amount.
     /// @param value  Mana to add.
     /// @return         Total mana in player pocket.
-    public override int AddMagic(int value)
+    public virtual int AddMagic(int value)
     {
         m_kPlayer.m_magic += value;
 
@@ -2527,7 +2528,7 @@ public class M3Model : GameModel
     /**
      * @brief Total pocket magic.
      */
-    public override int GetMagic()
+    public virtual int GetMagic()
     {
         return m_kPlayer.m_magic;
     }
@@ -2535,7 +2536,7 @@ public class M3Model : GameModel
     /// Add max magic amount.
     /// @param value  Level magic power.
     /// @return         Total magic.
-    public override int AddMaxMagic(int value)
+    public virtual int AddMaxMagic(int value)
     {
         // Raising max magic fills the pocket by the same amount.
         m_kPlayer.m_maxMagic += value;
@@ -2552,7 +2553,7 @@ public class M3Model : GameModel
     /**
      * @brief Max magic meter.
      */
-    public override int GetMaxMagic()
+    public virtual int GetMaxMagic()
     {
         return m_kPlayer.m_maxMagic;
     }
@@ -2562,7 +2563,7 @@ public class M3Model : GameModel
      * @param value  Count to add.
      * @return         Total count.
      */
-    public override int AddFPAttack(int value)
+    public virtual int AddFPAttack(int value)
     {
         m_kPlayer.m_fpAttacks += value;
         m_kPlayer.SetDirty();
@@ -2573,7 +2574,7 @@ public class M3Model : GameModel
     /**
      * @brief Check first time player bonus.
      */
-    public override bool IsFirstTimeForCurrentLevel()
+    public virtual bool IsFirstTimeForCurrentLevel()
     {
         return m_kPlayer.m_currentLevelFirst;
     }
@@ -2581,7 +2582,7 @@ public class M3Model : GameModel
     /**
      * @brief Current stars earned.
      */
-    public override bool[] GetCurrentLevelStars()
+    public virtual bool[] GetCurrentLevelStars()
     {
         if(GetCurrentLevel().bWeekly)
         {
@@ -2595,7 +2596,7 @@ public class M3Model : GameModel
     /**
      * @brief Level stars earned.
      */
-    public override bool[] GetPlayerStars(int level)
+    public virtual bool[] GetPlayerStars(int level)
     {
         if(level == 0)
         {
@@ -2617,7 +2618,7 @@ public class M3Model : GameModel
     /**
      * @brief Test stars count.
      */
-    public override int GetTotalStars()
+    public virtual int GetTotalStars()
     {
         return m_kPlayer.m_totalStars;
     }
@@ -2625,7 +2626,7 @@ public class M3Model : GameModel
     /// Add some stars.
     /// @param value Value to add.
     /// @return        Total stars.
-    public override int AddStars(int value)
+    public virtual int AddStars(int value)
     {
         // queue up various stats
         m_kPlayer.m_totalStars += value;
@@ -2640,7 +2641,7 @@ public class M3Model : GameModel
     /**
      * @brief Increment the number of daily wins toward the next bridge.
      */
-    public override int AddDaily( int value)
+    public virtual int AddDaily( int value)
     {
         M3MapRegion kRegion = GetMapRegion(m_kPlayer.m_iRegions + 1);
         if (kRegion != null)
@@ -2663,13 +2664,13 @@ public class M3Model : GameModel
     /**
     * @brief Get the cake production multiplier (a ramp, early-faster, late slower).
     */
-    public override float GetCakeMultiplier()
+    public virtual float GetCakeMultiplier()
     {
         return (m_kCombat == null) ? 1f : m_kCombat.GetCakeMultiplier();
     }
 
     /// Add some starting cake.
-    public override int AddStartingCake(int value)
+    public virtual int AddStartingCake(int value)
     {
         m_kPlayer.m_startingCake += value;
         m_kPlayer.SetDirty();
@@ -2680,12 +2681,12 @@ public class M3Model : GameModel
     /**
      * @brief Check on the starting cake.
      */
-    public override int GetStartingCake()
+    public virtual int GetStartingCake()
     {
         return m_kPlayer.m_startingCake;
     }
 
-    public override int GetRequiredCake()
+    public virtual int GetRequiredCake()
     {
         // Without active combat the fixed requirement is 25.
         if (m_kCombat == null)
@@ -2709,7 +2710,7 @@ public class M3Model : GameModel
     /// Add some cake.
     /// @param value Value to add.
     /// @return        Total cake.
-    public override int AddCake(int value)
+    public virtual int AddCake(int value)
     {
         // how much cake was earned by collecting tiles
         if (value > 0)
@@ -2748,14 +2749,14 @@ public class M3Model : GameModel
 
     /// Get cake picked up in the comabat field.
     /// @return        Total cake.
-    public override int GetWood4Cake()
+    public virtual int GetWood4Cake()
     {
         return m_kPlayer.m_levelCake;
     }
 
     /// Get cake picked up in the comabat field (used for orb)
     /// @return        Total cake.
-    public override int GetLevelCake()
+    public virtual int GetLevelCake()
     {
         return m_kPlayer.m_levelCake;
     }
@@ -2763,7 +2764,7 @@ public class M3Model : GameModel
     /**
      * @brief used by the orb for princess mode.
      */
-    public override int UseCake(int value)
+    public virtual int UseCake(int value)
     {
         m_kPlayer.m_levelCake = Mathf.Max(0, m_kPlayer.m_levelCake - value);
         IncrementStat(M3Stats.USE_CAKE, string.Empty, value);
@@ -2776,7 +2777,7 @@ public class M3Model : GameModel
     /**
      * @brief Subtract from the wood accumulated in the level.
      */
-    public override int UseWood(int value)
+    public virtual int UseWood(int value)
     {
         m_kPlayer.m_levelWood = Mathf.Max(0, m_kPlayer.m_levelWood - value);
         eventWood.Dispatch();
@@ -2787,7 +2788,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the wood production multiplier (a ramp, early-faster, late slower).
      */
-    public override float GetWoodMultiplier()
+    public virtual float GetWoodMultiplier()
     {
         return (m_kCombat == null) ? 1f : m_kCombat.GetWoodMultiplier();
     }
@@ -2795,7 +2796,7 @@ public class M3Model : GameModel
     /**
      * @brief Add some failure penalty reward.
      */
-    public override int AddFailureWood(int value)
+    public virtual int AddFailureWood(int value)
     {
         if (value > 0)
         {
@@ -2810,7 +2811,7 @@ public class M3Model : GameModel
     /// Add some diamonds for 4 cake.
     /// @param value Value to add.
     /// @return        Total wood.
-    public override int AddWood4Cake(int value)
+    public virtual int AddWood4Cake(int value)
     {
         if (value > 0)
         {
@@ -2825,7 +2826,7 @@ public class M3Model : GameModel
     /// Add some diamonds from a reward.
     /// @param value Value to add.
     /// @return        Total wood.
-    public override int AddWoodFromReward(int value)
+    public virtual int AddWoodFromReward(int value)
     {
         if (value > 0)
         {
@@ -2841,7 +2842,7 @@ public class M3Model : GameModel
     /// Add some diamonds directly.
     /// @param value Value to add.
     /// @return        Total wood.
-    public override int AddWood(int value)
+    public virtual int AddWood(int value)
     {
         if (value > 0)
         {
@@ -2857,7 +2858,7 @@ public class M3Model : GameModel
     /// Add some diamonds collected in a level.
     /// @param value Value to add.
     /// @return        Total level wood.
-    public override int AddLevelWood(int value)
+    public virtual int AddLevelWood(int value)
     {
         if (value > 0)
         {
@@ -2874,7 +2875,7 @@ public class M3Model : GameModel
     /// Use wood for any reason.
     /// @param value Value to use.
     /// @return        True, enough wood.
-    public override bool ConsumeWood(int value)
+    public virtual bool ConsumeWood(int value)
     {
         if (value > 0 && m_kPlayer.m_wood >= value)
         {
@@ -2890,7 +2891,7 @@ public class M3Model : GameModel
     }
 
     /// Access current wood.
-    public override float GetWood()
+    public virtual float GetWood()
     {
         return m_kPlayer.m_wood;
     }
@@ -2898,7 +2899,7 @@ public class M3Model : GameModel
     /**
      * @brief Get wood in level.
      */
-    public override int GetLevelWood(bool andBonus)
+    public virtual int GetLevelWood(bool andBonus)
     {
         if (!andBonus)
         {
@@ -2910,13 +2911,13 @@ public class M3Model : GameModel
 
     /// Adjust wood per award.
     /// @return        Extra wood.
-    public override int GetLevelBonusWood()
+    public virtual int GetLevelBonusWood()
     {
         // Bonus percent applied to level wood and rounded: 37 wood at 20% gives 7.4, rounded to 7.
         return (int)System.Math.Round( m_kPlayer.m_levelWood * m_kPlayer.m_levelBonusDiamond / 100.0f);
     }
 
-    public override string GetLevelBonusWoodPercent()
+    public virtual string GetLevelBonusWoodPercent()
     {
         return m_kPlayer.m_levelBonusDiamond + "%";
     }
@@ -2925,27 +2926,27 @@ public class M3Model : GameModel
      * @brief Get the value of both penalties.
      * @param bFree 
      */
-    public override float GetLevelWoodPenalty(bool bFree)
+    public virtual float GetLevelWoodPenalty(bool bFree)
     {
         return bFree ? m_woodPenaltyQuit : m_woodPenaltyLoss;
     }
 
     /// Adjust wood per award.
     /// @return        Extra wood.
-    public override int GetLevelRewardWood()
+    public virtual int GetLevelRewardWood()
     {
         return m_kPlayer.m_levelRewardWood;
     }
 
     /// Damage done in the level.
-    public override int GetLevelDamage()
+    public virtual int GetLevelDamage()
     {
         return m_kPlayer.m_levelDamage;
     }
 
     /// Get the stone multiplier (a ramp, early-faster, late slower).
     /// @return        Stone multiplier.
-    public override float GetStoneMultiplier()
+    public virtual float GetStoneMultiplier()
     {
         return (m_kCombat == null) ? 1f : m_kCombat.GetStoneMultiplier();
     }
@@ -2953,7 +2954,7 @@ public class M3Model : GameModel
     /// Add some stone.
     /// @param value Value to add.
     /// @return        Total stone.
-    public override int AddStone(int value)
+    public virtual int AddStone(int value)
     {
         if (value > 0)
         {
@@ -2967,7 +2968,7 @@ public class M3Model : GameModel
     /// Add some stone in the level.
     /// @param value Value to add.
     /// @return        Total stone.
-    public override int AddLevelStone(int value)
+    public virtual int AddLevelStone(int value)
     {
         if (value > 0)
         {
@@ -2984,7 +2985,7 @@ public class M3Model : GameModel
 
     /// Use stone for any reason.
     /// @return        True:enough stone.
-    public override bool ConsumeStone(int value)
+    public virtual bool ConsumeStone(int value)
     {
         if (value > 0 && m_kPlayer.m_stone >= value)
         {
@@ -3001,7 +3002,7 @@ public class M3Model : GameModel
     }
 
     /// Access current stone.
-    public override float GetStone()
+    public virtual float GetStone()
     {
         return m_kPlayer.m_stone;
     }
@@ -3009,7 +3010,7 @@ public class M3Model : GameModel
     /**
      * @brief Get stone obtained in level.
      */
-    public override int GetLevelStone()
+    public virtual int GetLevelStone()
     {
         return m_kPlayer.m_levelStone;
     }
@@ -3017,7 +3018,7 @@ public class M3Model : GameModel
     /**
      * @brief Subtract from the level stone.
      */
-    public override int UseStone(int value)
+    public virtual int UseStone(int value)
     {
         m_kPlayer.m_levelStone = Mathf.Max(0, m_kPlayer.m_levelStone - value);
         IncrementStat(M3Stats.USE_STONE, string.Empty, value);
@@ -3031,7 +3032,7 @@ public class M3Model : GameModel
     /// Adjust keys in wallet.
     /// @param value Value to add.
     /// @return        Key wallet.
-    public override int AddKeys(int value)
+    public virtual int AddKeys(int value)
     {
         m_kPlayer.m_keys += value;
         eventKeys.Dispatch();
@@ -3043,7 +3044,7 @@ public class M3Model : GameModel
 
     /// Fetch key amount
     /// @return Key count.
-    public override int GetKeys()
+    public virtual int GetKeys()
     {
         return m_kPlayer.m_keys;
     }
@@ -3051,7 +3052,7 @@ public class M3Model : GameModel
     /// Use key for any reason.
     /// @param consumable the item paid with keys
     /// @return        True: enough keys.
-    public override bool UseKeys(M3StoreItem consumable)
+    public virtual bool UseKeys(M3StoreItem consumable)
     {
         if (consumable != null && m_kPlayer.m_keys >= consumable.m_keys)
         {
@@ -3071,7 +3072,7 @@ public class M3Model : GameModel
     /// Adjust gold amount.
     /// @param value Qty to add.
     /// @return        Total gold.
-    public override int AddGold(int value)
+    public virtual int AddGold(int value)
     {
         m_kPlayer.m_gold += value;
         m_kPlayer.SetDirty();
@@ -3083,13 +3084,13 @@ public class M3Model : GameModel
 
     /// Fetch gold amount.
     /// @return Gold amount.
-    public override int GetGold()
+    public virtual int GetGold()
     {
         return m_kPlayer.m_gold;
     }
 
     /// Use gold for misc reasons.
-    public override bool UseGold(M3StoreItem consumable)
+    public virtual bool UseGold(M3StoreItem consumable)
     {
         if (consumable != null && m_kPlayer.m_gold >= consumable.m_cost)
         {
@@ -3112,13 +3113,13 @@ public class M3Model : GameModel
     /**
      * @brief get the number of times a user purchased a specified item.
      */
-    public override int GetNumberPurchased(M3StoreItem kItem)
+    public virtual int GetNumberPurchased(M3StoreItem kItem)
     {
         return m_kPlayer.GetNumberPurchased(kItem.m_sId);
     }
 
 
-    public override int GetNextStamina()
+    public virtual int GetNextStamina()
     {
         // STAMINA_AT_MAX (-1) tells callers no timer is running.
         if (m_kPlayer.m_stamina >= m_kPlayer.m_maxStamina)
@@ -3156,7 +3157,7 @@ public class M3Model : GameModel
     /// Add a timed stamina increment
     /// @param value  Number of hearts to provide.
     /// @return         Total hearts.
-    public override int AddStamina(int value)
+    public virtual int AddStamina(int value)
     {
         // -1 means refill to the full maximum.
         if (value == -1)
@@ -3180,7 +3181,7 @@ public class M3Model : GameModel
         return m_kPlayer.m_stamina;
     }
 
-    public override bool ConsumeStamina(int value)
+    public virtual bool ConsumeStamina(int value)
     {
         if (value > 0 && m_kPlayer.m_stamina >= value)
         {
@@ -3193,22 +3194,22 @@ public class M3Model : GameModel
         return false;
     }
 
-    public override bool HasStamina(int value)
+    public virtual bool HasStamina(int value)
     {
         return m_kPlayer.HasStamina(value);
     }
 
-    public override bool HasInfiniteStamina()
+    public virtual bool HasInfiniteStamina()
     {
         return m_kPlayer.HasInfiniteStamina();
     }
 
-    public override int GetStamina()
+    public virtual int GetStamina()
     {
         return m_kPlayer.m_stamina;
     }
 
-    public override int AddMaxStamina(int value)
+    public virtual int AddMaxStamina(int value)
     {
         m_kPlayer.m_maxStamina += value;
         // Raising the maximum also grants the same number of hearts, so the current gap is
@@ -3224,7 +3225,7 @@ public class M3Model : GameModel
     /**
     * @brief Grant free stamina for debugging.
     */
-    public override int AddFreeStamina(int value)
+    public virtual int AddFreeStamina(int value)
     {
         // A negative value sets both the free stamina and the maximum to -1, and the next line
         // then sets stamina to -1 as well.
@@ -3246,7 +3247,7 @@ public class M3Model : GameModel
         return m_kPlayer.m_maxStamina;
     }
 
-    public override int GetMaxStamina()
+    public virtual int GetMaxStamina()
     {
         return m_kPlayer.m_maxStamina;
     }
@@ -3254,7 +3255,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the unlocked state of a friend bridge (from level progress) and various other things
      */
-    public override M3BridgeTeam GetBridgeTeam(M3LevelData kLevel)
+    public virtual M3BridgeTeam GetBridgeTeam(M3LevelData kLevel)
     {
         M3BridgeTeam bt = m_kPlayer.GetBridgeTeam(kLevel.sId);
         if (bt.status == M3BridgeTeamStatus.NEW)
@@ -3270,7 +3271,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the unlocked state of a friend bridge (from level progress) and various other things
      */
-    public override M3BridgeTeam GetBridgeTeam(M3MapRegion kRegion)
+    public virtual M3BridgeTeam GetBridgeTeam(M3MapRegion kRegion)
     {
         M3BridgeTeam bt = m_kPlayer.GetBridgeTeam(kRegion.sId);
         if (bt.status == M3BridgeTeamStatus.NEW)
@@ -3289,13 +3290,13 @@ public class M3Model : GameModel
     /// Check if unlocked.
     /// @param kRegion the map region.
     /// @return        the unlock status.
-    public override M3LevelStatus IsMapRegionUnlocked(M3MapRegion kRegion)
+    public virtual M3LevelStatus IsMapRegionUnlocked(M3MapRegion kRegion)
     {
         if (kRegion == null)
             return M3LevelStatus.LOCKED;
 
         if (m_kPlayer.IsMapRegionUnlocked(kRegion.iRegion))
-            return M3LevelStatus.UNLOCKED;
+            return M3LevelStatus.OPEN;
 
         // Checks run in a fixed order, so a region needing both wood and friends reports NEED_WOOD
         // first.
@@ -3322,13 +3323,13 @@ public class M3Model : GameModel
             m_kPlayer.m_iRegions = kRegion.iRegion;
         }
 
-        return M3LevelStatus.UNLOCKED;
+        return M3LevelStatus.OPEN;
     }
 
     /**
      * @brief Check how many levels have been unlocked (2 etc) so unlock additional things like bridges
      */
-    public override int GetUnlockedLevels()
+    public virtual int GetUnlockedLevels()
     {
         return m_kPlayer.m_iLevels;
     }
@@ -3338,24 +3339,23 @@ public class M3Model : GameModel
      * @param kLevel  The level.
      * @return         The level status.
      */
-    public override M3LevelStatus CanStartLevel(M3LevelData kLevel)
+    public virtual M3LevelStatus CanStartLevel(M3LevelData kLevel)
     {
         M3MapRegion kRegion = GetMapRegionForLevel(kLevel.iLevel);
         if (kRegion == null)
         {
-            return M3LevelStatus.BAD_DATA;
+            return M3LevelStatus.LOCKED;
         }
 
-        // Regions beyond the player's progress count as bad data, so they are never treated as a
-        // simple lock.
+        // Regions beyond the player's progress report NEED_REGION rather than a simple lock.
         if (kRegion.iRegion > m_kPlayer.m_iRegions)
         {
-            return M3LevelStatus.BAD_DATA;
+            return M3LevelStatus.NEED_REGION;
         }
 
         if (!m_kPlayer.IsBridgeUnlocked(kRegion.bridgeIndex))
         {
-            return M3LevelStatus.NEED_BRIDGE;
+            return M3LevelStatus.NEED_REGION_BRIDGE;
         }
 
         // do not play levels above the player's level
@@ -3382,13 +3382,13 @@ public class M3Model : GameModel
             return M3LevelStatus.NEED_STAMINA;
         }
 
-        return (kLevel.requiredFriends > 0 && !m_kPlayer.IsBridgeUnlocked(kLevel.bridgeIndex)) ? M3LevelStatus.NEED_FRIENDS : M3LevelStatus.UNLOCKED;
+        return (kLevel.requiredFriends > 0 && !m_kPlayer.IsBridgeUnlocked(kLevel.bridgeIndex)) ? M3LevelStatus.NEED_FRIENDS : M3LevelStatus.OPEN;
     }
 
     /**
      * @brief Delete all battle data.
      */
-    public override void ClearCombat()
+    public virtual void ClearCombat()
     {
         m_kLevelStats.ClearStats();
 
@@ -3418,7 +3418,7 @@ public class M3Model : GameModel
      * @brief Starts the current target level.
      * @return False: error for bad info.
      */
-    public override bool StartLevel()
+    public virtual bool StartLevel()
     {
         // A known next level starts fresh. Otherwise the current level name means a restart, which
         // keeps only the HERO_DAMAGE level stat.
@@ -3507,7 +3507,7 @@ public class M3Model : GameModel
      * @brief Starts the current next battle.
      * @return False: error for bad info.
      */
-    public override bool StartNextBattle()
+    public virtual bool StartNextBattle()
     {
         m_analytics.SubmitAnalytics(M3Analytics.GA_DESIGN, "CompleteBattle:" + m_levelname, m_levelname, m_kCombat.GetPosition(), m_kCombat.GetRounds());
 
@@ -3527,7 +3527,7 @@ public class M3Model : GameModel
      * @brief Repeat the battle.
      * @return False: error for bad info.
      */
-    public override bool RepeatBattle()
+    public virtual bool RepeatBattle()
     {
         m_analytics.SubmitAnalytics(M3Analytics.GA_DESIGN, "CompleteBattle:" + m_levelname, m_levelname, m_kCombat.GetPosition(), m_kCombat.GetRounds());
 
@@ -3541,7 +3541,7 @@ public class M3Model : GameModel
         return m_kCombat.NextBattle(m_battleIndex);
     }
 
-    public override M3Analytics GetAnalytics()
+    public virtual M3Analytics GetAnalytics()
     {
         if (m_analytics == null)
         {
@@ -3555,7 +3555,7 @@ public class M3Model : GameModel
     /**
      * @brief Provide a direct link to the combat instance.
      */
-    public override M3Combat GetCombat()
+    public virtual M3Combat GetCombat()
     {
         return m_kCombat;
     }
@@ -3563,7 +3563,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieve the number of NPC attacks this turn.
      */
-    public override int GetNPCAttacksThisTurn()
+    public virtual int GetNPCAttacksThisTurn()
     {
         return m_kCombat.GetNPCAttacksThisTurn();
     }
@@ -3571,7 +3571,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieve a reward based on ID.
      */
-    public override M3RewardData GetReward(string key)
+    public virtual M3RewardData GetReward(string key)
     {
         if (m_rewards.ContainsKey(key))
         {
@@ -3590,7 +3590,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieve a reference to the level.
      */
-    public override M3LevelData GetCurrentLevel()
+    public virtual M3LevelData GetCurrentLevel()
     {
         return (m_kCombat == null) ? null : m_kCombat.m_kLevel;
     }
@@ -3598,7 +3598,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieve a reference to the level.
      */
-    public override M3LevelData GetLastLevelStarted()
+    public virtual M3LevelData GetLastLevelStarted()
     {
         string level = m_kPlayer.GetLastLevel();
         return GetLevelByName(level);
@@ -3607,7 +3607,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieve the level by the id when nothing is loaded.
      */
-    public override M3LevelData GetLevelById(int iLevel)
+    public virtual M3LevelData GetLevelById(int iLevel)
     {
         if (!m_levelsById.ContainsKey(iLevel))
             return null;
@@ -3619,7 +3619,7 @@ public class M3Model : GameModel
     /**
      * @brief Retrieve the level by the name when nothing is loaded.
      */
-    public override M3LevelData GetLevelByName(string key)
+    public virtual M3LevelData GetLevelByName(string key)
     {
         // Unknown names fall back to "LEVEL_1"; if that level is missing too, the lookup throws.
         if (!m_levels.ContainsKey(key))
@@ -3632,13 +3632,13 @@ public class M3Model : GameModel
     /**
      * @brief Get the data describing a battle.
      */
-    public override M3BattleData GetBattleByName(string key)
+    public virtual M3BattleData GetBattleByName(string key)
     {
         return m_battles[key];
     }
 
     /// Get the data describing a sample sequence of monsters.
-    public override M3SequenceData GetSequenceByName(string key)
+    public virtual M3SequenceData GetSequenceByName(string key)
     {
         return m_sequences[key];
     }
@@ -3742,7 +3742,7 @@ public class M3Model : GameModel
     /**
      * @brief Check for a debugging feature.
      */
-    public override bool IsDebugFeature(string feature)
+    public virtual bool IsDebugFeature(string feature)
     {
         return false;
     }
@@ -3750,7 +3750,7 @@ public class M3Model : GameModel
     /**
      * @brief Fetch a string item that is supplied in the game XML.
      */
-    public override string GetData(string sKey, string defaultValue)
+    public virtual string GetData(string sKey, string defaultValue)
     {
         return !m_data.ContainsKey(sKey) ? defaultValue : m_data[sKey];
     }
@@ -3758,7 +3758,7 @@ public class M3Model : GameModel
     /**
      * @brief Fetch an integer item that is supplied in the game XML.
      */
-    public override int GetData(string sKey, int defaultValue)
+    public virtual int GetData(string sKey, int defaultValue)
     {
         return !m_data.ContainsKey(sKey) ? defaultValue : OlMathUtils.TryParse(m_data[sKey], defaultValue);
     }
@@ -3766,7 +3766,7 @@ public class M3Model : GameModel
     /**
      * @brief Fetch a float item that is supplied in the game XML.
      */
-    public override float GetData(string sKey, float defaultValue)
+    public virtual float GetData(string sKey, float defaultValue)
     {
         return !m_data.ContainsKey(sKey) ? defaultValue : OlMathUtils.TryParse(m_data[sKey], defaultValue);
     }
@@ -3774,13 +3774,13 @@ public class M3Model : GameModel
     /**
      * @brief Fetch a boolean item that is supplied in the game XML.
      */
-    public override bool GetData(string sKey, bool defaultValue)
+    public virtual bool GetData(string sKey, bool defaultValue)
     {
         return !m_data.ContainsKey(sKey) ? defaultValue : OlMathUtils.TryParse(m_data[sKey], defaultValue);
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessDebug(Hashtable data)
+    protected virtual void ProcessDebug(Hashtable data)
     {
         if (null == m_debug)
             m_debug = new Dictionary<string, string>();
@@ -3827,7 +3827,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    public override void SetContentLevel(string sValue)
+    public virtual void SetContentLevel(string sValue)
     {
         sValue = sValue.ToLower();
         if (m_content.ContainsKey(sValue))
@@ -3841,7 +3841,7 @@ public class M3Model : GameModel
         SetMaxRank();
     }
 
-    public override void SetMaxRank()
+    public virtual void SetMaxRank()
     {
         // Max rank for each content level 0 to 4; a level outside that range leaves MAX_RANK
         // unchanged.
@@ -3951,7 +3951,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessItems(Hashtable data)
+    protected virtual void ProcessItems(Hashtable data)
     {
         if (null == m_items)
             m_items = new Dictionary<string, M3ItemData>();
@@ -3977,7 +3977,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessCollections(Hashtable data)
+    protected virtual void ProcessCollections(Hashtable data)
     {
         if (null == m_collections)
             m_collections = new Dictionary<string, M3CollectionData>();
@@ -4003,7 +4003,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessRewards(Hashtable data)
+    protected virtual void ProcessRewards(Hashtable data)
     {
         if (null == m_rewards)
             m_rewards = new Dictionary<string, M3RewardData>();
@@ -4031,7 +4031,7 @@ public class M3Model : GameModel
 
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessTypes(Hashtable data)
+    protected virtual void ProcessTypes(Hashtable data)
     {
         if (null == m_types)
             m_types = new Dictionary<string, M3TypeData>();
@@ -4057,7 +4057,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessSpawns(Hashtable data)
+    protected virtual void ProcessSpawns(Hashtable data)
     {
         if (null == m_spawns)
             m_spawns = new Dictionary<string, M3SpawnData>();
@@ -4083,7 +4083,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessFeeds(Hashtable data)
+    protected virtual void ProcessFeeds(Hashtable data)
     {
         if (null == m_feeds)
             m_feeds = new Dictionary<string, ISocialFeed>();
@@ -4109,7 +4109,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessNotifications(Hashtable data)
+    protected virtual void ProcessNotifications(Hashtable data)
     {
         if (null == m_notifications)
             m_notifications = new Dictionary<string, M3Notification>();
@@ -4142,7 +4142,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessQuickTime(Hashtable data)
+    protected virtual void ProcessQuickTime(Hashtable data)
     {
         if (null == m_quickTimeEvents)
             m_quickTimeEvents = new Dictionary<string, M3QuickTimeData>();
@@ -4168,7 +4168,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessCells(Hashtable data)
+    protected virtual void ProcessCells(Hashtable data)
     {
         if (null == m_cells)
             m_cells = new Dictionary<string, M3CellData>();
@@ -4194,7 +4194,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessAttacks(Hashtable data)
+    protected virtual void ProcessAttacks(Hashtable data)
     {
         if (null == m_attacks)
             m_attacks = new Dictionary<string, M3AttackData>();
@@ -4220,7 +4220,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessDefenses(Hashtable data)
+    protected virtual void ProcessDefenses(Hashtable data)
     {
         if (null == m_defenses)
             m_defenses = new Dictionary<string, M3DefenseData>();
@@ -4246,7 +4246,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessBlocks(Hashtable data)
+    protected virtual void ProcessBlocks(Hashtable data)
     {
         if (null == m_blocks)
             m_blocks = new Dictionary<string, M3BlockData>();
@@ -4284,7 +4284,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessSequences(Hashtable data)
+    protected virtual void ProcessSequences(Hashtable data)
     {
         if (null == m_sequences)
             m_sequences = new Dictionary<string, M3SequenceData>();
@@ -4312,7 +4312,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessBattles(Hashtable data)
+    protected virtual void ProcessBattles(Hashtable data)
     {
         if (null == m_battles)
             m_battles = new Dictionary<string, M3BattleData>();
@@ -4341,7 +4341,7 @@ public class M3Model : GameModel
     /**
      * @brief Check for a content flag.
      */
-    public override bool IsContentAllowed(string content)
+    public virtual bool IsContentAllowed(string content)
     {
         content = content.ToLower();
         if (!m_content.ContainsKey(content))
@@ -4359,7 +4359,7 @@ public class M3Model : GameModel
 
 
     /// @internal Handle the JSON parsing.
-    public override void ProcessRank(Hashtable data)
+    public virtual void ProcessRank(Hashtable data)
     {
         if (null == m_ranks)
         {
@@ -4391,7 +4391,7 @@ public class M3Model : GameModel
         SetMaxRank();
     }
 
-    public override int GetBonusLevelsCompleted()
+    public virtual int GetBonusLevelsCompleted()
     {
         int value = 0;
         for (int i = 0; i < m_bonusLevels.Count; i++)
@@ -4410,7 +4410,7 @@ public class M3Model : GameModel
     /**
      * @brief Process the level json.
      */
-    public override void ProcessLevels(Hashtable data)
+    public virtual void ProcessLevels(Hashtable data)
     {
         if (null == m_levels)
         {
@@ -4467,7 +4467,7 @@ public class M3Model : GameModel
 
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessPowerups(Hashtable data)
+    protected virtual void ProcessPowerups(Hashtable data)
     {
         if (null == m_powerups)
             m_powerups = new Dictionary<string, M3PowerupData>();
@@ -4493,7 +4493,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessChains(Hashtable data)
+    protected virtual void ProcessChains(Hashtable data)
     {
         if (null == m_chains)
             m_chains = new Dictionary<string, M3ChainData>();
@@ -4519,7 +4519,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessMatches(Hashtable data)
+    protected virtual void ProcessMatches(Hashtable data)
     {
         if (null == m_matches)
             m_matches = new Dictionary<string, M3PowerupData>();
@@ -4594,7 +4594,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Working list of daily quests
-    public override string[] GetDailyQuestList()
+    public virtual string[] GetDailyQuestList()
     {
         return m_kPlayer.m_aDailyQuests;
     }
@@ -4602,12 +4602,12 @@ public class M3Model : GameModel
     /**
      * @brief add a trophy to the active quest list
      */
-    public override void AddDailyQuest(ITrophy kTrophy)
+    public virtual void AddDailyQuest(ITrophy kTrophy)
     {
     }
 
     /// @internal A daily quest holder
-    public override M3TrophyData GetDailyQuest(string sKey)
+    public virtual M3TrophyData GetDailyQuest(string sKey)
     {
         return null;
     }
@@ -4648,13 +4648,13 @@ public class M3Model : GameModel
         }
     }
 
-    public override M3TrophyData GetObjective(string sKey)
+    public virtual M3TrophyData GetObjective(string sKey)
     {
         return m_kLevelObjectiveList[sKey];
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessLevelObjectives(Hashtable data)
+    protected virtual void ProcessLevelObjectives(Hashtable data)
     {
         if (null == m_kLevelObjectiveList)
             m_kLevelObjectiveList = new Dictionary<string, M3TrophyData>();
@@ -4681,7 +4681,7 @@ public class M3Model : GameModel
     }
 
     /// @internal Handle the JSON parsing.
-    protected override void ProcessMap(Hashtable data)
+    protected virtual void ProcessMap(Hashtable data)
     {
         if (null == m_kMap)
             m_kMap = new M3Map();
@@ -4711,7 +4711,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the map to iterate over.
      */
-    public override M3Map GetMap()
+    public virtual M3Map GetMap()
     {
         return m_kMap;
     }
@@ -4719,7 +4719,7 @@ public class M3Model : GameModel
     /**
      * @brief Mark the given bridge as unlocked (once accepted)
      */
-    public override void UnlockBridge(M3BridgeTeam bt)
+    public virtual void UnlockBridge(M3BridgeTeam bt)
     {
         if (bt != null)
         {
@@ -4743,7 +4743,7 @@ public class M3Model : GameModel
     /**
      * @brief Get the gold cost of an extra friend on a bridge
      */
-    public override int GetBridgeExtraFriendGold()
+    public virtual int GetBridgeExtraFriendGold()
     {
         M3StoreItem kItem = GetConsumableByName("HIDDEN_EXTRAFRIEND");
         return kItem.m_cost;
@@ -4752,7 +4752,7 @@ public class M3Model : GameModel
     /**
      * @brief Pay gold in place of missing friends on a bridge
      */
-    public override bool BridgeGold(M3BridgeTeam bt, int count)
+    public virtual bool BridgeGold(M3BridgeTeam bt, int count)
     {
         if (bt != null)
         {
@@ -4795,7 +4795,7 @@ public class M3Model : GameModel
     /**
      * @brief unlock the next map region
      */
-    public override bool UnlockNextMapRegion()
+    public virtual bool UnlockNextMapRegion()
     {
         M3MapRegion kRegion = GetMapRegion(m_kPlayer.m_iRegions + 1);
         if (kRegion != null)
@@ -4808,25 +4808,25 @@ public class M3Model : GameModel
     }
 
     /// Provide access to data framework.
-    public override M3MapRegion GetMapRegionForLevel(int level)
+    public virtual M3MapRegion GetMapRegionForLevel(int level)
     {
         return m_kMap.GetRegionForLevel(level);
     }
 
     /// Provide access to data framework.
-    public override M3MapRegion GetMapRegion(int region)
+    public virtual M3MapRegion GetMapRegion(int region)
     {
         return m_kMap.GetRegion(region);
     }
 
     /// Provide access to data framework.
-    public override M3MapRegion GetMapRegionById(string sKey)
+    public virtual M3MapRegion GetMapRegionById(string sKey)
     {
         return m_kMap.GetRegionById(sKey);
     }
 
     /** @internal Provide access to data framework. */
-    public override M3SpawnData GetSpawn(string sId)
+    public virtual M3SpawnData GetSpawn(string sId)
     {
         if (!m_spawns.ContainsKey(sId))
             return null;
@@ -4835,7 +4835,7 @@ public class M3Model : GameModel
     }
 
     /** @internal Provide access to data framework. */
-    public override M3QuickTimeData GetQuickTimeEvent(string sId)
+    public virtual M3QuickTimeData GetQuickTimeEvent(string sId)
     {
         M3QuickTimeData kData = null;
         if (m_quickTimeEvents.ContainsKey(sId))
@@ -4847,14 +4847,14 @@ public class M3Model : GameModel
     /**
      * @brief Return the tile type of the active quick time event.
      */
-    public override int GetQuickTimeType()
+    public virtual int GetQuickTimeType()
     {
         // Throws when no quick-time event is active; use HasQuickTimeEvent before calling.
         return m_activeQuickTime.m_tile;
     }
 
     /** @internal Provide access to data framework. */
-    public override M3CellData GetCell(string sId)
+    public virtual M3CellData GetCell(string sId)
     {
         if (m_cells.ContainsKey(sId))
             return m_cells[sId];
@@ -4864,7 +4864,7 @@ public class M3Model : GameModel
     }
 
     /** @internal Provide access to data framework. */
-    public override M3AttackData GetAttack(string attackId)
+    public virtual M3AttackData GetAttack(string attackId)
     {
         if (attackId == null)
             return null;
@@ -4876,7 +4876,7 @@ public class M3Model : GameModel
     }
 
     /** @internal Provide access to data framework. */
-    public override M3DefenseData GetDefense(string defenseId)
+    public virtual M3DefenseData GetDefense(string defenseId)
     {
         if (defenseId == null)
             return null;
@@ -4890,7 +4890,7 @@ public class M3Model : GameModel
     /**
      * @brief Debug the save data by clearing the inventory.
      */
-    public override void DebugClearItems()
+    public virtual void DebugClearItems()
     {
         m_kPlayer.DebugClearItems();
     }
@@ -4898,17 +4898,17 @@ public class M3Model : GameModel
     /* Add an Item to the player's inventory.
      * @param itemId the item to add.
      */
-    public override void DebugAddItem(string itemId)
+    public virtual void DebugAddItem(string itemId)
     {
         m_kPlayer.AddItem(itemId);
     }
 
-    public override Dictionary<string, M3ItemData> DebugGetItems()
+    public virtual Dictionary<string, M3ItemData> DebugGetItems()
     {
         return m_items;
     }
 
-    public override M3ItemData GetItem(string itemId)
+    public virtual M3ItemData GetItem(string itemId)
     {
         if (!m_items.ContainsKey(itemId))
             return null;
@@ -4919,17 +4919,17 @@ public class M3Model : GameModel
     /**
      * @brief Empty the reward list before filling it again.
      */
-    public override void ClearRewardList()
+    public virtual void ClearRewardList()
     {
         m_rewardGranted = new List<M3Reward>();
     }
 
-    public override void AddToRewardList(RewardType type, int count)
+    public virtual void AddToRewardList(RewardType type, int count)
     {
         m_rewardGranted.Add(new M3Reward(type, count, string.Empty));
     }
 
-    public override void AddItemToRewardList(RewardType type, int count, string item)
+    public virtual void AddItemToRewardList(RewardType type, int count, string item)
     {
         m_rewardGranted.Add(new M3Reward(type, count, item));
     }
@@ -4937,7 +4937,7 @@ public class M3Model : GameModel
     /**
      * @brief Provide a list of the most last rewards granted.
      */
-    public override List<M3Reward> GetRewardList()
+    public virtual List<M3Reward> GetRewardList()
     {
         return m_rewardGranted;
     }
@@ -4945,7 +4945,7 @@ public class M3Model : GameModel
     /**
      * @brief Activate the given reward and all its linked rewards.
      */
-    public override string GrantReward(string rewardId)
+    public virtual string GrantReward(string rewardId)
     {
         // The result joins the reward ids with ";" (e.g. "R1;CONS02;R2"). An alternate reward
         // replaces the whole result and skips the secondary and child rewards.
@@ -5035,7 +5035,7 @@ public class M3Model : GameModel
      * @brief Look over the collections that are not yet complete.
      * @param items the newly added items in the catalog
      */
-    public override void CheckCollections(HashSet<string> items)
+    public virtual void CheckCollections(HashSet<string> items)
     {
         string id = null;
         M3CollectionData kData = null;
@@ -5054,13 +5054,13 @@ public class M3Model : GameModel
     }
 
     /// Hero touch behavior (non-specific)
-    public override void HeroClicked(HeroIndex kHeroIndex)
+    public virtual void HeroClicked(HeroIndex kHeroIndex)
     {
         eventHeroClicked.Dispatch(new M3HeroEvent(kHeroIndex));
     }
 
     /// Enemy touch behavior (non-specific)
-    public override void EnemyClicked(M3Mob kMob)
+    public virtual void EnemyClicked(M3Mob kMob)
     {
         eventEnemyClicked.Dispatch(new M3EnemyEvent(kMob));
     }
@@ -5068,7 +5068,7 @@ public class M3Model : GameModel
     /**
      * @brief User has activated or deactivated the banner
      */
-    public override void CombatBannerTouched(bool bTouch)
+    public virtual void CombatBannerTouched(bool bTouch)
     {
         eventCombatBannerTouched.Dispatch(new EventData(new Boo.Lang.Hash() { { "touch", bTouch } }));
     }

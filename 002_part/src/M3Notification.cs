@@ -1,4 +1,5 @@
 using System.Collections;
+using CyvoRa;
 
 [System.Serializable]
 public class M3Notification

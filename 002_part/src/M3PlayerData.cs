@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using CyvoRa;
 
 [Serializable]
 public class M3PlayerData
@@ -451,7 +452,7 @@ public class M3PlayerData
 		var json = MiniJSON.JsonEncode( kTable );
 
 		var sData = DordaZoCrypto.Encrypt( json, KEY );
-		Mgr<ArchiveMgr>.inst.platform.SetString( ( int )ArchiveMgr.Slots.Backend, "offline", sData );
+		Mgr<ArchiveMgr>.inst.platform.SetString( ( int )ArchiveMgr.Slots.Offline, "offline", sData );
 		Mgr<ArchiveMgr>.inst.platform.Save();
 	}
 
@@ -1082,7 +1083,7 @@ public class M3PlayerData
 		Mgr<ArchiveMgr>.inst.platform.DeleteKey( ( int )ArchiveMgr.Slots.Player, "player" );
 		Mgr<ArchiveMgr>.inst.platform.DeleteKey( ( int )ArchiveMgr.Slots.Player, "account" );
 		Mgr<ArchiveMgr>.inst.platform.DeleteKey( ( int )ArchiveMgr.Slots.Stats, "stats" );
-		Mgr<ArchiveMgr>.inst.platform.DeleteKey( ( int )ArchiveMgr.Slots.Backend, "offline" );
+		Mgr<ArchiveMgr>.inst.platform.DeleteKey( ( int )ArchiveMgr.Slots.Offline, "offline" );
 
 		Mgr<RatingMgr>.inst.Reset();
 		M3Model.instance.RestorePlayer();

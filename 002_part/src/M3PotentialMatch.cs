@@ -42,9 +42,9 @@ public class M3PotentialMatch
 		string sType = TYPES[type];
 		
 		// Anything that is neither HORIZONTAL nor VERTICAL is printed as a click.
-		if (direction == (int)M3Direction.HORIZONTAL)
+		if (direction == (int)MatchDirection.MATCH_HORIZONTAL)
 			return "{ HORMATCH " + sType + " at " + col + "," + row + " from " + sourceCol + "," + sourceRow + " t=" + tile + " r=" + rank + " }";
-		if (direction == (int)M3Direction.VERTICAL)
+		if (direction == (int)MatchDirection.MATCH_VERTICAL)
 			return "{ VERMATCH " + sType + " at " + col + "," + row + " from " + sourceCol + "," + sourceRow + " t=" + tile + " r=" + rank + " }";
 		else
 			return "{ CLICK " + sType + " at " + col + "," + row + " from " + sourceCol + "," + sourceRow + " t=" + tile + " r=" + rank + " }";

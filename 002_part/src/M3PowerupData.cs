@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using CyvoRa;
 
 /// <summary>
 /// Filled by Parse from a key/value table; the constructor sets the defaults that any missing key

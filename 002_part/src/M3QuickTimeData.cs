@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using CyvoRa;
 
 /// <summary>
 /// Quick-time event definition; Parse overrides the constructor defaults key by key.

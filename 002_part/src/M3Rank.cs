@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using CyvoRa;
 
 // define a single ranking for parsing and storage
 // the player's current rank is just derived from what their current level is and where

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Boo.Lang;
+using CyvoRa;
 
 // NOTE: When making changes to this, keep in mind M3Rental serializes using ",",
 // so you should not change M3Rental's component variable types or their order!

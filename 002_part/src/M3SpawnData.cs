@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using CyvoRa;
 
 /// <summary>
 /// A spawn table: a weighted list of block ids, or a pointer to another table whose list is used

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using CyvoRa;
 
 /// <summary>
 /// A shop entry read from JSON; categories are numeric codes grouped by hundreds.

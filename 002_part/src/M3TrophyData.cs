@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using CyvoRa;
 
 /// <summary>
 /// One trophy, daily challenge or level objective, with progress toward a stat threshold. Type

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using CyvoRa;
 
 /// <summary>
 /// An enemy or object type on the track: stats, events, attacks, defences and vulnerability timing.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using CyvoRa;
 
 [System.Serializable]
 public class WeightedStringList

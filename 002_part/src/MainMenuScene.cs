@@ -210,7 +210,7 @@ public class MainMenuScene : RBWindow
     protected override IEnumerator JobShowButtons()
     {
         while (Mgr<ArchiveMgr>.inst.platform.IsDirty()) yield return new WaitForSeconds(0.2f);
-        Mgr<InputMgr>.inst.RootNavigation(InputDialog.MAINMENU, OnNavigation);
+        Mgr<InputMgr>.inst.RootNavigation(InputDialog.MAINMENU, CallableWrapper.From(OnNavigation));
         m_txtConnecting.text = string.Empty;
         yield return new WaitForSeconds(0.1f);
         m_kPlayButton.gameObject.SetActive(true);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using DordaZo;
-using SoftwareLibrary;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -211,7 +210,7 @@ public class Match3Board : InputHandler
 	}
 	
 	// Use this for initialization
-    protected override void Awake ()
+    protected virtual void Awake ()
 	{
 		instance=this;
         // Collider that lets the board receive touch input. It is sized to cover the whole grid.
@@ -221,7 +220,7 @@ public class Match3Board : InputHandler
 	}
 	
 	// Use this for initialization
-	protected override void Start ()
+	protected virtual void Start ()
 	{
 		noMoreMatchesScale = noMoreMatches.gameObject.transform.localScale;
 		
@@ -288,7 +287,7 @@ public class Match3Board : InputHandler
 	}
 
 	// Destructor
-	public override void OnDestroy()
+	public virtual void OnDestroy()
 	{
 		eventTouchMove-= OnTouchMove;
         eventTouchUp-=OnTouchUp;
@@ -315,7 +314,7 @@ public class Match3Board : InputHandler
         instance = null;
 	}
 	
-	protected override void OnPreStart(EventData kEvent)
+	protected virtual void OnPreStart(EventData kEvent)
 	{
 		M3LevelData kLevel = M3Model.instance.GetCurrentLevel();
 
@@ -378,7 +377,7 @@ public class Match3Board : InputHandler
     /// These pools are filled one object per frame to spread instantiation cost. Fallback creation
     /// elsewhere covers use before a pool is full.
     /// </summary>
-    protected override IEnumerator JobCreateDamageIndicators(int n)
+    protected virtual IEnumerator JobCreateDamageIndicators(int n)
     {
         for (int i = 0; i < n; i++)
 		{
@@ -391,7 +390,7 @@ public class Match3Board : InputHandler
 		}
     }
 
-    protected override IEnumerator JobCreateFlyTiles(int n)
+    protected virtual IEnumerator JobCreateFlyTiles(int n)
     {
         for (int i = 0; i < n; i++)
 		{
@@ -404,7 +403,7 @@ public class Match3Board : InputHandler
 		}
     }
 
-    protected override void OnSetup(EventData kEvent)
+    protected virtual void OnSetup(EventData kEvent)
     {
         if (kEvent.data["moves"] != null)
         {
@@ -413,7 +412,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override void SetupTutorial01(M3LevelData kLevel)
+    protected virtual void SetupTutorial01(M3LevelData kLevel)
 	{
 		m_bAllowCake = false;
 		m_bAllowWood = false;
@@ -425,48 +424,48 @@ public class Match3Board : InputHandler
 		m_iSpecialTileChance = 0;
 	}
 	
-	protected override void SetupTutorial02(M3LevelData kLevel)
+	protected virtual void SetupTutorial02(M3LevelData kLevel)
 	{ 
 		m_fTimeUntilDisplayHint = M3Model.instance.GetData("HintDelayTutorial", 3f);
 		m_iSpecialTileChance = 0;
 	}
 
-	protected override void SetupTutorial03(M3LevelData kLevel)
+	protected virtual void SetupTutorial03(M3LevelData kLevel)
 	{
 		m_fTimeUntilDisplayHint = M3Model.instance.GetData("HintDelayTutorial", 3f);
 		m_iSpecialTileChance = 0;
     }
 
-    public override void StartCombat()
+    public virtual void StartCombat()
     {
         m_bReady = true;
         m_aMagic = new Queue<M3PowerupEvent>();
     }
 
-    public override void OnStart(EventData kEvent)
+    public virtual void OnStart(EventData kEvent)
     {
         Autoplay(IsAutoplay());
     }
 
-    public override void StopCombat()
+    public virtual void StopCombat()
     {
         m_bReady = false;
         m_aMatches = new List<List<Match3Tile>>();
         m_aClicked = new List<List<Match3Tile>>();
     }
 
-    public override void PauseCombat()
+    public virtual void PauseCombat()
     {
         m_bReady = false;
     }
 
-    public override void ResumeCombat()
+    public virtual void ResumeCombat()
     {
         m_bReady = true;
         if (IsAutoplay()) OnAutoplay();
     }
 
-    protected override void OnCombatState(EventData kEvent)
+    protected virtual void OnCombatState(EventData kEvent)
 	{
 		M3CombatStateEvent evt = kEvent as M3CombatStateEvent;
 		
@@ -499,7 +498,7 @@ public class Match3Board : InputHandler
 		}
 	}
 
-    public override void BlockBoard(bool block)
+    public virtual void BlockBoard(bool block)
     {
         iTween.Stop(hideBoardLayer.gameObject);
         HideChainText();
@@ -517,16 +516,16 @@ public class Match3Board : InputHandler
             iTween.ValueTo(hideBoardLayer.gameObject, iTween.Hash("from", 1.0f, "to", 0f, "time", 0.15f, "onupdate", "FadeBoardUpdate", "onComplete", "FadeBoardOff", "onupdatetarget", gameObject, "oncompletetarget", gameObject));
         }
     }
-    public override void FadeBoardUpdate(float fValue)
+    public virtual void FadeBoardUpdate(float fValue)
     {
         hideBoardLayer.alpha = fValue;
     }
-    public override void FadeBoardOff()
+    public virtual void FadeBoardOff()
     {
         hideBoardLayer.gameObject.SetActive(false);
     }
 
-	protected override void OnHeroDeath(EventData kEvent)
+	protected virtual void OnHeroDeath(EventData kEvent)
 	{
         M3DeathEvent kEvt = kEvent as M3DeathEvent;
 		Match3Tile.SetHeroSprite(kEvt.hero, false);
@@ -536,7 +535,7 @@ public class Match3Board : InputHandler
 		UpdateTileSprite(10 + (int)kEvt.hero);
 	}
 	
-	protected override void OnHeroRevive(EventData kEvent)
+	protected virtual void OnHeroRevive(EventData kEvent)
 	{
 		M3HeroEvent kEvt = kEvent as M3HeroEvent;
 		if (M3Model.instance.GetHealth(kEvt.hero) >= 0)
@@ -547,13 +546,13 @@ public class Match3Board : InputHandler
 		}
 	}
 	
-    protected override void OnFPMode( EventData kEvent )
+    protected virtual void OnFPMode( EventData kEvent )
 	{
 		int iTurns = int.Parse(kEvent.data["turns"].ToString());
 		string eventName = kEvent.data["event"].ToString();
     }
 
-    protected override void UpdateTileSprite(int source)
+    protected virtual void UpdateTileSprite(int source)
     {
 		List<Match3Tile> aTiles = GetTileList(source, -1, false);
 		Match3Tile kTile = null;
@@ -570,7 +569,7 @@ public class Match3Board : InputHandler
 	/// refilled into the emptied cells, so the pick list always has as many tiles as there are null
 	/// cells.
 	/// </summary>
-	protected override void ShuffleBoard()
+	protected virtual void ShuffleBoard()
 	{
         if (m_bPlayerCanSwap)
         {
@@ -622,13 +621,13 @@ public class Match3Board : InputHandler
 		Invoke("ShuffleDone", 1);
 	}
 	
-	protected override void ShuffleDone()
+	protected virtual void ShuffleDone()
 	{
 		ResolveMatchesNow();
 	}
 	
 	// take in the number of rows and cols, actually only supports 7x7
-	protected override void CreateBoard(M3LevelData kLevel)
+	protected virtual void CreateBoard(M3LevelData kLevel)
 	{
 		
 		StartCoroutine(JobCreateBoard(kLevel));
@@ -642,7 +641,7 @@ public class Match3Board : InputHandler
 	/// A second call on an existing grid shuffles it instead of rebuilding. This path is used both
 	/// by the no-more-matches restart and by the shuffle power-up.
 	/// </summary>
-	protected override IEnumerator JobCreateBoard(M3LevelData kLevel)
+	protected virtual IEnumerator JobCreateBoard(M3LevelData kLevel)
 	{
 		m_bCheckForNoMoves = false;
 		if( m_aGrid != null )
@@ -703,7 +702,7 @@ public class Match3Board : InputHandler
 		}
 	}
 	
-	protected override void CreatePrincessTile()
+	protected virtual void CreatePrincessTile()
 	{
 		int iCol = Random.Range(0, numCols - 1);
 		// The princess tile starts on the top row and must travel down to row 0 to be collected.
@@ -716,7 +715,7 @@ public class Match3Board : InputHandler
 		M3Model.instance.GetFirstTimeHandler().CheckFirstTime("FIRST_PRINCESS_TILE");
 	}
 
-    protected override IEnumerator JobCreateLevelBackings(M3LevelData kLevel)
+    protected virtual IEnumerator JobCreateLevelBackings(M3LevelData kLevel)
     {
         string[] aLevelLayout = kLevel.tileBackings;
         int iCol = 0;
@@ -754,7 +753,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override void DestroyAllTiles(bool bAnimate)
+    protected virtual void DestroyAllTiles(bool bAnimate)
     {
         if (m_aGrid == null) return;
 
@@ -766,7 +765,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override void DestroyAllBackings()
+    protected virtual void DestroyAllBackings()
     {
         if (m_aBackings != null)
         {
@@ -780,7 +779,7 @@ public class Match3Board : InputHandler
         m_aBackings = new TileBacking[numRows * numCols];
     }
 
-    protected override void RemoveAllBackings()
+    protected virtual void RemoveAllBackings()
     {
         if (m_aBackings != null)
         {
@@ -793,7 +792,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override TileBacking AddBacking(int col, int row, M3CellData kCell)
+    protected virtual TileBacking AddBacking(int col, int row, M3CellData kCell)
     {
         TileBacking kClone = null;
         if (m_aUnusedBackings.Count > 0)
@@ -811,7 +810,7 @@ public class Match3Board : InputHandler
         return kClone;
     }
 
-    protected override Match3Tile AddTile(int col, int row, float fDelay)
+    protected virtual Match3Tile AddTile(int col, int row, float fDelay)
 	{
 		Vector3 kPosition = GetLocationFromGridPoint(col, row);
         int iRandomTypePick = GetSafeRandomTileType(col, row, 99);
@@ -827,7 +826,7 @@ public class Match3Board : InputHandler
 	}
 	
 	// Use this to check for side by side tiles of same type at the start of a level
-	protected override int GetSafeRandomTileType(int col, int row, int excludeType)
+	protected virtual int GetSafeRandomTileType(int col, int row, int excludeType)
 	{
         int iRandomTypePick = GetRandomTileType(false, col, row);
 		
@@ -860,7 +859,7 @@ public class Match3Board : InputHandler
 		return iRandomTypePick;
 	}
 
-    public override int GetRandomTileType(bool bBonusTiles, int iCol, int iRow)
+    public virtual int GetRandomTileType(bool bBonusTiles, int iCol, int iRow)
     {
         int randVal = Random.Range( 0, numOfTiles);
 		
@@ -910,7 +909,7 @@ public class Match3Board : InputHandler
         return randVal;
     }
 
-    public override void CreateMagicTile()
+    public virtual void CreateMagicTile()
     {
         int iRandomTypePick = GetRandomTileType(true, -1, -1);
 
@@ -920,11 +919,11 @@ public class Match3Board : InputHandler
             Debug.LogError("CreateMagicTile fails. LastTileToDrop is null");
     }
 
-    protected override void OnLevelCompleted(EventData kEvent)
+    protected virtual void OnLevelCompleted(EventData kEvent)
 	{	
 	}
 	
-	protected override void ShowHelp( bool forced )
+	protected virtual void ShowHelp( bool forced )
 	{
 		Match3Tile kTile = null;
 		int gridIndex;
@@ -987,7 +986,7 @@ public class Match3Board : InputHandler
 		}
     }
 
-    protected override void CheckForNoMoreMatches()
+    protected virtual void CheckForNoMoreMatches()
     {
         m_bCheckForNoMoves = false;
         m_computer.Start(m_aGrid);
@@ -999,7 +998,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override void CheckMoveTimer()
+    protected virtual void CheckMoveTimer()
 	{
 		if (m_fMoveTimer != 0)
 		{
@@ -1007,7 +1006,7 @@ public class Match3Board : InputHandler
 		}
 	}
 	
-	protected override void CancelHelpTimer()
+	protected virtual void CancelHelpTimer()
 	{
 		if (m_PotentialMatchTile)
     		m_PotentialMatchTile.CancelPotentialMatch();
@@ -1016,19 +1015,19 @@ public class Match3Board : InputHandler
 		m_fMoveTimer = 0;
 	}
 	
-	public override void StartHelpTimer(float fDelay)
+	public virtual void StartHelpTimer(float fDelay)
 	{
 		CancelHelpTimer();
 		m_fMoveTimer = (Time.time + fDelay);
 		Invoke ("CheckMoveTimer", fDelay);
 	}
 	
-	public override bool IsAutoplay()
+	public virtual bool IsAutoplay()
 	{
 		return M3Model.instance.m_autoplay > 0;
 	}
 	
-	public override void Autoplay(bool on)
+	public virtual void Autoplay(bool on)
     {
         if (on) 
 			M3Model.instance.AutoplayStart();
@@ -1036,7 +1035,7 @@ public class Match3Board : InputHandler
 			M3Model.instance.AutoplayStop();
     }
     
-	protected override void OnAutoplay()
+	protected virtual void OnAutoplay()
     {
 		if (IsAutoplay())
 		{
@@ -1092,12 +1091,12 @@ public class Match3Board : InputHandler
 		}
     }
 	
-	protected override void StartAutoplayMatch(int iCol, int iRow, int destCol, int destRow)
+	protected virtual void StartAutoplayMatch(int iCol, int iRow, int destCol, int destRow)
 	{
 		Swap( m_aGrid[iCol + (iRow * numCols)], m_aGrid[destCol + (destRow * numCols)], true);
 	}
 
-	protected override void AutoplayComputeMatches()
+	protected virtual void AutoplayComputeMatches()
 	{
 		if (IsAutoplay())
 			m_computer.Start(m_aGrid);
@@ -1105,7 +1104,7 @@ public class Match3Board : InputHandler
 
 	// Debug methods
     
-	protected override void DumpGrid(string reason)
+	protected virtual void DumpGrid(string reason)
 	{
 		int iRow;
 		int iCol;
@@ -1121,7 +1120,7 @@ public class Match3Board : InputHandler
 	}
 
     // InputHandler methods
-    public override bool TileClicked(Match3Tile kTile, Vector3 vPosition)
+    public virtual bool TileClicked(Match3Tile kTile, Vector3 vPosition)
 	{
 		if (!m_bPlayerCanSwap)
 			return false;
@@ -1216,7 +1215,7 @@ public class Match3Board : InputHandler
 	/// behind a blocking cell stay null, and a slide that way passes null to TileClicked, which
 	/// rejects it.
 	/// </summary>
-	protected override void SetAdjacentTiles()
+	protected virtual void SetAdjacentTiles()
 	{
 		m_kAdjacentTiles = new List<Match3Tile>();
 		m_kAdjacentTiles.Add(null);
@@ -1257,7 +1256,7 @@ public class Match3Board : InputHandler
     /// bForward is true for a player or autoplay swap and false for the swap-back after a swap that
     /// made no match. Only a forward swap checks the tutorial, spends a move and locks swapping.
     /// </summary>
-    protected override void Swap( Match3Tile kTileA, Match3Tile kTileB, bool bForward )
+    protected virtual void Swap( Match3Tile kTileA, Match3Tile kTileB, bool bForward )
     {
 		CancelHelpTimer();
 		if (kTileA.bSliding || kTileB.bSliding)
@@ -1329,7 +1328,7 @@ public class Match3Board : InputHandler
 		}
 	}
 
-    protected override void OnFailedSwapOver()
+    protected virtual void OnFailedSwapOver()
     {
         m_bPlayerCanSwap = true;
         M3Model.instance.GetCombat().RetryPlayerMove();
@@ -1337,13 +1336,13 @@ public class Match3Board : InputHandler
 		M3Model.instance.GetAnalytics().SubmitAnalytics(M3Analytics.GA_DESIGN, "InvalidSwap");
 	}
 
-    protected override void ResetSwapClick()
+    protected virtual void ResetSwapClick()
     {
         m_kSelectedTile = null;
         HideSelector();
     }
 
-    public override void OnSwapOver(Match3Swap kSwap)
+    public virtual void OnSwapOver(Match3Swap kSwap)
     {
 		kSwap.m_kTileA.bSliding = false;
 		kSwap.m_kTileB.bSliding = false;
@@ -1375,7 +1374,7 @@ public class Match3Board : InputHandler
 			GotoNextTutorialMove();
     }
 
-    protected override void GotoNextTutorialMove()
+    protected virtual void GotoNextTutorialMove()
     {
 		if (m_tutorialMoves != null)
 		{
@@ -1387,7 +1386,7 @@ public class Match3Board : InputHandler
 		}
     }
 
-    public override string GetWrongClick(int iTutorial, int iMoveIndex)
+    public virtual string GetWrongClick(int iTutorial, int iMoveIndex)
     {
         // i is the 1-based tutorial step used in the localisation key. For example, index 4 gives
         // step 3.
@@ -1422,7 +1421,7 @@ public class Match3Board : InputHandler
         return sLocKey;
     }
 
-    public override void TileRelease(Match3Tile kTile, Vector2 vPosition)
+    public virtual void TileRelease(Match3Tile kTile, Vector2 vPosition)
 	{
         if (!m_bMouseDown)
         {
@@ -1470,13 +1469,13 @@ public class Match3Board : InputHandler
         
     }
 
-    protected override void OnTouchDown(EventData kEvent)
+    protected virtual void OnTouchDown(EventData kEvent)
     {
         TouchEvent evt = kEvent as TouchEvent;
         m_pStartMouseLoc = evt.position;
     }
 
-    protected override void CheckSlideDirection(Vector2 mp, float sensitivity)
+    protected virtual void CheckSlideDirection(Vector2 mp, float sensitivity)
     {
         float x = Mathf.Abs(m_pStartMouseLoc.x - mp.x);
         float y = Mathf.Abs(m_pStartMouseLoc.y - mp.y);
@@ -1491,7 +1490,7 @@ public class Match3Board : InputHandler
             m_iSlideDirection = SLIDE_DIR_Y;
     }
 
-    protected override void SetSlideAmount(Vector2 mp)
+    protected virtual void SetSlideAmount(Vector2 mp)
     {
         // dif is start minus current, so a positive x means the finger moved left and a positive y
         // means it moved down.
@@ -1513,7 +1512,7 @@ public class Match3Board : InputHandler
         }
 	}
 	
-    protected override void OnTouchUp(EventData kEvent)
+    protected virtual void OnTouchUp(EventData kEvent)
     {
 		// catch the idle touch
 		OnTouchMove(kEvent);
@@ -1525,7 +1524,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override void OnTouchMove(EventData kEvent)
+    protected virtual void OnTouchMove(EventData kEvent)
     {
         TouchEvent evt = kEvent as TouchEvent;
         if (m_bMouseDown)
@@ -1548,7 +1547,7 @@ public class Match3Board : InputHandler
         }
 	}
     
-    protected override void HideSelector()
+    protected virtual void HideSelector()
     {
 		int tempInt;
 		Vector3 tempVector3;
@@ -1558,7 +1557,7 @@ public class Match3Board : InputHandler
         selector.gameObject.transform.position = tempVector3;
     }
 
-    protected override void CheckForMatches()
+    protected virtual void CheckForMatches()
     {
 		M3Combat combat = M3Model.instance.GetCombat();
         // Clicked or forced single-tile matches take priority. A board scan runs only when none
@@ -1594,7 +1593,7 @@ public class Match3Board : InputHandler
 		ClearCascades();
     }
 
-    protected override bool IsMegaSwap(Match3Swap kSwap)
+    protected virtual bool IsMegaSwap(Match3Swap kSwap)
     {
         bool result = false;
 		
@@ -1618,7 +1617,7 @@ public class Match3Board : InputHandler
         return result;
     }
 
-    protected override bool IsHyperSwap(Match3Swap kSwap)
+    protected virtual bool IsHyperSwap(Match3Swap kSwap)
     {
         bool result = false;
         TileType iType = TileType.TILE_EMPTY;
@@ -1671,7 +1670,7 @@ public class Match3Board : InputHandler
     /// Every wild tile in the match takes the type of the first non-wild tile. If all tiles are
     /// wild they stay wild.
     /// </summary>
-    protected override void ConvertWildcards(List<Match3Tile> aMatch)
+    protected virtual void ConvertWildcards(List<Match3Tile> aMatch)
 	{
 		bool hasErrors = false;
 		int i = 1;
@@ -1699,7 +1698,7 @@ public class Match3Board : InputHandler
     /// bAdd false only tests for a match, as used after a swap. bAdd true also records the match
     /// for resolving.
     /// </summary>
-    protected override bool LookForMatches(Match3Tile kTile, bool bAdd)
+    protected virtual bool LookForMatches(Match3Tile kTile, bool bAdd)
     {
 		if ((int)kTile.tileType < (int)Match3Tile.TILE_MATCHING_ALLOWED)
 		{
@@ -1739,7 +1738,7 @@ public class Match3Board : InputHandler
 	/// cell or the first non-matching tile. A wild tile is also tried starting with the left side,
 	/// and the longer run is kept.
 	/// </summary>
-	protected override List<Match3Tile> GetVertMatches(Match3Tile kTile)
+	protected virtual List<Match3Tile> GetVertMatches(Match3Tile kTile)
     {
         List<Match3Tile> aMatches = GetVertMatches(kTile, true);
 		
@@ -1753,7 +1752,7 @@ public class Match3Board : InputHandler
 		return aMatches;
 	}
 	
-	protected override List<Match3Tile> GetVertMatches(Match3Tile kTile, bool checkright)
+	protected virtual List<Match3Tile> GetVertMatches(Match3Tile kTile, bool checkright)
 	{
 		List<Match3Tile> aMatches = new List<Match3Tile>();
 		// test if we're making a horiz match by swapping
@@ -1817,7 +1816,7 @@ public class Match3Board : InputHandler
         return aMatches;
     }
 
-    protected override List<Match3Tile> GetHorizMatches(Match3Tile kTile)
+    protected virtual List<Match3Tile> GetHorizMatches(Match3Tile kTile)
     {
         List<Match3Tile> aMatches = GetHorizMatches(kTile, true);
 		
@@ -1835,7 +1834,7 @@ public class Match3Board : InputHandler
     /// Walks the column (rows above and below the tile), using the same stop rules and wild
     /// handling as GetVertMatches.
     /// </summary>
-    protected override List<Match3Tile> GetHorizMatches(Match3Tile kTile, bool checkup)
+    protected virtual List<Match3Tile> GetHorizMatches(Match3Tile kTile, bool checkup)
     {
 		M3Combat combat = M3Model.instance.GetCombat();
 		List<Match3Tile> aMatches = new List<Match3Tile>();
@@ -1896,7 +1895,7 @@ public class Match3Board : InputHandler
     /// The first hit adds the origin cell's grid tile and the test tile. Later hits add only the
     /// test tile, so a returned list of 3 or more is a complete match.
     /// </summary>
-    protected override bool CompareTiles( int type, Match3Tile tile1, Match3Tile tile2, List<Match3Tile> aMatches )
+    protected virtual bool CompareTiles( int type, Match3Tile tile1, Match3Tile tile2, List<Match3Tile> aMatches )
     {
 		bool hasMatched = false;
         if ((int)tile2.GetBaseTileType() == type || tile2.tileType == TileType.TILE_WILD)
@@ -1916,7 +1915,7 @@ public class Match3Board : InputHandler
 		return hasMatched;
     }
 	
-	protected override void PowerupTileClicked(Match3Tile kTile)
+	protected virtual void PowerupTileClicked(Match3Tile kTile)
 	{
 		if (!kTile.m_bReady)
 		{
@@ -1930,13 +1929,13 @@ public class Match3Board : InputHandler
         ResetSwapClick();
     }
 
-    protected override void ResolveCascades()
+    protected virtual void ResolveCascades()
 	{
         m_bFalling = false;
         ResolveMatches();
     }
 
-    protected override void ResolveMatches()
+    protected virtual void ResolveMatches()
     {
         if (m_bResolvePending)
             return;
@@ -1944,7 +1943,7 @@ public class Match3Board : InputHandler
 		ResolveMatchesNow();
 	}
 	
-    protected override void ResolveMatchesNow()
+    protected virtual void ResolveMatchesNow()
 	{
         if (m_bResolvePending)
         {
@@ -1973,7 +1972,7 @@ public class Match3Board : InputHandler
         StartCoroutine(ResolveMatches_Match());
     }
 
-    protected override IEnumerator ResolveMatches_Match()
+    protected virtual IEnumerator ResolveMatches_Match()
 	{
 		bool bValid;
 		
@@ -2185,7 +2184,7 @@ public class Match3Board : InputHandler
         ResolveMatches_Tiles();
     }
 
-    protected override string GetMatchTileSuffix(TileType kTileType)
+    protected virtual string GetMatchTileSuffix(TileType kTileType)
 	{
         string match_suffix = string.Empty;
 		switch (kTileType)
@@ -2200,7 +2199,7 @@ public class Match3Board : InputHandler
         return match_suffix;
     }
 
-    protected override void PreloadAllMatchEffects()
+    protected virtual void PreloadAllMatchEffects()
     {
         for (int i = 3; i <= 5; i++)
         {
@@ -2214,7 +2213,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override void AddMatchEffect(Match3Tile kTile, int matchLength)
+    protected virtual void AddMatchEffect(Match3Tile kTile, int matchLength)
     {
         // Single-tile matches use the 4-match effect.
         if (matchLength == 1)
@@ -2233,7 +2232,7 @@ public class Match3Board : InputHandler
 	/// Orders tiles bottom row first, then left to right, with nulls last. ResolveMatches_Tiles
 	/// depends on this so that lower removals are handled before the tiles above them shift.
 	/// </summary>
-	protected override int SortMatches(Match3Tile a, Match3Tile b)
+	protected virtual int SortMatches(Match3Tile a, Match3Tile b)
 	{
 		if (a == b)
 			return 0;
@@ -2263,7 +2262,7 @@ public class Match3Board : InputHandler
 	}
 
     // Swap, fall, and respawn tiles that were matched
-    protected override void ResolveMatches_Tiles()
+    protected virtual void ResolveMatches_Tiles()
     {
         int i;
         int j;
@@ -2371,7 +2370,7 @@ public class Match3Board : InputHandler
 
 	}
 	
-	protected override void AddParticleTrail(Match3Tile kTileScript, Vector3 kFinalLoc)
+	protected virtual void AddParticleTrail(Match3Tile kTileScript, Vector3 kFinalLoc)
 	{
 		Transform kTrailParticle = (Transform)Instantiate(particleTrails, new Vector3(0,0,0), Quaternion.identity);
 		kTrailParticle.parent = gameObject.transform;
@@ -2379,7 +2378,7 @@ public class Match3Board : InputHandler
 		kParticleScript.EnableTrailParticles(kTileScript.gameObject.transform);
 	}
 	
-	protected override Match3Tile GetNewFlyTile(Match3Tile kTile)
+	protected virtual Match3Tile GetNewFlyTile(Match3Tile kTile)
 	{
 		Match3Tile kTileScript = null;
 		if (m_aFlyTiles.Count > 0)
@@ -2402,7 +2401,7 @@ public class Match3Board : InputHandler
 		return kTileScript;
 	}
 	
-	protected override void SetExitPosition(List<Match3Tile> aMatch, Match3Tile kTargetTile)
+	protected virtual void SetExitPosition(List<Match3Tile> aMatch, Match3Tile kTargetTile)
 	{
 		int i;
 		int cnt = aMatch.Count;
@@ -2421,7 +2420,7 @@ public class Match3Board : InputHandler
 		}
 	}
 
-    public override void DoneFlying(Match3Tile kTile)
+    public virtual void DoneFlying(Match3Tile kTile)
     {
         m_flying -= 1;
 		
@@ -2433,7 +2432,7 @@ public class Match3Board : InputHandler
         m_aFlyTiles.Enqueue(kTile);
     }
 
-    public override void DoneFalling(Match3Tile kTile)
+    public virtual void DoneFalling(Match3Tile kTile)
     {
         m_falling -= 1;
 		
@@ -2441,7 +2440,7 @@ public class Match3Board : InputHandler
 			CheckForCascades();
     }
 	
-	protected override Match3Tile ReplaceTile(Match3Tile kTile, int iRow)
+	protected virtual Match3Tile ReplaceTile(Match3Tile kTile, int iRow)
     {
         int col = (int)kTile.tileLocation.x;
         kTile.transform.position = GetLocationFromGridPoint(col, iRow);
@@ -2459,7 +2458,7 @@ public class Match3Board : InputHandler
         return kTile;
     }
 
-    protected override void AddTileBonus(Match3Tile kTile, float multiplier)
+    protected virtual void AddTileBonus(Match3Tile kTile, float multiplier)
     {
         M3LevelData kLevel = M3Model.instance.GetCurrentLevel();
         int iBonusCount = kLevel.GetTileBonusCount(kTile.tileType);
@@ -2485,7 +2484,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override void CheckForCascades()
+    protected virtual void CheckForCascades()
     {
         m_bFalling = false;
 		// Queued power-ups run before any cascade check. A power-up with no special returns false
@@ -2554,7 +2553,7 @@ public class Match3Board : InputHandler
     }
 	
 	
-	protected override void MoveComplete()
+	protected virtual void MoveComplete()
 	{
 		if (m_flying > 0)
 		{
@@ -2582,7 +2581,7 @@ public class Match3Board : InputHandler
         }
 	}
     
-    protected override void PrincessTileAtBottom(Match3Tile kTile)
+    protected virtual void PrincessTileAtBottom(Match3Tile kTile)
     {
 		Mgr<SoundMgr>.inst.PlayFx("PrincessTile");
         m_iPrincessTilesLeft -= 1;
@@ -2597,12 +2596,12 @@ public class Match3Board : InputHandler
     }
 
 	
-	protected override void OnConstructionBegin(EventData kEvent)
+	protected virtual void OnConstructionBegin(EventData kEvent)
 	{
 
 	}
 
-    protected override void OnConstructionTile(EventData kEvent)// create construction tile, runs for every swap, so need protection
+    protected virtual void OnConstructionTile(EventData kEvent)// create construction tile, runs for every swap, so need protection
 	{
 		// Fires on every swap, so a non-zero chance acts as the "already started" flag.
 		if (M3Model.instance.HasConstruction() && m_iConstructionTileChance == 0)
@@ -2629,7 +2628,7 @@ public class Match3Board : InputHandler
         }
 	}
 
-    protected override void OnConstructionEnd(EventData kEvent)
+    protected virtual void OnConstructionEnd(EventData kEvent)
     {
 		m_iConstructionTileChance = 0;
 		foreach(Match3Tile kTile in m_aConstructionTilesOnBoard)
@@ -2642,7 +2641,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatchesNow", RESOLVE_CASCADE_INTERVAL);
     }
 
-    protected override void ConstructionTileAtBottom(Match3Tile kTile)
+    protected virtual void ConstructionTileAtBottom(Match3Tile kTile)
     {
 		if (m_iConstructionTileChance != 0)
 		{
@@ -2652,7 +2651,7 @@ public class Match3Board : InputHandler
 		}
     }
 
-    public override void SetInstructions(string sKey)
+    public virtual void SetInstructions(string sKey)
     {
         if (sKey == string.Empty)
         {
@@ -2666,18 +2665,18 @@ public class Match3Board : InputHandler
         }
     }
 
-    public override void ClearInstructions()
+    public virtual void ClearInstructions()
     {
         txtInstructions.text = string.Empty;
         txtInstructions.gameObject.SetActive(false);
     }
 
-    protected override void ShowDamageIndicator(Match3Tile kTile, string sResult)
+    protected virtual void ShowDamageIndicator(Match3Tile kTile, string sResult)
     {
 		ShowDamageIndicator(kTile, sResult, 0);
     }
 
-    protected override void ShowDamageIndicator(Match3Tile kTile, string sResult, float shiftY)
+    protected virtual void ShowDamageIndicator(Match3Tile kTile, string sResult, float shiftY)
     {
         if (sResult != string.Empty)
         {
@@ -2721,13 +2720,13 @@ public class Match3Board : InputHandler
 		}
     }
 
-    protected override void DestroyDamageObject(DamageText kLabel)
+    protected virtual void DestroyDamageObject(DamageText kLabel)
     {
         m_aDamageIndicators.Enqueue(kLabel);
         kLabel.gameObject.SetActive(false);
     }
 
-    protected override void StartNoMoreMatches()
+    protected virtual void StartNoMoreMatches()
     {
 		ClearPowerups();
 		if(m_bPlayerCanSwap)
@@ -2742,14 +2741,14 @@ public class Match3Board : InputHandler
     /// <summary>
     /// Rebuilding on an existing grid shuffles it.
     /// </summary>
-    protected override void EndNoMoreMatches()
+    protected virtual void EndNoMoreMatches()
     {
         M3LevelData kLevel = M3Model.instance.GetCurrentLevel();
 		CreateBoard( kLevel );
         noMoreMatches.gameObject.SetActive(false);
     }
 
-    protected override void ClearCascades()
+    protected virtual void ClearCascades()
     {
 		// A single match is not a chain, so stats are recorded only for 2 or more cascades.
 		if (m_cascades > 1)
@@ -2767,13 +2766,13 @@ public class Match3Board : InputHandler
 	}
 
 	// gets converted match type from tile type
-	protected override int GetMatchType(List<Match3Tile> aMatch)
+	protected virtual int GetMatchType(List<Match3Tile> aMatch)
 	{
 		return GetMatchType(aMatch, -1, 0);
 	}
 
 	// Gets converted match type from tile type
-	protected override int GetMatchType(List<Match3Tile> aMatch, int sliderIndex, int sliderType)
+	protected virtual int GetMatchType(List<Match3Tile> aMatch, int sliderIndex, int sliderType)
 	{
 		int i = 0;
 		Match3Tile kTile = aMatch[i];
@@ -2801,7 +2800,7 @@ public class Match3Board : InputHandler
 	}
 	// Add a match to the model
 	// Model does the work of finding powerups and weapons
-	protected override bool AddMatch(List<Match3Tile> aMatch, int cascades)
+	protected virtual bool AddMatch(List<Match3Tile> aMatch, int cascades)
 	{
 		M3Model kModel = M3Model.instance;
 		// add result to player stats
@@ -2900,7 +2899,7 @@ public class Match3Board : InputHandler
 	}
 	
 	// single cell state change - ice, armor, hex, tileblock, powerup, civstone, timecrystal
-    protected override void OnCellUpdate(EventData kEvent)
+    protected virtual void OnCellUpdate(EventData kEvent)
 	{
 		M3CellEvent evt = kEvent as M3CellEvent;
 		M3CombatCell kCell = null;
@@ -2940,7 +2939,7 @@ public class Match3Board : InputHandler
 		}
     }
 
-    protected override void CreateTileBacking(int index, M3CellData kCell)
+    protected virtual void CreateTileBacking(int index, M3CellData kCell)
     {
         TileBacking kClone = null;
 
@@ -2960,7 +2959,7 @@ public class Match3Board : InputHandler
         }
     }
 
-    protected override void CreateBackings(M3Mob kMob)
+    protected virtual void CreateBackings(M3Mob kMob)
     {
         string[] aLevelLayout = kMob.tileBackings;
         int iCol = 0;
@@ -2984,14 +2983,14 @@ public class Match3Board : InputHandler
         kMob.GridStarted();
     }
 
-    public override void OnPickQuickTimeTile(EventData kEvent)
+    public virtual void OnPickQuickTimeTile(EventData kEvent)
     {
         m_bPickQuickTimeTile = false;
         int type = FindATile();
         M3Model.instance.SetQuickTimeTile(type);
     }
 
-    protected override int FindATile()
+    protected virtual int FindATile()
     {
         int len = numRows * numCols;
         int i = Random.Range(0, len);
@@ -3008,7 +3007,7 @@ public class Match3Board : InputHandler
         return type;
     }
 
-    protected override void OnPowerup(EventData kEvent)
+    protected virtual void OnPowerup(EventData kEvent)
 	{
         M3PowerupEvent kEvt = kEvent as M3PowerupEvent;
         M3PowerupData kData = kEvt.m_kPowerup;
@@ -3024,12 +3023,12 @@ public class Match3Board : InputHandler
         }
     }
 
-	protected override void QueueMagic(M3PowerupEvent kEvent)
+	protected virtual void QueueMagic(M3PowerupEvent kEvent)
 	{
 		m_aMagic.Enqueue(kEvent);
 	}
 
-    protected override bool DequeueMagic()
+    protected virtual bool DequeueMagic()
     {
         bool bRetVal = true;
 		M3PowerupEvent kEvt = m_aMagic.Dequeue();
@@ -3158,14 +3157,14 @@ public class Match3Board : InputHandler
         return bRetVal;
     }
 
-    protected override void ClearPowerups()
+    protected virtual void ClearPowerups()
 	{
 		m_bPickRow = false;
 		m_bPickCol = false;
 		m_bSmash = false;
 	}
 
-    protected override bool SingleTileMatch(Match3Tile kTile)
+    protected virtual bool SingleTileMatch(Match3Tile kTile)
     {
         // Only ready tiles below TILE_OFFBOTTOM can be matched. Returning false lets SpecialSmash
         // reject the tap.
@@ -3178,7 +3177,7 @@ public class Match3Board : InputHandler
         return true;
     }
 
-	protected override void ForcedSingleTileMatch(Match3Tile kTile)
+	protected virtual void ForcedSingleTileMatch(Match3Tile kTile)
     {
         kTile.Matched();
         List<Match3Tile> aTiles = new List<Match3Tile>();
@@ -3187,7 +3186,7 @@ public class Match3Board : InputHandler
         return;
     }
 
-    protected override void InstantSingleTileMatch(Match3Tile kTile)
+    protected virtual void InstantSingleTileMatch(Match3Tile kTile)
     {
         if ((int)kTile.tileType >= (int)Match3Tile.TILE_OFFBOTTOM || !kTile.m_bReady)
             return;
@@ -3199,7 +3198,7 @@ public class Match3Board : InputHandler
         this.m_aMatches.Add(aTiles);
         return;
     }
-	protected override void SpecialConstruction(M3PowerupData kPowerup)
+	protected virtual void SpecialConstruction(M3PowerupData kPowerup)
 	{
 		M3Model.instance.ConstructionTileAtBottom();
 		if (m_iConstructionTileChance == 0)
@@ -3209,13 +3208,13 @@ public class Match3Board : InputHandler
 		}
 	}
 
-    protected override void SpecialPrincess(M3PowerupData kPowerup)
+    protected virtual void SpecialPrincess(M3PowerupData kPowerup)
     {
 		M3Model.instance.PrincessTileAtBottom();
         boardIcons.ShowPrincessIcon();
     }
 
-    protected override void SpecialRemoveTileType(M3PowerupData powerup)
+    protected virtual void SpecialRemoveTileType(M3PowerupData powerup)
     {
         string[] args = powerup.specialArgs.Split(","[0]);
         int source = (int)TileType.TILE_EMPTY;
@@ -3258,7 +3257,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatchesNow", RESOLVE_CASCADE_INTERVAL);
     }
 
-	protected override void SpecialRemoveAll(M3PowerupData powerup)
+	protected virtual void SpecialRemoveAll(M3PowerupData powerup)
 	{
         int iTile = 0;
         for (iTile = 0; iTile < 6; iTile++)
@@ -3273,7 +3272,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatchesNow", RESOLVE_CASCADE_INTERVAL);
     }
 
-    protected override void SpecialDowngradeTile(M3PowerupData powerup)
+    protected virtual void SpecialDowngradeTile(M3PowerupData powerup)
     {
         string[] args = powerup.specialArgs.Split(","[0]);
         List<Match3Tile> aSuperColoredTiles = new List<Match3Tile>();
@@ -3313,7 +3312,7 @@ public class Match3Board : InputHandler
         Invoke("EndNPCBonus", 1f);
     }
 
-    protected override void SpecialRevive(M3PowerupData powerup)
+    protected virtual void SpecialRevive(M3PowerupData powerup)
     {
 		if (M3Model.instance.GetCombat().IsEveryoneAtMaxHealth())
 		{
@@ -3338,7 +3337,7 @@ public class Match3Board : InputHandler
     }
 	
     // smash a single tile
-    protected override bool SpecialSmash(Match3Tile kTile, bool bArmored)
+    protected virtual bool SpecialSmash(Match3Tile kTile, bool bArmored)
     {
 		// Only unarmoured basic tiles can be smashed. An invalid tap cancels smash mode.
 		if (bArmored || (int)kTile.GetBaseTileType() >= (int)Match3Tile.TILE_SIMPLE_COUNT ||  !SingleTileMatch(kTile))
@@ -3364,7 +3363,7 @@ public class Match3Board : InputHandler
         return true;
     }
 
-	protected override bool SpecialTest(Match3Tile kTile, bool bArmored)
+	protected virtual bool SpecialTest(Match3Tile kTile, bool bArmored)
 	{
 		int type = (int)kTile.tileType;
 		List<Match3Tile> aTiles = GetTileList(type, (int)TileType.TILE_EMPTY, false);
@@ -3386,7 +3385,7 @@ public class Match3Board : InputHandler
 		return true;
 	}
 
-    protected override bool SpecialPickRow(Match3Tile kTile, bool bArmored)
+    protected virtual bool SpecialPickRow(Match3Tile kTile, bool bArmored)
 	{
         if (bArmored)
         {
@@ -3408,7 +3407,7 @@ public class Match3Board : InputHandler
         return true;
 	}
 	
-	protected override bool SpecialPickCol(Match3Tile kTile, bool bArmored)
+	protected virtual bool SpecialPickCol(Match3Tile kTile, bool bArmored)
 	{
         if (bArmored)
         {
@@ -3430,12 +3429,12 @@ public class Match3Board : InputHandler
         return true;
 	}
 
-    protected override void SpecialDamagex2(M3PowerupData powerup)
+    protected virtual void SpecialDamagex2(M3PowerupData powerup)
     {
 		ClearInstructions();
     }
 
-    protected override void SpecialBoom(M3PowerupData powerup)
+    protected virtual void SpecialBoom(M3PowerupData powerup)
     {
 		ClearInstructions();
         int iCol = 0;
@@ -3455,7 +3454,7 @@ public class Match3Board : InputHandler
     }
 
     // handles fat cat bomb
-    protected override void SpecialExplosion(M3PowerupData powerup, int col, int row)
+    protected virtual void SpecialExplosion(M3PowerupData powerup, int col, int row)
     {
         string[] args = powerup.specialArgs.Split(","[0]);
 
@@ -3489,7 +3488,7 @@ public class Match3Board : InputHandler
     }
 	
 	// handles col/row powerups
-    protected override void SpecialRow(M3PowerupData powerup, int col, int row)
+    protected virtual void SpecialRow(M3PowerupData powerup, int col, int row)
     {
         TileType type = TileType.TILE_EMPTY;
         Match3Tile centerTile = m_aGrid[col + (row * numCols)];
@@ -3516,7 +3515,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatchesNow", RESOLVE_CASCADE_INTERVAL);
     }
 
-    protected override void SpecialCol(M3PowerupData powerup, int col, int row)
+    protected virtual void SpecialCol(M3PowerupData powerup, int col, int row)
     {
         // Defaults to cake when the centre tile is not a basic tile.
         TileType type = TileType.TILE_CAKE;
@@ -3544,7 +3543,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatchesNow", RESOLVE_CASCADE_INTERVAL);
     }
 
-    protected override void Special3x3(M3PowerupData powerup, int col, int row)
+    protected virtual void Special3x3(M3PowerupData powerup, int col, int row)
     {
         int iCol = 0;
         int iRow = 0;
@@ -3573,7 +3572,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatchesNow", RESOLVE_CASCADE_INTERVAL);
     }
 
-    protected override void SpecialCakeAttack(M3PowerupData powerup, int col, int row)
+    protected virtual void SpecialCakeAttack(M3PowerupData powerup, int col, int row)
     {
         m_kAttack = new M3HeroAttack();
         // Queues a fixed attack at once. The fly tile is cosmetic and carries a fresh, empty
@@ -3594,7 +3593,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatchesNow", RESOLVE_CASCADE_INTERVAL);
     }
 
-	protected override void SpecialWoodAttack(M3PowerupData powerup, int col, int row)
+	protected virtual void SpecialWoodAttack(M3PowerupData powerup, int col, int row)
     {
         m_kAttack = new M3HeroAttack();
         M3Model.instance.MatchAttack(m_kAttack, (int)TileType.TILE_WOOD, powerup.specialArgs, 3, 2, null);
@@ -3612,7 +3611,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatchesNow", RESOLVE_CASCADE_INTERVAL);
     }
 
-    protected override void SpecialChangeTileType(M3PowerupData powerup)
+    protected virtual void SpecialChangeTileType(M3PowerupData powerup)
     {
         string[] args = powerup.specialArgs.Split(","[0]);
         int source = (int)TileType.TILE_EMPTY;
@@ -3632,7 +3631,7 @@ public class Match3Board : InputHandler
     }
 
 	// For fat cat explosion event tile
-    protected override void InstantExplosion(M3PowerupData powerup, int col, int row)
+    protected virtual void InstantExplosion(M3PowerupData powerup, int col, int row)
     {
         string[] args = powerup.specialArgs.Split(","[0]);
 
@@ -3664,15 +3663,15 @@ public class Match3Board : InputHandler
         Mgr<SoundMgr>.inst.PlayFx("MatchWithM4");
     }
 
-	protected override void OnConsumableSuccess()
+	protected virtual void OnConsumableSuccess()
 	{
 	}
 
-	protected override void OnConsumableError(string error)
+	protected virtual void OnConsumableError(string error)
 	{
 	}
 	
-	public override int GetTileTypeFromName(string name)
+	public virtual int GetTileTypeFromName(string name)
 	{
 		int iRetVal = (int)TileType.TILE_EMPTY;
 
@@ -3692,7 +3691,7 @@ public class Match3Board : InputHandler
 		return iRetVal;
 	}
 	
-    protected override List<Match3Tile> GetTileList(int source, int dest, bool simpleOnly)
+    protected virtual List<Match3Tile> GetTileList(int source, int dest, bool simpleOnly)
     {
         List<Match3Tile> aTiles = new List<Match3Tile>();
         int i;
@@ -3713,7 +3712,7 @@ public class Match3Board : InputHandler
     }
 
     // pick a random subset of tiles
-    protected override List<Match3Tile> PickTileList(List<Match3Tile> kArray, int iCount)
+    protected virtual List<Match3Tile> PickTileList(List<Match3Tile> kArray, int iCount)
     {
         List<Match3Tile> aTiles = new List<Match3Tile>();
         int iLength = kArray.Count;
@@ -3738,7 +3737,7 @@ public class Match3Board : InputHandler
     }
 
     // pick a random tile of a certain type and set it to dest
-    protected override void ChangeTileType(int source, int dest, int count, bool simpleOnly)
+    protected virtual void ChangeTileType(int source, int dest, int count, bool simpleOnly)
     {
         List<Match3Tile> aTiles = GetTileList(source, dest, simpleOnly);
         Match3Tile kTile = null;
@@ -3762,7 +3761,7 @@ public class Match3Board : InputHandler
         Invoke("ResolveMatches", RESOLVE_CASCADE_INTERVAL);
     }
 	
-	protected override void SpecialWild(M3PowerupData powerup)
+	protected virtual void SpecialWild(M3PowerupData powerup)
 	{
 		int source = (int)TileType.TILE_EMPTY;
 		int dest = (int)TileType.TILE_WILD;
@@ -3772,19 +3771,19 @@ public class Match3Board : InputHandler
 		ChangeTileType(source, dest, iCount, true);
 	}
 	
-	protected override void SpecialShuffle(M3PowerupData powerup)
+	protected virtual void SpecialShuffle(M3PowerupData powerup)
 	{
 		m_npcShuffle = true;
 		M3LevelData kLevel = M3Model.instance.GetCurrentLevel();
         CreateBoard(kLevel);
 	}
 
-    protected override void EndNPCBonus()
+    protected virtual void EndNPCBonus()
     {
         M3Model.instance.GetCombat().EndNPCBonusAttack();
     }
 
-	protected override void SpecialFPMode(M3PowerupData powerup)
+	protected virtual void SpecialFPMode(M3PowerupData powerup)
 	{
 		M3Model.instance.GetCombat().MakePlayerMove();
 		m_kAttack = new M3HeroAttack();
@@ -3804,7 +3803,7 @@ public class Match3Board : InputHandler
 	}
 
 
-	protected override void SpecialCallPrincess(M3PowerupData powerup) // harvest powerup
+	protected virtual void SpecialCallPrincess(M3PowerupData powerup) // harvest powerup
 	{
 		M3Model.instance.GetCombat().MakePlayerMove();
 		m_kAttack = new M3HeroAttack();
@@ -3834,7 +3833,7 @@ public class Match3Board : InputHandler
     #region Animations and useful functions
 
 
-    protected override void ShowChainText()
+    protected virtual void ShowChainText()
     {
         // The chain label appears above SHOW_CHAIN cascades. HideChainText leaves it visible while
         // cascades are 4 or more.
@@ -3854,7 +3853,7 @@ public class Match3Board : InputHandler
 		}
     }
 
-    protected override void HideChainText()
+    protected virtual void HideChainText()
     {
         if (m_cascades < 4)
         {
@@ -3864,7 +3863,7 @@ public class Match3Board : InputHandler
     }
 
 	// Used when moving room for mini games
-    public override IEnumerator RemoveAllTilesFromBoard()
+    public virtual IEnumerator RemoveAllTilesFromBoard()
     {
         int i = 0;
         int iLength = m_aGrid.Length;
@@ -3879,7 +3878,7 @@ public class Match3Board : InputHandler
         }
     }
 
-	protected override Vector3 GetLocationFromGridPoint(float col, float row)
+	protected virtual Vector3 GetLocationFromGridPoint(float col, float row)
 	{
 		// Grid cells are m_fBoardScale apart in board-local space. For example, col 2 at scale 1.4
 		// is x = 2.8.
@@ -3888,7 +3887,7 @@ public class Match3Board : InputHandler
 		return transform.TransformPoint(new Vector3(x, y, 0));
 	}
 
-    protected override bool IsTileInCol(TileType iType, int iCol)
+    protected virtual bool IsTileInCol(TileType iType, int iCol)
     {
         if (iCol < 0 || iCol >= numCols)
             return false;
@@ -3904,12 +3903,12 @@ public class Match3Board : InputHandler
         return false;
     }
 
-    protected override bool IsTileInArray(List<Match3Tile> kArray, Match3Tile kTile)
+    protected virtual bool IsTileInArray(List<Match3Tile> kArray, Match3Tile kTile)
     {
         return kArray.IndexOf(kTile) >= 0;
     }
 
-    protected override bool IsTileInMatchesArray(Match3Tile kTile)
+    protected virtual bool IsTileInMatchesArray(Match3Tile kTile)
     {
         for (int i = 0; i < m_aMatches.Count; i++)
         {
@@ -3921,7 +3920,7 @@ public class Match3Board : InputHandler
         return false;
     }
 
-    protected override bool IsTileInPlayArea(int col, int row)
+    protected virtual bool IsTileInPlayArea(int col, int row)
     {
         if (col < 0 || col > numCols - 1 || row < 0 || row > numRows - 1)
             return false;
@@ -3929,7 +3928,7 @@ public class Match3Board : InputHandler
         return true;
     }
 
-    protected override bool CanTileBeRemoved(int col, int row)
+    protected virtual bool CanTileBeRemoved(int col, int row)
     {
         if (col < 0 || col > numCols - 1 || row < 0 || row > numRows - 1)
             return false;

@@ -59,6 +59,6 @@ public class M3Events : EventData
 	public M3Events() {}
 	public M3Events(string data) { m_data = data; }
 	
-	public override string GetData() { return m_data; }
+	public virtual string GetData() { return m_data; }
 	
 }

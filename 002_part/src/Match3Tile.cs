@@ -47,6 +47,10 @@ public class Match3Tile : InputHandler
 	[NonSerialized]
 	static public TileType TILE_SIMPLE_COUNT = TileType.TILE_WILD;
 	[NonSerialized]
+	static public TileType TILE_WILD = TileType.TILE_WILD;
+	[NonSerialized]
+	static public TileType TILE_SMASH = (TileType)(-1), TILE_CASTLE_BOMB = (TileType)(-1); // no such tiles in this game: the computer player's branches for them stay inactive
+	[NonSerialized]
 	static public TileType TILE_MATCHING_ALLOWED = TileType.TILE_M5;
 	[NonSerialized]
 	static public TileType TILE_OFFBOTTOM = TileType.TILE_PRINCESS;
@@ -179,7 +183,7 @@ public class Match3Tile : InputHandler
 
 	protected int		m_nCurrentId;
 
-	public override void Awake()
+	public virtual void Awake()
 	{
 		m_id = s_nextId;
 		m_iSpecial = TileMatchSpecial.SPECIAL_NONE;
@@ -189,16 +193,16 @@ public class Match3Tile : InputHandler
 		bDestroyed = false;
 	}
 
-	public override void Start()
+	public virtual void Start()
 	{
 	}
 
-	public override void OnDestroy()
+	public virtual void OnDestroy()
 	{
 		bDestroyed = true;
 	}
 
-	public override void InitStatic(int tileNum)
+	public virtual void InitStatic(int tileNum)
 	{
 		tileType = TileType.TILE_EMPTY;
 		ChangeMaterial(tileNum);
@@ -248,7 +252,7 @@ public class Match3Tile : InputHandler
 		}
 	}
 
-	public override void  InitTile(Match3Board kBoard, int tileNum, float fDelay)
+	public virtual void  InitTile(Match3Board kBoard, int tileNum, float fDelay)
 	{
 		StopSpecialParticles();
 		isPotentialMatch = false;
@@ -282,7 +286,7 @@ public class Match3Tile : InputHandler
 		}
 	}
 
-	public override void ClearBonus()
+	public virtual void ClearBonus()
 	{
 		if(txtLabel!=null) txtLabel.gameObject.SetActive(false);
 		m_bonusCount = 0;
@@ -290,7 +294,7 @@ public class Match3Tile : InputHandler
 		m_bonusMultiplier = 1;
 	}
 
-	public override void SetBonusCount(int count)
+	public virtual void SetBonusCount(int count)
 	{
 		m_bonusCount = count;
 		
@@ -302,7 +306,7 @@ public class Match3Tile : InputHandler
 	}
 
 	// Track simultaneous bonus updates
-	public override void IncrementBonusCount(int delta)
+	public virtual void IncrementBonusCount(int delta)
 	{
 		m_bonusCount += delta;
 		// Clamped at zero so negative deltas cannot push the count below zero.
@@ -310,7 +314,7 @@ public class Match3Tile : InputHandler
 		SetBonusCount(m_bonusCount);
 	}
 
-	public override void SetBonusMultiplier(int count)
+	public virtual void SetBonusMultiplier(int count)
 	{
 		m_bonusMultiplier = count;
 		// A multiplier of 1 or less hides the label.
@@ -318,7 +322,7 @@ public class Match3Tile : InputHandler
 		txtLabel.text = "x" + count.ToString();
 	}
 
-	public override void ChangeMaterial(int iMatNum)
+	public virtual void ChangeMaterial(int iMatNum)
 	{
 		// Same type makes this a no-op apart from marking the tile ready and not sliding.
 		if (tileType != (TileType)iMatNum)
@@ -340,12 +344,12 @@ public class Match3Tile : InputHandler
 		bSliding = false;
 	}
 	
-	public override void UpdateSprite()
+	public virtual void UpdateSprite()
 	{
 		spriteScript.spriteName = aSpriteNames[(int)tileType];
 	}
 	
-	public override TileType GetBaseTileType()
+	public virtual TileType GetBaseTileType()
 	{
 		return baseTileType;
 	}
@@ -355,7 +359,7 @@ public class Match3Tile : InputHandler
 	/// 31-37); subtracting the block start gives the plain type, so 26 maps to 2. Values 38 and up
 	/// and below 10 are their own base.
 	/// </summary>
-	protected override void SetBaseTileType()
+	protected virtual void SetBaseTileType()
 	{
 		if ((int)tileType >= 38)
 		{
@@ -383,7 +387,7 @@ public class Match3Tile : InputHandler
 		}
 	}
 	
-	public override void AddComboParticles()
+	public virtual void AddComboParticles()
 	{
 		m_kParticles = Instantiate(specialTileParticles, new Vector3(0,0,0), Quaternion.identity) as Transform;
 		m_kParticles.parent = gameObject.transform;
@@ -395,7 +399,7 @@ public class Match3Tile : InputHandler
 		m_kParticles.transform.Rotate(new Vector3(0, 180, 0));
 	}
 
-	public override void AddSpecialParticles()
+	public virtual void AddSpecialParticles()
 	{
 		m_kParticles = Instantiate(specialTileParticles, new Vector3(0,0,0), Quaternion.identity) as Transform;
 		m_kParticles.parent = gameObject.transform;
@@ -407,7 +411,7 @@ public class Match3Tile : InputHandler
 		m_kParticles.transform.Rotate(new Vector3(0, 180, 0));
 	}
 	
-	public override void StopSpecialParticles()
+	public virtual void StopSpecialParticles()
 	{
 		// Only destroys the object; the field still refers to it, which Unity's truthiness check
 		// then treats as false.
@@ -417,38 +421,38 @@ public class Match3Tile : InputHandler
 		}
 	}
 	
-	public override void Matched()
+	public virtual void Matched()
 	{
 		m_bReady = false;
 	}
 	
-	public override void M5Split()
+	public virtual void M5Split()
 	{
 		m_bSplitter = true;
 	}
 	
-	public override bool CanCombine()
+	public virtual bool CanCombine()
 	{
 		return(!m_bSplitter);
 	}
 	
-	public override void SetMatchSpecial(TileMatchSpecial type)
+	public virtual void SetMatchSpecial(TileMatchSpecial type)
 	{
 		m_iSpecial = type;
 	}
 	
-	public override TileMatchSpecial GetMatchSpecial()
+	public virtual TileMatchSpecial GetMatchSpecial()
 	{
 		return m_iSpecial;
 	}
 	
-	public override void SetTileLocation(Vector2 loc)
+	public virtual void SetTileLocation(Vector2 loc)
 	{
 		tileLocation = loc;
 		tempTileLocation = new Vector2(loc.x, loc.y);
 	}
 	
-	public override void ShowAsSelected(bool bSelected)
+	public virtual void ShowAsSelected(bool bSelected)
 	{
 		if (bSelected)
 		{
@@ -463,7 +467,7 @@ public class Match3Tile : InputHandler
 	}
 
 	// For board state where clicks can be performed
-	public override void OnTouchDown()
+	public virtual void OnTouchDown()
 	{
 		if (bClickable)
 		{
@@ -475,11 +479,11 @@ public class Match3Tile : InputHandler
 		}
 	}
 	
-	public override void OnTouchUp()
+	public virtual void OnTouchUp()
 	{
 	}
 	
-	public override void ShowPotentialMatch()
+	public virtual void ShowPotentialMatch()
 	{
 		if (!isPotentialMatch)
 		{
@@ -493,7 +497,7 @@ public class Match3Tile : InputHandler
 		}
 	}
 	
-	public override void JobPotentialMatch()
+	public virtual void JobPotentialMatch()
 	{
 		float nScale = m_kBoard.m_fBoardScale;
 		Vector3 kMaxScale = new Vector3(1f*2, 1f*2, 1f*2);
@@ -505,7 +509,7 @@ public class Match3Tile : InputHandler
 		spriteScript.depth = 4;
 	}
 	
-	public override void CancelPotentialMatch()
+	public virtual void CancelPotentialMatch()
 	{
 		if (isPotentialMatch)
 		{
@@ -527,38 +531,38 @@ public class Match3Tile : InputHandler
 		}
 	}
 	
-	public override void CancelTween()
+	public virtual void CancelTween()
 	{
 		iTween.Stop(this.gameObject);
 	}
 
-	public override void ShowHighlight()
+	public virtual void ShowHighlight()
 	{
 		if (!tileSelected)
 		{
 		}
 	}
 	
-	public override void HideHighlight()
+	public virtual void HideHighlight()
 	{
 		if (!tileSelected)
 		{
 		}
 	}
 	
-	public override void MakeSelected()
+	public virtual void MakeSelected()
 	{
 		tileSelected = true;
 
 		iTween.ScaleTo(this.gameObject, iTween.Hash("scale", new Vector3(1.3f, 1.3f, 1.3f), "time", 0.1f));
 	}
 
-	public override void HideSelected()
+	public virtual void HideSelected()
 	{
 		tileSelected = false;
 	}
 	
-	public override void HideTile()
+	public virtual void HideTile()
 	{
 		HideSelected();
 		HideHighlight();
@@ -566,12 +570,12 @@ public class Match3Tile : InputHandler
 		gameObject.SetActive(false);
 	}
 	
-	public override void ShowTile()
+	public virtual void ShowTile()
 	{
 		gameObject.SetActive(true);
 	}
 	
-	public override void DestroyTile(bool bAnimate)
+	public virtual void DestroyTile(bool bAnimate)
 	{
 		if (bAnimate)
 		{
@@ -585,7 +589,7 @@ public class Match3Tile : InputHandler
 		}
 	}
 	
-	public override void  DestroyObject()
+	public virtual void  DestroyObject()
 	{
 		// Stops both tween libraries first so no tween keeps driving a destroyed object.
 		iTween.Stop(gameObject);
@@ -596,7 +600,7 @@ public class Match3Tile : InputHandler
 	//////////////////////////////////////////////////////////
 	// Exit Stage
 	/////////////////////////////////////////////////////////
-	public override void ExitStage()
+	public virtual void ExitStage()
 	{
 		HideHighlight();
 		
@@ -629,23 +633,23 @@ public class Match3Tile : InputHandler
 		}
 	}
 
-	protected override void ExitChange(){
+	protected virtual void ExitChange(){
 		ChangeMaterial((int)m_iSpecial);
 
 		ClearBonus();
 	}
 
-	public override void ExitScaleOutTile()
+	public virtual void ExitScaleOutTile()
 	{
 		LeanTween.scale (this.gameObject, new Vector3(0.3f, 0.3f, 0.3f), 0.4f).setEase(LeanTweenType.easeOutQuad).setOnComplete(DestroyObject);
 	}
 
-	protected override void ExitPop()
+	protected virtual void ExitPop()
 	{
 		iTween.ScaleTo(gameObject, POP_HASH);
 	}
 
-	protected override void ExitPosition()
+	protected virtual void ExitPosition()
 	{
 		iTween.MoveTo(gameObject,
 		iTween.Hash("position", targetPosition,
@@ -653,12 +657,12 @@ public class Match3Tile : InputHandler
 				"onComplete", "DestroyObject"));
 	}
 
-	protected override void ExitResource()
+	protected virtual void ExitResource()
 	{
 		iTween.ScaleTo(this.gameObject, SCALE_OUT_HASH);
 	}
 	
-	public override void FlyToQueue(Vector3 kEndLoc, M3HeroAttack attack)
+	public virtual void FlyToQueue(Vector3 kEndLoc, M3HeroAttack attack)
 	{
 		// NOTE: parameter attack may be null. If it's not null, tile would use it without modifying it.
 		m_kAttack = attack;
@@ -680,7 +684,7 @@ public class Match3Tile : InputHandler
 		Mgr<SoundMgr>.inst.PlayFx("QueueBegin");
 	}
 	
-	public override Vector3[] CreateCurve(Vector3 p1, Vector3 p2, Vector3 p3, Vector3 p4, int iterations)
+	public virtual Vector3[] CreateCurve(Vector3 p1, Vector3 p2, Vector3 p3, Vector3 p4, int iterations)
 	{
 		// The array always has 20 slots whatever iterations is; the float loop runs from 0 up to 1
 		// in steps of 1/iterations, so iterations must stay where the step count fits 20 entries.
@@ -705,12 +709,12 @@ public class Match3Tile : InputHandler
 		return curve;
 	}
 	
-	public override void UpdatePosOnCurve(float kPercent)
+	public virtual void UpdatePosOnCurve(float kPercent)
 	{
 		iTween.PutOnPath (gameObject, m_kCurvePoints, kPercent);
 	}
 
-	protected override void FlyToQueueDone ()
+	protected virtual void FlyToQueueDone ()
 	{
 		Mgr<SoundMgr>.inst.PlayFx("QueueEnd");
 		// The queued attack may be null when FlyToQueue was given none.
@@ -718,12 +722,12 @@ public class Match3Tile : InputHandler
 		m_kBoard.DoneFlying (this);
 	}
 
-	public override void ShowMatchAnim()
+	public virtual void ShowMatchAnim()
 	{
 
 	}
 	
-	public override bool MoveDown(Vector3 tilePosition, float fDelay)
+	public virtual bool MoveDown(Vector3 tilePosition, float fDelay)
 	{
 		bool	bMovingWasAlreadyTrue = m_bMoving;
 		
@@ -741,7 +745,7 @@ public class Match3Tile : InputHandler
 		return !bMovingWasAlreadyTrue;
 	}
 
-	protected override IEnumerator JobMoveDown (float nDelay)
+	protected virtual IEnumerator JobMoveDown (float nDelay)
 	{
 		// Bumping the id makes any earlier fall coroutine on this tile see a mismatch and stop, so
 		// only the newest MoveDown drives the position and calls MoveComplete.
@@ -787,7 +791,7 @@ public class Match3Tile : InputHandler
 		}
 	}
 	
-	protected override void MoveComplete()
+	protected virtual void MoveComplete()
 	{
 		m_bReady = true;
 		// A pending special type is applied once on landing and then cleared.
@@ -806,7 +810,7 @@ public class Match3Tile : InputHandler
 		return "{ T " + m_id + ": " + tileType + " " + tileLocation + " pos=" + transform.position.ToString() + " target=" + targetPosition.ToString() + "}";
 	}
 
-	public override void HideSprite()
+	public virtual void HideSprite()
 	{
 		spriteScript.alpha = 0;
 		if(m_kParticles)
@@ -816,7 +820,7 @@ public class Match3Tile : InputHandler
 		}
 	}
 
-	public override void ShowSprite()
+	public virtual void ShowSprite()
 	{
 		spriteScript.alpha = 1;
 		if(m_kParticles)

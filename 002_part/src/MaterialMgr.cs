@@ -52,7 +52,7 @@ public class MaterialMgr : Mgr< MaterialMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override int			GetUniqueRendererQueue( Material kMaterial, Shader kShader )
+	public virtual int			GetUniqueRendererQueue( Material kMaterial, Shader kShader )
 	{
 		// A queue below 1000 matches no band below and is cached and returned unchanged.
 		int	nRendererQueue	= kShader.renderQueue;
@@ -100,7 +100,7 @@ public class MaterialMgr : Mgr< MaterialMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override void		ResetRendererQueue()
+	public virtual void		ResetRendererQueue()
 	{
 		// Clearing the cache with the counters keeps cached values from colliding with newly
 		// issued ones.
@@ -113,7 +113,7 @@ public class MaterialMgr : Mgr< MaterialMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	protected override void		RegisterPerformanceShaders( string strLow, string strNormal, string strHigh )
+	protected virtual void		RegisterPerformanceShaders( string strLow, string strNormal, string strHigh )
 	{
 		// One set is shared under all three names, so any of the low, normal or high shaders maps
 		// back to the same trio.
@@ -135,7 +135,7 @@ public class MaterialMgr : Mgr< MaterialMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override Shader		GetPerformanceShader( Shader kShader )
+	public virtual Shader		GetPerformanceShader( Shader kShader )
 	{
 		Shader			kPerformanceShader		= kShader;
 
@@ -149,7 +149,7 @@ public class MaterialMgr : Mgr< MaterialMgr >
 			switch( PerformanceHandler.devicePerformance )
 			{
 				case DevicePerformance.Low:		kPerformanceShader	= kShaders.low; break;
-				case DevicePerformance.Normal:	kPerformanceShader	= kShaders.normal; break;
+				case DevicePerformance.Medium:	kPerformanceShader	= kShaders.normal; break;
 				case DevicePerformance.High:	kPerformanceShader	= kShaders.high; break;
 			}
 		}

@@ -28,8 +28,8 @@ public class NPCIcon : MonoBehaviour
 		if (m_mob != null)
 		{
 			// Unsubscribes only attack events here, while ShowNPCIcon also manages the stun event.
-			m_mob.eventAttack = (DordaZo.EventDelegate) System.Delegate.Remove(m_mob.eventAttack, new DordaZo.EventDelegate(OnAttack));
-			m_mob.eventAttackDone = (DordaZo.EventDelegate) System.Delegate.Remove(m_mob.eventAttackDone, new DordaZo.EventDelegate(OnAttackDone));
+			m_mob.eventAttack -= OnAttack;
+			m_mob.eventAttackDone -= OnAttackDone;
 			m_mob = null;
 		}
 	}
@@ -51,9 +51,9 @@ public class NPCIcon : MonoBehaviour
 		// Detaches from the previous mob before rebinding, so one icon never reacts to two mobs.
 		if (m_mob != null)
 		{
-			m_mob.eventAttack = (DordaZo.EventDelegate) System.Delegate.Remove(m_mob.eventAttack, new DordaZo.EventDelegate(OnAttack));
-			m_mob.eventAttackDone = (DordaZo.EventDelegate) System.Delegate.Remove(m_mob.eventAttackDone, new DordaZo.EventDelegate(OnAttackDone));
-			m_mob.eventStun = (DordaZo.EventDelegate) System.Delegate.Remove(m_mob.eventStun, new DordaZo.EventDelegate(OnStun));
+			m_mob.eventAttack -= OnAttack;
+			m_mob.eventAttackDone -= OnAttackDone;
+			m_mob.eventStun -= OnStun;
 		}
 		m_mob = kMob;
 		if (m_mob != null)
@@ -69,9 +69,9 @@ public class NPCIcon : MonoBehaviour
 			{
 				Invoke("ZoomIn",0.1f);
 			}
-			m_mob.eventAttack = (DordaZo.EventDelegate) System.Delegate.Combine(m_mob.eventAttack, new DordaZo.EventDelegate(OnAttack));
-			m_mob.eventAttackDone = (DordaZo.EventDelegate) System.Delegate.Combine(m_mob.eventAttackDone, new DordaZo.EventDelegate(OnAttackDone));
-			m_mob.eventStun = (DordaZo.EventDelegate) System.Delegate.Combine(m_mob.eventStun, new DordaZo.EventDelegate(OnStun));
+			m_mob.eventAttack += OnAttack;
+			m_mob.eventAttackDone += OnAttackDone;
+			m_mob.eventStun += OnStun;
 		}
 	}
 	

@@ -27,7 +27,7 @@ public class NetworkMgr : Mgr< NetworkMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override void		RegisterPlatform( INetworkPlatform impl )
+	public virtual void		RegisterPlatform( INetworkPlatform impl )
 	{
 		// Only the first registration is kept; later calls are ignored and OnRegister is not run
 		// for them.
@@ -39,7 +39,7 @@ public class NetworkMgr : Mgr< NetworkMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override INetworkPlatform	platform
+	public virtual INetworkPlatform	platform
 	{
 		get { return networkPlatformImpl; }
 	}

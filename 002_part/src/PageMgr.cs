@@ -1,5 +1,6 @@
 using UnityEngine;
 using DordaZo;
+using CyvoRa;
 
 [System.Serializable]
 public class PageMgr : Mgr<PageMgr> {
@@ -18,8 +19,8 @@ public class PageMgr : Mgr<PageMgr> {
 
   public override void OnInit() {
     base.OnInit();
-    eventPageEnabled += new EventDelegate(OnPageEnabled);
-    eventPageDisabled += new EventDelegate(OnPageDisabled);
+    eventPageEnabled += new DordaZo.EventDelegate(OnPageEnabled);
+    eventPageDisabled += new DordaZo.EventDelegate(OnPageDisabled);
   }
 
   public virtual void LoadPages(string strLevel, string strPage) {

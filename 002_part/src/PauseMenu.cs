@@ -35,12 +35,12 @@ public class PauseMenu : MonoBehaviour
 		bLevelIsOver = false;
 		// Subscribes to level completion so the menu can never be shown once the level ends;
 		// OnDestroy removes the same handler.
-		M3Model.instance.eventLevelCompleted = (DordaZo.EventDelegate) System.Delegate.Combine(M3Model.instance.eventLevelCompleted, new DordaZo.EventDelegate(LevelIsOver));
+		M3Model.instance.eventLevelCompleted += LevelIsOver;
 	}
 	
 	protected virtual void OnDestroy()
 	{
-		M3Model.instance.eventLevelCompleted = (DordaZo.EventDelegate) System.Delegate.Remove(M3Model.instance.eventLevelCompleted, new DordaZo.EventDelegate(LevelIsOver));
+		M3Model.instance.eventLevelCompleted -= LevelIsOver;
 	}
 	
 	protected virtual void LevelIsOver( EventData kEvent )

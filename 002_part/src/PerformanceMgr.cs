@@ -30,7 +30,7 @@ public class PerformanceMgr : Mgr< PerformanceMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	protected override void		UpdatePerformance()
+	protected virtual void		UpdatePerformance()
 	{
 		UpdateResolution();
 
@@ -39,12 +39,12 @@ public class PerformanceMgr : Mgr< PerformanceMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override void		UpdateResolution()
+	public virtual void		UpdateResolution()
 	{
 	}
 
 	// ----------------------------------------------------------------------
-	public override float			timeScale
+	public virtual float			timeScale
 	{
 		// The top of the stack is the active scale.
 		get { return timeScaleList[ timeScaleList.Count - 1 ]; }
@@ -58,7 +58,7 @@ public class PerformanceMgr : Mgr< PerformanceMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override void		PushTimeScale( float scale )
+	public virtual void		PushTimeScale( float scale )
 	{
 		timeScaleList.Add( scale );
 
@@ -66,7 +66,7 @@ public class PerformanceMgr : Mgr< PerformanceMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override void		PopTimeScale()
+	public virtual void		PopTimeScale()
 	{
 		// Popping the last entry leaves the list empty and the next read of timeScale throws.
 		DebugInternal.Audit( timeScaleList.Count > 0, "Verify pop timescale" );
@@ -76,7 +76,7 @@ public class PerformanceMgr : Mgr< PerformanceMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override void		ResetTimeScale()
+	public virtual void		ResetTimeScale()
 	{
 		if ( timeScaleList.Count > 1 )
 		{

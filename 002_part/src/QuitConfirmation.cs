@@ -21,7 +21,7 @@ public class QuitConfirmation : RBPopup
     public override void ShowQuit()
     {
         // Pushed on the input stack so cancel reaches OnClose, which pops it.
-        Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, OnClose);
+        Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, CallableWrapper.From(OnClose));
         Show();
     }
 

@@ -16,7 +16,7 @@ public class RatingMgr : Mgr<RatingMgr>
 
   public RatingMgr() { }
 
-  public override void Init(string androidId, string iphoneId)
+  public virtual void Init(string androidId, string iphoneId)
   {
     // session
     m_androidId = androidId;
@@ -41,7 +41,7 @@ public class RatingMgr : Mgr<RatingMgr>
     base.OnDestroy();
   }
 
-  public override bool CanShowRatingDialog(bool bCheckSessions)
+  public virtual bool CanShowRatingDialog(bool bCheckSessions)
   {
     if (Mgr<ArchiveMgr>.inst.platform.HasKey(0, "rating.done"))
       return false;
@@ -64,7 +64,7 @@ public class RatingMgr : Mgr<RatingMgr>
     return true;
   }
 
-  public override void Show()
+  public virtual void Show()
   {
     System.DateTime utc = System.DateTime.UtcNow;
     int utcseconds = TimeUtils.UTCDateTimeToUnixTimestamp( utc );
@@ -75,16 +75,16 @@ public class RatingMgr : Mgr<RatingMgr>
     m_lastshown = utcseconds;
   }
 
-  public override void Never()
+  public virtual void Never()
   {
     Mgr<ArchiveMgr>.inst.platform.SetInt(0, "rating.never", 1);
   }
 
-  public override void Later()
+  public virtual void Later()
   {
   }
 
-  public override void Rate()
+  public virtual void Rate()
   {
     Mgr<ArchiveMgr>.inst.platform.SetInt(0, "rating.done", 1);
     Application.OpenURL("market://details?id="+m_androidId);
@@ -93,7 +93,7 @@ public class RatingMgr : Mgr<RatingMgr>
   /// <summary>
   /// The in-memory session count and last-shown time keep their values until the next Init.
   /// </summary>
-  public override void Reset()
+  public virtual void Reset()
   {
     Mgr<ArchiveMgr>.inst.platform.DeleteKey(0, "rating.never");
     Mgr<ArchiveMgr>.inst.platform.DeleteKey(0, "rating.done");

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Boo.Lang.Runtime;
+using CyvoRa;
 
 [System.Serializable]
 public class RndMgr : Mgr< RndMgr >
@@ -29,26 +30,26 @@ public class RndMgr : Mgr< RndMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override void	SyncRandomSeed()
+	public virtual void	SyncRandomSeed()
 	{
 	}
 
 	// ----------------------------------------------------------------------
-	public override void	OnSyncRandomSeed( System.Collections.Hashtable kData )
+	public virtual void	OnSyncRandomSeed( System.Collections.Hashtable kData )
 	{
 		// The payload must carry a uint under "seed", the value every peer continues from.
 		m_nSeed					= RuntimeServices.UnboxUInt32( kData["seed"] );
 	}
 
 	// ----------------------------------------------------------------------
-	public override uint		seed
+	public virtual uint		seed
 	{
 		get { return m_nSeed; }
 		set { m_nSeed = value; }
 	}
 
 	// ----------------------------------------------------------------------
-	protected override float	Random()
+	protected virtual float	Random()
 	{
 		// Lehmer step, seed = seed * 16807 mod (2^31 - 1). From seed 1 the next seed is 16807,
 		// giving about 0.0000078.
@@ -60,32 +61,32 @@ public class RndMgr : Mgr< RndMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override int 		RandomInt( int nTotal )
+	public virtual int 		RandomInt( int nTotal )
 	{
 		return (int)Mathf.Floor( Random() * nTotal );
 	}
 
 	// ----------------------------------------------------------------------
-	public override int			RandomRangeInt( int nMin, int nMax )
+	public virtual int			RandomRangeInt( int nMin, int nMax )
 	{
 		// Both ends included: for 1 and 6, Random() * 6 floored plus 1 gives 1 to 6.
 		return (int)(Mathf.Floor( Random() * (nMax - nMin + 1) ) + nMin);
 	}
 
 	// ----------------------------------------------------------------------
-	public override float			RandomFloat( float nTotal )
+	public virtual float			RandomFloat( float nTotal )
 	{
 		return Random() * nTotal;
 	}
 
 	// ----------------------------------------------------------------------
-	public override float			RandomFloat()
+	public virtual float			RandomFloat()
 	{
 		return RandomFloat( 1.0f );
 	}
 
 	// ----------------------------------------------------------------------
-	public override float			RandomRangeFloat( float nMin, float nMax )
+	public virtual float			RandomRangeFloat( float nMin, float nMax )
 	{
 		// The + 1 carries over from the int range, so for 0 and 1 the results span [0, 2).
 		return Random() * (nMax - nMin + 1) + nMin;

@@ -116,50 +116,50 @@ public class SceneGame : RBWindow
 	{
 		Mgr<PerformanceMgr>.inst.ResetTimeScale();
 		Mgr<InputMgr>.inst.ClearDialogStack();
-		Mgr<InputMgr>.inst.RootNavigation(InputDialog.GAME, OnNavigation);
+		Mgr<InputMgr>.inst.RootNavigation(InputDialog.GAME, CallableWrapper.From(OnNavigation));
 		m_bTowerLevel = false;
 		m_bOutOfMoves = false;
 		m_kBoard.eventBoardReady += OnBoardReady;
 		M3Model instance = M3Model.instance;
-		// Subscribe with Delegate.Combine. Every handler added here must have a matching
-		// Delegate.Remove in OnDestroy. The model is reached through a static instance, so any
+		// Subscribe with +=. Every handler added here must have a matching -= in
+		// OnDestroy. The model is reached through a static instance, so any
 		// handler left behind would keep this destroyed scene object referenced and still being
 		// called.
-		instance.eventGameOver = (DordaZo.EventDelegate)Delegate.Combine(instance.eventGameOver, new DordaZo.EventDelegate(OnGameOver));
+		instance.eventGameOver += OnGameOver;
 		M3Model instance2 = M3Model.instance;
-		instance2.eventLevelCompleted = (DordaZo.EventDelegate)Delegate.Combine(instance2.eventLevelCompleted, new DordaZo.EventDelegate(OnLevelCompleted));
+		instance2.eventLevelCompleted += OnLevelCompleted;
 		M3Model instance3 = M3Model.instance;
-		instance3.eventPrincessTile = (DordaZo.EventDelegate)Delegate.Combine(instance3.eventPrincessTile, new DordaZo.EventDelegate(OnPrincessTilesLeft));
+		instance3.eventPrincessTile += OnPrincessTilesLeft;
 		M3Model instance4 = M3Model.instance;
-		instance4.eventConstructionTile = (DordaZo.EventDelegate)Delegate.Combine(instance4.eventConstructionTile, new DordaZo.EventDelegate(OnTowerTilesLeft));
+		instance4.eventConstructionTile += OnTowerTilesLeft;
 		M3Model instance5 = M3Model.instance;
-		instance5.eventConsumable = (DordaZo.EventDelegate)Delegate.Combine(instance5.eventConsumable, new DordaZo.EventDelegate(OnConsumable));
+		instance5.eventConsumable += OnConsumable;
 		M3Model instance6 = M3Model.instance;
-		instance6.eventCombatRounds = (DordaZo.EventDelegate)Delegate.Combine(instance6.eventCombatRounds, new DordaZo.EventDelegate(OnCombatRounds));
+		instance6.eventCombatRounds += OnCombatRounds;
 		M3Model instance7 = M3Model.instance;
-		instance7.eventMove = (DordaZo.EventDelegate)Delegate.Combine(instance7.eventMove, new DordaZo.EventDelegate(OnUpdateDistanceMeter));
+		instance7.eventMove += OnUpdateDistanceMeter;
 		M3Model instance8 = M3Model.instance;
-		instance8.eventEnemyIntroductionBegin = (DordaZo.EventDelegate)Delegate.Combine(instance8.eventEnemyIntroductionBegin, new DordaZo.EventDelegate(OnEnemyIntroductionBegin));
+		instance8.eventEnemyIntroductionBegin += OnEnemyIntroductionBegin;
 		M3Model instance9 = M3Model.instance;
-		instance9.eventEnemySpotLightBegin = (DordaZo.EventDelegate)Delegate.Combine(instance9.eventEnemySpotLightBegin, new DordaZo.EventDelegate(OnEnemySpotLightBegin));
+		instance9.eventEnemySpotLightBegin += OnEnemySpotLightBegin;
 		M3Model instance10 = M3Model.instance;
-		instance10.eventEnemyIntroductionEnd = (DordaZo.EventDelegate)Delegate.Combine(instance10.eventEnemyIntroductionEnd, new DordaZo.EventDelegate(OnEnemyIntroductionEnd));
+		instance10.eventEnemyIntroductionEnd += OnEnemyIntroductionEnd;
 		M3Model instance11 = M3Model.instance;
-		instance11.eventConstructionBegin = (DordaZo.EventDelegate)Delegate.Combine(instance11.eventConstructionBegin, new DordaZo.EventDelegate(OnTowerModeBegin));
+		instance11.eventConstructionBegin += OnTowerModeBegin;
 		M3Model instance12 = M3Model.instance;
-		instance12.eventConstructionEnd = (DordaZo.EventDelegate)Delegate.Combine(instance12.eventConstructionEnd, new DordaZo.EventDelegate(OnTowerModeEnd));
+		instance12.eventConstructionEnd += OnTowerModeEnd;
 		M3Model instance13 = M3Model.instance;
-		instance13.eventPowerup = (DordaZo.EventDelegate)Delegate.Combine(instance13.eventPowerup, new DordaZo.EventDelegate(OnPowerup));
+		instance13.eventPowerup += OnPowerup;
 		M3Model instance14 = M3Model.instance;
-		instance14.eventFPMode = (DordaZo.EventDelegate)Delegate.Combine(instance14.eventFPMode, new DordaZo.EventDelegate(StartFPMode));
+		instance14.eventFPMode += StartFPMode;
 		M3Model instance15 = M3Model.instance;
-		instance15.eventGateDestroyed = (DordaZo.EventDelegate)Delegate.Combine(instance15.eventGateDestroyed, new DordaZo.EventDelegate(OnGateDestroyed));
+		instance15.eventGateDestroyed += OnGateDestroyed;
 		M3Model instance16 = M3Model.instance;
-		instance16.eventTowerDestroyed = (DordaZo.EventDelegate)Delegate.Combine(instance16.eventTowerDestroyed, new DordaZo.EventDelegate(OnTowerDestroyed));
+		instance16.eventTowerDestroyed += OnTowerDestroyed;
 		M3Model instance17 = M3Model.instance;
-		instance17.eventBossDestroyed = (DordaZo.EventDelegate)Delegate.Combine(instance17.eventBossDestroyed, new DordaZo.EventDelegate(OnBossDestroyed));
+		instance17.eventBossDestroyed += OnBossDestroyed;
 		M3Model instance18 = M3Model.instance;
-		instance18.eventCelebration = (DordaZo.EventDelegate)Delegate.Combine(instance18.eventCelebration, new DordaZo.EventDelegate(ShowEndOfLevelDialog));
+		instance18.eventCelebration += ShowEndOfLevelDialog;
 		FPSCounter.inst().SetVisible(false);
 		m_kVictoryConfetti.gameObject.SetActive(false);
 		m_kBurstConfetti.gameObject.SetActive(false);
@@ -199,43 +199,43 @@ public class SceneGame : RBWindow
 	{
 		m_kBoard.eventBoardReady -= OnBoardReady;
 		M3Model instance = M3Model.instance;
-		// Delegate.Remove matches on method and target, so a new delegate for the same method
+		// -= matches on method and target, so a new delegate for the same method
 		// removes the one added in Start. Keep this list identical to the one in Start.
-		instance.eventGameOver = (DordaZo.EventDelegate)Delegate.Remove(instance.eventGameOver, new DordaZo.EventDelegate(OnGameOver));
+		instance.eventGameOver -= OnGameOver;
 		M3Model instance2 = M3Model.instance;
-		instance2.eventLevelCompleted = (DordaZo.EventDelegate)Delegate.Remove(instance2.eventLevelCompleted, new DordaZo.EventDelegate(OnLevelCompleted));
+		instance2.eventLevelCompleted -= OnLevelCompleted;
 		M3Model instance3 = M3Model.instance;
-		instance3.eventPrincessTile = (DordaZo.EventDelegate)Delegate.Remove(instance3.eventPrincessTile, new DordaZo.EventDelegate(OnPrincessTilesLeft));
+		instance3.eventPrincessTile -= OnPrincessTilesLeft;
 		M3Model instance4 = M3Model.instance;
-		instance4.eventConstructionTile = (DordaZo.EventDelegate)Delegate.Remove(instance4.eventConstructionTile, new DordaZo.EventDelegate(OnTowerTilesLeft));
+		instance4.eventConstructionTile -= OnTowerTilesLeft;
 		M3Model instance5 = M3Model.instance;
-		instance5.eventConsumable = (DordaZo.EventDelegate)Delegate.Remove(instance5.eventConsumable, new DordaZo.EventDelegate(OnConsumable));
+		instance5.eventConsumable -= OnConsumable;
 		M3Model instance6 = M3Model.instance;
-		instance6.eventCombatRounds = (DordaZo.EventDelegate)Delegate.Remove(instance6.eventCombatRounds, new DordaZo.EventDelegate(OnCombatRounds));
+		instance6.eventCombatRounds -= OnCombatRounds;
 		M3Model instance7 = M3Model.instance;
-		instance7.eventMove = (DordaZo.EventDelegate)Delegate.Remove(instance7.eventMove, new DordaZo.EventDelegate(OnUpdateDistanceMeter));
+		instance7.eventMove -= OnUpdateDistanceMeter;
 		M3Model instance8 = M3Model.instance;
-		instance8.eventEnemyIntroductionBegin = (DordaZo.EventDelegate)Delegate.Remove(instance8.eventEnemyIntroductionBegin, new DordaZo.EventDelegate(OnEnemyIntroductionBegin));
+		instance8.eventEnemyIntroductionBegin -= OnEnemyIntroductionBegin;
 		M3Model instance9 = M3Model.instance;
-		instance9.eventEnemySpotLightBegin = (DordaZo.EventDelegate)Delegate.Remove(instance9.eventEnemySpotLightBegin, new DordaZo.EventDelegate(OnEnemySpotLightBegin));
+		instance9.eventEnemySpotLightBegin -= OnEnemySpotLightBegin;
 		M3Model instance10 = M3Model.instance;
-		instance10.eventEnemyIntroductionEnd = (DordaZo.EventDelegate)Delegate.Remove(instance10.eventEnemyIntroductionEnd, new DordaZo.EventDelegate(OnEnemyIntroductionEnd));
+		instance10.eventEnemyIntroductionEnd -= OnEnemyIntroductionEnd;
 		M3Model instance11 = M3Model.instance;
-		instance11.eventConstructionBegin = (DordaZo.EventDelegate)Delegate.Remove(instance11.eventConstructionBegin, new DordaZo.EventDelegate(OnTowerModeBegin));
+		instance11.eventConstructionBegin -= OnTowerModeBegin;
 		M3Model instance12 = M3Model.instance;
-		instance12.eventConstructionEnd = (DordaZo.EventDelegate)Delegate.Remove(instance12.eventConstructionEnd, new DordaZo.EventDelegate(OnTowerModeEnd));
+		instance12.eventConstructionEnd -= OnTowerModeEnd;
 		M3Model instance13 = M3Model.instance;
-		instance13.eventPowerup = (DordaZo.EventDelegate)Delegate.Remove(instance13.eventPowerup, new DordaZo.EventDelegate(OnPowerup));
+		instance13.eventPowerup -= OnPowerup;
 		M3Model instance14 = M3Model.instance;
-		instance14.eventFPMode = (DordaZo.EventDelegate)Delegate.Remove(instance14.eventFPMode, new DordaZo.EventDelegate(StartFPMode));
+		instance14.eventFPMode -= StartFPMode;
 		M3Model instance15 = M3Model.instance;
-		instance15.eventGateDestroyed = (DordaZo.EventDelegate)Delegate.Remove(instance15.eventGateDestroyed, new DordaZo.EventDelegate(OnGateDestroyed));
+		instance15.eventGateDestroyed -= OnGateDestroyed;
 		M3Model instance16 = M3Model.instance;
-		instance16.eventTowerDestroyed = (DordaZo.EventDelegate)Delegate.Remove(instance16.eventTowerDestroyed, new DordaZo.EventDelegate(OnTowerDestroyed));
+		instance16.eventTowerDestroyed -= OnTowerDestroyed;
 		M3Model instance17 = M3Model.instance;
-		instance17.eventBossDestroyed = (DordaZo.EventDelegate)Delegate.Remove(instance17.eventBossDestroyed, new DordaZo.EventDelegate(OnBossDestroyed));
+		instance17.eventBossDestroyed -= OnBossDestroyed;
 		M3Model instance18 = M3Model.instance;
-		instance18.eventCelebration = (DordaZo.EventDelegate)Delegate.Remove(instance18.eventCelebration, new DordaZo.EventDelegate(ShowEndOfLevelDialog));
+		instance18.eventCelebration -= ShowEndOfLevelDialog;
 	}
 
 	public override void StartScene()
@@ -323,7 +323,7 @@ public class SceneGame : RBWindow
 	{
 		m_kCombatBanner.StartCombat();
 		m_kBoard.StartCombat();
-		Mgr<InputMgr>.inst.PushDialog(InputDialog.GAME, PauseButton);
+		Mgr<InputMgr>.inst.PushDialog(InputDialog.GAME, CallableWrapper.From(PauseButton));
 		ShowPauseButton();
 		// The pause button stays hidden for 5 seconds after the board is ready. ShowPauseButton
 		// does nothing until GameInProgress sets m_bGameInProgress.
@@ -640,7 +640,7 @@ public class SceneGame : RBWindow
 		bCanPause = false;
 		// Back input from the options screen goes to ResumeAfterOptions, which returns to the
 		// pause menu rather than to the game.
-		Mgr<InputMgr>.inst.PushDialog(InputDialog.OPTIONS, ResumeAfterOptions);
+		Mgr<InputMgr>.inst.PushDialog(InputDialog.OPTIONS, CallableWrapper.From(ResumeAfterOptions));
 		m_kOptionsMenu.ShowMenu();
 	}
 
@@ -740,7 +740,7 @@ public class SceneGame : RBWindow
 		// The input stack is rebuilt with GAME at the root and PauseButton as its handler, the
 		// same state OnBoardReady sets up.
 		Mgr<InputMgr>.inst.ClearDialogStack();
-		Mgr<InputMgr>.inst.PushDialog(InputDialog.GAME, PauseButton);
+		Mgr<InputMgr>.inst.PushDialog(InputDialog.GAME, CallableWrapper.From(PauseButton));
 	}
 
 	public override void GoToStore()
@@ -765,7 +765,7 @@ public class SceneGame : RBWindow
 		if (bCanPause && !M3Model.instance.GetCombat().IsPaused() && !M3Model.instance.GetCombat().IsEnd() && m_kPauseButton.gameObject.activeSelf)
 		{
 			M3Model.instance.eventCancelFirstTime.Dispatch();
-			Mgr<InputMgr>.inst.PushDialog(InputDialog.PAUSE, ResumeButton);
+			Mgr<InputMgr>.inst.PushDialog(InputDialog.PAUSE, CallableWrapper.From(ResumeButton));
 			m_kPauseMenu.ShowMenu(this);
 			PauseGame();
 		}

@@ -97,7 +97,7 @@ public class SelectRegionScene : RBWindow
     {
         ErrorDialog.inst.ShowErrorDialog( ErrorDialogCategory.SERVER,
                                           Mgr<LocalizationMgr>.inst.StringLookup("ServerErrorTitle"), 
-                                          Mgr<LocalizationMgr>.inst.StringLookup(error), OnErrorClose );
+                                          Mgr<LocalizationMgr>.inst.StringLookup(error), CallableWrapper.From(OnErrorClose) );
     }
     
     protected virtual void OnErrorClose()

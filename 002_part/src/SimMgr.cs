@@ -14,7 +14,7 @@ public class SimMgr : Mgr< SimMgr >
 	}
 
 	// ----------------------------------------------------------------------
-	public override bool		simulation
+	public virtual bool		simulation
 	{
 		get { return m_bSimulation; }
 		set { m_bSimulation = value; }

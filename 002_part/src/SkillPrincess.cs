@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine;
 using Boo.Lang.Runtime;
 using UnityScript.Lang;
+using CyvoRa;
 
 [Serializable]
 public class SkillPrincess : VillagerSkill

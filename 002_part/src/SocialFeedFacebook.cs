@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections;
+using CyvoRa;
 
 /// <summary>
 /// A feed story template. Empty fields mean "not set", so Clone falls back to a base template for

@@ -8,9 +8,6 @@ using Hashtable=System.Collections.Hashtable;
 using ArrayList=System.Collections.ArrayList;
 using DordaZo;
 
-using EventId = DordaZo.EventId;
-using EventSystem = DordaZo.EventSystem;
-using EventData = DordaZo.EventData;
 using EventAgent = DordaZo.EventAgent;
 
 /// <summary>
@@ -36,21 +33,21 @@ public class SocialMgr : Mgr<SocialMgr>
     BootMgr.inst.RegisterUpdate(this);
   }
 
-  public override void RegisterPlatform(SocialPlatform platform, ISocialPlatform impl) {
+  public virtual void RegisterPlatform(SocialPlatform platform, ISocialPlatform impl) {
     // Registering the same platform twice replaces the earlier implementation, but OnRegister
     // still runs on the new one.
     socialPlatformDict[platform] = impl;
     impl.OnRegister();
   }
 
-  public override ISocialPlatform facebook { get { return GetImpl(SocialPlatform.Facebook); } }
-  public override ISocialPlatform psn { get { return GetImpl(SocialPlatform.Psn); } }
+  public virtual ISocialPlatform facebook { get { return GetImpl(SocialPlatform.Facebook); } }
+  public virtual ISocialPlatform psn { get { return GetImpl(SocialPlatform.Psn); } }
 
   /// <summary>
   /// A new list is built on every read, so callers may change it freely; the cost grows with the
   /// total number of friends.
   /// </summary>
-  public override List<ISocialUser> friendsList {
+  public virtual List<ISocialUser> friendsList {
     get {
       var friends = new List<ISocialUser>();
       foreach (var psi in socialPlatformDict.Values) {
@@ -64,7 +61,7 @@ public class SocialMgr : Mgr<SocialMgr>
   /// <summary>
   /// True as soon as any single platform reports a login, not all of them.
   /// </summary>
-  public override bool authenticated {
+  public virtual bool authenticated {
     get {
       bool toReturn = false;
       foreach (var psi in socialPlatformDict.Values) {
@@ -78,11 +75,11 @@ public class SocialMgr : Mgr<SocialMgr>
     }
   }
 
-  protected override ISocialPlatform GetImpl(SocialPlatform platform) {
+  protected virtual ISocialPlatform GetImpl(SocialPlatform platform) {
     return socialPlatformDict.ContainsKey(platform) ? socialPlatformDict[platform] : null;
   }
 
-  public override void LogoutAll() {
+  public virtual void LogoutAll() {
     foreach (var psi in socialPlatformDict.Values) {
       var platform = psi as ISocialPlatform;
       platform.Logout();
@@ -100,7 +97,7 @@ public class SocialMgr : Mgr<SocialMgr>
   /// Request ids start at 1 and rise by one per request, so 0 always means nothing was started and
   /// the callback will never fire.
   /// </summary>
-  public override int GetAvatarTexture(ISocialUser kUser, Action<Texture2D> callback) {
+  public virtual int GetAvatarTexture(ISocialUser kUser, Action<Texture2D> callback) {
     if (kUser == null) {
       DebugInternal.LogError("kUser is null");
     } else if (kUser.platform == null) {
@@ -115,7 +112,7 @@ public class SocialMgr : Mgr<SocialMgr>
     return 0;
   }
 
-  public override void CancelAvatarTexture(int requestId) {
+  public virtual void CancelAvatarTexture(int requestId) {
     Mgr<WebImageMgr>.inst.CancelTexture(requestId);
   }
 
@@ -123,7 +120,7 @@ public class SocialMgr : Mgr<SocialMgr>
   /// The avatar URL must be resolved before the image is fetched, because the fetch reads
   /// kUser.image after the first coroutine finishes.
   /// </summary>
-  protected override IEnumerator JobGetAvatarTexture(ISocialUser kUser, int requestId, Action<Texture2D> callback) {
+  protected virtual IEnumerator JobGetAvatarTexture(ISocialUser kUser, int requestId, Action<Texture2D> callback) {
     if (kUser.platform != null) {
       yield return BootMgr.inst.StartCoroutine( kUser.platform.JobRequestAvatarUrl(kUser));
       yield return BootMgr.inst.StartCoroutine( Mgr<WebImageMgr>.inst.JobGetTexture(kUser.image, requestId, callback));

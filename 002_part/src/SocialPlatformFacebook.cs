@@ -28,6 +28,7 @@ public partial class SocialPlatformFacebook : ISocialPlatform
     LoggingIn,
     LoggedIn
   }
+  protected LoginState loginState;
 
   public SocialPlatformFacebook() {
     loginState = LoginState.LoggedOut;
@@ -61,13 +62,13 @@ public partial class SocialPlatformFacebook : ISocialPlatform
   /// </summary>
   protected virtual void UpdateUser() {
     bool requestFriendsUpdate = true;
-    if (Mgr<ArchiveMgr>.inst.platform.HasKey((int)ArchiveId.Profile, "FBFriends") &&
-        Mgr<ArchiveMgr>.inst.platform.HasKey((int)ArchiveId.Profile, "FBFriendsUpdated")) {
-      var lastUpdated = Mgr<ArchiveMgr>.inst.platform.GetInt((int)ArchiveId.Profile, "FBFriendsUpdated");
+    if (Mgr<ArchiveMgr>.inst.platform.HasKey((int)ArchiveMgr.Slots.FacebookCache, "FBFriends") &&
+        Mgr<ArchiveMgr>.inst.platform.HasKey((int)ArchiveMgr.Slots.FacebookCache, "FBFriendsUpdated")) {
+      var lastUpdated = Mgr<ArchiveMgr>.inst.platform.GetInt((int)ArchiveMgr.Slots.FacebookCache, "FBFriendsUpdated");
       var currentTime = DateTime.UtcNow;
       var currentTimestamp = TimeUtils.UTCDateTimeToUnixTimestamp(currentTime);
       if (currentTimestamp - FRIEND_INTERVAL < lastUpdated) {
-        var fbCachedFriends = Mgr<ArchiveMgr>.inst.platform.GetString((int)ArchiveId.Profile, "FBFriends");
+        var fbCachedFriends = Mgr<ArchiveMgr>.inst.platform.GetString((int)ArchiveMgr.Slots.FacebookCache, "FBFriends");
         var fbFriends = MiniJSON.JsonDecode(fbCachedFriends) as Hashtable; 
         if (fbFriends != null) {
           ParseFBFriends(fbFriends);
@@ -119,10 +120,10 @@ public partial class SocialPlatformFacebook : ISocialPlatform
         if (responseRoot != null) {
           ParseFBFriends(responseRoot);
           var fbEncodedFriends = MiniJSON.JsonEncode(responseRoot);
-          Mgr<ArchiveMgr>.inst.platform.SetString((int)ArchiveId.Profile, "FBFriends", fbEncodedFriends);
+          Mgr<ArchiveMgr>.inst.platform.SetString((int)ArchiveMgr.Slots.FacebookCache, "FBFriends", fbEncodedFriends);
           var currentTime = DateTime.UtcNow;
           var currentTimestamp = TimeUtils.UTCDateTimeToUnixTimestamp(currentTime);
-          Mgr<ArchiveMgr>.inst.platform.SetInt((int)ArchiveId.Profile, "FBFriendsUpdated", currentTimestamp);
+          Mgr<ArchiveMgr>.inst.platform.SetInt((int)ArchiveMgr.Slots.FacebookCache, "FBFriendsUpdated", currentTimestamp);
           Mgr<ArchiveMgr>.inst.platform.Save();
         }
       }

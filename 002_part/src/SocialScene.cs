@@ -24,7 +24,7 @@ public class SocialScene : RBWindow
     {
         base.RestartScene();
         // The navigation handler is pushed each time the scene restarts, so CANCEL goes back.
-        Mgr<InputMgr>.inst.PushNavigation( InputDialog.SOCIAL, OnNavigation );
+        Mgr<InputMgr>.inst.PushNavigation( InputDialog.SOCIAL, CallableWrapper.From(OnNavigation) );
 		kGrid.Reposition();
     }
 	

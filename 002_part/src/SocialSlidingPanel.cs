@@ -6,7 +6,7 @@ public class SocialSlidingPanel : SlidingPanels
 	/// <summary>
 	/// Left empty so the panel keeps its current page instead of jumping back to the first.
 	/// </summary>
-	public override void ResetToFirst ()
+	public virtual void ResetToFirst ()
 	{		
 	}
 

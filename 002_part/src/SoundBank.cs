@@ -20,8 +20,8 @@ public class SoundBank : MonoBehaviour
 	public SoundBank() {}
 	protected virtual void OnDrawGizmos()
 	{
-		GizmoUtils.DrawIcon("SoundBank", transform.position);
-		GizmoUtils.DrawText(name, transform.position, new Vector3(0, -24, -1));
+		GizmoUtils2.DrawIcon("SoundBank", transform.position);
+		GizmoUtils2.DrawText(name, transform.position, new Vector3(0, -24, -1));
 	}
 
 	protected virtual void Awake()
@@ -107,7 +107,7 @@ public class SoundBank : MonoBehaviour
 		}
 	}
 
-	public virtual System.Object pause
+	public virtual bool pause
 	{
 		set
 		{

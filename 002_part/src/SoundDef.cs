@@ -106,7 +106,7 @@ public class SoundDef : MonoBehaviour
 		}
 	}
 
-	public virtual System.Object pause
+	public virtual bool pause
 	{
 		set
 		{
@@ -159,7 +159,7 @@ public class SoundDef : MonoBehaviour
 
 		return kSoundSource;
 	}
-	protected virtual void OnInitSoundSource(SoundSource kSoundSource) { }
+	public virtual void OnInitSoundSource(SoundSource kSoundSource) { }
 	/// <summary>
 	/// Persistent sources are kept unless bForce is set. Returns whether the source went back to
 	/// the pool.

@@ -7,10 +7,10 @@ using UnityEngine;
 public class SoundFx : SoundDef
 {
     public AudioClip clip;
-    protected override void OnDrawGizmos()
+    protected virtual void OnDrawGizmos()
     {
-        GizmoUtils.DrawIcon("SoundFx", base.transform.position);
-        GizmoUtils.DrawText(base.name, base.transform.position, new Vector3(0f, -24f, -1f));
+        GizmoUtils2.DrawIcon("SoundFx", base.transform.position);
+        GizmoUtils2.DrawText(base.name, base.transform.position, new Vector3(0f, -24f, -1f));
     }
 
     /// <summary>

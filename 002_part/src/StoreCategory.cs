@@ -92,7 +92,7 @@ public class StoreCategory : MonoBehaviour
 		}
 		// Navigation is pushed on every show, not only on first build, so CANCEL reaches this
 		// panel each time it opens.
-		Mgr<InputMgr>.inst.PushNavigation(InputDialog.STOREPANEL, OnNavigation);
+		Mgr<InputMgr>.inst.PushNavigation(InputDialog.STOREPANEL, CallableWrapper.From(OnNavigation));
 		gameObject.SetActive(true);
 
 		//do any reposition/resize

@@ -62,7 +62,7 @@ public class StoreCategoryParent : SlidingPanels
 			}
 			m_bCreatedPanels = true;
 		}
-		Mgr<InputMgr>.inst.PushNavigation(InputDialog.STOREPANEL, OnNavigation);
+		Mgr<InputMgr>.inst.PushNavigation(InputDialog.STOREPANEL, CallableWrapper.From(OnNavigation));
 		gameObject.SetActive(true);
 	}
 

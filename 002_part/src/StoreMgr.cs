@@ -30,7 +30,7 @@ public class StoreMgr : Mgr<StoreMgr>
     eventPurchaseFailed = new EventAgent(this);
   }
 
-  public override void RegisterPlatform(IStorePlatform impl) {
+  public virtual void RegisterPlatform(IStorePlatform impl) {
     // Only the first registration wins; later calls are ignored and OnRegister is not called for
     // them.
     if (platform == null) {
@@ -39,5 +39,5 @@ public class StoreMgr : Mgr<StoreMgr>
     }
   }
 
-  public override IStorePlatform platform { get { return storePlatformImpl; } }
+  public virtual IStorePlatform platform { get { return storePlatformImpl; } }
 }

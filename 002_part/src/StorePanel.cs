@@ -54,7 +54,7 @@ public class StorePanel : MonoBehaviour
 
 	public void ShowDialog(int iCategory, int iParentNum)
 	{
-		Mgr<InputMgr>.inst.PushNavigation(InputDialog.STOREPANEL, OnNavigation);
+		Mgr<InputMgr>.inst.PushNavigation(InputDialog.STOREPANEL, CallableWrapper.From(OnNavigation));
 
 		//initialize
 		kItems = new List<Transform>();

@@ -102,12 +102,12 @@ public class StorePlatformVita : IStorePlatform
 	public virtual void StoreBegin()
 	{
 		// display store logo
-		SydeLixPlugin.ShowStoreLogo( SydeLixPlugin.StoreLogo.Enter );
+		SydeLixPlugin.ShowStoreLogo( SydeLixPlugin.StoreLogo.Center );
 	}
 	
 	public virtual void StoreEnd()
 	{
-		SydeLixPlugin.ShowStoreLogo( SydeLixPlugin.StoreLogo.Exit );
+		SydeLixPlugin.ShowStoreLogo( SydeLixPlugin.StoreLogo.Hide );
 	}
 	
 	public virtual void CheckEntitlements()
@@ -297,13 +297,13 @@ public class StorePlatformVita : IStorePlatform
 	{
 		// The logo is hidden while the system checkout dialog shows and restored when checkout
 		// finishes.
-		SydeLixPlugin.ShowStoreLogo( SydeLixPlugin.StoreLogo.Exit );
+		SydeLixPlugin.ShowStoreLogo( SydeLixPlugin.StoreLogo.Hide );
 	}
 
 	protected virtual void OnCheckoutFinished(Messages.PluginMessage msg)
 	{
 		// display store logo
-		SydeLixPlugin.ShowStoreLogo( SydeLixPlugin.StoreLogo.Enter );
+		SydeLixPlugin.ShowStoreLogo( SydeLixPlugin.StoreLogo.Center );
 
 		// request ticket (reponse for gotEntitlement event)
 		AcquireTicket();

@@ -71,7 +71,7 @@ public class StoreScene : RBWindow {
 		int yVal = 0;
 		// Resets the gold store to y = 0 each time the scene starts.
 		goldStore.transform.localPosition = new Vector3(goldStore.transform.localPosition.x, yVal, goldStore.transform.localPosition.z);
-		goldStore.SetCallback(OnCloseStore);
+		goldStore.SetCallback(CallableWrapper.From(OnCloseStore));
 
 		// The short delay lets the scene finish starting before a panel opens; the tutorial check
 		// only runs when landing on the menu.
@@ -250,21 +250,21 @@ public class StoreScene : RBWindow {
 					// A completed transaction still has to be confirmed with the server before
 					// success is shown.
 					StartCoroutine(M3Server.inst.BuyItem(kTran.sItemId,
-														 (delOnFinished)OnStoreSuccess,
-														 (delOnFailure)OnStoreFailure));
+														 CallableWrapper.From(OnStoreSuccess),
+														 CallableWrapper.From(OnStoreFailure)));
 				} else {
 					if (ErrorDialog.inst)
 						ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE,
 														 Mgr<LocalizationMgr>.inst.StringLookup("StoreErrorTitle"),
 														 Mgr<LocalizationMgr>.inst.StringLookup(kTran.sType),
-														 delegate() { OnErrorClose(); });
+														 CallableWrapper.From(OnErrorClose));
 				}
 			} else {
 				if (ErrorDialog.inst)
 					ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE,
 													 Mgr<LocalizationMgr>.inst.StringLookup("StoreErrorTitle"),
 													 Mgr<LocalizationMgr>.inst.StringLookup("StoreErrorGeneric"),
-													 delegate() { OnErrorClose(); });
+													 CallableWrapper.From(OnErrorClose));
 			}
 		}
 	}
@@ -304,7 +304,7 @@ public class StoreScene : RBWindow {
 		else ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE,
 											  Mgr<LocalizationMgr>.inst.StringLookup("StoreErrorTitle"),
 											  Mgr<LocalizationMgr>.inst.StringLookup(error),
-											  delegate() { OnErrorClose(); });
+											  CallableWrapper.From(OnErrorClose));
 	}
 	
 	override public void ShowGoldStore(string referrer)

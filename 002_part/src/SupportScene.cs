@@ -73,8 +73,8 @@ public class SupportScene : RBWindow {
 				szSupport = Mgr<LocalizationMgr>.inst.StringLookup("SupportProcessing");
 				
 				// The label shows the processing text until OnSupportDone replaces it with the id.
-				StartCoroutine(M3Server.inst.GetSupport((delOnFinished)OnSupportDone,
-														(delOnFailure)OnSupportError));
+				StartCoroutine(M3Server.inst.GetSupport(CallableWrapper.From(OnSupportDone),
+														CallableWrapper.From(OnSupportError)));
 			} else {
 				szSupport = Mgr<LocalizationMgr>.inst.StringLookup("SupportOffline");
 				

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using CyvoRa;
 
 [Serializable]
 public class SoundLoop : SoundDef
@@ -17,13 +18,13 @@ public class SoundLoop : SoundDef
         this.loops = 1;
     }
 
-    protected override void OnDrawGizmos()
+    protected virtual void OnDrawGizmos()
     {
-        GizmoUtils.DrawIcon("SoundFx", base.transform.position);
-        GizmoUtils.DrawText(base.name, base.transform.position, new Vector3(0f, -24f, -1f));
+        GizmoUtils2.DrawIcon("SoundFx", base.transform.position);
+        GizmoUtils2.DrawText(base.name, base.transform.position, new Vector3(0f, -24f, -1f));
     }
 
-    protected override void OnInitSoundSource(SoundSource kSoundSource)
+    public override void OnInitSoundSource(SoundSource kSoundSource)
     {
         // Per-source state is keyed by this def's name. Pulse and OnSoundFinished cast this entry,
         // so they need this init to have run first.
@@ -65,7 +66,7 @@ public class SoundLoop : SoundDef
         base.OnSoundFinished(kEvent);
     }
 
-    protected override IEnumerator Intermission(SoundSource kSoundSource, float nWait)
+    protected virtual IEnumerator Intermission(SoundSource kSoundSource, float nWait)
     {
         yield return new WaitForSeconds(nWait);
         // Later pulses never fade in. bLoop is ignored by Pulse, which works out native looping
@@ -314,7 +315,7 @@ public class SoundMgr : Mgr<SoundMgr>
         }
     }
 
-    public virtual void OnUpdate()
+    public override void OnUpdate()
     {
         // At most one queued sound is performed per update, which spreads bursts over several
         // frames.
@@ -647,19 +648,19 @@ public class SoundSequencer : SoundDef
         return num;
     }
 
-    protected override IEnumerator Intermission(SoundSource kSoundSource, float nWait)
+    protected virtual IEnumerator Intermission(SoundSource kSoundSource, float nWait)
     {
         yield return new WaitForSeconds(nWait);
         this.Pulse(kSoundSource, false, 0f);
     }
 
-    protected override void OnDrawGizmos()
+    protected virtual void OnDrawGizmos()
     {
-        GizmoUtils.DrawIcon("SoundSequencer", base.transform.position);
-        GizmoUtils.DrawText(base.name, base.transform.position, new Vector3(0f, -24f, -1f));
+        GizmoUtils2.DrawIcon("SoundSequencer", base.transform.position);
+        GizmoUtils2.DrawText(base.name, base.transform.position, new Vector3(0f, -24f, -1f));
     }
 
-    protected override void OnInitSoundSource(SoundSource kSoundSource)
+    public override void OnInitSoundSource(SoundSource kSoundSource)
     {
         kSoundSource.data[base.name] = new SoundSequenceInstance();
         IEnumerator enumerator = this.soundDefList.GetEnumerator();

@@ -36,6 +36,8 @@ public class VillagerAnimationHandler : AnimationHandler
 		Total
 	}
 	
+	public const int BODY = (int)Rig.UpperBody;
+	
 	[Serializable]
 	public enum ProjectileHand : int
 	{

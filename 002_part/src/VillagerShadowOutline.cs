@@ -80,7 +80,7 @@ public class VillagerShadowOutline : MonoBehaviour
 	/// </summary>
 	protected virtual void UpdatePerformance()
 	{
-		if( PerformanceHandler.devicePerformance == DevicePerformance.HIGH_END )
+		if( PerformanceHandler.devicePerformance == DevicePerformance.High )
 		{
 			child.SetActive( true );
 		}

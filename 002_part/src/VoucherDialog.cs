@@ -18,7 +18,7 @@ public class VoucherDialog : MonoBehaviour
     public virtual void ShowDialog () {
         // The pushed callback lets the input layer close this dialog; OnClose pops the same entry,
         // so the two must stay paired.
-        Mgr<InputMgr>.inst.PushDialog(InputDialog.UNLOCK_VOUCHER, delegate() { OnClose(); });
+        Mgr<InputMgr>.inst.PushDialog(InputDialog.UNLOCK_VOUCHER, CallableWrapper.From(OnClose));
 
         this.gameObject.SetActive(true);
         txtDesc.text = Mgr<LocalizationMgr>.inst.StringLookup("voucherDialogDesc");

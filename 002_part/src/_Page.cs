@@ -43,14 +43,14 @@ public class Page : MonoBehaviour {
   }
 
   protected virtual void PageEnabled() {
-    Mgr<PageMgr>.inst.eventPageEnabled += new EventDelegate(OnPageEnabled);
+    Mgr<PageMgr>.inst.eventPageEnabled += new DordaZo.EventDelegate(OnPageEnabled);
     Mgr<PageMgr>.inst.eventPageEnabled.Dispatch(new EventData(new Hashtable { { "page", this } }));
   }
 
   protected virtual void PageDisabled() {
     Mgr<PageMgr>.inst.eventPageDisabled.Dispatch(new EventData(new Hashtable { { "page", this } }));
     // Unsubscribing after the dispatch means this page also receives its own disabled event.
-    Mgr<PageMgr>.inst.eventPageEnabled -= new EventDelegate(OnPageEnabled);
+    Mgr<PageMgr>.inst.eventPageEnabled -= new DordaZo.EventDelegate(OnPageEnabled);
   }
 
   protected virtual void OnPageEnabled(EventData kEvent) {

@@ -65,6 +65,10 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (type == typeof(Transform)) return m_transform;
+            // The components a class requires ([RequireComponent]) are added first, when missing.
+            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
             var c = (Component)Activator.CreateInstance(type);
             c.m_gameObject = this;
             m_components.Add(c);

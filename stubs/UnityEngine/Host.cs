@@ -27,7 +27,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        static float s_time, s_delta, s_real, s_levelStart;
+        static float s_time, s_delta, s_realDelta, s_real, s_levelStart;
         static int s_frame;
         public static float timeScale = 1f;
         public static float fixedDeltaTime = 0.02f;
@@ -35,13 +35,14 @@ namespace UnityEngine
         internal static void Advance(float seconds)
         {
             s_real += seconds;
+            s_realDelta = seconds;
             s_delta = seconds * timeScale;
             s_time += s_delta;
             ++s_frame;
         }
         internal static void Reset()
         {
-            s_time = s_delta = s_real = s_levelStart = 0f;
+            s_time = s_delta = s_realDelta = s_real = s_levelStart = 0f;
             s_frame = 0;
             timeScale = 1f;
         }
@@ -49,7 +50,7 @@ namespace UnityEngine
 
         public static float time { get { return s_time; } }
         public static float deltaTime { get { return s_delta; } }
-        public static float unscaledDeltaTime { get { return timeScale == 0f ? 0f : s_delta / timeScale; } }
+        public static float unscaledDeltaTime { get { return s_realDelta; } }
         public static float smoothDeltaTime { get { return s_delta; } }
         public static float realtimeSinceStartup { get { return s_real; } }
         public static float timeSinceLevelLoad { get { return s_time - s_levelStart; } }

@@ -23,6 +23,10 @@ namespace UnityEngine
         public Animation animation { get { return GetComponent<Animation>(); } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
+        public Collider collider { get { return GetComponent<Collider>(); } }
+        public Light light { get { return GetComponent<Light>(); } }
+        public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
     }
 
     public sealed partial class GameObject
@@ -32,6 +36,10 @@ namespace UnityEngine
         public Animation animation { get { return GetComponent<Animation>(); } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
+        public Collider collider { get { return GetComponent<Collider>(); } }
+        public Light light { get { return GetComponent<Light>(); } }
+        public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
     }
 
     public static partial class Screen
@@ -52,8 +60,11 @@ namespace UnityEngine
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_level = Mathf.Clamp(index, 0, names.Length - 1); }
     }
 
+    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+
     public partial class Camera : Behaviour
     {
+        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public float orthographicSize = 5f;
         public bool orthographic;
         public float fieldOfView = 60f;
@@ -137,10 +148,25 @@ namespace UnityEngine
         public int sortingLayerID;
         public int sortingOrder;
         public string sortingLayerName = "Default";
+        public bool castShadows = true;
+        public bool receiveShadows = true;
 
         public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
-        /// <summary>No mesh is held, so the bounds are the renderer's position.</summary>
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        /// <summary>The world box of the mesh of a MeshFilter beside it; without one, the renderer's position.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                MeshFilter filter = GetComponent<MeshFilter>();
+                Mesh mesh = filter != null ? filter.sharedMesh : null;
+                if (mesh == null || mesh.vertexCount == 0) return new Bounds(transform.position, Vector3.zero);
+                Vector3 min = mesh.bounds.min, max = mesh.bounds.max;
+                var world = new Bounds(transform.TransformPoint(min), Vector3.zero);
+                for (int ii = 1; ii < 8; ++ii)
+                    world.Encapsulate(transform.TransformPoint(new Vector3((ii & 1) != 0 ? max.x : min.x, (ii & 2) != 0 ? max.y : min.y, (ii & 4) != 0 ? max.z : min.z)));
+                return world;
+            }
+        }
         public bool isVisible { get { return m_enabled && gameObject.activeInHierarchy; } }
         public Material sharedMaterial
         {
@@ -169,6 +195,8 @@ namespace UnityEngine
     public partial class Shader : Object
     {
         public int maximumLOD;
+        /// <summary>The queue the shader draws in; the stand-in's shaders use the geometry queue.</summary>
+        public int renderQueue { get { return 2000; } }
         public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
@@ -199,16 +227,44 @@ namespace UnityEngine
         public Texture GetTexture(string propertyName) { object v; return m_properties.TryGetValue(propertyName, out v) ? (Texture)v : null; }
     }
 
+    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+
     public partial class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
+        public FilterMode filterMode = FilterMode.Bilinear;
     }
 
     public partial class Texture2D : Texture
     {
+        Color[] m_pixels;
+
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         internal Texture2D() { }
+
+        Color[] Pixels
+        {
+            get
+            {
+                int n = Math.Max(0, width) * Math.Max(0, height);
+                if (m_pixels == null || m_pixels.Length != n) m_pixels = new Color[n];
+                return m_pixels;
+            }
+        }
+
+        /// <summary>Pixels are kept (clamped to the edges when read); Apply has nothing to upload.</summary>
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x < 0 || y < 0 || x >= width || y >= height) return;
+            Pixels[y * width + x] = color;
+        }
+        public Color GetPixel(int x, int y)
+        {
+            if (width <= 0 || height <= 0) return Color.clear;
+            return Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        }
+        public void Apply() { }
     }
 
     public partial class AudioClip : Object
@@ -216,7 +272,11 @@ namespace UnityEngine
         public float length;
     }
 
-    public partial class Font : Object { }
+    public partial class Font : Object
+    {
+        /// <summary>Glyphs are not rendered here, so there is nothing to prepare.</summary>
+        public void RequestCharactersInTexture(string characters, int size) { }
+    }
 
     public partial class ParticleSystem : Component
     {

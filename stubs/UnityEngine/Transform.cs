@@ -125,6 +125,34 @@ namespace UnityEngine
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
         public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
         public void Rotate(Vector3 axis, float angle) { m_localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis); }
+        /// <summary>Turns about the axis through the world point by the angle in degrees, moving the position too.</summary>
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale);
+                return m_parent == null ? local : m_parent.localToWorldMatrix * local;
+            }
+        }
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                var inverseScale = new Vector3(Div(1f, m_localScale.x), Div(1f, m_localScale.y), Div(1f, m_localScale.z));
+                Matrix4x4 local = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, inverseScale)
+                    * Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(m_localRotation), Vector3.one)
+                    * Matrix4x4.TRS(-m_localPosition, Quaternion.identity, Vector3.one);
+                return m_parent == null ? local : local * m_parent.worldToLocalMatrix;
+            }
+        }
+
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)

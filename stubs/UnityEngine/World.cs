@@ -8,6 +8,13 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+    /// <summary>An engine component that runs a step each frame while it is enabled on an active object
+    /// (animations, audio sources, particles).</summary>
+    internal interface IEngineTick
+    {
+        void Tick();
+    }
+
     internal static class World
     {
         internal static List<GameObject> objects = new List<GameObject>();
@@ -40,6 +47,7 @@ namespace UnityEngine
             awoken.Clear();
             started.Clear();
             enabledSent.Clear();
+            Input.Reset();
         }
 
         // ---- messages by name -------------------------------------------------------------
@@ -179,12 +187,14 @@ namespace UnityEngine
 
         internal static void Frame()
         {
+            Input.BeginFrame();
             RunStarts();
             ResumeCoroutines(Coroutine.Wait.FixedUpdate);
             foreach (Behaviour b in ActiveBehaviours())
                 if (Alive(b) && started.Contains(b)) CallMessage(b, "Update", null, false);
             RunInvokes();
             ResumeCoroutines(Coroutine.Wait.Frame);
+            TickEngineComponents();
             RunStarts();
             foreach (Behaviour b in ActiveBehaviours())
                 if (Alive(b) && started.Contains(b)) CallMessage(b, "LateUpdate", null, false);
@@ -193,6 +203,23 @@ namespace UnityEngine
             endOfFrame.Clear();
             foreach (Action a in actions) a();
             ProcessDestroys();
+        }
+
+        /// <summary>Steps the engine's own components (animations, audio, particles) after Update, as the engine
+        /// evaluates them before LateUpdate.</summary>
+        static void TickEngineComponents()
+        {
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (go.m_destroyed || !go.activeInHierarchy) continue;
+                foreach (Component c in go.m_components.ToArray())
+                {
+                    var tick = c as IEngineTick;
+                    if (tick == null || c.m_destroyed) continue;
+                    var b = c as Behaviour;
+                    if (b == null || b.m_enabled) tick.Tick();
+                }
+            }
         }
 
         internal static void SendToAll(string message, object arg)

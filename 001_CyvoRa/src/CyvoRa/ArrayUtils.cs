@@ -57,5 +57,13 @@ public class ArrayUtils {
 		kArray[0] = kTemp;
 	}
 
+	public static int IndexOf(System.Collections.IList kArray, object kItem) {
+		return kArray.IndexOf(kItem);
+	}
+
+	public static void RemoveItem(System.Collections.IList kArray, object kItem) {
+		kArray.Remove(kItem);
+	}
+
 }
 }
