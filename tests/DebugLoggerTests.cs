@@ -23,7 +23,7 @@ public class DebugLoggerTests
         TextWriter console = Console.Out;
         string seen = null;
         bool stop = false;
-        EventDelegate handler = e => { seen = (string)((DebugLoggerEvent)e).message; e.stop = stop; };
+        DordaZo.EventDelegate handler = e => { seen = (string)((DebugLoggerEvent)e).message; e.stop = stop; };
         DebugLogger.inst.eventWarning += handler;
         Console.SetOut(output);
         try

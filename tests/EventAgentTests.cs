@@ -12,9 +12,9 @@ public class EventAgentTests
         var agent = new EventAgent(owner);
         var log = new List<string>();
         EventData seen = null;
-        agent[10] += new EventDelegate(e => log.Add("10"));
-        agent += new EventDelegate(e => { log.Add("0"); seen = e; });
-        agent[-5] += new EventDelegate(e => log.Add("-5"));
+        agent[10] += new DordaZo.EventDelegate(e => log.Add("10"));
+        agent += new DordaZo.EventDelegate(e => { log.Add("0"); seen = e; });
+        agent[-5] += new DordaZo.EventDelegate(e => log.Add("-5"));
 
         var data = new EventData(new Hashtable { { "gold", 5 } });
         Assert.True(agent.Dispatch(data));
@@ -29,8 +29,8 @@ public class EventAgentTests
     {
         var agent = new EventAgent(this);
         var log = new List<string>();
-        agent[-1] += new EventDelegate(e => { log.Add("first"); e.stop = true; });
-        agent[1] += new EventDelegate(e => log.Add("later"));
+        agent[-1] += new DordaZo.EventDelegate(e => { log.Add("first"); e.stop = true; });
+        agent[1] += new DordaZo.EventDelegate(e => log.Add("later"));
 
         Assert.False(agent.Dispatch(new EventData()));
         Assert.False(agent.Dispatch());
@@ -42,11 +42,11 @@ public class EventAgentTests
     {
         var outer = new EventAgent(this);
         var inner = new EventAgent(this);
-        inner += new EventDelegate(e => e.stop = true);
+        inner += new DordaZo.EventDelegate(e => e.stop = true);
         bool innerResult = true;
         var log = new List<string>();
-        outer += new EventDelegate(e => { innerResult = inner.Dispatch(); log.Add("outer0"); });
-        outer[1] += new EventDelegate(e => log.Add("outer1"));
+        outer += new DordaZo.EventDelegate(e => { innerResult = inner.Dispatch(); log.Add("outer0"); });
+        outer[1] += new DordaZo.EventDelegate(e => log.Add("outer1"));
 
         Assert.True(outer.Dispatch());
         Assert.False(innerResult);
@@ -58,8 +58,8 @@ public class EventAgentTests
     {
         var agent = new EventAgent(this);
         int second = 0;
-        EventDelegate secondHandler = e => second++;
-        EventDelegate first = null;
+        DordaZo.EventDelegate secondHandler = e => second++;
+        DordaZo.EventDelegate first = null;
         first = e => { agent -= first; agent -= secondHandler; };
         agent += first;
         agent += secondHandler;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using Sony.Vita;
 using Sony.Vita.SavedGame;
+using SavedGame = Sony.Vita.SavedGame;
 using CyvoRa;
 
 [System.Serializable]

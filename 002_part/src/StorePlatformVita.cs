@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Sony.NP;
+using Messages = Sony.NP.Messages;
 
 // @SERIALIZED
 [Serializable]
