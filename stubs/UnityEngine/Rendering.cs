@@ -12,7 +12,7 @@ namespace UnityEngine
         static bool IsArt(Type type)
         {
             return typeof(Texture).IsAssignableFrom(type) || typeof(AudioClip).IsAssignableFrom(type) || typeof(Font).IsAssignableFrom(type)
-                || typeof(Material).IsAssignableFrom(type) || typeof(Shader).IsAssignableFrom(type);
+                || typeof(Material).IsAssignableFrom(type) || typeof(Shader).IsAssignableFrom(type) || typeof(UIFont).IsAssignableFrom(type);
         }
     }
 

@@ -26,6 +26,14 @@ namespace UnityEngine
             }
             if (IsArt(systemTypeInstance))
             {
+                if (typeof(Component).IsAssignableFrom(systemTypeInstance))
+                {
+                    // Art held by a component (a UI font) comes on an inactive object of its own, kept across loads.
+                    var holder = new GameObject(Path.GetFileName(path));
+                    holder.SetActive(false);
+                    holder.m_dontDestroyOnLoad = true;
+                    return holder.AddComponent(systemTypeInstance);
+                }
                 var art = (Object)Activator.CreateInstance(systemTypeInstance, true);
                 art.name = Path.GetFileName(path);
                 return art;
