@@ -24,7 +24,7 @@ public class AchievementPopup : RBPopup
 		StopParticles();
 	}
 
-	public virtual void OnDestroy ()
+	public override void OnDestroy ()
 	{
 		Mgr< TrophyMgr >.inst.eventTrophyAwarded -= OnShow;
 	}

@@ -59,7 +59,7 @@ public class CreditsScene : RBWindow
         m_sPageName = SceneName.CREDITS;
     }
 
-    public virtual void Start()
+    public override void Start()
     {
         M3Model.instance.GetAnalytics().SubmitAnalytics(M3Analytics.GA_DESIGN, "SceneCredits");
     }
@@ -67,7 +67,7 @@ public class CreditsScene : RBWindow
     /// <summary>
     /// A missing asset leaves the list empty, and ComposeList still runs.
     /// </summary>
-    protected override void StartScene()
+    public override void StartScene()
     {
         m_tTitle.text = Mgr<LocalizationMgr>.inst.StringLookup("creditsTitle");
         m_tLegalText.text = Mgr<LocalizationMgr>.inst.StringLookup("legalText");
@@ -137,7 +137,7 @@ public class CreditsScene : RBWindow
     /// Adds one row per frame, stacking downward. Each row advances by label height plus iSpacer.
     /// With height 40 and spacer 20, rows sit at y 0, -60, -120.
     /// </summary>
-    public override IEnumerator ComposeList()
+    public virtual IEnumerator ComposeList()
     {
         float fYSpacer = 0;
         for (int i = 0; i < Enumerable.Count(m_data); i++)

@@ -24,7 +24,7 @@ public class DebugScene : RBWindow
         m_sPageName = SceneName.DEBUG;
     }
 
-    protected override void Awake()
+    public override void Awake()
     {
         base.Awake();
         // An absent key leaves the toggle's inspector default.
@@ -58,7 +58,7 @@ public class DebugScene : RBWindow
         Mgr<InputMgr>.inst.PushNavigation(InputDialog.DEBUG, CallableWrapper.From(OnNavigation));
     }
 
-    public virtual void OnDestroy()
+    public override void OnDestroy()
     {
         // Saved when the page is destroyed, so changes made here persist.
         Mgr<ArchiveMgr>.inst.platform.Save();
@@ -82,7 +82,7 @@ public class DebugScene : RBWindow
         }
     }
 
-    public override void OnBack()
+    public virtual void OnBack()
     {
         Mgr<InputMgr>.inst.PopNavigation(InputDialog.DEBUG);
         MasterUIScene.inst.GoToScene(SceneName.OPTIONS);
@@ -92,13 +92,13 @@ public class DebugScene : RBWindow
     /// A slider value of 0 to 1 maps to a time scale of 1 to 2. For example, a slider at 0.5 gives
     /// 1.5.
     /// </summary>
-    protected override void UpdateTimeScale()
+    protected virtual void UpdateTimeScale()
     {
         kTimeScaleSlider.value = Mgr<PerformanceMgr>.inst.timeScale - 1f;
         kTimeScaleText.text = Mgr<PerformanceMgr>.inst.timeScale.ToString();
     }
 
-    public override void OnTimeScaleChange()
+    public virtual void OnTimeScaleChange()
     {
         Mgr<PerformanceMgr>.inst.timeScale = kTimeScaleSlider.value + 1f;
         kTimeScaleText.text = Mgr<PerformanceMgr>.inst.timeScale.ToString();

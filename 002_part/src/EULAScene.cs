@@ -11,7 +11,7 @@ public class EULAScene : RBWindow
         m_sPageName = SceneName.EULA;
     }
 
-    public virtual void Start()
+    public override void Start()
     {
     }
 
@@ -19,7 +19,7 @@ public class EULAScene : RBWindow
     /// First start and restart both open the terms page in an external browser, and only when a
     /// server instance exists.
     /// </summary>
-    protected override void StartScene()
+    public override void StartScene()
     {
         base.RestartScene();
         GoToSite();
@@ -31,7 +31,7 @@ public class EULAScene : RBWindow
         GoToSite();
     }
 
-    public override void GoToSite()
+    public virtual void GoToSite()
     {
         if ((bool) M3Server.inst)
         {

@@ -34,12 +34,12 @@ public class FirstTimePopup : RBPopup
 	{
 	}
 	
-	public virtual void Awake()
+	public override void Awake()
 	{
 		paused = false;
 	}
 	
-	public virtual new void Start()
+	public override void Start()
 	{
 		base.Start();
 		// Starts hidden; it only appears when the first-time handler raises a topic.
@@ -48,7 +48,7 @@ public class FirstTimePopup : RBPopup
 		M3Model.instance.eventCancelFirstTime += OnCancel;
 	}
 	
-	public virtual void OnDestroy()
+	public override void OnDestroy()
 	{
 		((GameModel)M3Model.instance).GetFirstTimeHandler().eventFirstTime -= OnShow;
 		// Also removes the per-tutorial handlers, which may still be attached if the object is
@@ -169,7 +169,7 @@ public class FirstTimePopup : RBPopup
 		Invoke("Hide", 0.5f);
 	}
 	
-	public virtual void OnCancel( EventData kEvent )
+	public override void OnCancel( EventData kEvent )
 	{
 		HideFirstTime();
 	}

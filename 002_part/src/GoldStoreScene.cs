@@ -16,7 +16,7 @@ public class GoldStoreScene : RBWindow
 	/// <summary>
 	/// Left empty, so an error close does nothing in this window.
 	/// </summary>
-	public override void	OnErrorClose()
+	public virtual void	OnErrorClose()
 	{
 	}
 	
@@ -25,7 +25,7 @@ public class GoldStoreScene : RBWindow
 		base.OnDestroy();
     }
 	
-	public override void OnBack ()
+	public virtual void OnBack ()
 	{
 		StopAllCoroutines();
 	}

@@ -3,7 +3,7 @@ using UnityEngine;
 [System.Serializable]
 public class LoadingScreen : RBWindow
 {
-    protected override void Start () {
+    public override void Start () {
         Mgr<LoadingMgr>.inst.eventLoadingLevelCompleted += OnLoadingLevelCompleted;
         // Tells the loader that the loading screen exists; this object then destroys itself when
         // the level finishes loading.
@@ -13,10 +13,10 @@ public class LoadingScreen : RBWindow
     /// <summary>
     /// Left empty on purpose so the base class teardown does not run.
     /// </summary>
-    protected override void OnDestroy() {
+    public override void OnDestroy() {
     }
 
-    protected override void OnLoadingLevelCompleted(EventData kEvent) {
+    protected virtual void OnLoadingLevelCompleted(EventData kEvent) {
         Mgr<LoadingMgr>.inst.eventLoadingLevelCompleted -= OnLoadingLevelCompleted;
         Destroy(this.gameObject);
     }

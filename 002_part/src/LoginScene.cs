@@ -17,7 +17,7 @@ public class LoginScene : RBWindow
         }
     }
 
-    public override void OnLogin () {
+    public virtual void OnLogin () {
 
         if ( txtName.value != string.Empty) {
 

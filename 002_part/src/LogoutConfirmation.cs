@@ -15,14 +15,14 @@ public class LogoutConfirmation : RBPopup {
 		transform.localPosition = position;
     }
 
-    public override void ShowLogoutConfirm () {
+    public virtual void ShowLogoutConfirm () {
         // The error dialog slot is shared, and OnClose pops it whether the popup closed by logout
         // or by cancel.
         Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, CallableWrapper.From(OnClose));
         Show();
 	}
 
-    public override void OnLogout () {
+    public virtual void OnLogout () {
         kPlayerStuff.OnLogout();
         OnClose();
     }

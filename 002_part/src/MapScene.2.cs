@@ -120,7 +120,7 @@ public class MapScene : RBWindow
         OnSceneVisible();
     }
 
-    public virtual void OnNavigation(InputNavigation navigation)
+    public override void OnNavigation(InputNavigation navigation)
     {
         if (navigation == InputNavigation.CANCEL)
         {

@@ -4,21 +4,21 @@ using UnityEngine;
 [Serializable]
 public class QuitConfirmation : RBPopup
 {
-    public virtual void Awake()
+    public override void Awake()
     {
     }
 
-    public virtual void Start()
+    public override void Start()
     {
         base.Start();
         Hide();
     }
 
-    public virtual void OnDestroy()
+    public override void OnDestroy()
     {
     }
 
-    public override void ShowQuit()
+    public virtual void ShowQuit()
     {
         // Pushed on the input stack so cancel reaches OnClose, which pops it.
         Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, CallableWrapper.From(OnClose));
@@ -30,7 +30,7 @@ public class QuitConfirmation : RBPopup
         Application.Quit();
     }
 
-    public virtual void OnClose()
+    public override void OnClose()
     {
         Mgr<InputMgr>.inst.PopDialog(InputDialog.ERROR);
         // Invoked by name, so "Hide" must keep matching the method. It hides after 0.5 s.

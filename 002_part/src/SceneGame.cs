@@ -252,7 +252,7 @@ public class SceneGame : RBWindow
 		StartCoroutine(JobStartScene());
 	}
 
-	protected override IEnumerator JobStartScene()
+	protected virtual IEnumerator JobStartScene()
 	{
 		// Waits one frame before waiting on the loading manager and starting the music.
 		yield return null;
@@ -260,7 +260,7 @@ public class SceneGame : RBWindow
 		Mgr<SoundMgr>.inst.PlayMusic("Game", true);
 	}
 
-	protected override void ShowUIElements()
+	protected virtual void ShowUIElements()
 	{
 		int a_valueCurr;
 		// Tutorial 1 keeps the diamond meter and the princess button hidden.
@@ -280,7 +280,7 @@ public class SceneGame : RBWindow
 		m_kTowerHUD.gameObject.SetActive(m_bTowerLevel);
 	}
 
-	protected override void HideUIElements()
+	protected virtual void HideUIElements()
 	{
 		m_kDiamondsHUD.gameObject.SetActive(false);
 		m_kPrincessHUD.gameObject.SetActive(false);
@@ -290,17 +290,17 @@ public class SceneGame : RBWindow
 		HidePauseButton();
 	}
 
-	public override void MenuClosed()
+	public virtual void MenuClosed()
 	{
 		ShowPauseButton();
 	}
 
-	public override void HidePauseButton()
+	public virtual void HidePauseButton()
 	{
 		m_kPauseButton.gameObject.SetActive(false);
 	}
 
-	public override void ShowPauseButton()
+	public virtual void ShowPauseButton()
 	{
 		if (m_bGameInProgress)
 		{
@@ -308,18 +308,18 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected override void OnStartLevel()
+	protected virtual void OnStartLevel()
 	{
 	}
 
-	protected override void OnStartLevelError(string error)
+	protected virtual void OnStartLevelError(string error)
 	{
 		if (M3Server.inst.IsConnected())
 		{
 		}
 	}
 
-	protected override void OnBoardReady(EventData kEvent)
+	protected virtual void OnBoardReady(EventData kEvent)
 	{
 		m_kCombatBanner.StartCombat();
 		m_kBoard.StartCombat();
@@ -330,7 +330,7 @@ public class SceneGame : RBWindow
 		Invoke("GameInProgress", 5f);
 	}
 
-	public override void GameInProgress()
+	public virtual void GameInProgress()
 	{
 		m_bGameInProgress = true;
 		ShowPauseButton();
@@ -360,12 +360,12 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public override void HideLegend()
+	public virtual void HideLegend()
 	{
 		m_kLegendMenu.CloseButton();
 	}
 
-	protected override void OnGameOver(EventData kEvent)
+	protected virtual void OnGameOver(EventData kEvent)
 	{
 		Mgr<InputMgr>.inst.ClearDialogStack();
 		Mgr<SoundMgr>.inst.PlayFx("LevelFailure");
@@ -374,7 +374,7 @@ public class SceneGame : RBWindow
 		Invoke("ShowGameOverMenu", 2f);
 	}
 
-	protected override IEnumerator JobStingerCompleted(SoundSource kSoundSource, float nFadeInOffset)
+	protected virtual IEnumerator JobStingerCompleted(SoundSource kSoundSource, float nFadeInOffset)
 	{
 		// Waits at least 0.1 seconds, even when the stinger has less time left than the fade-in
 		// offset.
@@ -382,24 +382,24 @@ public class SceneGame : RBWindow
 		Mgr<SoundMgr>.inst.ResumeVolume(SoundMgr.Category.music);
 	}
 
-	protected override void ShowGameOverMenu()
+	protected virtual void ShowGameOverMenu()
 	{
 		// The subtext depends on whether the rounds ran out or the player died.
 		string subtext = ((!m_bOutOfMoves) ? Mgr<LocalizationMgr>.inst.StringLookup("continueDied") : Mgr<LocalizationMgr>.inst.StringLookup("continueOutOfMoves"));
 		m_kContinueMenu.ShowMenu(false, subtext);
 	}
 
-	protected override void OnTowerModeBegin(EventData kEvent)
+	protected virtual void OnTowerModeBegin(EventData kEvent)
 	{
 		m_bTowerLevel = true;
 		m_kTowerHUD.gameObject.SetActive(true);
 	}
 
-	protected override void OnTowerModeEnd(EventData kEvent)
+	protected virtual void OnTowerModeEnd(EventData kEvent)
 	{
 	}
 
-	protected override void OnTowerTilesLeft(EventData kEvent)
+	protected virtual void OnTowerTilesLeft(EventData kEvent)
 	{
 		M3Combat combat = M3Model.instance.GetCombat();
 		if (combat != null && combat.m_mobConstruction != null)
@@ -422,7 +422,7 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected override void OnPrincessTilesLeft(EventData kEvent)
+	protected virtual void OnPrincessTilesLeft(EventData kEvent)
 	{
 		if (M3Model.instance.GetCombat() != null)
 		{
@@ -448,7 +448,7 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public override void OnGateDestroyed(EventData kEvent)
+	public virtual void OnGateDestroyed(EventData kEvent)
 	{
 		m_kVictoryConfetti.gameObject.SetActive(true);
 		m_kVictoryConfetti.Play();
@@ -457,13 +457,13 @@ public class SceneGame : RBWindow
 		Invoke("EndGateDestroyed", 2f);
 	}
 
-	public override void EndGateDestroyed()
+	public virtual void EndGateDestroyed()
 	{
 		m_kBoard.ClearInstructions();
 		m_kVictoryConfetti.Stop();
 	}
 
-	public override void OnTowerDestroyed(EventData kEvent)
+	public virtual void OnTowerDestroyed(EventData kEvent)
 	{
 		m_kVictoryConfetti.gameObject.SetActive(true);
 		m_kVictoryConfetti.Play();
@@ -471,12 +471,12 @@ public class SceneGame : RBWindow
 		Invoke("EndTowerDestroyed", 2f);
 	}
 
-	public override void EndTowerDestroyed()
+	public virtual void EndTowerDestroyed()
 	{
 		m_kVictoryConfetti.Stop();
 	}
 
-	public override void OnBossDestroyed(EventData kEvent)
+	public virtual void OnBossDestroyed(EventData kEvent)
 	{
 		m_kVictoryConfetti.gameObject.SetActive(true);
 		m_kVictoryConfetti.Play();
@@ -484,12 +484,12 @@ public class SceneGame : RBWindow
 		Invoke("EndBossDestroyed", 2f);
 	}
 
-	public override void EndBossDestroyed()
+	public virtual void EndBossDestroyed()
 	{
 		m_kVictoryConfetti.Stop();
 	}
 
-	protected override void OnCombatRounds(EventData kEvent)
+	protected virtual void OnCombatRounds(EventData kEvent)
 	{
 		M3Combat combat = M3Model.instance.GetCombat();
 		if (combat != null)
@@ -532,7 +532,7 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected override void OnUpdateDistanceMeter(EventData kEvent)
+	protected virtual void OnUpdateDistanceMeter(EventData kEvent)
 	{
 		M3Combat combat = M3Model.instance.GetCombat();
 		float position = combat.GetPosition();
@@ -543,7 +543,7 @@ public class SceneGame : RBWindow
 		distanceMeter.value = Mathf.Clamp(a_value, 0f, 1f);
 	}
 
-	public override void CreateBattleTicks()
+	public virtual void CreateBattleTicks()
 	{
 		List<float> battlePositions = M3Model.instance.GetCombat().GetBattlePositions();
 		float maxPosition = M3Model.instance.GetCombat().GetMaxPosition();
@@ -563,12 +563,12 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public override void GlassOverlayClicked()
+	public virtual void GlassOverlayClicked()
 	{
 		Mgr<SoundMgr>.inst.PlayFx("NotYourTurn");
 	}
 
-	protected override void OnLevelCompleted(EventData kEvent)
+	protected virtual void OnLevelCompleted(EventData kEvent)
 	{
 		Mgr<InputMgr>.inst.ClearDialogStack();
 		// Unity stops a coroutine along with the object that started it. Running this one on
@@ -576,7 +576,7 @@ public class SceneGame : RBWindow
 		BootMgr.inst.StartCoroutine(JobLevelCompleted());
 	}
 
-	protected override IEnumerator JobLevelCompleted()
+	protected virtual IEnumerator JobLevelCompleted()
 	{
 		Mgr<SoundMgr>.inst.PlayFx("Victory");
 		Mgr<SoundMgr>.inst.StopMusic();
@@ -590,19 +590,19 @@ public class SceneGame : RBWindow
 		yield return null;
 	}
 
-	protected override void PlayVictoryText()
+	protected virtual void PlayVictoryText()
 	{
 		txtVictory.ShowVictoryText();
 	}
 
-	protected override void OnCelebrationCompleted()
+	protected virtual void OnCelebrationCompleted()
 	{
 		MasterUIScene.kStartScene = SceneName.REWARD;
 		MasterUIScene.bShowSubnav = true;
 		Mgr<LoadingMgr>.inst.LoadLevel("MasterUIScene");
 	}
 
-	protected override IEnumerator ShowEndOfLevelStuff()
+	protected virtual IEnumerator ShowEndOfLevelStuff()
 	{
 		HidePauseButton();
 		m_kEndOfLevelDialog.gameObject.SetActive(true);
@@ -611,12 +611,12 @@ public class SceneGame : RBWindow
 		StartCoroutine_Auto(m_kBoard.RemoveAllTilesFromBoard());
 	}
 
-	protected override void ShowEndOfLevelDialog(EventData kEvent)
+	protected virtual void ShowEndOfLevelDialog(EventData kEvent)
 	{
 		StartCoroutine_Auto(m_kEndOfLevelDialog.BeginEndOfLevelSequence());
 	}
 
-	public override void OnBurstIQParticles()
+	public virtual void OnBurstIQParticles()
 	{
 		m_kBurstConfetti.gameObject.SetActive(true);
 		m_kBurstConfetti.Emit(100);
@@ -625,16 +625,16 @@ public class SceneGame : RBWindow
 		OnTowerDestroyed(null);
 	}
 
-	public override void HideBurstParticles()
+	public virtual void HideBurstParticles()
 	{
 		m_kBurstConfetti.Stop();
 	}
 
-	public override void OnAutoplay()
+	public virtual void OnAutoplay()
 	{
 	}
 
-	public override void OnOptions()
+	public virtual void OnOptions()
 	{
 		m_kPauseMenu.HideMenu();
 		bCanPause = false;
@@ -644,31 +644,31 @@ public class SceneGame : RBWindow
 		m_kOptionsMenu.ShowMenu();
 	}
 
-	public override void OnEnemyIntroductionBegin(EventData kEvent)
+	public virtual void OnEnemyIntroductionBegin(EventData kEvent)
 	{
 		HideUIElements();
 		m_kBoard.PauseCombat();
 	}
 
-	public override void OnEnemySpotLightBegin(EventData kEvent)
+	public virtual void OnEnemySpotLightBegin(EventData kEvent)
 	{
 		// Expects the spotlight event to be an EventEnemySpotLight carrying the mob to show.
 		EventEnemySpotLight eventEnemySpotLight = kEvent as EventEnemySpotLight;
 		m_kEnemyCard.ShowCard(eventEnemySpotLight.mob);
 	}
 
-	public override void OnEnemyIntroductionEnd(EventData kEvent)
+	public virtual void OnEnemyIntroductionEnd(EventData kEvent)
 	{
 		m_kBoard.ResumeCombat();
 		ShowUIElements();
 	}
 
-	public override void ShowLegend()
+	public virtual void ShowLegend()
 	{
 		m_kLegendMenu.ShowLegend();
 	}
 
-	public override void QuitButton()
+	public virtual void QuitButton()
 	{
 		m_kPauseMenu.HideMenu();
 		// The pause dialog is popped before the quit dialog opens. bCanPause stays false so input
@@ -678,7 +678,7 @@ public class SceneGame : RBWindow
 		bCanPause = false;
 	}
 
-	public override void RestartButton()
+	public virtual void RestartButton()
 	{
 		Mgr<PerformanceMgr>.inst.ResetTimeScale();
 		m_kPauseMenu.HideMenu();
@@ -690,7 +690,7 @@ public class SceneGame : RBWindow
 		bCanPause = false;
 	}
 
-	public override void ShowLoading()
+	public virtual void ShowLoading()
 	{
 		m_kRestartDialog.gameObject.SetActive(true);
 		int num = 0;
@@ -705,12 +705,12 @@ public class SceneGame : RBWindow
 		vector = (transform.localPosition = localPosition);
 	}
 
-	public override void RestartLevel()
+	public virtual void RestartLevel()
 	{
 		Mgr<LoadingMgr>.inst.LoadLevel("SceneGame");
 	}
 
-	public override void ResumeButton()
+	public virtual void ResumeButton()
 	{
 		Mgr<InputMgr>.inst.PopDialog(InputDialog.PAUSE);
 		ResumeGame();
@@ -718,21 +718,21 @@ public class SceneGame : RBWindow
 		bCanPause = true;
 	}
 
-	public override void ResumeAfterOptions()
+	public virtual void ResumeAfterOptions()
 	{
 		m_kOptionsMenu.HideMenu();
 		Mgr<InputMgr>.inst.PopDialog(InputDialog.OPTIONS);
 		m_kPauseMenu.ShowMenu(this);
 	}
 
-	public override void ResumeGame()
+	public virtual void ResumeGame()
 	{
 		m_kBoard.ResumeCombat();
 		bCanPause = true;
 		M3Model.instance.eventResume.Dispatch();
 	}
 
-	public override void ResumeGameAfterContinue()
+	public virtual void ResumeGameAfterContinue()
 	{
 		Mgr<PerformanceMgr>.inst.PushTimeScale(0f);
 		Mgr<SoundMgr>.inst.ReplayLastMusic();
@@ -743,21 +743,21 @@ public class SceneGame : RBWindow
 		Mgr<InputMgr>.inst.PushDialog(InputDialog.GAME, CallableWrapper.From(PauseButton));
 	}
 
-	public override void GoToStore()
+	public virtual void GoToStore()
 	{
 		Mgr<PerformanceMgr>.inst.ResetTimeScale();
 		ShowLoading();
 		Invoke("LoadStore", 0.2f);
 	}
 
-	protected override void LoadStore()
+	protected virtual void LoadStore()
 	{
 		MasterUIScene.kStartScene = SceneName.STORE;
 		MasterUIScene.bShowSubnav = true;
 		Mgr<LoadingMgr>.inst.LoadLevel("MasterUIScene");
 	}
 
-	public override void PauseButton()
+	public virtual void PauseButton()
 	{
 		// Pausing needs all four conditions. The check on the button's activeSelf means pause also
 		// cannot happen while the HUD is hidden, for example during the first 5 seconds or an
@@ -771,7 +771,7 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected override void OnConsumable(EventData kEvent)
+	protected virtual void OnConsumable(EventData kEvent)
 	{
 		M3ConsumableEvent m3ConsumableEvent = kEvent as M3ConsumableEvent;
 		for (int i = 0; i < MAX_CONSUMABLES; i++)
@@ -780,12 +780,12 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public override void ShowGoldStore(string referrer)
+	public virtual void ShowGoldStore(string referrer)
 	{
 		m_kGoldStore.ShowGoldStore(referrer);
 	}
 
-	public override void ShowBuyPowerupDialog(M3ConsumableData kItem)
+	public virtual void ShowBuyPowerupDialog(M3ConsumableData kItem)
 	{
 		// Skips the request while the dialog is already open, so the dialog is not shown twice and
 		// the game is not paused twice.
@@ -796,14 +796,14 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected override void PauseGame()
+	protected virtual void PauseGame()
 	{
 		m_kBoard.PauseCombat();
 		HidePauseButton();
 		M3Model.instance.eventPause.Dispatch();
 	}
 
-	protected override void OnPowerup(EventData kEvent)
+	protected virtual void OnPowerup(EventData kEvent)
 	{
 		M3PowerupEvent m3PowerupEvent = kEvent as M3PowerupEvent;
 		M3PowerupData kPowerup = m3PowerupEvent.m_kPowerup;
@@ -814,12 +814,12 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public override void UpdateConsumableEventCount(M3ConsumableEvent kItem)
+	public virtual void UpdateConsumableEventCount(M3ConsumableEvent kItem)
 	{
 		int num = 1;
 	}
 
-	public override void ShowMultiplierHUD(int iCooldown)
+	public virtual void ShowMultiplierHUD(int iCooldown)
 	{
 		m_kMultiplierHUD.gameObject.SetActive(true);
 		m_kMultiplierText.gameObject.SetActive(false);
@@ -835,7 +835,7 @@ public class SceneGame : RBWindow
 		iTween.ScaleTo(m_kMultiplierHUD.gameObject, iTween.Hash("x", 1, "y", 1, "time", 0.2f));
 	}
 
-	public override void AnimateMultiplierHUDOff()
+	public virtual void AnimateMultiplierHUDOff()
 	{
 		// First grows to 1.4 over 0.1 seconds, then shrinks to 0.1 starting after that delay.
 		iTween.ScaleTo(m_kMultiplierHUD.gameObject, iTween.Hash("x", 1.4f, "y", 1.4f, "time", 0.1f));
@@ -844,12 +844,12 @@ public class SceneGame : RBWindow
 		iTween.ScaleTo(m_kMultiplierHUD.gameObject, iTween.Hash("x", 0.1f, "y", 0.1f, "delay", 0.1f, "time", 0.2f, "oncomplete", "HideMultiplierHUD", "oncompletetarget", base.gameObject));
 	}
 
-	public override void HideMultiplierHUD()
+	public virtual void HideMultiplierHUD()
 	{
 		m_kMultiplierHUD.gameObject.SetActive(false);
 	}
 
-	protected override void StartFPMode(EventData kEvent)
+	protected virtual void StartFPMode(EventData kEvent)
 	{
 		m_kBoard.ClearInstructions();
 	}

@@ -109,7 +109,7 @@ public class StoreScene : RBWindow {
 	/// Picks the tutorial by balance: gold above zero shows the powerup tutorial, zero or less
 	/// shows the no-gold prompt.
 	/// </summary>
-	override public void CheckFirstTime()
+	virtual public void CheckFirstTime()
 	{
 		if (M3Model.instance.GetGold() > 0)
 			M3Model.instance.GetFirstTimeHandler().CheckFirstTime("TUTORIAL_STORE_POWERUP");
@@ -140,7 +140,7 @@ public class StoreScene : RBWindow {
 	/// Only item panels push STOREPANEL navigation, so only they pop it; the gold store closes
 	/// through its own call and MENU pops nothing.
 	/// </summary>
-	override public void HidePanels()
+	virtual public void HidePanels()
 	{
 		//will send a close event to the store
 		if (iCurrCategory == StorePanelType.GOLD) {
@@ -156,7 +156,7 @@ public class StoreScene : RBWindow {
 		kBackButton.gameObject.SetActive(false);
 	}
 	
-	override public void CategorySelected(StorePanelType iParentNum)
+	virtual public void CategorySelected(StorePanelType iParentNum)
 	{
 		// Choosing a category cancels any pending or visible first-time prompt so it cannot appear
 		// over the panel.
@@ -172,7 +172,7 @@ public class StoreScene : RBWindow {
 		}
 	}
 	
-	override protected void HideMainMenu()
+	virtual protected void HideMainMenu()
 	{
 		kSmallButton1.gameObject.SetActive(false);
 		kSmallButton2.gameObject.SetActive(false);
@@ -180,7 +180,7 @@ public class StoreScene : RBWindow {
 		kSmallButton4.gameObject.SetActive(false);
 	}
 	
-	override public void ShowMainMenu()
+	virtual public void ShowMainMenu()
 	{
 		kSmallButton1.gameObject.SetActive(true);
 		kSmallButton2.gameObject.SetActive(true);
@@ -193,11 +193,11 @@ public class StoreScene : RBWindow {
 		UpdateVitaTitleText(kTitleText.text);
 	}
 	
-	override protected void UpdateVitaTitleText(string sText)
+	virtual protected void UpdateVitaTitleText(string sText)
 	{
 	}
 	
-	override protected void OpenCategory()
+	virtual protected void OpenCategory()
 	{
 		// The three item categories share the back button and menu hiding below; GOLD and MENU
 		// return before reaching it.
@@ -228,7 +228,7 @@ public class StoreScene : RBWindow {
 		}
 	}
 	
-	override public void CloseCategory()
+	virtual public void CloseCategory()
 	{
 		//need to know which scene to go back to
 		if (StoreScene.s_returnScene == SceneName.STORE) {
@@ -240,7 +240,7 @@ public class StoreScene : RBWindow {
 		}
 	}
 	
-	override protected void OnStoreDone(EventData kEvent)
+	virtual protected void OnStoreDone(EventData kEvent)
 	{
 		// Transactions are ignored while the gold store is open.
 		if (!goldStore.gameObject.activeSelf) {
@@ -269,10 +269,10 @@ public class StoreScene : RBWindow {
 		}
 	}
 	
-	override protected void OnErrorClose()
+	virtual protected void OnErrorClose()
 	{}
 	
-	override public void PurchaseStarted()
+	virtual public void PurchaseStarted()
 	{
 		kSuccessPanel.gameObject.SetActive(true);
 		kSuccessPanelHeader.text = Mgr<LocalizationMgr>.inst.StringLookup("StorePurchasingHeader");
@@ -281,7 +281,7 @@ public class StoreScene : RBWindow {
 		HideMainMenu();
 	}
 	
-	override protected void OnStoreSuccess()
+	virtual protected void OnStoreSuccess()
 	{
 		kSuccessPanel.gameObject.SetActive(true);
 		kSuccessPanelHeader.text = Mgr<LocalizationMgr>.inst.StringLookup("StoreSuccessHeader");
@@ -291,12 +291,12 @@ public class StoreScene : RBWindow {
 		Invoke("HideSuccessPanel", 2);
 	}
 	
-	override protected void HideSuccessPanel()
+	virtual protected void HideSuccessPanel()
 	{
 		kSuccessPanel.gameObject.SetActive(false);
 	}
 	
-	override protected void OnStoreFailure(string error)
+	virtual protected void OnStoreFailure(string error)
 	{
 		HideSuccessPanel();
 		
@@ -307,7 +307,7 @@ public class StoreScene : RBWindow {
 											  CallableWrapper.From(OnErrorClose));
 	}
 	
-	override public void ShowGoldStore(string referrer)
+	virtual public void ShowGoldStore(string referrer)
 	{
 		// The referrer is prefixed so purchases from an item panel are told apart from
 		// "StoreDialog" opens.
@@ -316,14 +316,14 @@ public class StoreScene : RBWindow {
 		HideMainMenu();
 	}
 	
-	override public void OnGoldStore()
+	virtual public void OnGoldStore()
 	{
 		goldStore.ShowGoldStore("StoreDialog");
 		
 		HideMainMenu();
 	}
 	
-	override public void OnCloseStore() {
+	virtual public void OnCloseStore() {
 		goldStore.gameObject.SetActive(false);
 		// Leaving the gold store returns to the menu only if it was opened as a category;
 		// otherwise the item panel underneath stays and the menu stays hidden.

@@ -17,7 +17,7 @@ public class SupportScene : RBWindow {
 	}
 
 	// Use this for initialization
-	public virtual void Start () {
+	public override void Start () {
 
 	}
 	
@@ -42,7 +42,7 @@ public class SupportScene : RBWindow {
 		base.CloseScene();
 	}
 	
-	override protected void StartScene()
+	override public void StartScene()
 	{
 		base.StartScene();
 		
@@ -62,7 +62,7 @@ public class SupportScene : RBWindow {
 		UpdateScene();
 	}
 	
-	override protected void UpdateScene()
+	virtual protected void UpdateScene()
 	{
 		string szSupport = M3Model.instance.GetSupportId();
 		
@@ -97,12 +97,12 @@ public class SupportScene : RBWindow {
 		gameObject.transform.localPosition = new Vector3(gameObject.transform.localPosition.x, yPos, gameObject.transform.localPosition.z);
 	}
 	
-	override protected void OnServerConnected(EventData kEvent)
+	virtual protected void OnServerConnected(EventData kEvent)
 	{
 		UpdateScene();
 	}
 	
-	override protected void OnServerError(EventData kEvent)
+	virtual protected void OnServerError(EventData kEvent)
 	{
 		string szSupport = M3Model.instance.GetSupportId();
 		
@@ -111,19 +111,19 @@ public class SupportScene : RBWindow {
 			OnSupportError("none");
 	}
 	
-	override protected void OnSupportDone()
+	virtual protected void OnSupportDone()
 	{
 		string szSupport = M3Model.instance.GetSupportId();
 		kTicketNum.text = szSupport;
 	}
 	
-	override protected void OnSupportError(string error)
+	virtual protected void OnSupportError(string error)
 	{
 		string szSupport = Mgr<LocalizationMgr>.inst.StringLookup("SupportOffline");
 		kTicketNum.text = szSupport;
 	}
 	
-	override public void GoToSite()
+	virtual public void GoToSite()
 	{
 		// The help link opens only when a server instance exists.
 		if (M3Server.inst) {

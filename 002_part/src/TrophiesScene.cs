@@ -51,7 +51,7 @@ public class TrophiesScene : RBWindow
         Mgr<TrophyMgr>.inst.eventTrophyProgress -= OnNewTrophy;
     }
 
-    public override void OnNewTrophy(EventData kEvent)
+    public virtual void OnNewTrophy(EventData kEvent)
     {
         m_dirty = true;
     }
@@ -69,7 +69,7 @@ public class TrophiesScene : RBWindow
         }
     }
 
-    protected override void ShowTrophies()
+    protected virtual void ShowTrophies()
     {
         List<M3TrophyData> _sortList = new List<M3TrophyData>();
         M3TrophyData trophyData = null;
@@ -113,7 +113,7 @@ public class TrophiesScene : RBWindow
     /// A negative result puts a first: locked before unlocked, fewer points first among unlocked,
     /// then higher fProgress first.
     /// </summary>
-    protected override int TrophySort(M3TrophyData a, M3TrophyData b)
+    protected virtual int TrophySort(M3TrophyData a, M3TrophyData b)
     {
         int result;
         if (a.bUnlocked && !b.bUnlocked)

@@ -21,7 +21,7 @@ public class TrophyPopup : RBPopup {
 		Hide();
 	}
 	
-	public virtual void OnDestroy() {
+	public override void OnDestroy() {
 		Mgr<TrophyMgr>.inst.eventTrophyAwarded -= OnShow;
 	}
 	

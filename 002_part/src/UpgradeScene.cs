@@ -22,7 +22,7 @@ public class UpgradeScene : RBWindow
 		m_sPageName = SceneName.UPGRADE;
 	}
 
-	protected override void Start()
+	public override void Start()
 	{
 		base.Start();
 	}
@@ -82,7 +82,7 @@ public class UpgradeScene : RBWindow
 		};
 	}
 
-	public override void CheckContinuePanel()
+	public virtual void CheckContinuePanel()
 	{
 		// The continue panel shows only while the nav panel's buttons are hidden.
 		if(kMasterUIScene.kNavPanel.m_bButtonsHidden)
@@ -91,7 +91,7 @@ public class UpgradeScene : RBWindow
 			m_kContinuePanel.gameObject.SetActive(false);
 	}
 	
-	public override void RestartScene()
+	protected override void RestartScene()
 	{
 		M3Model.instance.GetAnalytics().SubmitAnalytics( M3Analytics.GA_DESIGN, "SceneUpgrade" );
 		
@@ -100,7 +100,7 @@ public class UpgradeScene : RBWindow
 		Invoke( "CheckFirstTime", 1 );
 	}
 
-	public override void HeroSelected( HeroIndex iHero, Vector3 vStartLoc )
+	public virtual void HeroSelected( HeroIndex iHero, Vector3 vStartLoc )
 	{
 		M3Model.instance.eventHideFirstTime.Dispatch();
 		m_kCurrHero = iHero;
@@ -117,7 +117,7 @@ public class UpgradeScene : RBWindow
 		m_kDetailDialog.ShowDialog( iHero, vStartLoc );
 	}
 
-	public override void OnUpgradeHeroClosed()
+	public virtual void OnUpgradeHeroClosed()
 	{
 		{
 			int tempVar3 = 0;
@@ -129,13 +129,13 @@ public class UpgradeScene : RBWindow
 		}
 	}
 	
-	public override void OnContinueButton()
+	public virtual void OnContinueButton()
 	{
 		kMasterUIScene.GoToScene( SceneName.MAP );
 		kMasterUIScene.TurnOnSubnav();
 	}
 	
-	public override void CheckFirstTime()
+	public virtual void CheckFirstTime()
 	{
 		// The upgrade tutorial is offered only once wood reaches FIRST_UPGRADE_WOOD.
 		if ( M3Model.instance.GetWood() >= M3Model.FIRST_UPGRADE_WOOD ) {
@@ -146,13 +146,13 @@ public class UpgradeScene : RBWindow
 			DialogRateApp.instance.ShowDialogRateApp("ratesession", true);
 	}
 	
-	protected override void HideUpgradeMessage()
+	protected virtual void HideUpgradeMessage()
 	{
 		UpgradeMessage.gameObject.SetActive( false );
 		m_kUpgradeConfetti.Stop();
 	}
 	
-	public override void ShowUpgradeMessage()
+	public virtual void ShowUpgradeMessage()
 	{
 		// Reached through OnRank. It closes the detail dialog before the confetti starts.
 		m_kDetailDialog.OnCancel();
@@ -175,21 +175,21 @@ public class UpgradeScene : RBWindow
 		Invoke( "PlayCheer", 2 );
 	}
 	
-	protected override void PlayCheer()
+	protected virtual void PlayCheer()
 	{		
 		Mgr< SoundMgr >.inst.PlayFx( "VictoryCheer" );
 	}
 	
-	protected override void OnRank( EventData kEvent )
+	protected virtual void OnRank( EventData kEvent )
 	{
 		ShowUpgradeMessage();
 	}
 	
-	protected override void OnXP( EventData kEvent )
+	protected virtual void OnXP( EventData kEvent )
 	{
 	}
 	
-	public override void UpgradeDiamond()
+	public virtual void UpgradeDiamond()
 	{
 		// The rank is raised in the model first, and the server request is sent only when
 		// IncrementHeroRank returns true. The false here and the true in UpgradeGold pick the
@@ -199,7 +199,7 @@ public class UpgradeScene : RBWindow
 		}
 	}
 	
-	public override void UpgradeGold()
+	public virtual void UpgradeGold()
 	{
 		
 		if ( M3Model.instance.IncrementHeroRank( m_kCurrHero, true ) ) {
@@ -207,21 +207,21 @@ public class UpgradeScene : RBWindow
 		}
 	}
 	
-	protected override void OnUpgradeSuccess()
+	protected virtual void OnUpgradeSuccess()
 	{
 		
 	}
 	
-	protected override void OnUpgradeError( string error )
+	protected virtual void OnUpgradeError( string error )
 	{
 	}
 	
-	public override void ShowGoldStore()
+	public virtual void ShowGoldStore()
 	{
 		m_kGoldStore.ShowGoldStore("UpgradeHero");
 	}
 	
-	public override void OnCloseStore()
+	public virtual void OnCloseStore()
 	{
 		m_kDetailDialog.Refresh();
 		m_kGoldStore.HideGoldStore();
