@@ -175,8 +175,8 @@ public class SoundSource: MonoBehaviour {
 	}
 	
 	public void UpdateVolume() {
-		float nVolume = volume * volumeActive;
-		// Squared, so volume 1 and volumeActive 0.5 give an AudioSource volume of 0.25.
+		float nVolume = volume * volumeActive * Mgr<SoundMgr>.inst.GetWorkingVolume(category);
+		// Squared, so volume 1, volumeActive 0.5 and working volume 1 give an AudioSource volume of 0.25.
 		audio.volume = nVolume * nVolume;
 	}
 	

@@ -103,12 +103,9 @@ public class BridgeTeamInvite : MonoBehaviour
 		txtWho.text =Mgr<LocalizationMgr>.inst.StringLookup("BridgeTeam_Invite_Accept",new Hash { {"who",m_who.name}, {"bridge",m_sRegionName} });
 	}
 	
-	/// <summary>
-	/// Shows the same accept text as success, so a failure looks like an acceptance.
-	/// </summary>
 	public virtual void OnBTAcceptFail( string error )
 	{
-		txtWho.text =Mgr<LocalizationMgr>.inst.StringLookup("BridgeTeam_Invite_Accept",new Hash { {"who",m_who.name}, {"bridge",m_sRegionName} });
+		txtWho.text =Mgr<LocalizationMgr>.inst.StringLookup(error);
 	}
 	
 	public virtual void OnBTDecline()

@@ -112,6 +112,7 @@ public class CombatEnemy : CombatActor {
     }
 
     protected virtual void OnTouchClick(EventData kEvent) {
+        Click();
         M3Model.instance.EnemyClicked(m_mob);
     }
 

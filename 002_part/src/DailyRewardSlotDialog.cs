@@ -112,16 +112,14 @@ public class DailyRewardSlotDialog : RBPopup
 		for(int i=0; i<num; ++i) 
 		{
 			string rewardId = Rewards[i];
-			// The first reward whose daily count is above zero wins, and its count becomes
-			// m_consecutive. Rewards with a zero count are skipped but still overwrite
-			// m_consecutive.
+			// The first reward whose daily count is above zero wins; the streak shown is the
+			// player's consecutive days (GetDays), not the reward's daily count.
 			if(rewardId == "REWARD_FACEBOOK") continue; // Not handled here
 
 			M3RewardData m3rd = M3Model.instance.GetReward(rewardId);
 			if( m3rd != null )
 			{
-				m_consecutive = m3rd.daily;
-				if( m_consecutive > 0 )
+				if( m3rd.daily > 0 )
 				{
 					m_reward = rewardId;
 					break;
@@ -185,6 +183,7 @@ public class DailyRewardSlotDialog : RBPopup
     /// </summary>
     protected virtual void GetDays()
     {
+        m_consecutive = M3Model.instance.GetConsecutiveDays();
         // Retrieve settings 
         string strSpins = M3Model.instance.GetData("DailySpin", "1,3,7");
         string[] aDays = strSpins.Split(",".ToCharArray());
@@ -464,7 +463,11 @@ public class DailyRewardSlotDialog : RBPopup
             }
             
             SetReward();
-            
+
+            // The consumed reward leaves the local queue, so Close does not offer it again.
+            var pending = new System.Collections.Generic.List<string>(M3Model.instance.GetPendingRewards());
+            pending.Remove(m_reward);
+            M3Model.instance.m_kPlayer.m_aPendingRewards = pending.ToArray();
             M3Model.instance.m_kPlayer.ForceSave();
         }
         else

@@ -61,6 +61,9 @@ public class DebugScene : RBWindow
     public override void OnDestroy()
     {
         // Saved when the page is destroyed, so changes made here persist.
+        Mgr<ArchiveMgr>.inst.platform.SetInt(0, "showFPS", fpsCheckbox.value ? 1 : 0);
+        Mgr<ArchiveMgr>.inst.platform.SetInt(0, "server", serverCheckbox.value ? 1 : 0);
+        Mgr<ArchiveMgr>.inst.platform.SetInt(0, "maxhealth", maxhealthCheckbox.value ? 1 : 0);
         Mgr<ArchiveMgr>.inst.platform.Save();
         base.OnDestroy();
     }

@@ -21,7 +21,7 @@ public class EULAScene : RBWindow
     /// </summary>
     public override void StartScene()
     {
-        base.RestartScene();
+        base.StartScene();
         GoToSite();
     }
 

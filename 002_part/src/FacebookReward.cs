@@ -60,10 +60,9 @@ public class FacebookReward : MonoBehaviour
 			if (m_reward == "REWARD_FACEBOOK") {
 				DebugInternal.LogWarning("ShowFBReward - " + m_reward);
 				Mgr<InputMgr>.inst.PushNavigation(InputDialog.FBREWARD, new BooCallable(index1 => OnNavigation((InputNavigation)index1)));
-				// The reward is granted and saved locally before the server consume call, so the
-				// grant happens even if that call fails.
-				UpdateReward();
-				StartCoroutine(M3Server.inst.ConsumePendingReward(m_reward, new BooCallable(index3 => onSuccess((Hashtable)index3)), new BooCallable(index2 => onFailure((string)index2))));
+				// The reward is granted and shown once the server has consumed it (onSuccess); the
+				// call runs on the server's object, since this popup stays inactive until then.
+				M3Server.inst.StartCoroutine(M3Server.inst.ConsumePendingReward(m_reward, new BooCallable(index3 => onSuccess((Hashtable)index3)), new BooCallable(index2 => onFailure((string)index2))));
 				open = true;
 				M3Model.instance.eventFBRewardOpen.Dispatch();
 				return true;
@@ -78,13 +77,16 @@ public class FacebookReward : MonoBehaviour
 	
 	protected virtual void onFailure(string error)
 	{
-		// On failure all pending rewards are cleared, not just this one.
-		M3Model.instance.ClearPendingRewards();
+		// Only this reward leaves the local queue; the others (e.g. the daily reward) stay pending.
+		var pending = new System.Collections.Generic.List<string>(M3Model.instance.GetPendingRewards());
+		pending.Remove(m_reward);
+		M3Model.instance.m_kPlayer.m_aPendingRewards = pending.ToArray();
 		HideReward();
 	}
 	
 	protected virtual void onSuccess(Hashtable result)
 	{
+		UpdateReward();
 	}
 	
 	protected virtual void UpdateReward()

@@ -49,8 +49,8 @@ public virtual void OnNavigation (InputNavigation navigation)
 }
 
 /// <summary>
-/// Same flow as ShowFriendsPopup but for a map region; it also pushes navigation, which
-/// ShowFriendsPopup does not, while CloseFriendsPopup always pops it.
+/// Same flow as ShowFriendsPopup but for a map region; both push navigation, which
+/// CloseFriendsPopup pops.
 /// </summary>
 public virtual void ShowRegionPopup(M3MapRegion kRegion)
 {
@@ -82,6 +82,8 @@ public virtual void ShowRegionPopup(M3MapRegion kRegion)
 
 public virtual void ShowFriendsPopup (M3LevelData kLevelData)
 {
+	Mgr<InputMgr>.inst.PushNavigation(InputDialog.BRIDGE, CallableWrapper.From(OnNavigation));
+	
 	gameObject.SetActive(true);
 	gameObject.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
 	Vector3 vPosition = gameObject.transform.localPosition;

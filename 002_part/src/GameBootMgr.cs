@@ -140,11 +140,12 @@ public class GameBootMgr : BootMgr
 
 	protected override void OnDestroy()
 	{
-		// Only the active boot instance subscribed, so only it unsubscribes.
+		// Only the active boot instance subscribed and keeps the ad service, so only it lets go.
 		if ((BootMgr.inst as BootMgr) == this)
+		{
 			eventBootCompleted[-500] -= this.OnBootCompleted;
-
-		Chartboost.CBBinding.destroy();
+			Chartboost.CBBinding.destroy();
+		}
 		base.OnDestroy ();
 	}
 

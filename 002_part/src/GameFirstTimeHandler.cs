@@ -264,9 +264,11 @@ public class GameFirstTimeHandler
 		{
 			IGameFirstTime kEvent = (IGameFirstTime)m_events[key];
 			int index = kEvent.GetIndex();
-			// Indexes m_bits directly, so a key with a tutorial or reminder index of 192 or more
-			// lies outside the array.
-			if( m_bits[index] == true )
+			if( index >= 2000 )
+				m_reminders[index - 2000] = false;
+			else if( index >= 1000 )
+				m_tutorial[index - 1000] = false;
+			else if( m_bits[index] == true )
 			{
 				m_bits[index] = false;
 				SetDirty();

@@ -60,7 +60,7 @@ public class GameModel : Mgr<GameModel>
 	{
 		TextAsset configFile = Resources.Load( "combat", typeof(TextAsset) ) as TextAsset;
 		
-		Hashtable config = GetJSON( configFile.ToString() );
+		Hashtable config = ( configFile != null ) ? GetJSON( configFile.ToString() ) : null;
 		
 		if( config == null )
 		{

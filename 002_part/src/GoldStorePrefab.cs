@@ -51,7 +51,8 @@ public class GoldStorePrefab : MonoBehaviour
 		offer2.gameObject.SetActive(true);
 		offer3.gameObject.SetActive(true);
 		offer4.gameObject.SetActive(true);
-		offer5.gameObject.SetActive(true);
+		if (offer5)
+			offer5.gameObject.SetActive(true);
 	}
 
 	public virtual void OnDestroy()
@@ -198,7 +199,8 @@ public class GoldStorePrefab : MonoBehaviour
 		offer2.gameObject.SetActive(false);
 		offer3.gameObject.SetActive(false);
 		offer4.gameObject.SetActive(false);
-		offer5.gameObject.SetActive(false);
+		if (offer5)
+			offer5.gameObject.SetActive(false);
 		Mgr<NetworkMgr>.inst.platform.eventOffline			+= OnOffline; 
 		Mgr<StoreMgr>.inst.eventInitializeCompleted 		+= OnInitializeCompleted; 
 		Mgr<StoreMgr>.inst.eventInitializeFailed 			+= OnInitializeFailed; 

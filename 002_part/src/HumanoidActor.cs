@@ -13,6 +13,20 @@ public class HumanoidActor : MortalActor
 	{
 	}
 
+	/// <summary>
+	/// The lists every humanoid rig holds; MortalActor.Start registers them, and the subclasses
+	/// replace those they name (no enemy names its celebration).
+	/// </summary>
+	protected override void Awake()
+	{
+		base.Awake();
+
+		animlistIdle = new string[] { "idle1", "idle2" };
+		animlistAttackUpper = new string[] { "attack_upper" };
+		animlistAttackLower = new string[] { "attack_lower" };
+		animlistCelebration = new string[] { "celebration" };
+	}
+
 	//
 	// Projectiles
 	//

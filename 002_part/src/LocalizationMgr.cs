@@ -130,9 +130,8 @@ public class LocalizationMgr : Mgr<LocalizationMgr> {
     }
 
     protected virtual uint PluralForm_ru(uint count) {
-        // Returns 0 for 1, 1 for 0 and for counts whose last two digits are 1 to 19, otherwise 2;
-        // e.g. 5 gives 1, 100 gives 2, 121 gives 2.
-        return (uint)((count == 1? 0 : ((count == 0? 1 : (((count % 100) > 0) & ((count % 100) < 20)? 1 : 2)))));
+        // Returns 0 for 1, 21, 31...; 1 for 2-4, 22-24...; otherwise 2 (0, 5-20, 25-30, 111...).
+        return (uint)(((((count % 10) == 1) & ((count % 100) != 11))? 0 : (((((count % 10) >= 2) & ((count % 10) <= 4)) & !(((count % 100) >= 10) & ((count % 100) < 20)))? 1 : 2)));
     }
 
     protected virtual uint PluralForm_pl(uint count) {

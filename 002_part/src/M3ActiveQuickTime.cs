@@ -73,8 +73,8 @@ public class M3ActiveQuickTime
 	
 	public virtual void Start()
 	{
-		m_count = m_qte.m_count;
-		m_countdown = m_qte.m_duration;
+		m_count = m_requiredCount;
+		m_countdown = m_requiredDuration;
 	}
 	
 	public virtual void UpdateTile(int type)
@@ -118,6 +118,7 @@ public class M3ActiveQuickTime
 			M3Model.instance.m_kPlayer.ForceSave();
         }
 		m_mob.Damage(null, HeroIndex.HERO_NONE, m_qte.m_damage, M3AttackType.ATTACK_QTE);		
+		m_mob.RemoveQuickTimeEvent();
 		M3Model.instance.FinishedQuickTimeEvent(m_mob, m_qte.sId);			    	    
 	}
 	

@@ -1230,8 +1230,8 @@ public class M3Combat
         {
             if (!mob.m_boss)
             {
-                // A non-boss mob that is set as the destruction or construction mob counts as a
-                // pending spawn. Heroes wait for it to be in position.
+                // A non-boss mob that is set as the destruction mob counts as a pending spawn
+                // until its spawner is done. Heroes wait for it to be in position.
                 m_pendingSpawns++;
             }
         }
@@ -1240,13 +1240,6 @@ public class M3Combat
     public virtual void SetConstruction(M3Mob mob)
     {
         m_mobConstruction = mob;
-        if (mob != null)
-        {
-            if (!mob.m_boss)
-            {
-                m_pendingSpawns++;
-            }
-        }
     }
 
     public virtual void ConstructionTileAtBottom()

@@ -323,6 +323,7 @@ public class M3Mob
             m_health = -1;
             m_inanimate = false;
             OnDeath(HeroIndex.HERO_NONE);
+            M3Model.instance.SetDestruction(null);
             if (m_type.sPrefab == "Destruct01")
                 M3Model.instance.eventGateDestroyed.Dispatch();
             if (m_boss)

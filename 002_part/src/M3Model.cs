@@ -141,8 +141,8 @@ public class M3Model : GameModel
 
     public int[] m_autoplayRanks = new int[] { -1, -1, -1, -1 };
 
-    public float m_woodPenaltyLoss = 0.0f;                     // percentage lost losing (e.g. 15% of all collected diamonds)
-    public float m_woodPenaltyQuit = 0.0f;                     // percentage lost quitting (e.g. 15% of collected diamonds on level)
+    public float m_woodPenaltyLoss = 1.0f;                     // share kept losing (e.g. 85% of all collected diamonds)
+    public float m_woodPenaltyQuit = 1.0f;                     // share kept quitting (e.g. 85% of collected diamonds on level)
 
     #region State Streams
 
@@ -883,6 +883,8 @@ public class M3Model : GameModel
 
         m_kCombat.StopCombat();
 
+        UpdateAfterLevelEnd();
+
         // Gives one frame for combat to stop before any scene reload.
         yield return null;
 
@@ -902,6 +904,7 @@ public class M3Model : GameModel
                     break;
 
                 case "repeat":
+                    m_kPlayer.m_nextLevel = m_levelname;
                     BootMgr.inst.LoadLevel("SceneGame");
                     break;
 
@@ -1519,7 +1522,9 @@ public class M3Model : GameModel
         }
         else
         {
-            m_kPlayer.AddConsumable(consumable, consumable.m_quantity);
+            // A bought item the player's list does not hold yet is unlocked with its quantity
+            // (AddConsumable's negative form), since the gold is already spent.
+            m_kPlayer.AddConsumable(consumable, IsConsumableUnlocked(consumable.m_sId) ? consumable.m_quantity : -consumable.m_quantity);
             eventStoreTransactionComplete.Dispatch(
                 new M3TransactionEvent(
                     M3TransactionEvent.EVENT_ITEM_COMPLETED,
@@ -1564,11 +1569,10 @@ public class M3Model : GameModel
      */
     public virtual void Continue(bool bFree)
     {
-        // A paid continue charges the continue price even when gold is short, since UseGold's
-        // result is not checked.
         if (!bFree)
         {
-            UseGold(GetConsumableByName("HIDDEN_CONTINUE"));
+            if (!UseGold(GetConsumableByName("HIDDEN_CONTINUE")))
+                return;
 
             for (int i = 0; i < 4; ++i)
             {
@@ -3317,12 +3321,6 @@ public class M3Model : GameModel
         if ((kRegion.requiredStars > 0) && !m_kPlayer.IsBridgeUnlocked(kRegion.bridgeIndex))
             return M3LevelStatus.NEED_STARS;
 
-        // Side effect: meeting every requirement raises the player's highest unlocked region.
-        if (m_kPlayer.m_iRegions < kRegion.iRegion)
-        {
-            m_kPlayer.m_iRegions = kRegion.iRegion;
-        }
-
         return M3LevelStatus.OPEN;
     }
 
@@ -3923,15 +3921,15 @@ public class M3Model : GameModel
                     break;
 
                 case "LossWoodPenalty":
-                    // The setting holds the share kept, so the penalty is one minus it, never
-                    // below zero: a setting of 0.85 gives a penalty of 0.15. The fallback passes 1
-                    // - current so an unparsable value leaves the penalty as it was.
+                    // The setting holds the share lost, so the share kept is one minus it, never
+                    // below zero: a setting of 0.15 keeps 0.85. The fallback passes 1 - current so
+                    // an unparsable value leaves the share as it was.
                     m_woodPenaltyLoss = Mathf.Max(0f, 1f - OlMathUtils.TryParse(value, 1f - m_woodPenaltyLoss));
                     break;
 
                 case "QuitWoodPenalty":
-                    // Same inversion as the loss penalty: the setting is the share kept, and the
-                    // stored value is the share lost on quitting.
+                    // Same inversion as the loss penalty: the setting is the share lost, and the
+                    // stored value is the share kept on quitting.
                     m_woodPenaltyQuit = Mathf.Max(0f, 1f - OlMathUtils.TryParse(value, 1f - m_woodPenaltyQuit));
                     break;
 
@@ -4448,7 +4446,7 @@ public class M3Model : GameModel
             m_levels[key] = kItem;
             m_levelsById[kItem.iLevel] = kItem;
 
-            if (kItem.iType == M3LevelType.BONUS)
+            if (kItem.iType == M3LevelType.BONUS && !m_bonusLevels.Contains(kItem))
             {
                 m_bonusLevels.Add(kItem);
             }

@@ -545,6 +545,8 @@ public class M3PlayerData
 			m_levelBonusGems = m_boostGems + m_rentalGems.ConsumeRental();
 			m_levelBonusRevive = m_boostRevive + m_rentalRevive.ConsumeRental();
 		}
+		else
+			m_levelBonusHealth = m_levelBonusDamage = m_levelBonusDiamond = m_levelBonusCake = m_levelBonusGems = m_levelBonusRevive = 0;
 	}
 
 	public virtual bool HasBoost()

@@ -121,6 +121,7 @@ public class M3ServerProcessResults
             }
             catch (Exception)
             {
+                result = null;
                 M3Server.inst.eventError.Dispatch();
                 if (onFailure != null)
                     onFailure.Call(new object[]{"JsonDecodeError"});

@@ -316,6 +316,7 @@ public class M3TypeData
 
         // Comma-separated attack ids; unknown ids are logged and skipped, so the list may be
         // shorter than the input.
+        m_attacks.Clear();
         var allUses = data.Split(","[0]);
         for(var i = 0; i < allUses.Length; i++)
         {

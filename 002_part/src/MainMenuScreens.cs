@@ -57,6 +57,6 @@ public class MainMenuScreens : MonoBehaviour
 
     public virtual void OnScrollRight()
     {
-        if (m_iCurrPanelNum < m_iTotalPanels) SetPanel(m_iCurrPanelNum + 1);
+        if (m_iCurrPanelNum < m_iTotalPanels - 1) SetPanel(m_iCurrPanelNum + 1);
     }
 }

@@ -82,7 +82,7 @@ public class Match3Board : InputHandler
 	protected string[] m_aTileTypes = { "sword", "bow", "bomb", "heal", "cake", "wood", "stone", "death", "ash", "rainbow", 
 		"super_sword", "super_bow", "super_bomb", "super_heal", "super_cake", "super_wood", "super_stone",
 		"t_sword", "t_bow", "t_bomb", "t_heal", "t_cake", "t_wood", "t_stone",
-		"l_sword", "l_bow", "l_bomb", "t_heal", "l_cake", "l_wood", "l_stone",
+		"l_sword", "l_bow", "l_bomb", "l_heal", "l_cake", "l_wood", "l_stone",
 		"mega_sword", "mega_bow", "mega_bomb", "mega_heal", "mega_cake", "mega_wood", "mega_stone",
 		"five", "princess", "construction", "mega" };
 
@@ -369,8 +369,6 @@ public class Match3Board : InputHandler
 		}
 
 		CreateBoard(kLevel);
-		
-		eventBoardReady.Dispatch();
     }
 
     /// <summary>
@@ -603,7 +601,7 @@ public class Match3Board : InputHandler
 				iIndex = iCol + (iRow * numCols);
 				if (m_aGrid[iIndex] == null)
 				{
-					int iPickRandom = Random.Range( 0, aTiles.Count - 1 );
+					int iPickRandom = Random.Range( 0, aTiles.Count );
 					Match3Tile kTile = aTiles[iPickRandom];
 					kTile.SetTileLocation(new Vector2(iCol, iRow));
 					aTiles.RemoveAt(iPickRandom);
@@ -700,11 +698,13 @@ public class Match3Board : InputHandler
 			ResourceCake.gameObject.SetActive(false);
 			UpdateTileSprite(4);
 		}
+
+		eventBoardReady.Dispatch();
 	}
 	
 	protected virtual void CreatePrincessTile()
 	{
-		int iCol = Random.Range(0, numCols - 1);
+		int iCol = Random.Range(0, numCols);
 		// The princess tile starts on the top row and must travel down to row 0 to be collected.
 		int iRow = numRows - 1;
         int iGridIndex = iCol + (iRow * numCols);
@@ -1061,6 +1061,7 @@ public class Match3Board : InputHandler
 					else
 					{
                         Match3Tile kTile = m_aGrid[match.sourceCol + (match.sourceRow * numCols)];
+                        M3Model.instance.GetCombat().MakePlayerMove();
                         PowerupTileClicked(kTile);
 					}
 					noMoreMatches.gameObject.SetActive(true);
@@ -2229,8 +2230,9 @@ public class Match3Board : InputHandler
     }
 	
 	/// <summary>
-	/// Orders tiles bottom row first, then left to right, with nulls last. ResolveMatches_Tiles
-	/// depends on this so that lower removals are handled before the tiles above them shift.
+	/// Orders tiles top row first, then left to right, with nulls last. ResolveMatches_Tiles
+	/// depends on this so that higher removals are handled before the tiles above lower ones shift
+	/// onto the rows where matched tiles still wait.
 	/// </summary>
 	protected virtual int SortMatches(Match3Tile a, Match3Tile b)
 	{
@@ -2246,10 +2248,10 @@ public class Match3Board : InputHandler
 		if (a == null)
 			return 1;
 
-		if (a.tileLocation.y < b.tileLocation.y)
+		if (a.tileLocation.y > b.tileLocation.y)
 			return -1;
 
-		if (a.tileLocation.y > b.tileLocation.y)
+		if (a.tileLocation.y < b.tileLocation.y)
 			return 1;
 
 		if (a.tileLocation.x < b.tileLocation.x)
@@ -2610,7 +2612,7 @@ public class Match3Board : InputHandler
 			m_aConstructionTilesOnBoard = new List<Match3Tile>();
 			m_iConstructionTileChance = kLevel.chanceConstructionTile;
 
-			int iCol = Random.Range(0, numCols - 1);
+			int iCol = Random.Range(0, numCols);
 			int iRow = numRows - 1;
 			// Tutorial 8 places the construction tile on row 1 and clears the tutorial flag so
 			// this happens once.

@@ -195,6 +195,7 @@ public class Match3Tile : InputHandler
 
 	public virtual void Start()
 	{
+		eventTouchDown += delegate(EventData kEvent) { OnTouchDown(); };
 	}
 
 	public virtual void OnDestroy()

@@ -632,6 +632,7 @@ public class SceneGame : RBWindow
 
 	public virtual void OnAutoplay()
 	{
+		m_kBoard.Autoplay(true);
 	}
 
 	public virtual void OnOptions()
@@ -752,6 +753,8 @@ public class SceneGame : RBWindow
 
 	protected virtual void LoadStore()
 	{
+		// Only a restart without stamina comes here; SetTarget needs the hub, so the static is set.
+		StoreScene.s_target = StorePanelType.STAMINA;
 		MasterUIScene.kStartScene = SceneName.STORE;
 		MasterUIScene.bShowSubnav = true;
 		Mgr<LoadingMgr>.inst.LoadLevel("MasterUIScene");

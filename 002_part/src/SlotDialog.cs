@@ -152,9 +152,8 @@ public class SlotDialog : MonoBehaviour
 		model.SetScore(m_kLevel.iLevel, damage);
 		int resources = model.GetLevelWood(true);
 		int cakeConvert = model.GetWood4Cake();
-		model.UpdateAfterLevelEnd();
-		// The stars bitmask must be computed after UpdateAfterLevelEnd so it reflects this level's
-		// result.
+		// The stars bitmask reflects this level's result: UpdateAfterLevelEnd ran when the level
+		// was completed.
 		m_stars = UpdateStars();
 		base.StartCoroutine(M3Server.inst.EndLevel(m_kLevel.sId, model.GetCombat().GetRounds(), damage, m_stars, resources + cakeConvert, reward, OnRewardSuccess, OnRewardFailure));
 	}
@@ -524,6 +523,8 @@ public class SlotDialog : MonoBehaviour
 		}
 		// Forces the single-reel path so SetReward writes the fallback reward onto reel 1.
 		m_reels = 1;
+		if (m_customReward == null)
+			M3Model.instance.GrantOfflineChest("REWARD_CHESTOFFLINE");
 		SetReward();
 	}
 

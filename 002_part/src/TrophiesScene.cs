@@ -20,6 +20,11 @@ public class TrophiesScene : RBWindow
 
     protected bool m_dirty;
 
+    public TrophiesScene()
+    {
+        m_sPageName = SceneName.ACHIEVEMENTS;
+    }
+
     public override void Start()
     {
         base.Start();

@@ -161,9 +161,9 @@ public class UnlockRegionDialog : MonoBehaviour
 
     public virtual void OnStars()
     {
-        // Building still requires a COMPLETED team; otherwise Build just closes the dialog and the
-        // in-progress message is shown only briefly.
-        if (M3Model.instance.GetTotalStars() >= m_iStarsNeeded)
+        // A region that needs no stars has no star unlock, as M3BridgeTeam.Update skips a zero
+        // requirement.
+        if (m_iStarsNeeded > 0 && M3Model.instance.GetTotalStars() >= m_iStarsNeeded)
         {
             Build();
             string text = Mgr<LocalizationMgr>.inst.StringLookup("UnlockInProgress");
@@ -227,9 +227,9 @@ public class UnlockRegionDialog : MonoBehaviour
 
     public virtual void OnFriends()
     {
-        // Friends are offered only when stars fall short; otherwise the player is pointed to using
-        // stars.
-        if (M3Model.instance.GetTotalStars() < m_iStarsNeeded)
+        // Friends are offered when stars fall short or none are needed; otherwise the player is
+        // pointed to using stars.
+        if (m_iStarsNeeded == 0 || M3Model.instance.GetTotalStars() < m_iStarsNeeded)
         {
             Mgr<InputMgr>.inst.PopNavigation(InputDialog.BRIDGE);
             Hide();
@@ -245,8 +245,8 @@ public class UnlockRegionDialog : MonoBehaviour
     public virtual void OnGold()
     {
         string sMessage = null;
-        // Stars take precedence over gold whenever they suffice.
-        if (M3Model.instance.GetTotalStars() >= m_iStarsNeeded)
+        // Stars take precedence over gold whenever some are needed and they suffice.
+        if (m_iStarsNeeded > 0 && M3Model.instance.GetTotalStars() >= m_iStarsNeeded)
         {
             sMessage = Mgr<LocalizationMgr>.inst.StringLookup("UnlockLevelUseStars");
             ShowMessage(sMessage);

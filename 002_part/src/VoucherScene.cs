@@ -182,7 +182,7 @@ public class VoucherScene : RBWindow
     {
         if (M3Server.inst != null && M3Server.inst.IsConnected())
             if (Mgr<SocialMgr>.inst.facebook.authenticated)
-                M3Model.instance.m_kPlayer.m_facebookId = "x";
+                M3Model.instance.m_kPlayer.m_facebookId = Mgr<SocialMgr>.inst.facebook.user.id;
 
 		UpdateData();
     }

@@ -43,11 +43,10 @@ namespace GameServer
             }
 
             string prefix = "http://127.0.0.1:" + port + "/";
-            var listener = new HttpListener();
-            listener.Prefixes.Add(prefix);
+            HttpListener listener;
             try
             {
-                listener.Start();
+                listener = Start(port);
             }
             catch (Exception e)
             {
@@ -61,10 +60,7 @@ namespace GameServer
             var stop = new ManualResetEventSlim(false);
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
             using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, signal => { signal.Cancel = true; stop.Set(); }))
-            {
-                Task.Run(() => Serve(listener, stop));
                 stop.Wait();
-            }
             listener.Close();
             Console.WriteLine("GameServer stopped.");
             return 0;
@@ -81,9 +77,19 @@ namespace GameServer
             return int.TryParse(text, out port) && port > 0 && port < 65536;
         }
 
-        static async Task Serve(HttpListener listener, ManualResetEventSlim stop)
+        /// <summary>Listens on the loopback port and answers in the background until the listener is closed (also in-process, e.g. from a test).</summary>
+        public static HttpListener Start(int port)
         {
-            while (!stop.IsSet)
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Task.Run(() => Serve(listener));
+            return listener;
+        }
+
+        static async Task Serve(HttpListener listener)
+        {
+            while (listener.IsListening)
             {
                 HttpListenerContext context;
                 try

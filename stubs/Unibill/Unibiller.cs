@@ -85,6 +85,16 @@ public static class Unibiller
         if (onPurchaseComplete != null) onPurchaseComplete(item);
     }
 
+    /// <summary>A new run of the app (Host.Reset): the store platforms of the run before no longer listen, and no purchase is open.</summary>
+    internal static void Reset()
+    {
+        onBillerReady = null;
+        onPurchaseComplete = onPurchaseCancelled = onPurchaseFailed = null;
+        s_items.Clear();
+        s_pending.Clear();
+        s_driver = null;
+    }
+
     internal static void FailPending()
     {
         if (s_pending.Count == 0 || Time.frameCount <= s_pendingFrame) return;

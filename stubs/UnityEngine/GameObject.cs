@@ -69,7 +69,7 @@ namespace UnityEngine
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (needed != null && GetComponent(needed) == null) AddComponent(needed);
-            var c = (Component)Activator.CreateInstance(type);
+            var c = (Component)Activator.CreateInstance(type, true);
             c.m_gameObject = this;
             m_components.Add(c);
             World.ComponentAdded(c);

@@ -12,13 +12,14 @@ namespace UnityEngine
             Application.ProcessLevelLoads();
         }
 
-        /// <summary>Destroys every object, drops coroutines, invokes and pending loads, restarts the clock and reloads the saved PlayerPrefs.</summary>
+        /// <summary>Destroys every object, drops coroutines, invokes and pending loads, restarts the clock, reloads the saved PlayerPrefs and drops the billing library's listeners and purchases (a new run of the app).</summary>
         public static void Reset()
         {
             World.Reset();
             Time.Reset();
             Application.Reset();
             PlayerPrefs.Reload();
+            Unibiller.Reset();
         }
 
         /// <summary>True once the game asked to quit (Application.Quit).</summary>

@@ -251,6 +251,10 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// A destroyed object's behaviours all hear OnDisable and OnDestroy while their siblings and
+        /// children still stand; only then is everything marked destroyed.
+        /// </summary>
         internal static void DestroyNow(Object obj)
         {
             if (Object.IsNull(obj)) return;
@@ -259,30 +263,36 @@ namespace UnityEngine
             if (comp is Transform) go = comp.gameObject;
             if (go != null)
             {
-                foreach (Transform child in go.transform.Children()) DestroyNow(child.gameObject);
-                foreach (Component c in go.m_components.ToArray()) if (!(c is Transform)) DestroyNow(c);
-                go.m_destroyed = true;
-                go.transform.m_destroyed = true;
+                foreach (Component c in go.GetComponentsInChildren(typeof(Behaviour), true)) Retire((Behaviour)c);
+                Bury(go);
                 Transform p = go.transform.parent;
                 if (p != null) p.RemoveChild(go.transform);
-                objects.Remove(go);
             }
             else if (comp != null)
             {
-                var b = comp as Behaviour;
-                if (b != null)
-                {
-                    Sleep(b);
-                    if (awoken.Contains(b) && b is MonoBehaviour) CallMessage(b, "OnDestroy", null, false);
-                    awoken.Remove(b);
-                    started.Remove(b);
-                    coroutines.RemoveAll(co => ReferenceEquals(co.owner, b) && Finish(co));
-                    invokes.RemoveAll(i => ReferenceEquals(i.owner, b));
-                }
+                if (comp is Behaviour) Retire((Behaviour)comp);
                 comp.m_destroyed = true;
                 comp.gameObject.m_components.Remove(comp);
             }
             else obj.m_destroyed = true;
+        }
+
+        static void Retire(Behaviour b)
+        {
+            Sleep(b);
+            if (awoken.Contains(b) && b is MonoBehaviour) CallMessage(b, "OnDestroy", null, false);
+            awoken.Remove(b);
+            started.Remove(b);
+            coroutines.RemoveAll(co => ReferenceEquals(co.owner, b) && Finish(co));
+            invokes.RemoveAll(i => ReferenceEquals(i.owner, b));
+        }
+
+        static void Bury(GameObject go)
+        {
+            foreach (Transform child in go.transform.Children()) Bury(child.gameObject);
+            foreach (Component c in go.m_components) c.m_destroyed = true;
+            go.m_destroyed = true;
+            objects.Remove(go);
         }
 
         // ---- coroutines -------------------------------------------------------------------
@@ -404,7 +414,7 @@ namespace UnityEngine
             foreach (Component c in source.m_components)
             {
                 if (c is Transform || c.m_destroyed) continue;
-                var copy = (Component)Activator.CreateInstance(c.GetType());
+                var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.m_gameObject = clone;
                 clone.m_components.Add(copy);
                 map[c] = copy;

@@ -1,0 +1,485 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// What the economy jobs (store, gold, stamina, rewards, vouchers) share: a canned loopback server that the
+/// game reaches through its own config delta, the scene objects a page looks up, and real-time stepping.
+/// </summary>
+public abstract class EconomyJobTestsBase : GameTest, IDisposable
+{
+    HttpListener server;
+    /// <summary>The "result" table (JSON) the server answers per call; "{}" when not given.</summary>
+    protected readonly Dictionary<string, string> replies = new Dictionary<string, string>();
+    /// <summary>Each call received: its name and form fields.</summary>
+    protected readonly List<KeyValuePair<string, Dictionary<string, string>>> calls = new List<KeyValuePair<string, Dictionary<string, string>>>();
+
+    /// <summary>
+    /// Boots with a config delta laid over the shipped config, as the server's delta is (archive slot 0,
+    /// "delta", read by M3Model.PostProcessConfig); online adds the canned server's address to it.
+    /// </summary>
+    protected void BootWith(string delta = null, bool online = false)
+    {
+        if (online) delta = "\"data\":{\"serverUrl\":\"" + StartServer() + "\"}" + (delta != null ? "," + delta : "");
+        if (delta != null) PlayerPrefs.SetString("0.delta", DordaZoCrypto.Encrypt("{" + delta + "}", M3Server.DELTA_KEY));
+        Boot();
+        Frames(1);
+        Assert.True(boot.ready);
+    }
+
+    /// <summary>Logs in as a page's connect does and waits until the session is up.</summary>
+    protected void LogIn()
+    {
+        M3Server.inst.CodeAttemptToConnect();
+        Assert.True(StepUntil(() => M3Server.inst.IsConnected()));
+    }
+
+    string StartServer()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        server = new HttpListener();
+        server.Prefixes.Add(url);
+        server.Start();
+        if (!replies.ContainsKey("login")) replies["login"] = "{\"session\":\"s1\"}";
+        Task.Run(Serve);
+        return url;
+    }
+
+    async Task Serve()
+    {
+        while (server.IsListening)
+        {
+            HttpListenerContext context;
+            try { context = await server.GetContextAsync(); }
+            catch (Exception) { return; }
+            string name = context.Request.Url.AbsolutePath.Trim('/');
+            var form = new Dictionary<string, string>();
+            foreach (string pair in new StreamReader(context.Request.InputStream).ReadToEnd().Split('&'))
+                if (pair.IndexOf('=') > 0) form[Uri.UnescapeDataString(pair.Substring(0, pair.IndexOf('=')))] = Uri.UnescapeDataString(pair.Substring(pair.IndexOf('=') + 1));
+            string result;
+            lock (calls)
+            {
+                calls.Add(new KeyValuePair<string, Dictionary<string, string>>(name, form));
+                if (!replies.TryGetValue(name, out result)) result = "{}";
+            }
+            byte[] body = Encoding.UTF8.GetBytes("{\"serverTime\":" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ",\"result\":" + result + "}");
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        }
+    }
+
+    /// <summary>The form of the last call of that name, or null.</summary>
+    protected Dictionary<string, string> Called(string name)
+    {
+        lock (calls) return calls.FindLast(c => c.Key == name).Value;
+    }
+
+    /// <summary>Runs short frames in about real time (the server answers over real HTTP) until the condition holds; at most 5 s.</summary>
+    protected static bool StepUntil(Func<bool> condition)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > 5) return false;
+            Thread.Sleep(5);
+            Host.Step(0.02f);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Builds the objects a page or popup looks up, as its scene would hold them: an object with T whose empty
+    /// public fields are filled — game types with the enclosing object of that type if there is one, else (the
+    /// listed game types) with a child built the same way; engine and NGUI types with a child object. The
+    /// whole is woken at once, as a loaded scene is.
+    /// </summary>
+    protected static T Build<T>(Transform parent, params Type[] deep) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        if (parent) go.transform.parent = parent;
+        T built = (T)go.AddComponent(typeof(T));
+        Wire(built, deep);
+        go.SetActive(true);
+        return built;
+    }
+
+    static void Wire(Component c, Type[] deep)
+    {
+        foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type t = f.FieldType;
+            if (f.GetValue(c) != null || !(typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject)) || t.IsAbstract) continue;
+            bool engine = t.Assembly == typeof(GameObject).Assembly;
+            if (!engine)
+                for (Transform p = c.transform; p && f.GetValue(c) == null; p = p.parent) if (p.GetComponent(t)) f.SetValue(c, p.GetComponent(t));
+            if (f.GetValue(c) != null || (!engine && Array.IndexOf(deep, t) < 0)) continue;
+            var child = new GameObject(f.Name);
+            child.transform.parent = c.transform;
+            object value = t == typeof(GameObject) ? child : t == typeof(Transform) ? (object)child.transform : child.AddComponent(t);
+            f.SetValue(c, value);
+            if (!engine) Wire((Component)value, deep);
+        }
+    }
+
+    protected static string Text(string key) { return Mgr<LocalizationMgr>.inst.StringLookup(key); }
+
+    /// <summary>The player record as saved in the archive (what the next start restores).</summary>
+    protected static Hashtable Saved()
+    {
+        return (Hashtable)MiniJSON.JsonDecode(M3Model.instance.m_kPlayer.LoadLocal(ArchiveMgr.Slots.Player, "save"));
+    }
+
+    protected static int SavedInt(string key) { return Convert.ToInt32(Saved()[key]); }
+
+    /// <summary>Re-implements IDisposable (WorldTest.Dispose is not virtual): stops the server, signs out, clears the server clock offset.</summary>
+    public new void Dispose()
+    {
+        base.Dispose();
+        if (server != null) server.Close();
+        FB.SignInForTest("");
+        M3Server.deltaSeconds = 0;
+    }
+}
+
+/// <summary>J15: the store spends gold or keys.</summary>
+public class EconomyJobTestsStore : EconomyJobTestsBase
+{
+    /// <summary>The hub with its store page (named "Store", as StoreOffer finds it) and a store offer prefab in each category.</summary>
+    internal static StoreScene BuildStore(SceneName start = SceneName.STORE)
+    {
+        MasterUIScene.kStartScene = start;
+        MasterUIScene hub = Build<MasterUIScene>(null, typeof(StoreScene), typeof(GoldStorePrefab), typeof(GoldOfferPanel), typeof(StoreSmallButton), typeof(StoreCategory));
+        StoreScene store = hub.kStoreScene;
+        store.gameObject.name = "Store";
+        foreach (StoreCategory category in new[] { store.kStoreCat1, store.kStoreCat2, store.kStoreCat3 })
+        {
+            category.m_kOfferPrefab = Build<StoreOffer>(null).transform;
+            category.m_kOfferPrefab.gameObject.SetActive(false);
+        }
+        Frames(3);
+        return store;
+    }
+
+    /// <summary>The offer of the item on the open category, once its repeat-press delay (about 60 frames) has run.</summary>
+    internal static StoreOffer Offer(StoreScene store, string id)
+    {
+        Frames(62);
+        foreach (StoreOffer offer in store.GetComponentsInChildren<StoreOffer>())
+            if (offer.m_kItem != null && offer.m_kItem.m_sId == id) return offer;
+        return null;
+    }
+
+    [Fact]
+    public void AStoreOfferSpendsGoldAddsTheItemSavesAndShowsSuccessOnceTheServerHasThePurchase()
+    {
+        BootWith(online: true);
+        LogIn();
+        StoreScene store = BuildStore();
+        M3ConsumableData smash = M3Model.instance.GetConsumableByName("CONS01");
+        int count = smash.GetCount();
+
+        store.kSmallButton2.OnButtonClick();
+        Offer(store, "CONS01").OnBuy();
+
+        Assert.Equal(190, M3Model.instance.GetGold());
+        Assert.Equal(count + 3, smash.GetCount());
+        Assert.Equal(190, SavedInt("gold"));
+        Assert.Contains("CONS01:" + (count + 3), (string)Saved()["consumables"]);
+        Assert.True(StepUntil(() => store.kSuccessPanelHeader.text == Text("StoreSuccessHeader")));
+        Assert.Equal("CONS01", Called("buyItem")["item"]);
+        Assert.True(store.kSuccessPanel.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void KeysPayForKeyItems_TooLittleFailsWithoutCharge_AndANewItemIsUnlockedByItsPurchase()
+    {
+        // Two items the player's save does not list yet arrive with the server's config delta.
+        BootWith("\"store_items\":{\"KEYBOX\":{\"category\":\"boost\",\"keys\":2,\"quantity\":1},\"BUNDLE\":{\"category\":\"boost\",\"cost\":10,\"quantity\":2}}");
+        M3Model model = M3Model.instance;
+        M3ConsumableData keybox = model.GetConsumableByName("KEYBOX"), bundle = model.GetConsumableByName("BUNDLE");
+        var failures = new List<string>();
+        model.eventStoreTransactionComplete += new DordaZo.EventDelegate(e =>
+        {
+            var t = (M3TransactionEvent)e;
+            if (t.sType == M3TransactionEvent.EVENT_ITEM_FAILED) failures.Add(t.sNote);
+        });
+
+        Assert.Equal(string.Empty, model.BuyStoreItem(keybox));
+        model.AddKeys(3);
+        Assert.NotEqual(string.Empty, model.BuyStoreItem(keybox));
+        Assert.NotEqual(string.Empty, model.BuyStoreItem(bundle));
+        model.m_kPlayer.m_gold = 5;
+        Assert.Equal(string.Empty, model.BuyStoreItem(bundle));
+
+        Assert.Equal(new[] { M3TransactionEvent.ERROR_NOT_ENOUGH_KEYS, M3TransactionEvent.ERROR_NOT_ENOUGH_GOLD }, failures);
+        Assert.Equal(1, model.GetKeys());
+        Assert.Equal(1, keybox.GetCount());
+        Assert.Equal(2, bundle.GetCount());
+        Assert.True(model.IsConsumableUnlocked("BUNDLE"));
+        Assert.Equal(5, model.GetGold());
+        Assert.Contains("BUNDLE:2", (string)Saved()["consumables"]);
+    }
+}
+
+/// <summary>J16: gold bought with real money is credited only once the server has checked the store's receipt.</summary>
+public class EconomyJobTestsGold : EconomyJobTestsBase
+{
+    /// <summary>Online, with too little gold for a powerup: its offer opens the gold store, and the pack is bought and paid.</summary>
+    GoldStorePrefab BuyGoldPack(string verifyReply)
+    {
+        replies["verifyReceipt"] = verifyReply;
+        BootWith(online: true);
+        LogIn();
+        StoreScene store = EconomyJobTestsStore.BuildStore();
+        M3Model.instance.m_kPlayer.m_gold = 5;
+        store.kSmallButton2.OnButtonClick();
+        EconomyJobTestsStore.Offer(store, "CONS01").OnBuy();
+        GoldStorePrefab gold = store.goldStore;
+        Assert.True(gold.gameObject.activeSelf);
+        Assert.Equal("GOLD_100", gold.offer1.m_kItem.m_sId);
+        Assert.True(gold.offer1.buyButton.isEnabled);
+
+        gold.offer1.OnBuy();
+        Unibiller.CompletePurchaseForTest("GOLD_100", "receipt-1");
+        Assert.Equal(5, M3Model.instance.GetGold());
+        Assert.Contains("receipt-1", M3Model.instance.m_kPlayer.GetPendingPurchase());
+        Assert.True(gold.inProgressPanel.gameObject.activeSelf);
+        Assert.True(StepUntil(() => Called("verifyReceipt") != null && M3Model.instance.m_kPlayer.GetPendingPurchase() == string.Empty));
+        Frames(2);
+        Assert.Equal("receipt-1", Called("verifyReceipt")["receipt"]);
+        return gold;
+    }
+
+    [Fact]
+    public void AnOfferWithoutEnoughGoldLeadsToTheGoldStoreWhosePackIsCreditedOnceTheServerConfirmsTheReceipt()
+    {
+        GoldStorePrefab gold = BuyGoldPack("{\"verified\":true}");
+
+        Assert.Equal(105, M3Model.instance.GetGold());
+        Assert.Equal(105, SavedInt("gold"));
+        Assert.Equal("105", gold.txtPlayerGold.text);
+        Assert.True(gold.offer1.buyButton.isEnabled);
+        Assert.False(gold.errorPanel.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AReceiptTheServerRefusesCreditsNothingAndTheGoldStoreSaysSo()
+    {
+        GoldStorePrefab gold = BuyGoldPack("{\"verified\":false}");
+
+        Assert.Equal(5, M3Model.instance.GetGold());
+        Assert.True(gold.errorPanel.gameObject.activeSelf);
+        Assert.Equal(Text("StoreErrorVerification"), gold.errorText.text);
+    }
+
+    [Fact]
+    public void OfflineTheGoldStoreOffersNoPackAndSaysItIsDisconnected_WithItsOptionalFifthOfferLeftOut()
+    {
+        BootWith();
+        GoldStorePrefab gold = Build<GoldStorePrefab>(null, typeof(GoldOfferPanel));
+        gold.offer5 = null;
+        Frames(2);
+
+        gold.ShowGoldStore("Continue");
+        Frames(2);
+
+        Assert.True(gold.gameObject.activeSelf);
+        Assert.Equal(Text("StoreDisconnected"), gold.errorText.text);
+        Assert.False(gold.offer1.gameObject.activeSelf);
+        Assert.False(gold.offer1.buyButton.isEnabled);
+    }
+}
+
+/// <summary>J17: stamina is spent on a level start, refills over time and is bought in the store.</summary>
+public class EconomyJobTestsStamina : EconomyJobTestsBase
+{
+    static void StartLevel1()
+    {
+        M3Model.instance.SetNextLevelName("LEVEL_1");
+        Assert.True(M3Model.instance.StartLevel());
+    }
+
+    [Fact]
+    public void ALevelStartSpendsStaminaUnlessARentalRuns_AndAHeartComesBackPerIntervalKeepingTheRemainder()
+    {
+        BootWith("\"rewards\":{\"R_FREE\":{\"freestamina\":30}}");
+        M3Model model = M3Model.instance;
+        Assert.Equal(M3Model.STAMINA_AT_MAX, model.GetNextStamina());
+
+        StartLevel1();
+        StartLevel1();
+        StartLevel1();
+        Assert.Equal(7, model.GetStamina());
+
+        // The server clock runs 25 minutes ahead: two whole intervals, five minutes carried over.
+        M3Server.deltaSeconds = 2 * M3Model.STAMINA_REPLENISH + 300;
+        Assert.InRange(model.GetNextStamina(), 290, 300);
+        Assert.Equal(9, model.GetStamina());
+        Assert.Equal(9, SavedInt("stamina"));
+        M3Server.deltaSeconds += 300;
+        model.GetNextStamina();
+        Assert.Equal(10, model.GetStamina());
+        Assert.Equal(M3Model.STAMINA_AT_MAX, model.GetNextStamina());
+
+        model.GrantReward("R_FREE");
+        StartLevel1();
+        Assert.Equal(10, model.GetStamina());
+    }
+
+    [Fact]
+    public void TheLevelPopupsStaminaButtonOpensTheStaminaTabWhoseRefillFillsStaminaAndIsThenExcluded()
+    {
+        BootWith();
+        StartLevel1();
+        StartLevel1();
+        StoreScene store = EconomyJobTestsStore.BuildStore(SceneName.MAP);
+        LevelDialog popup = Build<LevelDialog>(MasterUIScene.inst.transform);
+        Frames(2);
+
+        popup.OnStamina();
+        StoreOffer refill = EconomyJobTestsStore.Offer(store, "STAMINA_REFILL");
+        Assert.Same(store, MasterUIScene.inst.GetCurrentPage());
+        Assert.True(refill.buyButton.isEnabled);
+        refill.OnBuy();
+
+        Assert.Equal(10, M3Model.instance.GetStamina());
+        Assert.Equal(195, M3Model.instance.GetGold());
+        Assert.Equal(10, SavedInt("stamina"));
+        Assert.False(refill.buyButton.gameObject.activeSelf);
+        Assert.Equal(Text("STORE_FULLSTAMINA"), refill.m_kTimeLeft.text);
+    }
+
+    [Fact]
+    public void ARestartWithoutStaminaLoadsTheHubOnTheStoresStaminaTab()
+    {
+        BootWith();
+        MasterUIScene.kStartScene = SceneName.MAP;
+        StoreScene.s_target = StorePanelType.MENU;  // the store was last opened from the navigation bar
+        // The level scene is left inactive so that its level start does not run: GoToStore looks up only the restart dialog.
+        var go = new GameObject("SceneGame");
+        go.SetActive(false);
+        SceneGame game = go.AddComponent<SceneGame>();
+        game.m_kRestartDialog = new GameObject("RestartDialog").transform;
+
+        game.GoToStore();
+        Frames(5);
+
+        Assert.Equal(SceneName.STORE, MasterUIScene.kStartScene);
+        Assert.Equal(StorePanelType.STAMINA, StoreScene.s_target);
+    }
+}
+
+/// <summary>J18: the daily reward slot machine, the Facebook login reward.</summary>
+public class EconomyJobTestsRewards : EconomyJobTestsBase
+{
+    [Fact]
+    public void TheDailyRewardSpinsTheReelsOfTheServersStreakGrantsTheConsumedRewardAndDoesNotOfferItAgain()
+    {
+        replies["login"] = "{\"session\":\"s1\",\"player\":{\"pendingRewards\":\"REWARD_DAILY\",\"consecutiveDays\":5}}";
+        replies["consumePendingReward"] = "{\"reward\":{\"reward\":\"REWARD_DAILY\"}}";
+        BootWith(online: true);
+        // The dialog lives in the hub and offers a pending reward while the map is on screen.
+        MasterUIScene hub = Build<MasterUIScene>(null);
+        hub.kCurrSceneName = SceneName.MAP;
+        DailyRewardSlotDialog daily = Build<DailyRewardSlotDialog>(hub.transform, typeof(SlotReel), typeof(SlotResultDialog));
+        Frames(2);
+        Assert.False(daily.IsVisible());
+
+        LogIn();
+        Frames(5);
+        Assert.True(daily.IsVisible());
+        Assert.True(daily.kButton2.isEnabled);
+        Assert.False(daily.kButton1.isEnabled);
+        Assert.Equal(Mgr<LocalizationMgr>.inst.StringLookup("DailyRewardButtonDays", new Hashtable { { "days", 5 } }), daily.iSlot2Cost.text);
+
+        daily.BeginSpin2();
+        Assert.True(StepUntil(() => M3Model.instance.GetGold() == 210));
+        Frames(100);
+        Assert.True(daily.kCloseButton.gameObject.activeSelf);
+        daily.Close();
+        Frames(5);
+
+        Assert.False(daily.IsVisible());
+        Assert.Equal("REWARD_DAILY", Called("consumePendingReward")["reward"]);
+        Assert.Empty(M3Model.instance.GetPendingRewards());
+        Assert.Equal(210, SavedInt("gold"));
+    }
+
+    [Fact]
+    public void TheFacebookRewardIsGrantedOnlyOnceTheServerConsumedIt_AndAFailureKeepsTheOtherRewardsPending()
+    {
+        replies["login"] = "{\"session\":\"s1\",\"player\":{\"pendingRewards\":\"REWARD_FACEBOOK,REWARD_DAILY\"}}";
+        replies["consumePendingReward"] = "{\"error\":\"ErrorNetworkTimeout\"}";
+        BootWith(online: true);
+        FacebookReward popup = Build<FacebookReward>(null);
+        Frames(2);
+
+        LogIn();
+        Assert.Equal(200, M3Model.instance.GetGold());
+        Assert.True(StepUntil(() => Called("consumePendingReward") != null && !FacebookReward.open));
+        Assert.Equal(200, M3Model.instance.GetGold());
+        Assert.Equal(new[] { "REWARD_DAILY" }, M3Model.instance.GetPendingRewards());
+        Assert.False(popup.gameObject.activeSelf);
+
+        replies["consumePendingReward"] = "{}";
+        M3Server.inst.CodeAttemptToConnect();
+        Assert.True(StepUntil(() => M3Model.instance.GetGold() == 220));
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Equal("20", popup.txtReward.text);
+        Assert.Equal(220, SavedInt("gold"));
+    }
+}
+
+/// <summary>J22: a voucher earned in play needs a Facebook login and a store region before the server assigns its code.</summary>
+public class EconomyJobTestsVoucher : EconomyJobTestsBase
+{
+    [Fact]
+    public void AnEarnedVoucherAsksForFacebookThenARegionThenShowsAndSavesTheCodeTheServerAssigns()
+    {
+        replies["login"] = "{\"session\":\"s1\",\"player\":{\"levels\":17}}";  // the code shows from level 17 (15 of 15)
+        replies["assignVoucherCode"] = "{\"voucher\":\"VC-7\"}";
+        BootWith(online: true);
+        LogIn();
+        M3Model.instance.GrantReward("REWARD_LEVEL_2");
+        Assert.Equal("UNLOCKED", M3Model.instance.GetVoucherCode());
+        MasterUIScene.kStartScene = SceneName.VOUCHER;
+        MasterUIScene hub = Build<MasterUIScene>(null);
+        VoucherScene voucher = Build<VoucherScene>(hub.transform);
+        SelectRegionScene regions = Build<SelectRegionScene>(hub.transform, typeof(RegionButton));
+        regions.kButton_Europe.sMyRegion = "SCEE";
+        Frames(5);
+        Assert.Equal(Text("voucherFacebookRequired"), voucher.txtRegionHdr.text);
+
+        FB.SignInForTest("fb-42");
+        voucher.OnSelectRegion();
+        Assert.True(StepUntil(() => voucher.txtRegionHdr.text == Text("voucherRegionRequired")));
+        Assert.Equal("fb-42", M3Model.instance.m_kPlayer.m_facebookId);
+
+        voucher.OnSelectRegion();
+        Assert.Same(regions, hub.GetCurrentPage());
+        regions.kButton_Europe.ButtonSelected();
+        regions.OnSubmitRegion();
+        Assert.True(StepUntil(() => voucher.txtVoucherCode.text == "VC-7"));
+
+        Assert.Same(voucher, hub.GetCurrentPage());
+        Assert.Equal("SCEE", Called("setSonyRegion")["region"]);
+        Assert.Equal("SCEE", M3Model.instance.GetSonyRegion());
+        Assert.True(voucher.txtVoucherCode.gameObject.activeSelf);
+        Assert.True(voucher.kWebLinkButton.gameObject.activeSelf);
+        Assert.Equal("VC-7", Saved()["voucher"]);
+    }
+}
