@@ -19,11 +19,9 @@ public class FatPrincess : HumanoidActor
 	{
 		base.Awake();
 
-		animlistIdle = new string[] { "idle1", "idle2" };
 		animlistAttackUpper = new string[] { "attack3" };
 		animlistAttackLower = new string[] { "attack2" };
 		animlistAttackPowerup = new string[] { "attack3" };
-		animlistCelebration = new string[] { "celebration" };
 
 		// Set in Awake, before any strike, click or revive reports it to the model.
 		hero.heroindex = HeroIndex.HERO_PRINCESS;

@@ -14,11 +14,7 @@ public class HeroPriest : HumanoidActor
 	{
 		base.Awake();
 
-		animlistIdle = new string[] { "idle1", "idle2" };
-		animlistAttackUpper = new string[] { "attack_upper" };
-		animlistAttackLower = new string[] { "attack_lower" };
 		animlistAttackPowerup = new string[] { "attack_powerup" };
-		animlistCelebration = new string[] { "celebration" };
 
 		// Set in Awake, before FactionEscort.Start hands the index on to the health bar.
 		hero.heroindex = HeroIndex.HERO_PRIEST;
