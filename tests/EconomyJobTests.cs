@@ -482,4 +482,24 @@ public class EconomyJobTestsVoucher : EconomyJobTestsBase
         Assert.True(voucher.kWebLinkButton.gameObject.activeSelf);
         Assert.Equal("VC-7", Saved()["voucher"]);
     }
+    [Fact]
+    public void WithoutAVoucherThePageShowsLevelProgress_AndACodeTheServerCannotAssignShowsItsErrorAndStaysToBeAssigned()
+    {
+        replies["login"] = "{\"session\":\"s1\",\"player\":{\"levels\":3,\"fb\":\"fb-9\",\"sonyRegion\":\"SCEA\"}}";
+        replies["assignVoucherCode"] = "{\"error\":\"ErrorNetworkTimeout\"}";
+        BootWith(online: true);
+        LogIn();
+        MasterUIScene.kStartScene = SceneName.VOUCHER;
+        MasterUIScene hub = Build<MasterUIScene>(null);
+        VoucherScene voucher = Build<VoucherScene>(hub.transform);
+        Frames(5);
+        Assert.Equal(Text("voucherLocked"), voucher.txtMain.text);
+        Assert.Equal(Mgr<LocalizationMgr>.inst.StringLookup("voucherProgress", new Hashtable { { "currLevel", 3f }, { "maxLevel", 15f } }), voucher.txtLevelProgress.text);
+
+        M3Model.instance.GrantReward("REWARD_LEVEL_2");
+        hub.GoToScene(SceneName.VOUCHER);
+        Assert.True(StepUntil(() => Called("assignVoucherCode") != null && voucher.txtMain.text == Text("ErrorNetworkTimeout")));
+        Assert.Equal("UNLOCKED", M3Model.instance.GetVoucherCode());
+        Assert.False(voucher.txtVoucherCode.gameObject.activeSelf);
+    }
 }

@@ -107,9 +107,10 @@ public class PlatformJobTestsSound : PlatformJobTestsBase
         boot = new GameObject("_BootMgr").AddComponent<GameBootMgr>();
         Bank("SoundBank_Ui", "Click", 2f);
         Bank("SoundBank_Music", "Theme", 30f);
-        for (int ii = 0; ii < 200 && !boot.ready; ++ii) Host.Step(1f / 30f);
+        Assert.True(Until(() => boot.ready));
         SoundMgr sound = Mgr<SoundMgr>.inst;
 
+        // An effect waits, silent, in the manager's queue until the manager's next update.
         SoundSource fx = sound.PlayFx("Click");
         Assert.Equal(0f, fx.audio.volume);
         Frames(1);
@@ -123,7 +124,7 @@ public class PlatformJobTestsSound : PlatformJobTestsBase
         Assert.Equal(0f, music.audio.volume);
         Assert.Equal(0f, PlayerPrefs.GetFloat("0.music", 1f));
 
-        sound.pause = true;
+        sound.pause = true; // as the battle's pause does
         Assert.False(fx.audio.isPlaying);
         Assert.True(music.audio.isPlaying);
         sound.pause = false;
@@ -217,8 +218,9 @@ public class PlatformJobTestsFirstTime : PlatformJobTestsBase
         GameFirstTimeHandler hints = M3Model.instance.GetFirstTimeHandler();
         Assert.False(popup.IsVisible());
 
-        string dbg = Log(() => { Assert.True(hints.CheckFirstTime("FIRST_DEATH")); Frames(1); });
-        Assert.True(popup.IsVisible(), dbg);
+        Assert.True(hints.CheckFirstTime("FIRST_DEATH"));
+        Frames(1);
+        Assert.True(popup.IsVisible());
         Assert.Equal("A hero has fallen. Match heal tiles to revive.", popup.txtHelp.text);
         Assert.False(hints.CheckFirstTime("TUTORIAL_UPGRADE_SCREEN"));
         Frames(50);
@@ -366,12 +368,12 @@ public class PlatformJobTestsPerformance : PlatformJobTestsBase
         villager.AddComponent<ParticleSystem>();
 
         villager.AddComponent<VillagerBlood>().Emit(10);
-        Frames(10);
+        Frames(20);
         Mesh stain = UnityEngine.Object.FindObjectOfType<DecalsMeshRenderer>().MeshFilter.mesh;
         Assert.Equal(4, stain.vertexCount);
         Assert.Equal(1f, stain.colors[0].a);
 
-        Frames(135);
+        Frames(125);
         Assert.InRange(stain.colors[0].a, 0.01f, 0.99f);
         Frames(30);
         Assert.Equal(0, stain.vertexCount);
@@ -448,12 +450,14 @@ public class PlatformJobTestsVita : PlatformJobTestsBase
 
         // Progress goes to the console's saved games and comes back from them.
         M3Model.instance.AddGold(50);
+        archive.SetString((int)ArchiveMgr.Slots.Preferences, "name", "Zoë");
         M3Model.instance.SaveIfDirty();
         Assert.True(Until(() => !archive.IsDirty()));
         archive.Load();
         Assert.True(Until(() => archive.IsReady()));
         M3Model.instance.RestorePlayer();
         Assert.Equal(250, M3Model.instance.GetGold());
+        Assert.Equal("Zoë", archive.GetString((int)ArchiveMgr.Slots.Preferences, "name", null));
 
         // A yes/no dialog of the console answers through the dialog manager once it closes.
         int no = 0, closed = 0;

@@ -32,18 +32,20 @@ public static class MiniJSON
 /// <summary>The JSON reading and writing shared by MiniJSON and Facebook.MiniJSON.Json.</summary>
 internal static class JsonText
 {
-    static readonly JsonDocumentOptions s_options = new JsonDocumentOptions
+    static readonly JsonReaderOptions s_options = new JsonReaderOptions
     {
         AllowTrailingCommas = true,
         CommentHandling = JsonCommentHandling.Skip,
         MaxDepth = 512,
     };
 
-    /// <summary>Parses the text; throws on malformed text. Hashtable/ArrayList/double, or else Dictionary/List/long-or-double.</summary>
+    /// <summary>Parses the first value of the text and, as both coders do, leaves whatever follows it (such as a
+    /// saved game's zero padding); throws on malformed text. Hashtable/ArrayList/double, or else Dictionary/List/long-or-double.</summary>
     internal static object Parse(string json, bool hashtables)
     {
         if (json == null) return null;
-        using (JsonDocument doc = JsonDocument.Parse(json.TrimStart('\uFEFF'), s_options))
+        var reader = new Utf8JsonReader(Encoding.UTF8.GetBytes(json.TrimStart('\uFEFF')), s_options);
+        using (JsonDocument doc = JsonDocument.ParseValue(ref reader))
             return ToObject(doc.RootElement, hashtables);
     }
 
@@ -134,7 +136,8 @@ internal static class JsonText
                 case '\r': sb.Append("\\r"); break;
                 case '\t': sb.Append("\\t"); break;
                 default:
-                    if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
+                    // As both coders do, only printable ASCII is written as is, so the text has one byte per char.
+                    if (c < ' ' || c > '~') sb.Append("\\u").Append(((int)c).ToString("x4"));
                     else sb.Append(c);
                     break;
             }

@@ -378,7 +378,8 @@ namespace UnityEngine
                 if (Object.IsNull(i.owner)) { invokes.Remove(i); continue; }
                 if (i.repeat >= 0f) i.time += Math.Max(i.repeat, 0.0001f);
                 else invokes.Remove(i);
-                if (i.owner.m_gameObject.activeInHierarchy) CallMethod(i.owner, i.methodName, null);
+                // As in Unity, an invoke runs on an inactive object too (deactivation stops coroutines, not invokes).
+                CallMethod(i.owner, i.methodName, null);
             }
         }
 
