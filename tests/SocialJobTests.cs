@@ -517,7 +517,8 @@ public class SocialJobTestsOffline : SocialJobTests
         Frames(21);
         Assert.False(hud.gameObject.activeSelf);
 
-        Frames(270);
+        // The retry comes 30 s of game time (1.2 times real time) after the loss.
+        Frames(220);
         Assert.False(M3Server.inst.IsConnected());
         Frames(10);
         Assert.True(StepUntil(() => M3Server.inst.IsConnected()));
