@@ -33,19 +33,7 @@ public abstract class CombatJobTestsWorld : GameTest
     protected M3Model model { get { return M3Model.instance; } }
     protected M3Combat combat { get { return M3Model.instance.GetCombat(); } }
 
-    protected static GameObject Obj(Transform parent, string path, params Type[] components)
-    {
-        GameObject go = null;
-        foreach (string name in path.Split('/'))
-        {
-            Transform found = parent != null ? parent.Find(name) : null;
-            go = found != null ? found.gameObject : new GameObject(name);
-            go.transform.parent = parent;
-            parent = go.transform;
-        }
-        foreach (Type type in components) go.AddComponent(type);
-        return go;
-    }
+    protected static GameObject Obj(Transform parent, string path, params Type[] components) { return CombatTest.Obj(parent, path, components); }
 
     /// <summary>A model prefab at path: its clips, its bones and the actor's components.</summary>
     protected Transform Model(string path, params Type[] model)

@@ -17,7 +17,7 @@ public abstract class CombatTest : GameTest
     protected M3Combat combat { get { return M3Model.instance.GetCombat(); } }
 
     /// <summary>The object at a slash-separated path below parent, made where missing, with components added.</summary>
-    protected static GameObject Obj(Transform parent, string path, params Type[] components)
+    internal static GameObject Obj(Transform parent, string path, params Type[] components)
     {
         GameObject go = null;
         foreach (string name in path.Split('/'))

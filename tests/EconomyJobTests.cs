@@ -1,158 +1,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// What the economy jobs (store, gold, stamina, rewards, vouchers) share: a canned loopback server that the
-/// game reaches through its own config delta, the scene objects a page looks up, and real-time stepping.
+/// The economy jobs: store, gold, stamina, rewards, vouchers.
 /// </summary>
-public abstract class EconomyJobTestsBase : GameTest, IDisposable
+public abstract class EconomyJobTestsBase : SceneTest
 {
-    HttpListener server;
-    /// <summary>The "result" table (JSON) the server answers per call; "{}" when not given.</summary>
-    protected readonly Dictionary<string, string> replies = new Dictionary<string, string>();
-    /// <summary>Each call received: its name and form fields.</summary>
-    protected readonly List<KeyValuePair<string, Dictionary<string, string>>> calls = new List<KeyValuePair<string, Dictionary<string, string>>>();
-
-    /// <summary>
-    /// Boots with a config delta laid over the shipped config, as the server's delta is (archive slot 0,
-    /// "delta", read by M3Model.PostProcessConfig); online adds the canned server's address to it.
-    /// </summary>
-    protected void BootWith(string delta = null, bool online = false)
-    {
-        if (online) delta = "\"data\":{\"serverUrl\":\"" + StartServer() + "\"}" + (delta != null ? "," + delta : "");
-        if (delta != null) PlayerPrefs.SetString("0.delta", DordaZoCrypto.Encrypt("{" + delta + "}", M3Server.DELTA_KEY));
-        Boot();
-        Frames(1);
-        Assert.True(boot.ready);
-    }
-
-    /// <summary>Logs in as a page's connect does and waits until the session is up.</summary>
-    protected void LogIn()
-    {
-        M3Server.inst.CodeAttemptToConnect();
-        Assert.True(StepUntil(() => M3Server.inst.IsConnected()));
-    }
-
-    string StartServer()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        server = new HttpListener();
-        server.Prefixes.Add(url);
-        server.Start();
-        if (!replies.ContainsKey("login")) replies["login"] = "{\"session\":\"s1\"}";
-        Task.Run(Serve);
-        return url;
-    }
-
-    async Task Serve()
-    {
-        while (server.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await server.GetContextAsync(); }
-            catch (Exception) { return; }
-            string name = context.Request.Url.AbsolutePath.Trim('/');
-            var form = new Dictionary<string, string>();
-            foreach (string pair in new StreamReader(context.Request.InputStream).ReadToEnd().Split('&'))
-                if (pair.IndexOf('=') > 0) form[Uri.UnescapeDataString(pair.Substring(0, pair.IndexOf('=')))] = Uri.UnescapeDataString(pair.Substring(pair.IndexOf('=') + 1));
-            string result;
-            lock (calls)
-            {
-                calls.Add(new KeyValuePair<string, Dictionary<string, string>>(name, form));
-                if (!replies.TryGetValue(name, out result)) result = "{}";
-            }
-            byte[] body = Encoding.UTF8.GetBytes("{\"serverTime\":" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ",\"result\":" + result + "}");
-            context.Response.OutputStream.Write(body, 0, body.Length);
-            context.Response.Close();
-        }
-    }
-
-    /// <summary>The form of the last call of that name, or null.</summary>
-    protected Dictionary<string, string> Called(string name)
-    {
-        lock (calls) return calls.FindLast(c => c.Key == name).Value;
-    }
-
-    /// <summary>Runs short frames in about real time (the server answers over real HTTP) until the condition holds; at most 5 s.</summary>
-    protected static bool StepUntil(Func<bool> condition)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (clock.Elapsed.TotalSeconds > 5) return false;
-            Thread.Sleep(5);
-            Host.Step(0.02f);
-        }
-        return true;
-    }
-
-    /// <summary>
-    /// Builds the objects a page or popup looks up, as its scene would hold them: an object with T whose empty
-    /// public fields are filled — game types with the enclosing object of that type if there is one, else (the
-    /// listed game types) with a child built the same way; engine and NGUI types with a child object. The
-    /// whole is woken at once, as a loaded scene is.
-    /// </summary>
-    protected static T Build<T>(Transform parent, params Type[] deep) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        if (parent) go.transform.parent = parent;
-        T built = (T)go.AddComponent(typeof(T));
-        Wire(built, deep);
-        go.SetActive(true);
-        return built;
-    }
-
-    static void Wire(Component c, Type[] deep)
-    {
-        foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            Type t = f.FieldType;
-            if (f.GetValue(c) != null || !(typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject)) || t.IsAbstract) continue;
-            bool engine = t.Assembly == typeof(GameObject).Assembly;
-            if (!engine)
-                for (Transform p = c.transform; p && f.GetValue(c) == null; p = p.parent) if (p.GetComponent(t)) f.SetValue(c, p.GetComponent(t));
-            if (f.GetValue(c) != null || (!engine && Array.IndexOf(deep, t) < 0)) continue;
-            var child = new GameObject(f.Name);
-            child.transform.parent = c.transform;
-            object value = t == typeof(GameObject) ? child : t == typeof(Transform) ? (object)child.transform : child.AddComponent(t);
-            f.SetValue(c, value);
-            if (!engine) Wire((Component)value, deep);
-        }
-    }
-
-    protected static string Text(string key) { return Mgr<LocalizationMgr>.inst.StringLookup(key); }
-
-    /// <summary>The player record as saved in the archive (what the next start restores).</summary>
-    protected static Hashtable Saved()
-    {
-        return (Hashtable)MiniJSON.JsonDecode(M3Model.instance.m_kPlayer.LoadLocal(ArchiveMgr.Slots.Player, "save"));
-    }
-
     protected static int SavedInt(string key) { return Convert.ToInt32(Saved()[key]); }
-
-    /// <summary>Re-implements IDisposable (WorldTest.Dispose is not virtual): stops the server, signs out, clears the server clock offset.</summary>
-    public new void Dispose()
-    {
-        base.Dispose();
-        if (server != null) server.Close();
-        FB.SignInForTest("");
-        M3Server.deltaSeconds = 0;
-    }
 }
 
 /// <summary>J15: the store spends gold or keys.</summary>
@@ -200,7 +58,7 @@ public class EconomyJobTestsStore : EconomyJobTestsBase
         Assert.Equal(190, SavedInt("gold"));
         Assert.Contains("CONS01:" + (count + 3), (string)Saved()["consumables"]);
         Assert.True(StepUntil(() => store.kSuccessPanelHeader.text == Text("StoreSuccessHeader")));
-        Assert.Equal("CONS01", Called("buyItem")["item"]);
+        Assert.Equal("CONS01", Form("buyItem")["item"]);
         Assert.True(store.kSuccessPanel.gameObject.activeSelf);
     }
 
@@ -260,7 +118,7 @@ public class EconomyJobTestsGold : EconomyJobTestsBase
         Assert.True(gold.inProgressPanel.gameObject.activeSelf);
         Assert.True(StepUntil(() => Called("verifyReceipt") != null && M3Model.instance.m_kPlayer.GetPendingPurchase() == string.Empty));
         Frames(2);
-        Assert.Equal("receipt-1", Called("verifyReceipt")["receipt"]);
+        Assert.Equal("receipt-1", Form("verifyReceipt")["receipt"]);
         return gold;
     }
 
@@ -414,7 +272,7 @@ public class EconomyJobTestsRewards : EconomyJobTestsBase
         Frames(5);
 
         Assert.False(daily.IsVisible());
-        Assert.Equal("REWARD_DAILY", Called("consumePendingReward")["reward"]);
+        Assert.Equal("REWARD_DAILY", Form("consumePendingReward")["reward"]);
         Assert.Empty(M3Model.instance.GetPendingRewards());
         Assert.Equal(210, SavedInt("gold"));
     }
@@ -476,7 +334,7 @@ public class EconomyJobTestsVoucher : EconomyJobTestsBase
         Assert.True(StepUntil(() => voucher.txtVoucherCode.text == "VC-7"));
 
         Assert.Same(voucher, hub.GetCurrentPage());
-        Assert.Equal("SCEE", Called("setSonyRegion")["region"]);
+        Assert.Equal("SCEE", Form("setSonyRegion")["region"]);
         Assert.Equal("SCEE", M3Model.instance.GetSonyRegion());
         Assert.True(voucher.txtVoucherCode.gameObject.activeSelf);
         Assert.True(voucher.kWebLinkButton.gameObject.activeSelf);
