@@ -19,13 +19,13 @@ public class ConnectingDialog : RBPopup {
     public override void OnDestroy () {
     }
 
-    public virtual void ShowDialog () {
+    public override void ShowDialog () {
 		txtHelp.text = Mgr<LocalizationMgr>.inst.StringLookup("Connecting");
         Show ();
 		animations.BeginSequence();
 	}
 
-    public virtual void ShowError (string error) {
+    public override void ShowError (string error) {
 		txtHelp.text = Mgr<LocalizationMgr>.inst.StringLookup(error);
         Show ();
 		animations.BeginSequence();

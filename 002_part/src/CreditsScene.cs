@@ -137,7 +137,7 @@ public class CreditsScene : RBWindow
     /// Adds one row per frame, stacking downward. Each row advances by label height plus iSpacer.
     /// With height 40 and spacer 20, rows sit at y 0, -60, -120.
     /// </summary>
-    public virtual IEnumerator ComposeList()
+    public override IEnumerator ComposeList()
     {
         float fYSpacer = 0;
         for (int i = 0; i < Enumerable.Count(m_data); i++)

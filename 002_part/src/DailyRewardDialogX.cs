@@ -19,12 +19,12 @@ public class DailyRewardDialogX : RBPopup {
     public override void OnDestroy () {
     }
 
-	public virtual void ShowReward (int consecutive, string pending) {
+	public override void ShowReward (int consecutive, string pending) {
         // The reward is only logged, and the dialog is never shown here.
         Debug.LogWarning("Daily rewards are currently being ignored - you have " + consecutive);
     }
 
-    public virtual void OnRewardSuccess ( Hashtable results ) {
+    public override void OnRewardSuccess ( Hashtable results ) {
         if ( results != null ) {
             // The reward needs both a results table and a reward table; a null at either level
             // does nothing.
@@ -39,7 +39,7 @@ public class DailyRewardDialogX : RBPopup {
         }
 	}
 
-    public virtual void OnRewardFail ( string error ) {
+    public override void OnRewardFail ( string error ) {
 	}
 
     public override void Close () {

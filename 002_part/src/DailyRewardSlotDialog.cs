@@ -449,7 +449,7 @@ public class DailyRewardSlotDialog : RBPopup
     /// The server sends rewards as a chain of nested "child" tables. Each link is granted in order
     /// until a link is missing.
     /// </summary>
-    public virtual void OnRewardSuccess(Hashtable results)
+    public override void OnRewardSuccess(Hashtable results)
     {
         if (results != null)
         {           

@@ -85,7 +85,7 @@ public class DebugScene : RBWindow
         }
     }
 
-    public virtual void OnBack()
+    public override void OnBack()
     {
         Mgr<InputMgr>.inst.PopNavigation(InputDialog.DEBUG);
         MasterUIScene.inst.GoToScene(SceneName.OPTIONS);
@@ -95,13 +95,13 @@ public class DebugScene : RBWindow
     /// A slider value of 0 to 1 maps to a time scale of 1 to 2. For example, a slider at 0.5 gives
     /// 1.5.
     /// </summary>
-    protected virtual void UpdateTimeScale()
+    protected override void UpdateTimeScale()
     {
         kTimeScaleSlider.value = Mgr<PerformanceMgr>.inst.timeScale - 1f;
         kTimeScaleText.text = Mgr<PerformanceMgr>.inst.timeScale.ToString();
     }
 
-    public virtual void OnTimeScaleChange()
+    public override void OnTimeScaleChange()
     {
         Mgr<PerformanceMgr>.inst.timeScale = kTimeScaleSlider.value + 1f;
         kTimeScaleText.text = Mgr<PerformanceMgr>.inst.timeScale.ToString();

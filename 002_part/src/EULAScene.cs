@@ -31,7 +31,7 @@ public class EULAScene : RBWindow
         GoToSite();
     }
 
-    public virtual void GoToSite()
+    public override void GoToSite()
     {
         if ((bool) M3Server.inst)
         {

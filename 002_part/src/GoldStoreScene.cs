@@ -16,7 +16,7 @@ public class GoldStoreScene : RBWindow
 	/// <summary>
 	/// Left empty, so an error close does nothing in this window.
 	/// </summary>
-	public virtual void	OnErrorClose()
+	public override void	OnErrorClose()
 	{
 	}
 	
@@ -25,7 +25,7 @@ public class GoldStoreScene : RBWindow
 		base.OnDestroy();
     }
 	
-	public virtual void OnBack ()
+	public override void OnBack ()
 	{
 		StopAllCoroutines();
 	}

@@ -16,7 +16,7 @@ public class LoadingScreen : RBWindow
     public override void OnDestroy() {
     }
 
-    protected virtual void OnLoadingLevelCompleted(EventData kEvent) {
+    protected override void OnLoadingLevelCompleted(EventData kEvent) {
         Mgr<LoadingMgr>.inst.eventLoadingLevelCompleted -= OnLoadingLevelCompleted;
         Destroy(this.gameObject);
     }

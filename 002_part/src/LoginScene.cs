@@ -17,7 +17,7 @@ public class LoginScene : RBWindow
         }
     }
 
-    public virtual void OnLogin () {
+    public override void OnLogin () {
 
         if ( txtName.value != string.Empty) {
 

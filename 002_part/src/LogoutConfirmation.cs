@@ -15,14 +15,14 @@ public class LogoutConfirmation : RBPopup {
 		transform.localPosition = position;
     }
 
-    public virtual void ShowLogoutConfirm () {
+    public override void ShowLogoutConfirm () {
         // The error dialog slot is shared, and OnClose pops it whether the popup closed by logout
         // or by cancel.
         Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, CallableWrapper.From(OnClose));
         Show();
 	}
 
-    public virtual void OnLogout () {
+    public override void OnLogout () {
         kPlayerStuff.OnLogout();
         OnClose();
     }

@@ -130,7 +130,7 @@ public class MainMenuScene : RBWindow
         }
     }
 
-    protected virtual void OnBootCompleted(EventData kEvent)
+    protected override void OnBootCompleted(EventData kEvent)
     {
         Mgr<SoundMgr>.inst.PlayMusic("Menu", true);
         if (s_playIntroSound)
@@ -151,7 +151,7 @@ public class MainMenuScene : RBWindow
     /// Done and error handlers are attached only once the server is ready. When it is not
     /// connected, login runs as a coroutine and the buttons wait for OnServerDone or OnServerError.
     /// </summary>
-    protected virtual void OnServerReady(EventData kEvent)
+    protected override void OnServerReady(EventData kEvent)
     {
         {
             M3Server kServer = M3Server.inst;
@@ -165,12 +165,12 @@ public class MainMenuScene : RBWindow
             ShowButtons();
     }
 
-    protected virtual void OnServerDone(EventData kEvent)
+    protected override void OnServerDone(EventData kEvent)
     {
         ShowButtons();
     }
 
-    protected virtual void OnServerError(EventData kEvent)
+    protected override void OnServerError(EventData kEvent)
     {
         // Buttons are shown even on error, so the menu stays usable without a connection.
         ShowButtons();
@@ -202,12 +202,12 @@ public class MainMenuScene : RBWindow
         kQuitConfirmation.ShowQuit();
     }
 
-    protected virtual void ShowButtons()
+    protected override void ShowButtons()
     {
         StartCoroutine(JobShowButtons());
     }
 
-    protected virtual IEnumerator JobShowButtons()
+    protected override IEnumerator JobShowButtons()
     {
         while (Mgr<ArchiveMgr>.inst.platform.IsDirty()) yield return new WaitForSeconds(0.2f);
         Mgr<InputMgr>.inst.RootNavigation(InputDialog.MAINMENU, CallableWrapper.From(OnNavigation));
@@ -255,7 +255,7 @@ public class MainMenuScene : RBWindow
         StartPlayButtonLoop();
     }
 
-    protected virtual void HideAllButtons()
+    protected override void HideAllButtons()
     {
         m_kVoucherButton.gameObject.SetActive(false);
         m_kCommunityButton.gameObject.SetActive(false);
@@ -263,7 +263,7 @@ public class MainMenuScene : RBWindow
         m_kFacebookButton.gameObject.SetActive(false);
     }
 
-    protected virtual void StartPlayButtonLoop()
+    protected override void StartPlayButtonLoop()
     {
         // Pulses endlessly between the current scale and 1.1, with each leg taking 0.6 s.
         iTween.ScaleTo(m_kPlayButton.gameObject,
@@ -278,7 +278,7 @@ public class MainMenuScene : RBWindow
         LoadTheMap();
     }
 
-    protected virtual void LoadTheMap()
+    protected override void LoadTheMap()
     {
         // With level 1 unlocked, the player goes to the map UI with subnav. Otherwise the player
         // goes straight into the game scene.
@@ -301,7 +301,7 @@ public class MainMenuScene : RBWindow
         GoToVoucher();
     }
 
-    public virtual void GoToVoucher()
+    public override void GoToVoucher()
     {
         MasterUIScene.kStartScene = SceneName.VOUCHER;
         MasterUIScene.bShowSubnav = true;

@@ -376,7 +376,7 @@ public class MapScene : RBWindow
         Mgr<LoadingMgr>.inst.LoadLevel("SceneGame");
     }
 
-    public virtual void GoToStore()
+    public override void GoToStore()
     {
         StartCoroutine_Auto(OnGoToStore());
     }

@@ -18,7 +18,7 @@ public class QuitConfirmation : RBPopup
     {
     }
 
-    public virtual void ShowQuit()
+    public override void ShowQuit()
     {
         // Pushed on the input stack so cancel reaches OnClose, which pops it.
         Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, CallableWrapper.From(OnClose));

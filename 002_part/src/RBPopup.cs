@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -123,4 +124,18 @@ public class RBPopup : MonoBehaviour
 		if (Mgr<InputMgr>.inst != null)
 			Mgr<InputMgr>.inst.PushDialog(name, CallableWrapper.From(OnInterceptButtons));
 	}
+
+	#region Members of single pages
+	// Declared here so that the pages override them; the base does nothing.
+
+	public virtual void ShowDialog() {}
+	public virtual void ShowError(string error) {}
+	public virtual void ShowReward(int consecutive, string pending) {}
+	public virtual void OnRewardSuccess( Hashtable results ) {}
+	public virtual void OnRewardFail( string error ) {}
+	public virtual void ShowLogoutConfirm() {}
+	public virtual void OnLogout() {}
+	public virtual void ShowQuit() {}
+
+	#endregion
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -195,4 +196,134 @@ public class RBWindow : MonoBehaviour
 	{
 		s_aPageStack.Clear();
 	}
+
+	#region Members of single pages
+	// Declared here so that the pages override them; the base does nothing.
+
+	public virtual IEnumerator ComposeList() { yield break; }
+	public virtual void OnBack() {}
+	protected virtual void UpdateTimeScale() {}
+	public virtual void OnTimeScaleChange() {}
+	public virtual void GoToSite() {}
+	public virtual void OnErrorClose() {}
+	protected virtual void OnLoadingLevelCompleted(EventData kEvent) {}
+	public virtual void OnLogin() {}
+	protected virtual void OnBootCompleted(EventData kEvent) {}
+	protected virtual void OnServerReady(EventData kEvent) {}
+	protected virtual void OnServerDone(EventData kEvent) {}
+	protected virtual void OnServerError(EventData kEvent) {}
+	protected virtual void ShowButtons() {}
+	protected virtual IEnumerator JobShowButtons() { yield break; }
+	protected virtual void HideAllButtons() {}
+	protected virtual void StartPlayButtonLoop() {}
+	protected virtual void LoadTheMap() {}
+	public virtual void GoToVoucher() {}
+	protected virtual IEnumerator JobStartScene() { yield break; }
+	protected virtual void ShowUIElements() {}
+	protected virtual void HideUIElements() {}
+	public virtual void MenuClosed() {}
+	public virtual void HidePauseButton() {}
+	public virtual void ShowPauseButton() {}
+	protected virtual void OnStartLevel() {}
+	protected virtual void OnStartLevelError(string error) {}
+	protected virtual void OnBoardReady(EventData kEvent) {}
+	public virtual void GameInProgress() {}
+	public virtual void HideLegend() {}
+	protected virtual void OnGameOver(EventData kEvent) {}
+	protected virtual IEnumerator JobStingerCompleted(SoundSource kSoundSource, float nFadeInOffset) { yield break; }
+	protected virtual void ShowGameOverMenu() {}
+	protected virtual void OnTowerModeBegin(EventData kEvent) {}
+	protected virtual void OnTowerModeEnd(EventData kEvent) {}
+	protected virtual void OnTowerTilesLeft(EventData kEvent) {}
+	protected virtual void OnPrincessTilesLeft(EventData kEvent) {}
+	public virtual void OnGateDestroyed(EventData kEvent) {}
+	public virtual void EndGateDestroyed() {}
+	public virtual void OnTowerDestroyed(EventData kEvent) {}
+	public virtual void EndTowerDestroyed() {}
+	public virtual void OnBossDestroyed(EventData kEvent) {}
+	public virtual void EndBossDestroyed() {}
+	protected virtual void OnCombatRounds(EventData kEvent) {}
+	protected virtual void OnUpdateDistanceMeter(EventData kEvent) {}
+	public virtual void CreateBattleTicks() {}
+	public virtual void GlassOverlayClicked() {}
+	protected virtual void OnLevelCompleted(EventData kEvent) {}
+	protected virtual IEnumerator JobLevelCompleted() { yield break; }
+	protected virtual void PlayVictoryText() {}
+	protected virtual void OnCelebrationCompleted() {}
+	protected virtual IEnumerator ShowEndOfLevelStuff() { yield break; }
+	protected virtual void ShowEndOfLevelDialog(EventData kEvent) {}
+	public virtual void OnBurstIQParticles() {}
+	public virtual void HideBurstParticles() {}
+	public virtual void OnAutoplay() {}
+	public virtual void OnOptions() {}
+	public virtual void OnEnemyIntroductionBegin(EventData kEvent) {}
+	public virtual void OnEnemySpotLightBegin(EventData kEvent) {}
+	public virtual void OnEnemyIntroductionEnd(EventData kEvent) {}
+	public virtual void ShowLegend() {}
+	public virtual void QuitButton() {}
+	public virtual void RestartButton() {}
+	public virtual void ShowLoading() {}
+	public virtual void RestartLevel() {}
+	public virtual void ResumeButton() {}
+	public virtual void ResumeAfterOptions() {}
+	public virtual void ResumeGame() {}
+	public virtual void ResumeGameAfterContinue() {}
+	public virtual void GoToStore() {}
+	protected virtual void LoadStore() {}
+	public virtual void PauseButton() {}
+	protected virtual void OnConsumable(EventData kEvent) {}
+	public virtual void ShowGoldStore(string referrer) {}
+	public virtual void ShowBuyPowerupDialog(M3ConsumableData kItem) {}
+	protected virtual void PauseGame() {}
+	protected virtual void OnPowerup(EventData kEvent) {}
+	public virtual void UpdateConsumableEventCount(M3ConsumableEvent kItem) {}
+	public virtual void ShowMultiplierHUD(int iCooldown) {}
+	public virtual void AnimateMultiplierHUDOff() {}
+	public virtual void HideMultiplierHUD() {}
+	protected virtual void StartFPMode(EventData kEvent) {}
+	public virtual void CheckFirstTime() {}
+	public virtual void HidePanels() {}
+	public virtual void CategorySelected(StorePanelType iParentNum) {}
+	protected virtual void HideMainMenu() {}
+	public virtual void ShowMainMenu() {}
+	protected virtual void UpdateVitaTitleText(string sText) {}
+	protected virtual void OpenCategory() {}
+	public virtual void CloseCategory() {}
+	protected virtual void OnStoreDone(EventData kEvent) {}
+	public virtual void PurchaseStarted() {}
+	protected virtual void OnStoreSuccess() {}
+	protected virtual void HideSuccessPanel() {}
+	protected virtual void OnStoreFailure(string error) {}
+	public virtual void OnGoldStore() {}
+	public virtual void OnCloseStore() {}
+	protected virtual void UpdateScene() {}
+	protected virtual void OnServerConnected(EventData kEvent) {}
+	protected virtual void OnSupportDone() {}
+	protected virtual void OnSupportError(string error) {}
+	public virtual void OnNewTrophy(EventData kEvent) {}
+	protected virtual void ShowTrophies() {}
+	protected virtual int TrophySort(M3TrophyData a, M3TrophyData b) { return default(int); }
+	public virtual void CheckContinuePanel() {}
+	public virtual void HeroSelected( HeroIndex iHero, Vector3 vStartLoc ) {}
+	public virtual void OnUpgradeHeroClosed() {}
+	public virtual void OnContinueButton() {}
+	protected virtual void HideUpgradeMessage() {}
+	public virtual void ShowUpgradeMessage() {}
+	protected virtual void PlayCheer() {}
+	protected virtual void OnRank( EventData kEvent ) {}
+	protected virtual void OnXP( EventData kEvent ) {}
+	public virtual void UpgradeDiamond() {}
+	public virtual void UpgradeGold() {}
+	protected virtual void OnUpgradeSuccess() {}
+	protected virtual void OnUpgradeError( string error ) {}
+	public virtual void ShowGoldStore() {}
+	protected virtual void GoBack() {}
+	protected virtual void UpdateProgressBar(string voucher) {}
+	public virtual void UpdateData() {}
+	public virtual void OnWebLink() {}
+	public virtual void OnSelectRegion() {}
+	protected virtual void OnVoucherAssigned() {}
+	protected virtual void OnVoucherError(string error) {}
+
+	#endregion
 }

@@ -252,7 +252,7 @@ public class SceneGame : RBWindow
 		StartCoroutine(JobStartScene());
 	}
 
-	protected virtual IEnumerator JobStartScene()
+	protected override IEnumerator JobStartScene()
 	{
 		// Waits one frame before waiting on the loading manager and starting the music.
 		yield return null;
@@ -260,7 +260,7 @@ public class SceneGame : RBWindow
 		Mgr<SoundMgr>.inst.PlayMusic("Game", true);
 	}
 
-	protected virtual void ShowUIElements()
+	protected override void ShowUIElements()
 	{
 		int a_valueCurr;
 		// Tutorial 1 keeps the diamond meter and the princess button hidden.
@@ -280,7 +280,7 @@ public class SceneGame : RBWindow
 		m_kTowerHUD.gameObject.SetActive(m_bTowerLevel);
 	}
 
-	protected virtual void HideUIElements()
+	protected override void HideUIElements()
 	{
 		m_kDiamondsHUD.gameObject.SetActive(false);
 		m_kPrincessHUD.gameObject.SetActive(false);
@@ -290,17 +290,17 @@ public class SceneGame : RBWindow
 		HidePauseButton();
 	}
 
-	public virtual void MenuClosed()
+	public override void MenuClosed()
 	{
 		ShowPauseButton();
 	}
 
-	public virtual void HidePauseButton()
+	public override void HidePauseButton()
 	{
 		m_kPauseButton.gameObject.SetActive(false);
 	}
 
-	public virtual void ShowPauseButton()
+	public override void ShowPauseButton()
 	{
 		if (m_bGameInProgress)
 		{
@@ -308,18 +308,18 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected virtual void OnStartLevel()
+	protected override void OnStartLevel()
 	{
 	}
 
-	protected virtual void OnStartLevelError(string error)
+	protected override void OnStartLevelError(string error)
 	{
 		if (M3Server.inst.IsConnected())
 		{
 		}
 	}
 
-	protected virtual void OnBoardReady(EventData kEvent)
+	protected override void OnBoardReady(EventData kEvent)
 	{
 		m_kCombatBanner.StartCombat();
 		m_kBoard.StartCombat();
@@ -330,7 +330,7 @@ public class SceneGame : RBWindow
 		Invoke("GameInProgress", 5f);
 	}
 
-	public virtual void GameInProgress()
+	public override void GameInProgress()
 	{
 		m_bGameInProgress = true;
 		ShowPauseButton();
@@ -360,12 +360,12 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public virtual void HideLegend()
+	public override void HideLegend()
 	{
 		m_kLegendMenu.CloseButton();
 	}
 
-	protected virtual void OnGameOver(EventData kEvent)
+	protected override void OnGameOver(EventData kEvent)
 	{
 		Mgr<InputMgr>.inst.ClearDialogStack();
 		Mgr<SoundMgr>.inst.PlayFx("LevelFailure");
@@ -374,7 +374,7 @@ public class SceneGame : RBWindow
 		Invoke("ShowGameOverMenu", 2f);
 	}
 
-	protected virtual IEnumerator JobStingerCompleted(SoundSource kSoundSource, float nFadeInOffset)
+	protected override IEnumerator JobStingerCompleted(SoundSource kSoundSource, float nFadeInOffset)
 	{
 		// Waits at least 0.1 seconds, even when the stinger has less time left than the fade-in
 		// offset.
@@ -382,24 +382,24 @@ public class SceneGame : RBWindow
 		Mgr<SoundMgr>.inst.ResumeVolume(SoundMgr.Category.music);
 	}
 
-	protected virtual void ShowGameOverMenu()
+	protected override void ShowGameOverMenu()
 	{
 		// The subtext depends on whether the rounds ran out or the player died.
 		string subtext = ((!m_bOutOfMoves) ? Mgr<LocalizationMgr>.inst.StringLookup("continueDied") : Mgr<LocalizationMgr>.inst.StringLookup("continueOutOfMoves"));
 		m_kContinueMenu.ShowMenu(false, subtext);
 	}
 
-	protected virtual void OnTowerModeBegin(EventData kEvent)
+	protected override void OnTowerModeBegin(EventData kEvent)
 	{
 		m_bTowerLevel = true;
 		m_kTowerHUD.gameObject.SetActive(true);
 	}
 
-	protected virtual void OnTowerModeEnd(EventData kEvent)
+	protected override void OnTowerModeEnd(EventData kEvent)
 	{
 	}
 
-	protected virtual void OnTowerTilesLeft(EventData kEvent)
+	protected override void OnTowerTilesLeft(EventData kEvent)
 	{
 		M3Combat combat = M3Model.instance.GetCombat();
 		if (combat != null && combat.m_mobConstruction != null)
@@ -422,7 +422,7 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected virtual void OnPrincessTilesLeft(EventData kEvent)
+	protected override void OnPrincessTilesLeft(EventData kEvent)
 	{
 		if (M3Model.instance.GetCombat() != null)
 		{
@@ -448,7 +448,7 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public virtual void OnGateDestroyed(EventData kEvent)
+	public override void OnGateDestroyed(EventData kEvent)
 	{
 		m_kVictoryConfetti.gameObject.SetActive(true);
 		m_kVictoryConfetti.Play();
@@ -457,13 +457,13 @@ public class SceneGame : RBWindow
 		Invoke("EndGateDestroyed", 2f);
 	}
 
-	public virtual void EndGateDestroyed()
+	public override void EndGateDestroyed()
 	{
 		m_kBoard.ClearInstructions();
 		m_kVictoryConfetti.Stop();
 	}
 
-	public virtual void OnTowerDestroyed(EventData kEvent)
+	public override void OnTowerDestroyed(EventData kEvent)
 	{
 		m_kVictoryConfetti.gameObject.SetActive(true);
 		m_kVictoryConfetti.Play();
@@ -471,12 +471,12 @@ public class SceneGame : RBWindow
 		Invoke("EndTowerDestroyed", 2f);
 	}
 
-	public virtual void EndTowerDestroyed()
+	public override void EndTowerDestroyed()
 	{
 		m_kVictoryConfetti.Stop();
 	}
 
-	public virtual void OnBossDestroyed(EventData kEvent)
+	public override void OnBossDestroyed(EventData kEvent)
 	{
 		m_kVictoryConfetti.gameObject.SetActive(true);
 		m_kVictoryConfetti.Play();
@@ -484,12 +484,12 @@ public class SceneGame : RBWindow
 		Invoke("EndBossDestroyed", 2f);
 	}
 
-	public virtual void EndBossDestroyed()
+	public override void EndBossDestroyed()
 	{
 		m_kVictoryConfetti.Stop();
 	}
 
-	protected virtual void OnCombatRounds(EventData kEvent)
+	protected override void OnCombatRounds(EventData kEvent)
 	{
 		M3Combat combat = M3Model.instance.GetCombat();
 		if (combat != null)
@@ -532,7 +532,7 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected virtual void OnUpdateDistanceMeter(EventData kEvent)
+	protected override void OnUpdateDistanceMeter(EventData kEvent)
 	{
 		M3Combat combat = M3Model.instance.GetCombat();
 		float position = combat.GetPosition();
@@ -543,7 +543,7 @@ public class SceneGame : RBWindow
 		distanceMeter.value = Mathf.Clamp(a_value, 0f, 1f);
 	}
 
-	public virtual void CreateBattleTicks()
+	public override void CreateBattleTicks()
 	{
 		List<float> battlePositions = M3Model.instance.GetCombat().GetBattlePositions();
 		float maxPosition = M3Model.instance.GetCombat().GetMaxPosition();
@@ -563,12 +563,12 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public virtual void GlassOverlayClicked()
+	public override void GlassOverlayClicked()
 	{
 		Mgr<SoundMgr>.inst.PlayFx("NotYourTurn");
 	}
 
-	protected virtual void OnLevelCompleted(EventData kEvent)
+	protected override void OnLevelCompleted(EventData kEvent)
 	{
 		Mgr<InputMgr>.inst.ClearDialogStack();
 		// Unity stops a coroutine along with the object that started it. Running this one on
@@ -576,7 +576,7 @@ public class SceneGame : RBWindow
 		BootMgr.inst.StartCoroutine(JobLevelCompleted());
 	}
 
-	protected virtual IEnumerator JobLevelCompleted()
+	protected override IEnumerator JobLevelCompleted()
 	{
 		Mgr<SoundMgr>.inst.PlayFx("Victory");
 		Mgr<SoundMgr>.inst.StopMusic();
@@ -590,19 +590,19 @@ public class SceneGame : RBWindow
 		yield return null;
 	}
 
-	protected virtual void PlayVictoryText()
+	protected override void PlayVictoryText()
 	{
 		txtVictory.ShowVictoryText();
 	}
 
-	protected virtual void OnCelebrationCompleted()
+	protected override void OnCelebrationCompleted()
 	{
 		MasterUIScene.kStartScene = SceneName.REWARD;
 		MasterUIScene.bShowSubnav = true;
 		Mgr<LoadingMgr>.inst.LoadLevel("MasterUIScene");
 	}
 
-	protected virtual IEnumerator ShowEndOfLevelStuff()
+	protected override IEnumerator ShowEndOfLevelStuff()
 	{
 		HidePauseButton();
 		m_kEndOfLevelDialog.gameObject.SetActive(true);
@@ -611,12 +611,12 @@ public class SceneGame : RBWindow
 		StartCoroutine_Auto(m_kBoard.RemoveAllTilesFromBoard());
 	}
 
-	protected virtual void ShowEndOfLevelDialog(EventData kEvent)
+	protected override void ShowEndOfLevelDialog(EventData kEvent)
 	{
 		StartCoroutine_Auto(m_kEndOfLevelDialog.BeginEndOfLevelSequence());
 	}
 
-	public virtual void OnBurstIQParticles()
+	public override void OnBurstIQParticles()
 	{
 		m_kBurstConfetti.gameObject.SetActive(true);
 		m_kBurstConfetti.Emit(100);
@@ -625,17 +625,17 @@ public class SceneGame : RBWindow
 		OnTowerDestroyed(null);
 	}
 
-	public virtual void HideBurstParticles()
+	public override void HideBurstParticles()
 	{
 		m_kBurstConfetti.Stop();
 	}
 
-	public virtual void OnAutoplay()
+	public override void OnAutoplay()
 	{
 		m_kBoard.Autoplay(true);
 	}
 
-	public virtual void OnOptions()
+	public override void OnOptions()
 	{
 		m_kPauseMenu.HideMenu();
 		bCanPause = false;
@@ -645,31 +645,31 @@ public class SceneGame : RBWindow
 		m_kOptionsMenu.ShowMenu();
 	}
 
-	public virtual void OnEnemyIntroductionBegin(EventData kEvent)
+	public override void OnEnemyIntroductionBegin(EventData kEvent)
 	{
 		HideUIElements();
 		m_kBoard.PauseCombat();
 	}
 
-	public virtual void OnEnemySpotLightBegin(EventData kEvent)
+	public override void OnEnemySpotLightBegin(EventData kEvent)
 	{
 		// Expects the spotlight event to be an EventEnemySpotLight carrying the mob to show.
 		EventEnemySpotLight eventEnemySpotLight = kEvent as EventEnemySpotLight;
 		m_kEnemyCard.ShowCard(eventEnemySpotLight.mob);
 	}
 
-	public virtual void OnEnemyIntroductionEnd(EventData kEvent)
+	public override void OnEnemyIntroductionEnd(EventData kEvent)
 	{
 		m_kBoard.ResumeCombat();
 		ShowUIElements();
 	}
 
-	public virtual void ShowLegend()
+	public override void ShowLegend()
 	{
 		m_kLegendMenu.ShowLegend();
 	}
 
-	public virtual void QuitButton()
+	public override void QuitButton()
 	{
 		m_kPauseMenu.HideMenu();
 		// The pause dialog is popped before the quit dialog opens. bCanPause stays false so input
@@ -679,7 +679,7 @@ public class SceneGame : RBWindow
 		bCanPause = false;
 	}
 
-	public virtual void RestartButton()
+	public override void RestartButton()
 	{
 		Mgr<PerformanceMgr>.inst.ResetTimeScale();
 		m_kPauseMenu.HideMenu();
@@ -691,7 +691,7 @@ public class SceneGame : RBWindow
 		bCanPause = false;
 	}
 
-	public virtual void ShowLoading()
+	public override void ShowLoading()
 	{
 		m_kRestartDialog.gameObject.SetActive(true);
 		int num = 0;
@@ -706,12 +706,12 @@ public class SceneGame : RBWindow
 		vector = (transform.localPosition = localPosition);
 	}
 
-	public virtual void RestartLevel()
+	public override void RestartLevel()
 	{
 		Mgr<LoadingMgr>.inst.LoadLevel("SceneGame");
 	}
 
-	public virtual void ResumeButton()
+	public override void ResumeButton()
 	{
 		Mgr<InputMgr>.inst.PopDialog(InputDialog.PAUSE);
 		ResumeGame();
@@ -719,21 +719,21 @@ public class SceneGame : RBWindow
 		bCanPause = true;
 	}
 
-	public virtual void ResumeAfterOptions()
+	public override void ResumeAfterOptions()
 	{
 		m_kOptionsMenu.HideMenu();
 		Mgr<InputMgr>.inst.PopDialog(InputDialog.OPTIONS);
 		m_kPauseMenu.ShowMenu(this);
 	}
 
-	public virtual void ResumeGame()
+	public override void ResumeGame()
 	{
 		m_kBoard.ResumeCombat();
 		bCanPause = true;
 		M3Model.instance.eventResume.Dispatch();
 	}
 
-	public virtual void ResumeGameAfterContinue()
+	public override void ResumeGameAfterContinue()
 	{
 		Mgr<PerformanceMgr>.inst.PushTimeScale(0f);
 		Mgr<SoundMgr>.inst.ReplayLastMusic();
@@ -744,14 +744,14 @@ public class SceneGame : RBWindow
 		Mgr<InputMgr>.inst.PushDialog(InputDialog.GAME, CallableWrapper.From(PauseButton));
 	}
 
-	public virtual void GoToStore()
+	public override void GoToStore()
 	{
 		Mgr<PerformanceMgr>.inst.ResetTimeScale();
 		ShowLoading();
 		Invoke("LoadStore", 0.2f);
 	}
 
-	protected virtual void LoadStore()
+	protected override void LoadStore()
 	{
 		// Only a restart without stamina comes here; SetTarget needs the hub, so the static is set.
 		StoreScene.s_target = StorePanelType.STAMINA;
@@ -760,7 +760,7 @@ public class SceneGame : RBWindow
 		Mgr<LoadingMgr>.inst.LoadLevel("MasterUIScene");
 	}
 
-	public virtual void PauseButton()
+	public override void PauseButton()
 	{
 		// Pausing needs all four conditions. The check on the button's activeSelf means pause also
 		// cannot happen while the HUD is hidden, for example during the first 5 seconds or an
@@ -774,7 +774,7 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected virtual void OnConsumable(EventData kEvent)
+	protected override void OnConsumable(EventData kEvent)
 	{
 		M3ConsumableEvent m3ConsumableEvent = kEvent as M3ConsumableEvent;
 		for (int i = 0; i < MAX_CONSUMABLES; i++)
@@ -783,12 +783,12 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public virtual void ShowGoldStore(string referrer)
+	public override void ShowGoldStore(string referrer)
 	{
 		m_kGoldStore.ShowGoldStore(referrer);
 	}
 
-	public virtual void ShowBuyPowerupDialog(M3ConsumableData kItem)
+	public override void ShowBuyPowerupDialog(M3ConsumableData kItem)
 	{
 		// Skips the request while the dialog is already open, so the dialog is not shown twice and
 		// the game is not paused twice.
@@ -799,14 +799,14 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	protected virtual void PauseGame()
+	protected override void PauseGame()
 	{
 		m_kBoard.PauseCombat();
 		HidePauseButton();
 		M3Model.instance.eventPause.Dispatch();
 	}
 
-	protected virtual void OnPowerup(EventData kEvent)
+	protected override void OnPowerup(EventData kEvent)
 	{
 		M3PowerupEvent m3PowerupEvent = kEvent as M3PowerupEvent;
 		M3PowerupData kPowerup = m3PowerupEvent.m_kPowerup;
@@ -817,12 +817,12 @@ public class SceneGame : RBWindow
 		}
 	}
 
-	public virtual void UpdateConsumableEventCount(M3ConsumableEvent kItem)
+	public override void UpdateConsumableEventCount(M3ConsumableEvent kItem)
 	{
 		int num = 1;
 	}
 
-	public virtual void ShowMultiplierHUD(int iCooldown)
+	public override void ShowMultiplierHUD(int iCooldown)
 	{
 		m_kMultiplierHUD.gameObject.SetActive(true);
 		m_kMultiplierText.gameObject.SetActive(false);
@@ -838,7 +838,7 @@ public class SceneGame : RBWindow
 		iTween.ScaleTo(m_kMultiplierHUD.gameObject, iTween.Hash("x", 1, "y", 1, "time", 0.2f));
 	}
 
-	public virtual void AnimateMultiplierHUDOff()
+	public override void AnimateMultiplierHUDOff()
 	{
 		// First grows to 1.4 over 0.1 seconds, then shrinks to 0.1 starting after that delay.
 		iTween.ScaleTo(m_kMultiplierHUD.gameObject, iTween.Hash("x", 1.4f, "y", 1.4f, "time", 0.1f));
@@ -847,12 +847,12 @@ public class SceneGame : RBWindow
 		iTween.ScaleTo(m_kMultiplierHUD.gameObject, iTween.Hash("x", 0.1f, "y", 0.1f, "delay", 0.1f, "time", 0.2f, "oncomplete", "HideMultiplierHUD", "oncompletetarget", base.gameObject));
 	}
 
-	public virtual void HideMultiplierHUD()
+	public override void HideMultiplierHUD()
 	{
 		m_kMultiplierHUD.gameObject.SetActive(false);
 	}
 
-	protected virtual void StartFPMode(EventData kEvent)
+	protected override void StartFPMode(EventData kEvent)
 	{
 		m_kBoard.ClearInstructions();
 	}

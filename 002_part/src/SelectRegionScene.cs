@@ -87,7 +87,7 @@ public class SelectRegionScene : RBWindow
         OnBack();
     }
     
-	protected virtual void OnBack()
+	public override void OnBack()
 	{
         SceneName backPage = PopPage();
         kMasterUIScene.GoToScene(backPage);
@@ -100,7 +100,7 @@ public class SelectRegionScene : RBWindow
                                           Mgr<LocalizationMgr>.inst.StringLookup(error), CallableWrapper.From(OnErrorClose) );
     }
     
-    protected virtual void OnErrorClose()
+    public override void OnErrorClose()
     {
         OnBack();
     }

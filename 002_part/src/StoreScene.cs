@@ -109,7 +109,7 @@ public class StoreScene : RBWindow {
 	/// Picks the tutorial by balance: gold above zero shows the powerup tutorial, zero or less
 	/// shows the no-gold prompt.
 	/// </summary>
-	virtual public void CheckFirstTime()
+	override public void CheckFirstTime()
 	{
 		if (M3Model.instance.GetGold() > 0)
 			M3Model.instance.GetFirstTimeHandler().CheckFirstTime("TUTORIAL_STORE_POWERUP");
@@ -140,7 +140,7 @@ public class StoreScene : RBWindow {
 	/// Only item panels push STOREPANEL navigation, so only they pop it; the gold store closes
 	/// through its own call and MENU pops nothing.
 	/// </summary>
-	virtual public void HidePanels()
+	override public void HidePanels()
 	{
 		//will send a close event to the store
 		if (iCurrCategory == StorePanelType.GOLD) {
@@ -156,7 +156,7 @@ public class StoreScene : RBWindow {
 		kBackButton.gameObject.SetActive(false);
 	}
 	
-	virtual public void CategorySelected(StorePanelType iParentNum)
+	override public void CategorySelected(StorePanelType iParentNum)
 	{
 		// Choosing a category cancels any pending or visible first-time prompt so it cannot appear
 		// over the panel.
@@ -172,7 +172,7 @@ public class StoreScene : RBWindow {
 		}
 	}
 	
-	virtual protected void HideMainMenu()
+	override protected void HideMainMenu()
 	{
 		kSmallButton1.gameObject.SetActive(false);
 		kSmallButton2.gameObject.SetActive(false);
@@ -180,7 +180,7 @@ public class StoreScene : RBWindow {
 		kSmallButton4.gameObject.SetActive(false);
 	}
 	
-	virtual public void ShowMainMenu()
+	override public void ShowMainMenu()
 	{
 		kSmallButton1.gameObject.SetActive(true);
 		kSmallButton2.gameObject.SetActive(true);
@@ -193,11 +193,11 @@ public class StoreScene : RBWindow {
 		UpdateVitaTitleText(kTitleText.text);
 	}
 	
-	virtual protected void UpdateVitaTitleText(string sText)
+	override protected void UpdateVitaTitleText(string sText)
 	{
 	}
 	
-	virtual protected void OpenCategory()
+	override protected void OpenCategory()
 	{
 		// The three item categories share the back button and menu hiding below; GOLD and MENU
 		// return before reaching it.
@@ -228,7 +228,7 @@ public class StoreScene : RBWindow {
 		}
 	}
 	
-	virtual public void CloseCategory()
+	override public void CloseCategory()
 	{
 		//need to know which scene to go back to
 		if (StoreScene.s_returnScene == SceneName.STORE) {
@@ -240,7 +240,7 @@ public class StoreScene : RBWindow {
 		}
 	}
 	
-	virtual protected void OnStoreDone(EventData kEvent)
+	override protected void OnStoreDone(EventData kEvent)
 	{
 		// Transactions are ignored while the gold store is open.
 		if (!goldStore.gameObject.activeSelf) {
@@ -269,10 +269,10 @@ public class StoreScene : RBWindow {
 		}
 	}
 	
-	virtual protected void OnErrorClose()
+	override public void OnErrorClose()
 	{}
 	
-	virtual public void PurchaseStarted()
+	override public void PurchaseStarted()
 	{
 		kSuccessPanel.gameObject.SetActive(true);
 		kSuccessPanelHeader.text = Mgr<LocalizationMgr>.inst.StringLookup("StorePurchasingHeader");
@@ -281,7 +281,7 @@ public class StoreScene : RBWindow {
 		HideMainMenu();
 	}
 	
-	virtual protected void OnStoreSuccess()
+	override protected void OnStoreSuccess()
 	{
 		kSuccessPanel.gameObject.SetActive(true);
 		kSuccessPanelHeader.text = Mgr<LocalizationMgr>.inst.StringLookup("StoreSuccessHeader");
@@ -291,12 +291,12 @@ public class StoreScene : RBWindow {
 		Invoke("HideSuccessPanel", 2);
 	}
 	
-	virtual protected void HideSuccessPanel()
+	override protected void HideSuccessPanel()
 	{
 		kSuccessPanel.gameObject.SetActive(false);
 	}
 	
-	virtual protected void OnStoreFailure(string error)
+	override protected void OnStoreFailure(string error)
 	{
 		HideSuccessPanel();
 		
@@ -307,7 +307,7 @@ public class StoreScene : RBWindow {
 											  CallableWrapper.From(OnErrorClose));
 	}
 	
-	virtual public void ShowGoldStore(string referrer)
+	override public void ShowGoldStore(string referrer)
 	{
 		// The referrer is prefixed so purchases from an item panel are told apart from
 		// "StoreDialog" opens.
@@ -316,14 +316,14 @@ public class StoreScene : RBWindow {
 		HideMainMenu();
 	}
 	
-	virtual public void OnGoldStore()
+	override public void OnGoldStore()
 	{
 		goldStore.ShowGoldStore("StoreDialog");
 		
 		HideMainMenu();
 	}
 	
-	virtual public void OnCloseStore() {
+	override public void OnCloseStore() {
 		goldStore.gameObject.SetActive(false);
 		// Leaving the gold store returns to the menu only if it was opened as a category;
 		// otherwise the item panel underneath stays and the menu stays hidden.

@@ -62,7 +62,7 @@ public class SupportScene : RBWindow {
 		UpdateScene();
 	}
 	
-	virtual protected void UpdateScene()
+	override protected void UpdateScene()
 	{
 		string szSupport = M3Model.instance.GetSupportId();
 		
@@ -97,12 +97,12 @@ public class SupportScene : RBWindow {
 		gameObject.transform.localPosition = new Vector3(gameObject.transform.localPosition.x, yPos, gameObject.transform.localPosition.z);
 	}
 	
-	virtual protected void OnServerConnected(EventData kEvent)
+	override protected void OnServerConnected(EventData kEvent)
 	{
 		UpdateScene();
 	}
 	
-	virtual protected void OnServerError(EventData kEvent)
+	override protected void OnServerError(EventData kEvent)
 	{
 		string szSupport = M3Model.instance.GetSupportId();
 		
@@ -111,19 +111,19 @@ public class SupportScene : RBWindow {
 			OnSupportError("none");
 	}
 	
-	virtual protected void OnSupportDone()
+	override protected void OnSupportDone()
 	{
 		string szSupport = M3Model.instance.GetSupportId();
 		kTicketNum.text = szSupport;
 	}
 	
-	virtual protected void OnSupportError(string error)
+	override protected void OnSupportError(string error)
 	{
 		string szSupport = Mgr<LocalizationMgr>.inst.StringLookup("SupportOffline");
 		kTicketNum.text = szSupport;
 	}
 	
-	virtual public void GoToSite()
+	override public void GoToSite()
 	{
 		// The help link opens only when a server instance exists.
 		if (M3Server.inst) {

@@ -56,7 +56,7 @@ public class TrophiesScene : RBWindow
         Mgr<TrophyMgr>.inst.eventTrophyProgress -= OnNewTrophy;
     }
 
-    public virtual void OnNewTrophy(EventData kEvent)
+    public override void OnNewTrophy(EventData kEvent)
     {
         m_dirty = true;
     }
@@ -74,7 +74,7 @@ public class TrophiesScene : RBWindow
         }
     }
 
-    protected virtual void ShowTrophies()
+    protected override void ShowTrophies()
     {
         List<M3TrophyData> _sortList = new List<M3TrophyData>();
         M3TrophyData trophyData = null;
@@ -118,7 +118,7 @@ public class TrophiesScene : RBWindow
     /// A negative result puts a first: locked before unlocked, fewer points first among unlocked,
     /// then higher fProgress first.
     /// </summary>
-    protected virtual int TrophySort(M3TrophyData a, M3TrophyData b)
+    protected override int TrophySort(M3TrophyData a, M3TrophyData b)
     {
         int result;
         if (a.bUnlocked && !b.bUnlocked)

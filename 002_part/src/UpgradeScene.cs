@@ -82,7 +82,7 @@ public class UpgradeScene : RBWindow
 		};
 	}
 
-	public virtual void CheckContinuePanel()
+	public override void CheckContinuePanel()
 	{
 		// The continue panel shows only while the nav panel's buttons are hidden.
 		if(kMasterUIScene.kNavPanel.m_bButtonsHidden)
@@ -100,7 +100,7 @@ public class UpgradeScene : RBWindow
 		Invoke( "CheckFirstTime", 1 );
 	}
 
-	public virtual void HeroSelected( HeroIndex iHero, Vector3 vStartLoc )
+	public override void HeroSelected( HeroIndex iHero, Vector3 vStartLoc )
 	{
 		M3Model.instance.eventHideFirstTime.Dispatch();
 		m_kCurrHero = iHero;
@@ -117,7 +117,7 @@ public class UpgradeScene : RBWindow
 		m_kDetailDialog.ShowDialog( iHero, vStartLoc );
 	}
 
-	public virtual void OnUpgradeHeroClosed()
+	public override void OnUpgradeHeroClosed()
 	{
 		{
 			int tempVar3 = 0;
@@ -129,13 +129,13 @@ public class UpgradeScene : RBWindow
 		}
 	}
 	
-	public virtual void OnContinueButton()
+	public override void OnContinueButton()
 	{
 		kMasterUIScene.GoToScene( SceneName.MAP );
 		kMasterUIScene.TurnOnSubnav();
 	}
 	
-	public virtual void CheckFirstTime()
+	public override void CheckFirstTime()
 	{
 		// The upgrade tutorial is offered only once wood reaches FIRST_UPGRADE_WOOD.
 		if ( M3Model.instance.GetWood() >= M3Model.FIRST_UPGRADE_WOOD ) {
@@ -146,13 +146,13 @@ public class UpgradeScene : RBWindow
 			DialogRateApp.instance.ShowDialogRateApp("ratesession", true);
 	}
 	
-	protected virtual void HideUpgradeMessage()
+	protected override void HideUpgradeMessage()
 	{
 		UpgradeMessage.gameObject.SetActive( false );
 		m_kUpgradeConfetti.Stop();
 	}
 	
-	public virtual void ShowUpgradeMessage()
+	public override void ShowUpgradeMessage()
 	{
 		// Reached through OnRank. It closes the detail dialog before the confetti starts.
 		m_kDetailDialog.OnCancel();
@@ -175,21 +175,21 @@ public class UpgradeScene : RBWindow
 		Invoke( "PlayCheer", 2 );
 	}
 	
-	protected virtual void PlayCheer()
+	protected override void PlayCheer()
 	{		
 		Mgr< SoundMgr >.inst.PlayFx( "VictoryCheer" );
 	}
 	
-	protected virtual void OnRank( EventData kEvent )
+	protected override void OnRank( EventData kEvent )
 	{
 		ShowUpgradeMessage();
 	}
 	
-	protected virtual void OnXP( EventData kEvent )
+	protected override void OnXP( EventData kEvent )
 	{
 	}
 	
-	public virtual void UpgradeDiamond()
+	public override void UpgradeDiamond()
 	{
 		// The rank is raised in the model first, and the server request is sent only when
 		// IncrementHeroRank returns true. The false here and the true in UpgradeGold pick the
@@ -199,7 +199,7 @@ public class UpgradeScene : RBWindow
 		}
 	}
 	
-	public virtual void UpgradeGold()
+	public override void UpgradeGold()
 	{
 		
 		if ( M3Model.instance.IncrementHeroRank( m_kCurrHero, true ) ) {
@@ -207,21 +207,21 @@ public class UpgradeScene : RBWindow
 		}
 	}
 	
-	protected virtual void OnUpgradeSuccess()
+	protected override void OnUpgradeSuccess()
 	{
 		
 	}
 	
-	protected virtual void OnUpgradeError( string error )
+	protected override void OnUpgradeError( string error )
 	{
 	}
 	
-	public virtual void ShowGoldStore()
+	public override void ShowGoldStore()
 	{
 		m_kGoldStore.ShowGoldStore("UpgradeHero");
 	}
 	
-	public virtual void OnCloseStore()
+	public override void OnCloseStore()
 	{
 		m_kDetailDialog.Refresh();
 		m_kGoldStore.HideGoldStore();

@@ -58,13 +58,13 @@ public class VoucherScene : RBWindow
         }
     }
 
-    protected virtual void GoBack()
+    protected override void GoBack()
     {
         SceneName sceneName = PopPage();
         MasterUIScene.inst.GoToScene(sceneName);
     }
 
-    protected virtual void UpdateProgressBar(string voucher)
+    protected override void UpdateProgressBar(string voucher)
     {
         float currLevel = M3Model.instance.m_kPlayer.m_iLevels;
         float maxLevel  = 15; 
@@ -110,7 +110,7 @@ public class VoucherScene : RBWindow
     /// Voucher value states: empty means locked, "UNLOCKED" means earned but not yet assigned,
     /// anything else is the code itself.
     /// </summary>
-    public virtual void UpdateData()
+    public override void UpdateData()
     {
         // Hide every optional control first so each state below re-enables only its own.
         buttonSelectRegion.gameObject.SetActive(false);
@@ -168,7 +168,7 @@ public class VoucherScene : RBWindow
         }
     }
 
-    public virtual void OnWebLink()
+    public override void OnWebLink()
     {
         if (M3Server.inst)
         {
@@ -187,7 +187,7 @@ public class VoucherScene : RBWindow
 		UpdateData();
     }
 
-    public virtual void OnSelectRegion()
+    public override void OnSelectRegion()
     {
         // One button serves both the Facebook login and region selection; without a server
         // connection it only retries connecting.
@@ -209,12 +209,12 @@ public class VoucherScene : RBWindow
             M3Server.inst.AttemptToConnect();
     }
 
-    protected virtual void OnVoucherAssigned()
+    protected override void OnVoucherAssigned()
     {
         UpdateData();
     }
 
-    protected virtual void OnVoucherError(string error)
+    protected override void OnVoucherError(string error)
     {
         // The error string is used as a localization key.
         txtMain.text = Mgr<LocalizationMgr>.inst.StringLookup(error);
