@@ -34,16 +34,6 @@ public class BattleZone : MonoBehaviour
 		if (inst == this) inst = null;
 	}
 
-	/// <summary>
-	/// Sets the colour of the three lights at once.
-	/// </summary>
-	public virtual void SetLightColor(Color kColor)
-	{
-		lightEnemy.color = kColor;
-		lightHero.color = kColor;
-		lightShadow.color = kColor;
-	}
-
 	protected virtual Light MakeLight(string sName)
 	{
 		Transform kChild = transform.Find(sName);

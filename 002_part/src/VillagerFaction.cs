@@ -29,17 +29,17 @@ public class VillagerFaction : MonoBehaviour
 
     protected virtual void Awake()
     {
-        actor = GetComponent<VillagerActor>();
-        mortal = GetComponent<MortalActor>();
-        animationhandler = GetComponent<AnimationHandler>();
-        healthstate = GetComponent<VillagerHealthState>();
-        shadow = GetComponent<VillagerShadow>();
-        input = GetComponent<InputHandler>();
+        FindComponents();
     }
 
     protected virtual void Start()
     {
         // Read again: the actor may add components after this one has woken.
+        FindComponents();
+    }
+
+    private void FindComponents()
+    {
         actor = GetComponent<VillagerActor>();
         mortal = GetComponent<MortalActor>();
         animationhandler = GetComponent<AnimationHandler>();
