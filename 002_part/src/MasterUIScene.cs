@@ -99,12 +99,13 @@ public class MasterUIScene : MonoBehaviour
 		if (bSubnav) TurnOnSubnav();
 		else TurnOffSubnav();
 
-		if (FindPage(kScene) == null)
+		RBWindow kStart = FindPage(kScene);
+		if (kStart == null)
 		{
 			Debug.LogWarning("MasterUIScene: no page " + kScene + ", starting on the map");
 			kScene = SceneName.MAP;
+			kStart = FindPage(kScene);
 		}
-		RBWindow kStart = FindPage(kScene);
 		foreach (RBWindow kPage in m_aPages)
 		{
 			if (kPage != kStart && !kPage.IsOpen()) kPage.gameObject.SetActive(false);
@@ -136,15 +137,11 @@ public class MasterUIScene : MonoBehaviour
 	public virtual RBWindow FindPage(SceneName kScene)
 	{
 		if (kScene == SceneName.NONE) return null;
-		foreach (RBWindow kPage in m_aPages)
-		{
-			if (kPage != null && kPage.GetPageName() == kScene) return kPage;
-		}
+		RBWindow kFound = HeldPage(kScene);
+		if (kFound != null) return kFound;
 		CollectPages();
-		foreach (RBWindow kPage in m_aPages)
-		{
-			if (kPage != null && kPage.GetPageName() == kScene) return kPage;
-		}
+		kFound = HeldPage(kScene);
+		if (kFound != null) return kFound;
 		foreach (RBWindow kPage in FindObjectsOfType<RBWindow>())
 		{
 			if (kPage.GetPageName() == kScene)
@@ -152,6 +149,18 @@ public class MasterUIScene : MonoBehaviour
 				m_aPages.Add(kPage);
 				return kPage;
 			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// The page of that name among the pages the hub holds.
+	/// </summary>
+	protected RBWindow HeldPage(SceneName kScene)
+	{
+		foreach (RBWindow kPage in m_aPages)
+		{
+			if (kPage != null && kPage.GetPageName() == kScene) return kPage;
 		}
 		return null;
 	}
