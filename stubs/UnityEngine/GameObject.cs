@@ -58,7 +58,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(string className)
         {
-            Type t = World.FindType(className);
+            Type t = World.FindType(className, typeof(Component));
             if (t == null) { Debug.LogError("AddComponent: no script named " + className); return null; }
             return AddComponent(t);
         }
@@ -156,7 +156,7 @@ namespace UnityEngine
         {
             bool received = false;
             foreach (Component c in m_components.ToArray())
-                if (c is MonoBehaviour && !c.m_destroyed) received |= World.CallMessage(c, methodName, value, true);
+                if (c is MonoBehaviour && !c.m_destroyed) received |= World.CallMessage(c, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }

@@ -12,7 +12,7 @@ namespace UnityEngine
     public partial class Object
     {
         static int s_nextId;
-        readonly int m_id = ++s_nextId;
+        int m_id = ++s_nextId;
         string m_name = "";
         internal bool m_destroyed;
         public HideFlags hideFlags;
@@ -84,6 +84,7 @@ namespace UnityEngine
         {
             var copy = (Object)original.MemberwiseClone();
             copy.m_destroyed = false;
+            copy.m_id = ++s_nextId;
             copy.m_name = original.name + "(Clone)";
             return copy;
         }

@@ -25,12 +25,7 @@ namespace UnityEngine
             get
             {
                 Bounds local;
-                if (!LocalBox(out local)) return new Bounds(transform.position, Vector3.zero);
-                var world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
-                Vector3 min = local.min, max = local.max;
-                for (int ii = 1; ii < 8; ++ii)
-                    world.Encapsulate(transform.TransformPoint(new Vector3((ii & 1) != 0 ? max.x : min.x, (ii & 2) != 0 ? max.y : min.y, (ii & 4) != 0 ? max.z : min.z)));
-                return world;
+                return LocalBox(out local) ? transform.TransformBounds(local) : new Bounds(transform.position, Vector3.zero);
             }
         }
 
@@ -48,16 +43,30 @@ namespace UnityEngine
 
         internal static bool CastBox(Transform t, Bounds box, Vector3 origin, Vector3 direction, float radius, out float distance, out Vector3 normal)
         {
-            distance = 0f;
             normal = Vector3.zero;
             Vector3 scale = t.lossyScale;
             Vector3 grow = new Vector3(Div(radius, scale.x), Div(radius, scale.y), Div(radius, scale.z));
             Vector3 min = box.min - grow, max = box.max + grow;
             Vector3 o = t.InverseTransformPoint(origin);
             Vector3 d = t.InverseTransformPoint(origin + direction) - o;
+            int axis;
+            float sign;
+            if (!EnterBox(o, d, min, max, out distance, out axis, out sign)) return false;
+            var local = Vector3.zero;
+            local[axis] = sign / (scale[axis] == 0f ? 1f : scale[axis]);
+            normal = t.TransformDirection(local).normalized;
+            return true;
+        }
+
+        /// <summary>The slab test: the distance along the ray (in units of <paramref name="d"/>) at which it enters the
+        /// axis-aligned box, the axis of the face it enters by and that face's side (-1 for min, 1 for max); false when
+        /// the ray misses or starts inside.</summary>
+        internal static bool EnterBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float distance, out int axis, out float sign)
+        {
+            distance = 0f;
             float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
-            int axis = -1;
-            float sign = 0f;
+            axis = -1;
+            sign = 0f;
             for (int ii = 0; ii < 3; ++ii)
             {
                 if (Math.Abs(d[ii]) < 1e-12f)
@@ -73,9 +82,6 @@ namespace UnityEngine
                 if (tNear > tFar) return false;
             }
             if (axis < 0 || tNear < 0f) return false;
-            var local = Vector3.zero;
-            local[axis] = sign / (scale[axis] == 0f ? 1f : scale[axis]);
-            normal = t.TransformDirection(local).normalized;
             distance = tNear;
             return true;
         }
@@ -213,26 +219,10 @@ namespace UnityEngine
             if (r == null) return false;
             Bounds world = r.bounds;
             world.extents += Vector3.one * radius;
-            float tNear = float.NegativeInfinity, tFar = float.PositiveInfinity;
-            int axis = -1;
-            float sign = 0f;
-            for (int ii = 0; ii < 3; ++ii)
-            {
-                if (Math.Abs(direction[ii]) < 1e-12f)
-                {
-                    if (origin[ii] < world.min[ii] || origin[ii] > world.max[ii]) return false;
-                    continue;
-                }
-                float t1 = (world.min[ii] - origin[ii]) / direction[ii], t2 = (world.max[ii] - origin[ii]) / direction[ii];
-                float s = -1f;
-                if (t1 > t2) { float tmp = t1; t1 = t2; t2 = tmp; s = 1f; }
-                if (t1 > tNear) { tNear = t1; axis = ii; sign = s; }
-                if (t2 < tFar) tFar = t2;
-                if (tNear > tFar) return false;
-            }
-            if (axis < 0 || tNear < 0f) return false;
+            int axis;
+            float sign;
+            if (!EnterBox(origin, direction, world.min, world.max, out distance, out axis, out sign)) return false;
             normal[axis] = sign;
-            distance = tNear;
             return true;
         }
     }
@@ -314,8 +304,10 @@ namespace UnityEngine
         }
     }
 
-    public partial class Rigidbody
+    public partial class Rigidbody : Component
     {
+        public bool isKinematic;
+        public bool detectCollisions = true;
         public float mass = 1f;
         public float drag;
         public float angularDrag = 0.05f;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's cameras, renderers and art assets (Camera, Renderer, Material,
-// Shader, Texture, Texture2D, AudioClip, Font, ParticleSystem, Gizmos, Screen, QualitySettings):
+// Shader, Texture, Texture2D, AudioClip, Font, Gizmos, Screen, QualitySettings):
 // state is kept and read back, nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -160,11 +160,7 @@ namespace UnityEngine
                 MeshFilter filter = GetComponent<MeshFilter>();
                 Mesh mesh = filter != null ? filter.sharedMesh : null;
                 if (mesh == null || mesh.vertexCount == 0) return new Bounds(transform.position, Vector3.zero);
-                Vector3 min = mesh.bounds.min, max = mesh.bounds.max;
-                var world = new Bounds(transform.TransformPoint(min), Vector3.zero);
-                for (int ii = 1; ii < 8; ++ii)
-                    world.Encapsulate(transform.TransformPoint(new Vector3((ii & 1) != 0 ? max.x : min.x, (ii & 2) != 0 ? max.y : min.y, (ii & 4) != 0 ? max.z : min.z)));
-                return world;
+                return transform.TransformBounds(mesh.bounds);
             }
         }
         public bool isVisible { get { return m_enabled && gameObject.activeInHierarchy; } }
@@ -277,19 +273,6 @@ namespace UnityEngine
         /// <summary>Glyphs are not rendered here, so there is nothing to prepare.</summary>
         public void RequestCharactersInTexture(string characters, int size) { }
     }
-
-    public partial class ParticleSystem : Component
-    {
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
-    }
-
-    public partial class Rigidbody : Component
-    {
-        public bool isKinematic;
-        public bool detectCollisions = true;
-    }
-
-    public partial class Animation : Behaviour { }
 
     public static partial class Gizmos
     {

@@ -67,12 +67,8 @@ namespace UnityEngine
         }
         public static ScriptableObject CreateInstance(string className)
         {
-            foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = a.GetType(className, false);
-                if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            }
-            return null;
+            Type t = World.FindType(className, typeof(ScriptableObject));
+            return t != null ? CreateInstance(t) : null;
         }
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
     }

@@ -105,6 +105,15 @@ namespace UnityEngine
             Vector3 v = Quaternion.Inverse(m_localRotation) * (local - m_localPosition);
             return new Vector3(Div(v.x, m_localScale.x), Div(v.y, m_localScale.y), Div(v.z, m_localScale.z));
         }
+        /// <summary>The world-space box around a box in this transform's local space (around its eight corners).</summary>
+        internal Bounds TransformBounds(Bounds local)
+        {
+            Vector3 min = local.min, max = local.max;
+            var world = new Bounds(TransformPoint(min), Vector3.zero);
+            for (int ii = 1; ii < 8; ++ii)
+                world.Encapsulate(TransformPoint(new Vector3((ii & 1) != 0 ? max.x : min.x, (ii & 2) != 0 ? max.y : min.y, (ii & 4) != 0 ? max.z : min.z)));
+            return world;
+        }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 

@@ -93,19 +93,20 @@ namespace UnityEngine
             return arg;
         }
 
-        internal static bool CallMessage(Component c, string name, object arg, bool checkEnabled)
+        internal static bool CallMessage(Component c, string name, object arg)
         {
             if (FindMethod(c.GetType(), name) == null) return false;
             CallMethod(c, name, arg);
             return true;
         }
 
-        internal static Type FindType(string name)
+        /// <summary>The class of that full name, in any loaded assembly, that derives from the base type.</summary>
+        internal static Type FindType(string name, Type baseType)
         {
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type t = a.GetType(name, false);
-                if (t != null && typeof(Component).IsAssignableFrom(t)) return t;
+                if (t != null && baseType.IsAssignableFrom(t)) return t;
             }
             return null;
         }
@@ -120,14 +121,14 @@ namespace UnityEngine
         static void Wake(Behaviour b)
         {
             if (b.m_destroyed) return;
-            if (awoken.Add(b) && b is MonoBehaviour) CallMessage(b, "Awake", null, false);
+            if (awoken.Add(b) && b is MonoBehaviour) CallMessage(b, "Awake", null);
             if (b.m_destroyed || !b.m_enabled || !b.m_gameObject.activeInHierarchy) return;
-            if (enabledSent.Add(b) && b is MonoBehaviour) CallMessage(b, "OnEnable", null, false);
+            if (enabledSent.Add(b) && b is MonoBehaviour) CallMessage(b, "OnEnable", null);
         }
 
         static void Sleep(Behaviour b)
         {
-            if (enabledSent.Remove(b) && b is MonoBehaviour) CallMessage(b, "OnDisable", null, false);
+            if (enabledSent.Remove(b) && b is MonoBehaviour) CallMessage(b, "OnDisable", null);
         }
 
         internal static void EnabledChanged(Behaviour b)
@@ -139,10 +140,9 @@ namespace UnityEngine
 
         internal static void ActivationChanged(GameObject go, bool nowActive)
         {
-            var list = new List<Behaviour>();
-            foreach (Component c in go.GetComponentsInChildren(typeof(Behaviour), true)) list.Add((Behaviour)c);
-            foreach (Behaviour b in list)
+            foreach (Component c in go.GetComponentsInChildren(typeof(Behaviour), true))
             {
+                var b = (Behaviour)c;
                 if (nowActive) { if (b.m_gameObject.activeInHierarchy) Wake(b); }
                 else
                 {
@@ -182,7 +182,7 @@ namespace UnityEngine
         internal static void RunStarts()
         {
             foreach (Behaviour b in ActiveBehaviours())
-                if (Alive(b) && started.Add(b)) CallMessage(b, "Start", null, false);
+                if (Alive(b) && started.Add(b)) CallMessage(b, "Start", null);
         }
 
         internal static void Frame()
@@ -191,13 +191,13 @@ namespace UnityEngine
             RunStarts();
             ResumeCoroutines(Coroutine.Wait.FixedUpdate);
             foreach (Behaviour b in ActiveBehaviours())
-                if (Alive(b) && started.Contains(b)) CallMessage(b, "Update", null, false);
+                if (Alive(b) && started.Contains(b)) CallMessage(b, "Update", null);
             RunInvokes();
             ResumeCoroutines(Coroutine.Wait.Frame);
             TickEngineComponents();
             RunStarts();
             foreach (Behaviour b in ActiveBehaviours())
-                if (Alive(b) && started.Contains(b)) CallMessage(b, "LateUpdate", null, false);
+                if (Alive(b) && started.Contains(b)) CallMessage(b, "LateUpdate", null);
             ResumeCoroutines(Coroutine.Wait.EndOfFrame);
             Action[] actions = endOfFrame.ToArray();
             endOfFrame.Clear();
@@ -224,7 +224,7 @@ namespace UnityEngine
 
         internal static void SendToAll(string message, object arg)
         {
-            foreach (Behaviour b in ActiveBehaviours()) CallMessage(b, message, arg, false);
+            foreach (Behaviour b in ActiveBehaviours()) CallMessage(b, message, arg);
         }
 
         // ---- destruction ------------------------------------------------------------------
@@ -280,7 +280,7 @@ namespace UnityEngine
         static void Retire(Behaviour b)
         {
             Sleep(b);
-            if (awoken.Contains(b) && b is MonoBehaviour) CallMessage(b, "OnDestroy", null, false);
+            if (awoken.Contains(b) && b is MonoBehaviour) CallMessage(b, "OnDestroy", null);
             awoken.Remove(b);
             started.Remove(b);
             coroutines.RemoveAll(co => ReferenceEquals(co.owner, b) && Finish(co));
@@ -425,7 +425,7 @@ namespace UnityEngine
             if (parent == null)
             {
                 foreach (var pair in AllPairs(map)) CopyFields(pair.Key, pair.Value, map);
-                SetActiveQuiet(clone, source, map);
+                SetActiveQuiet(map);
             }
             return clone;
         }
@@ -435,7 +435,7 @@ namespace UnityEngine
             foreach (var pair in map) if (pair.Key is Component && !(pair.Key is Transform)) yield return pair;
         }
 
-        static void SetActiveQuiet(GameObject clone, GameObject source, Dictionary<Object, Object> map)
+        static void SetActiveQuiet(Dictionary<Object, Object> map)
         {
             foreach (var pair in map)
             {

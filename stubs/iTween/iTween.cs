@@ -97,10 +97,10 @@ public class iTween : MonoBehaviour
         m_elapsed += dt;
         float p = m_time > 0f ? Mathf.Clamp01(m_elapsed / m_time) : 1f;
         Apply(m_reverse ? 1f - p : p);
-        if (p < 1f) { CallBack("onupdate"); return; }
+        CallBack("onupdate");
+        if (p < 1f) return;
 
         // One leg is over: the last value is set, then the completion is called by name.
-        CallBack("onupdate");
         m_running = false;
         if (!m_pingPong) Dispose();
         else
