@@ -275,9 +275,7 @@ public class CombatJobTestsConsumables : CombatJobTestsWorld
         Assert.False(dialog.gameObject.activeSelf);
         Assert.True(combat.IsActive());
 
-        Host.Reset();
-        GameCoroutineMgr.inst.Clear();
-        Boot();
+        Reboot();
         Assert.Equal(190, model.GetGold());
         Assert.Equal(3, model.GetConsumableByName("CONS04").GetCount());
     }
@@ -398,9 +396,7 @@ public class CombatJobTestsUpgrades : CombatJobTestsWorld
         Assert.True(warrior.placeholder.GetChild(0).GetComponent<Animation>().IsPlaying("celebration"));
         Frames(50);
 
-        Host.Reset();
-        GameCoroutineMgr.inst.Clear();
-        Boot();
+        Reboot();
         Assert.Equal(2, model.GetHeroRank(HeroIndex.HERO_WARRIOR));
         Assert.Equal(10f, model.GetWood());
     }

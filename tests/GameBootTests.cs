@@ -6,8 +6,7 @@ public class GameBootTests : GameTest
     [Fact]
     public void ANewPlayerBootsThroughEveryManagerToBootCompletedOffline()
     {
-        bool completed = false;
-        Boot().eventBootCompleted += new DordaZo.EventDelegate(e => completed = true);
+        Boot();
         Assert.True(boot.ready);
         Host.Step(1f / 30f);
 

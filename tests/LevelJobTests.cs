@@ -23,14 +23,6 @@ public class LevelJobTests : GameTest
         return (string)typeof(LoadingMgr).GetField("level", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Mgr<LoadingMgr>.inst);
     }
 
-    /// <summary>Quits without saving (PlayerPrefs come back from their file) and boots again.</summary>
-    void Reboot()
-    {
-        Host.Reset();
-        GameCoroutineMgr.inst.Clear();
-        Assert.True(Boot().ready);
-    }
-
     /// <summary>The hub with the map page, opened on the map as MasterUIScene starts.</summary>
     MapScene Map()
     {
@@ -360,14 +352,6 @@ public static class LevelJobTestsScene
     /// <summary>The object at a slash-separated path below parent, made where missing.</summary>
     public static GameObject Child(string path, Transform parent)
     {
-        GameObject go = null;
-        foreach (string name in path.Split('/'))
-        {
-            Transform found = parent != null ? parent.Find(name) : null;
-            go = found != null ? found.gameObject : new GameObject(name);
-            go.transform.parent = parent;
-            parent = go.transform;
-        }
-        return go;
+        return CombatTest.Obj(parent, path);
     }
 }

@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -29,19 +26,13 @@ public class M3ServerTests : GameTest, IDisposable
 
     // ---- helpers ----
 
-    static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
+    /// <summary>Game time of the frames that wait for real HTTP (GameTest.StepUntil): as long as each frame waits in real time.</summary>
+    const float Frame = 0.005f;
 
     /// <summary>Starts the GameServer stand-in in-process on a free loopback port; it stops at the test's end.</summary>
     string StartGameServer()
     {
-        int port = FreePort();
+        int port = Loopback.FreePort();
         HttpListener listener = GameServer.Program.Start(port);
         servers.Add(new Stopper(() => listener.Close()));
         return "http://127.0.0.1:" + port + "/";
@@ -50,30 +41,14 @@ public class M3ServerTests : GameTest, IDisposable
     /// <summary>A loopback server with fixed replies: the call name (last path segment) gives the status and body; each request is kept as "call?body".</summary>
     string StartCannedServer(Func<string, KeyValuePair<int, string>> reply)
     {
-        int port = FreePort();
-        var listener = new HttpListener();
-        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
-        Task.Run(async () =>
+        string url;
+        HttpListener listener = Loopback.Serve((call, request) =>
         {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); }
-                catch (Exception) { return; }
-                string path = context.Request.Url.AbsolutePath.Trim('/');
-                string call = path.Substring(path.LastIndexOf('/') + 1);
-                using (var reader = new System.IO.StreamReader(context.Request.InputStream))
-                    requests.Enqueue(call + "?" + reader.ReadToEnd());
-                KeyValuePair<int, string> answer = reply(call);
-                byte[] body = Encoding.UTF8.GetBytes(answer.Value);
-                context.Response.StatusCode = answer.Key;
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
-            }
-        });
+            requests.Enqueue(call + "?" + request);
+            return reply(call);
+        }, out url);
         servers.Add(new Stopper(() => listener.Close()));
-        return "http://127.0.0.1:" + port + "/";
+        return url;
     }
 
     /// <summary>A loopback port that takes connections and never answers.</summary>
@@ -96,7 +71,7 @@ public class M3ServerTests : GameTest, IDisposable
     /// </summary>
     static void PointGameAt(string url)
     {
-        PlayerPrefs.SetString("0.delta", DordaZoCrypto.Encrypt("{\"data\":{\"serverUrl\":\"" + url + "\"}}", M3Server.DELTA_KEY));
+        Delta("\"data\":{\"serverUrl\":\"" + url + "\"}");
     }
 
     /// <summary>Boots and listens to the server's error event.</summary>
@@ -114,23 +89,7 @@ public class M3ServerTests : GameTest, IDisposable
         int errorCount = errors.Count;
         M3Server.inst.eventDone += new DordaZo.EventDelegate(e => done = true);
         boot.StartCoroutine(M3Server.inst.Login());
-        Assert.True(StepUntil(() => done || errors.Count > errorCount));
-    }
-
-    /// <summary>
-    /// Runs frames until the condition holds or the real seconds have passed; real HTTP completes in the
-    /// background, so each frame also waits a little real time (by default as long as the frame lasts).
-    /// </summary>
-    static bool StepUntil(Func<bool> condition, double seconds = 5, float frame = 0.005f)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (clock.Elapsed.TotalSeconds > seconds) return false;
-            Thread.Sleep(5);
-            Host.Step(frame);
-        }
-        return true;
+        Assert.True(StepUntil(() => done || errors.Count > errorCount, Frame));
     }
 
     /// <summary>Boots online against a server that lets the login in and answers every other call with the body.</summary>
@@ -149,17 +108,17 @@ public class M3ServerTests : GameTest, IDisposable
     {
         int before = calls.Count;
         boot.StartCoroutine(call);
-        Assert.True(StepUntil(() => calls.Count > before));
+        Assert.True(StepUntil(() => calls.Count > before, Frame));
         Frames(5);
     }
 
     /// <summary>Runs M3ServerProcessResults on a request to the url, as M3Server does, until it has ended.</summary>
-    M3ServerProcessResults Process(string url, float frameSeconds = 0.005f)
+    M3ServerProcessResults Process(string url, float frameSeconds = Frame)
     {
         var processor = new M3ServerProcessResults();
         bool ended = false;
         boot.StartCoroutine(Then(processor.ProcessResults(new WWW(url, new WWWForm()), CallableWrapper.From(new Action<string>(Failure))), () => ended = true));
-        Assert.True(StepUntil(() => ended, 5, frameSeconds));
+        Assert.True(StepUntil(() => ended, frameSeconds));
         return processor;
     }
 
@@ -277,7 +236,7 @@ public class M3ServerTests : GameTest, IDisposable
         M3Server.inst.eventVerifyReceiptSuccess += new DordaZo.EventDelegate(e => outcomes.Add("verified"));
         M3Server.inst.eventVerifyReceiptFailure += new DordaZo.EventDelegate(e => outcomes.Add("refused"));
         Unibiller.CompletePurchaseForTest("GOLD_100", "r1");
-        StepUntil(() => outcomes.Count > 0);
+        StepUntil(() => outcomes.Count > 0, Frame);
         Frames(5);
         return outcomes;
     }
@@ -357,8 +316,8 @@ public class M3ServerTests : GameTest, IDisposable
     public void AnUnreachableServerFailsWithTheTimeoutKey()
     {
         // The error text names the port, and any text with "401" in it counts as a 401.
-        int port = FreePort();
-        while (port.ToString().Contains("401")) port = FreePort();
+        int port = Loopback.FreePort();
+        while (port.ToString().Contains("401")) port = Loopback.FreePort();
         BootAndListen();
 
         M3ServerProcessResults processor = Process("http://127.0.0.1:" + port + "/startLevel");
@@ -466,7 +425,7 @@ public class M3ServerTests : GameTest, IDisposable
         while (Time.time < failedAt + delay - 0.5f) Host.Step(0.1f);
         Assert.Equal(1, logins);
 
-        Assert.True(StepUntil(() => M3Server.inst.IsConnected()));
+        Assert.True(StepUntil(() => M3Server.inst.IsConnected(), Frame));
         Assert.Equal(2, logins);
         Assert.Equal(new[] { "failure " + key }, calls);
         Assert.Single(errors);
@@ -495,9 +454,7 @@ public class M3ServerTests : GameTest, IDisposable
         LogIn();
         Assert.Equal(string.Empty, M3Model.instance.GetData("HintDelay", string.Empty));
 
-        Host.Reset();
-        GameCoroutineMgr.inst.Clear();
-        Boot();
+        Reboot();
 
         Assert.Equal("9", M3Model.instance.GetData("HintDelay", string.Empty));
         Assert.True(M3Server.inst.HasAddress());

@@ -66,13 +66,8 @@ public abstract class NavigationJobTests : GameTest
     /// <summary>The URLs the game opened while running the action.</summary>
     protected static List<string> Opened(Action action)
     {
-        TextWriter before = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { action(); }
-        finally { Console.SetOut(before); }
         var urls = new List<string>();
-        foreach (string line in log.ToString().Split('\n'))
+        foreach (string line in Log(action).Split('\n'))
             if (line.StartsWith("OpenURL: ")) urls.Add(line.Substring(9).Trim());
         return urls;
     }

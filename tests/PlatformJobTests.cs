@@ -1,32 +1,16 @@
 using System;
 using System.Collections;
-using System.IO;
 using Edelweiss.DecalSystem;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// What the platform jobs (localization, sound, rate prompt, first-time hints, performance, analytics,
-/// console back ends) share: a config delta laid over the shipped config, and the game's log.
+/// console back ends) share beyond GameTest (which lays config deltas and reads the game's log): frames
+/// until a condition, and the rating manager's clock.
 /// </summary>
 public abstract class PlatformJobTestsBase : GameTest
 {
-    /// <summary>Lays a config delta over the shipped config, as the server's stored delta is (slot 0, "delta").</summary>
-    protected static void Delta(string json)
-    {
-        PlayerPrefs.SetString("0.delta", DordaZoCrypto.Encrypt("{" + json + "}", M3Server.DELTA_KEY));
-    }
-
-    /// <summary>What the game writes to the log while the action runs.</summary>
-    protected static string Log(Action action)
-    {
-        TextWriter was = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { action(); } finally { Console.SetOut(was); }
-        return log.ToString();
-    }
-
     /// <summary>Runs frames until the condition holds (at most the given number); whether it holds.</summary>
     protected static bool Until(Func<bool> condition, int frames = 600)
     {

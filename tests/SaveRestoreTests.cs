@@ -7,14 +7,6 @@ public class SaveRestoreTests : GameTest
     static M3Model Model { get { return M3Model.instance; } }
     static M3PlayerData Player { get { return M3Model.instance.m_kPlayer; } }
 
-    /// <summary>Quits without saving (PlayerPrefs come back from the file) and boots again.</summary>
-    void Restart()
-    {
-        Host.Reset();
-        GameCoroutineMgr.inst.Clear();
-        Assert.True(Boot().ready);
-    }
-
     /// <summary>Stores the text as the player record of player id TESTER.</summary>
     static void StoreRecord(string stored)
     {
@@ -41,7 +33,7 @@ public class SaveRestoreTests : GameTest
         int staminaTime = TimeUtils.UTCDateTimeToUnixTimestamp(Player.m_staminaTime);
         Player.ForceSave();
 
-        Restart();
+        Reboot();
         Assert.Equal(id, Player.m_playerId);
         Assert.Equal(255, Model.GetGold());
         Assert.Equal(10f, Model.GetWood());
@@ -59,12 +51,12 @@ public class SaveRestoreTests : GameTest
     {
         Boot();
         Model.AddGold(5);
-        Restart();
+        Reboot();
         Assert.Equal(200, Model.GetGold());
 
         Model.AddGold(5);
         Model.SaveIfDirty();
-        Restart();
+        Reboot();
         Assert.Equal(205, Model.GetGold());
     }
 
@@ -77,7 +69,7 @@ public class SaveRestoreTests : GameTest
         Model.GetFirstTimeHandler().Completed("FIRST_DEATH");
         Player.ForceSave();
 
-        Restart();
+        Reboot();
         Assert.True(Model.IsConsumableUnlocked("CONS01"));
         Assert.Equal(0, Model.GetConsumableByName("CONS01").GetCount());
         Assert.Equal(1, Model.GetConsumableByName("CONS02").GetCount());
@@ -95,7 +87,7 @@ public class SaveRestoreTests : GameTest
         Mgr<TrophyMgr>.inst.CheckTrophies("LEVEL_1", 999);
         Assert.Equal(210, Model.GetGold());
 
-        Restart();
+        Reboot();
         Assert.True(Model.m_kTrophyList["TROPHY_FIRST_WIN"].bUnlocked);
         Mgr<TrophyMgr>.inst.CheckTrophies("LEVEL_1", 999);
         Assert.Equal(210, Model.GetGold());
@@ -108,7 +100,7 @@ public class SaveRestoreTests : GameTest
         Model.AddOfflineEvent("chest", false, false);
         Assert.True(Player.AddPendingPurchase("receipt"));
 
-        Restart();
+        Reboot();
         Assert.Equal("chest,0", Player.SerializeOffline());
         Assert.Equal("receipt", Player.GetPendingPurchase());
     }
@@ -124,7 +116,7 @@ public class SaveRestoreTests : GameTest
         Player.ResetPlayer();
         Assert.NotEqual(id, Player.m_playerId);
         Assert.Equal(200, Model.GetGold());
-        Restart();
+        Reboot();
         Assert.NotEqual(id, Player.m_playerId);
         Assert.Equal(200, Model.GetGold());
     }
@@ -158,13 +150,13 @@ public class SaveRestoreTests : GameTest
             Host.Reset();
             PlayerPrefs.DeleteAll();
             StoreRecord(stored);
-            Restart();
+            Reboot();
             Assert.True(Model.IsLoaded());
             Assert.Equal(200, Model.GetGold());
 
             Model.AddGold(1);
             Player.ForceSave();
-            Restart();
+            Reboot();
             Assert.Equal(201, Model.GetGold());
         }
     }

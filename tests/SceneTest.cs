@@ -1,14 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -32,7 +26,7 @@ public abstract class SceneTest : GameTest, IDisposable
     protected void BootWith(string delta = null, bool online = false)
     {
         if (online) delta = "\"data\":{\"serverUrl\":\"" + StartServer() + "\"}" + (delta != null ? "," + delta : "");
-        if (delta != null) PlayerPrefs.SetString("0.delta", DordaZoCrypto.Encrypt("{" + delta + "}", M3Server.DELTA_KEY));
+        if (delta != null) Delta(delta);
         Assert.True(Boot().ready);
         Frames(1);
     }
@@ -45,35 +39,20 @@ public abstract class SceneTest : GameTest, IDisposable
 
     string StartServer()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        server = new HttpListener();
-        server.Prefixes.Add(url);
-        server.Start();
         if (!replies.ContainsKey("login")) replies["login"] = "{\"session\":\"s1\"}";
-        Task.Run(async () =>
+        string url;
+        server = Loopback.Serve((name, request) =>
         {
-            while (server.IsListening)
+            string result;
+            lock (calls)
             {
-                HttpListenerContext context;
-                try { context = await server.GetContextAsync(); }
-                catch (Exception) { return; }
-                string name = context.Request.Url.AbsolutePath.Trim('/'), result;
-                string form = Uri.UnescapeDataString(new StreamReader(context.Request.InputStream).ReadToEnd());
-                lock (calls)
-                {
-                    calls.Add(new KeyValuePair<string, string>(name, form));
-                    if (!replies.TryGetValue(name, out result)) result = "{}";
-                }
-                int status;
-                if (int.TryParse(result, out status)) context.Response.StatusCode = status;
-                byte[] body = Encoding.UTF8.GetBytes("{\"serverTime\":" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ",\"result\":" + result + "}");
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
+                calls.Add(new KeyValuePair<string, string>(name, Uri.UnescapeDataString(request)));
+                if (!replies.TryGetValue(name, out result)) result = "{}";
             }
-        });
+            int status;
+            if (!int.TryParse(result, out status)) status = 200;
+            return new KeyValuePair<int, string>(status, "{\"serverTime\":" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ",\"result\":" + result + "}");
+        }, out url);
         return url;
     }
 
@@ -90,19 +69,6 @@ public abstract class SceneTest : GameTest, IDisposable
         foreach (string pair in Called(name).Split('&'))
             if (pair.IndexOf('=') > 0) form[pair.Substring(0, pair.IndexOf('='))] = pair.Substring(pair.IndexOf('=') + 1);
         return form;
-    }
-
-    /// <summary>Short frames in about real time (the server answers over real HTTP) until the condition holds; at most 5 s.</summary>
-    protected static bool StepUntil(Func<bool> condition)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (clock.Elapsed.TotalSeconds > 5) return false;
-            Thread.Sleep(5);
-            Host.Step(0.02f);
-        }
-        return true;
     }
 
     /// <summary>
