@@ -17,7 +17,7 @@ public static class Program
 
         var clock = Stopwatch.StartNew();
         double last = 0;
-        string level = null;
+        string level = Application.loadedLevelName;
         bool ready = false;
         int frame = 0;
         for (; frame < frameLimit && !Host.quitRequested; ++frame)
