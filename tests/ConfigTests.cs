@@ -234,7 +234,7 @@ public class ConfigTests : GameTest
     }
 
     [Fact]
-    public void AMissingOrUnreadableConfigLeavesTheModelNotReadyAndTheBootGoesOn()
+    public void AMissingOrUnreadableConfigLeavesTheModelNotReadyShowsTheErrorSceneAndTheBootGoesOn()
     {
         string folder = Path.Combine(dataPath, "Resources"), shipped = Resources.root;
         Directory.CreateDirectory(folder);
@@ -248,9 +248,16 @@ public class ConfigTests : GameTest
                 GameCoroutineMgr.inst.Clear();
                 if (text == null) File.Delete(Path.Combine(folder, "combat.txt"));
                 else File.WriteAllText(Path.Combine(folder, "combat.txt"), text);
-                Assert.True(Boot().ready);
+                string log = Log(() => { Assert.True(Boot().ready); Frames(2); });
                 Assert.False(Model.IsReady());
                 Assert.False(Model.IsLoaded());
+                // The player is told in the error scene, and the server client comes up offline.
+                Assert.Equal("SceneError", Application.loadedLevelName);
+                Assert.Equal(ErrorDialogCategory.GENERAL, ErrorScene.m_category);
+                Assert.Equal("Error", ErrorScene.m_sTitle);
+                Assert.Equal("The game data could not be read.", ErrorScene.m_sMain);
+                Assert.True(M3Server.inst.IsReady());
+                Assert.DoesNotContain("Exception", log);
             }
         }
         finally { Resources.root = shipped; }

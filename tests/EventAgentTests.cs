@@ -69,4 +69,18 @@ public class EventAgentTests
 
         Assert.Equal(1, second);
     }
+
+    [Fact]
+    public void AHandlerThatRemovesItselfUnderItsKeyLetsTheDispatchGoOnToTheNextKey()
+    {
+        var agent = new EventAgent(this);
+        bool later = false;
+        DordaZo.EventDelegate self = null;
+        self = e => agent[500] -= self;
+        agent[500] += self;
+        agent[600] += new DordaZo.EventDelegate(e => later = true);
+
+        Assert.True(agent.Dispatch(new EventData()));
+        Assert.True(later);
+    }
 }

@@ -113,6 +113,13 @@ public class PlatformJobTestsSound : PlatformJobTestsBase
         Assert.True(music.audio.isPlaying);
         sound.pause = false;
         Assert.True(fx.audio.isPlaying);
+
+        // The effect's end returns it to the pool (its own finish handler leaves) and a later handler still runs.
+        bool later = false;
+        fx.eventSoundFinished[600] += new DordaZo.EventDelegate(e => later = true);
+        string log = Log(() => Frames(25));
+        Assert.True(later);
+        Assert.DoesNotContain("Exception", log);
     }
 }
 
@@ -195,7 +202,7 @@ public class PlatformJobTestsFirstTime : PlatformJobTestsBase
     }
 
     [Fact]
-    public void AHintShowsItsTextOnceClosesOnItsTimerAndIsKeptInTheSave()
+    public void AHintShowsItsTextOnceClosesOnItsTimerAndIsKeptInTheSaveAtTheNextLevelLoad()
     {
         Boot();
         FirstTimePopup popup = Popup();
@@ -212,7 +219,9 @@ public class PlatformJobTestsFirstTime : PlatformJobTestsBase
         Assert.True(hints.IsCompleted("FIRST_DEATH"));
         Assert.False(hints.CheckFirstTime("FIRST_DEATH"));
 
-        M3Model.instance.m_kPlayer.ForceSave();
+        // Back to the map: the level load saves the hint, which marked the save dirty only.
+        Mgr<LoadingMgr>.inst.LoadLevel("MasterUIScene");
+        Frames(5);
         Host.Reset();
         Boot();
         Assert.True(M3Model.instance.GetFirstTimeHandler().IsCompleted("FIRST_DEATH"));

@@ -47,7 +47,7 @@ public class SaveRestoreTests : GameTest
     }
 
     [Fact]
-    public void AChangeMarkedDirtyIsKeptOnlyOnceSaveIfDirtyRuns()
+    public void AChangeMarkedDirtyIsKeptOnlyOnceSaveIfDirtyRunsOrTheGameQuits()
     {
         Boot();
         Model.AddGold(5);
@@ -58,6 +58,11 @@ public class SaveRestoreTests : GameTest
         Model.SaveIfDirty();
         Reboot();
         Assert.Equal(205, Model.GetGold());
+
+        Model.AddGold(5);
+        Application.Quit();
+        Reboot();
+        Assert.Equal(210, Model.GetGold());
     }
 
     [Fact]

@@ -247,5 +247,13 @@ public class GameBootMgr : BootMgr
 	public virtual void OnApplicationPause (bool p)
 	{
 		Chartboost.CBBinding.pause (p);
+		if (p && M3Model.instance != null)
+			M3Model.instance.SaveIfDirty();
+	}
+
+	protected virtual void OnApplicationQuit ()
+	{
+		if (M3Model.instance != null)
+			M3Model.instance.SaveIfDirty();
 	}
 }

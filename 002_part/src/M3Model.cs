@@ -379,6 +379,7 @@ public class M3Model : GameModel
         Mgr<TrophyMgr>.inst.SetBaseId(TROPHY_BASEID);
         m_kPlayer = new M3PlayerData(m_kStats, m_kDailyStats, m_kWeeklyStats);
 
+        eventGameError += OnGameError;
         LoadConfig(CONFIG_FILE);
 
         Mgr<TrophyMgr>.inst.eventTrophyUnlocked += OnTrophyUnlocked;
@@ -591,6 +592,30 @@ public class M3Model : GameModel
     public virtual void SaveIfDirty()
     {
         m_kPlayer.SaveIfDirty();
+    }
+
+    /**
+     * @brief A level load saves what was only marked dirty.
+     */
+    public override void OnPreLoadLevel(bool bAdditive)
+    {
+        SaveIfDirty();
+    }
+
+    /**
+     * @brief A config that failed to load is shown in the error scene, once boot is done: a level
+     * load needs the managers awake.
+     */
+    protected virtual void OnGameError(EventData kEvent)
+    {
+        BootMgr.inst.StartCoroutine(JobGameError());
+    }
+
+    protected virtual IEnumerator JobGameError()
+    {
+        while (!BootMgr.inst.ready)
+            yield return null;
+        ErrorScene.ShowErrorDialog(ErrorDialogCategory.GENERAL, Mgr<LocalizationMgr>.inst.StringLookup("errorTitle"), Mgr<LocalizationMgr>.inst.StringLookup("ErrorGameData"), null);
     }
 
     /**

@@ -318,7 +318,7 @@ public class M3PlayerData
 
 	public virtual void SaveIfDirty()
 	{
-		if( m_bDirty )
+		if( m_bDirty || ( ( GameModel )M3Model.instance ).GetFirstTimeHandler().IsDirty() )
 			Save();
 	}
 

@@ -95,7 +95,7 @@ public class M3Server : MonoBehaviour
 	{
 		inst = this;
 
-		if (M3Model.instance != null)
+		if (M3Model.instance != null && M3Model.instance.IsReady())
 			m_serverUrl = M3Model.instance.GetData(SETTING_URL, string.Empty).Trim();
 
 		GetYou();

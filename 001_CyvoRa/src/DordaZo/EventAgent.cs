@@ -60,14 +60,14 @@ public class EventAgent
 
     /// <summary>
     /// Any handler can set stop, which skips the remaining keys; returns true when nothing stopped
-    /// it.
+    /// it. The keys are walked from a copy, so a handler may edit the agent.
     /// </summary>
     public bool Dispatch(EventData kEvent)
     {
         kEvent.stop = false;
         kEvent.target = target;
 
-    	foreach(KeyValuePair<int, EventElement> kvp in m_kEventElementDict)
+    	foreach(KeyValuePair<int, EventElement> kvp in new List<KeyValuePair<int, EventElement>>(m_kEventElementDict))
 		{
 			kvp.Value.Dispatch(kEvent);
 
@@ -90,7 +90,7 @@ public class EventAgent
         generic.stop = false;
         generic.target = null;
 
-        foreach(KeyValuePair<int, EventElement> kvp in m_kEventElementDict)
+        foreach(KeyValuePair<int, EventElement> kvp in new List<KeyValuePair<int, EventElement>>(m_kEventElementDict))
 		{
 			kvp.Value.Dispatch(generic);
 
