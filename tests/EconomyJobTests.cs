@@ -91,6 +91,26 @@ public class EconomyJobTestsStore : EconomyJobTestsBase
         Assert.Equal(5, model.GetGold());
         Assert.Contains("BUNDLE:2", (string)Saved()["consumables"]);
     }
+
+    [Fact]
+    public void TheKeyChestIsRefusedInWordsWithoutKeys_AndBoughtWithKeysARewardGave()
+    {
+        BootWith();
+        StoreScene store = BuildStore();
+        ErrorDialog dialog = Build<ErrorDialog>(null);
+        Frames(1);
+        store.kSmallButton3.OnButtonClick();
+        Offer(store, "KEY_CHEST").OnBuy();
+        Assert.True(dialog.IsOpen());
+        Assert.Equal("Not enough keys.", dialog.txtMain.text);
+
+        M3Model.instance.GrantReward("REWARD_COLLECTION");
+        Assert.Equal(2, M3Model.instance.GetKeys());
+        Offer(store, "KEY_CHEST").OnBuy();
+        Assert.Equal(0, M3Model.instance.GetKeys());
+        Assert.Equal(205, M3Model.instance.GetGold());
+        Assert.Equal(10f, M3Model.instance.GetWood());
+    }
 }
 
 /// <summary>J16: gold bought with real money is credited only once the server has checked the store's receipt.</summary>
@@ -199,6 +219,18 @@ public class EconomyJobTestsStamina : EconomyJobTestsBase
     }
 
     [Fact]
+    public void TheServersFreeStaminaMinutesLetALevelStartWithNoStaminaLeft()
+    {
+        replies["login"] = "{\"session\":\"s1\",\"player\":{\"stamina\":0,\"staminaFree\":30}}";
+        BootWith(online: true);
+        LogIn();
+        Assert.Equal(0, M3Model.instance.GetStamina());
+        Assert.NotEqual(M3LevelStatus.NEED_STAMINA, M3Model.instance.CanStartLevel(M3Model.instance.GetLevelByName("LEVEL_1")));
+        StartLevel1();
+        Assert.Equal(0, M3Model.instance.GetStamina());
+    }
+
+    [Fact]
     public void TheLevelPopupsStaminaButtonOpensTheStaminaTabWhoseRefillFillsStaminaAndIsThenExcluded()
     {
         BootWith();
@@ -241,9 +273,38 @@ public class EconomyJobTestsStamina : EconomyJobTestsBase
     }
 }
 
-/// <summary>J18: the daily reward slot machine, the Facebook login reward.</summary>
+/// <summary>J18: the daily reward slot machine, the Facebook login reward, the daily quest.</summary>
 public class EconomyJobTestsRewards : EconomyJobTestsBase
 {
+    [Fact]
+    public void TheDaysQuestIsGivenAtTheStartCompletesAtALevelsEndOnTheDaysKillsAndItsDialogReportsIt()
+    {
+        BootWith(online: true);
+        LogIn();
+        M3Model model = M3Model.instance;
+        Assert.Equal(new[] { "DAILY_KILL" }, model.GetDailyQuestList());
+        M3TrophyData quest = model.GetDailyQuest("DAILY_KILL");
+        model.SetNextLevelName("LEVEL_1");
+        Assert.True(model.StartLevel());
+        model.IncrementStat("kill", string.Empty, 3);
+        Assert.False(quest.IsUnlocked());
+
+        model.CompletedLevel();
+        Frames(2);
+        Assert.True(quest.IsUnlocked());
+        DailyQuestDialog.bFirst = true;  // once a run, and another test's run may have shown it
+        MasterUIScene hub = Build<MasterUIScene>(null, typeof(DailyQuestDialog), typeof(Match3Sprite));
+        Frames(2);
+        Assert.True(hub.ShowFirstDialog());
+        Assert.Equal("Defeat 3 enemies today. COMPLETED.\n", hub.kFirstDialog.m_txtDailyQuests.text);
+        Assert.True(StepUntil(() => Called("dailyChallenge") != null));
+        Assert.Equal("DAILY_KILL", Form("dailyChallenge")["quest"]);
+
+        // Like the day's stats, the quest is not kept: the next start gives it afresh.
+        Reboot();
+        Assert.False(M3Model.instance.GetDailyQuest("DAILY_KILL").IsUnlocked());
+    }
+
     [Fact]
     public void TheDailyRewardSpinsTheReelsOfTheServersStreakGrantsTheConsumedRewardAndDoesNotOfferItAgain()
     {

@@ -429,7 +429,7 @@ public class SocialJobTestsOffline : SocialJobTests
     }
 }
 
-/// <summary>J37: items, collections and local notifications (collections and notifications have empty bodies: nothing completes, nothing is scheduled).</summary>
+/// <summary>J37: items, collections and local notifications.</summary>
 public class SocialJobTestsItems : SocialJobTests
 {
     [Fact]
@@ -448,5 +448,34 @@ public class SocialJobTestsItems : SocialJobTests
         Model.GrantReward("REWARD_GHOST");
         Assert.False(Player.HasItem("ITEM_NONE"));
         Assert.Equal(206, Model.GetGold());
+    }
+
+    [Fact]
+    public void TheKillTrophysHornAndTheFirstWinsBannerCompleteTheWarCollectionWhoseKeysComeOnce()
+    {
+        BootWith();
+        Model.IncrementStat("kill", string.Empty, 5);
+        Assert.True(Player.HasItem("ITEM_HORN"));
+        Assert.False(Player.IsCollectionComplete("COLLECTION_WAR"));
+
+        Model.GrantReward("REWARD_TROPHY");
+        Assert.True(Player.IsCollectionComplete("COLLECTION_WAR"));
+        Assert.Equal(2, Model.GetKeys());
+        Model.GrantReward("REWARD_ITEM_HORN");
+        Assert.Equal(2, Model.GetKeys());
+    }
+
+    [Fact]
+    public void TheStaminaNotificationIsScheduledAnHourAheadWithItsTexts_AndAnotherParseReplacesIt()
+    {
+        BootWith();
+        LocalNotification scheduled = Assert.Single(NotificationServices.scheduledLocalNotifications);
+        Assert.Equal("Your stamina is full again.", scheduled.alertBody);
+        Assert.Equal("Play", scheduled.alertAction);
+        Assert.InRange((scheduled.fireDate - DateTime.Now).TotalMinutes, 59, 60);
+
+        Model.ProcessConfig((Hashtable)MiniJSON.JsonDecode("{\"notifications\":{\"N_STAMINA\":{\"hours\":2}}}"));
+        scheduled = Assert.Single(NotificationServices.scheduledLocalNotifications);
+        Assert.InRange((scheduled.fireDate - DateTime.Now).TotalMinutes, 119, 120);
     }
 }

@@ -29,9 +29,6 @@ public virtual void OnDestroy()
 public static	bool bFirst = true;
 public virtual void ShowDailyQuest()
 {
-	
-	UpdateDailyQuests();
-
 	if(!gameObject.activeSelf)
 	{
 		gameObject.SetActive(true);
@@ -42,6 +39,8 @@ public virtual void ShowDailyQuest()
 		transform.localScale = new Vector3(0.01f, 0.01f, 0.01f);
 		iTween.ScaleTo (gameObject, iTween.Hash("scale", new Vector3(1,1,1), "time", 0.3f, "islocal", true));
 	}
+	// Refreshed once showing, since a completed quest's report runs as a coroutine of the dialog.
+	UpdateDailyQuests();
 	bFirst = false;
 	((GameModel)M3Model.instance).GetFirstTimeHandler().CheckFirstTime("FIRST_DAILY");
 }

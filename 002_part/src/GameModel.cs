@@ -30,12 +30,13 @@ public class GameModel : Mgr<GameModel>
 		m_bReady = false;
 		
 		// RankMgr must be initialised before GameLeaderboardHandler, whose constructor takes
-		// RankMgr.inst(). Weekly and daily stats stay null here.
+		// RankMgr.inst(). Weekly stats stay null here.
 		RankMgr.init();
 		m_kLeaderboards = new GameLeaderboardHandler();
 		m_kFirstTime = new GameFirstTimeHandler();
 		m_kStats = new GameStatsHandler();
 		m_kLevelStats = new GameStatsHandler();
+		m_kDailyStats = new GameStatsHandler();
 	}
 	[NonSerialized]
 	protected static string SESSION_CHARS = "0123456789ABCDEFGHJKMNPQRTWXYZ";
@@ -150,19 +151,22 @@ public class GameModel : Mgr<GameModel>
 	}
 	
 	/// <summary>
-	/// Every stat is written twice, to the overall stats and with a "level_" prefix to the level
-	/// stats; a modifier adds a further "stat_modifier" entry. For example "kill" with modifier
-	/// "boss" updates kill, level_kill, kill_boss and level_kill_boss.
+	/// Every stat is written three times, to the overall stats, with a "level_" prefix to the level
+	/// stats and with a "daily_" prefix to the daily stats; a modifier adds a further
+	/// "stat_modifier" entry. For example "kill" with modifier "boss" updates kill, level_kill,
+	/// daily_kill, kill_boss, level_kill_boss and daily_kill_boss.
 	/// </summary>
 	public virtual void IncrementStat( string stat, string modifier, int delta )
 	{
 		m_kStats.IncrementStat( stat, delta );
 		m_kLevelStats.IncrementStat( "level_" + stat, delta );
+		m_kDailyStats.IncrementStat( "daily_" + stat, delta );
 		
 		if( modifier != string.Empty )
 		{
 			m_kStats.IncrementStat( stat + "_" + modifier, delta );
 			m_kLevelStats.IncrementStat( "level_" + stat + "_" + modifier, delta );
+			m_kDailyStats.IncrementStat( "daily_" + stat + "_" + modifier, delta );
 		}
 	}
 	

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using CyvoRa;
 
 /// <summary>
@@ -49,5 +50,24 @@ public class M3CollectionData
 				default: break;
 			}
 		}
+	}
+
+	public virtual string GetReward()
+	{
+		return m_rewardId;
+	}
+
+	/// <summary>
+	/// Whether the held items include the required count of the listed items.
+	/// </summary>
+	public virtual bool IsComplete(HashSet<string> items)
+	{
+		if (m_requiredItems == null)
+			return false;
+		int held = 0;
+		foreach (string sItem in m_requiredItems)
+			if (items.Contains(sItem))
+				++held;
+		return held >= (m_requiredCount == COUNT_ALL ? m_requiredItems.Length : m_requiredCount);
 	}
 }

@@ -408,6 +408,8 @@ public class M3Model : GameModel
         // scrub the stats
         m_kStats.ClearStats();
         m_kLevelStats.ClearStats();
+        m_kDailyStats.ClearStats();
+        m_kPlayer.CreateDailyQuests();
 
         // load the default player data 
         TextAsset defaultSave = (TextAsset)Resources.Load("save", typeof(TextAsset));
@@ -991,6 +993,8 @@ public class M3Model : GameModel
                 UnlockNextMapRegion();
             }
         }
+
+        m_kPlayer.CheckDailyQuests();
 
         int kRounds = GetLevelRounds();
         m_kLevelStats.SetStat("level_" + M3Stats.WIN_ROUNDS, kRounds, StatsCondition.LESSER);
@@ -4627,12 +4631,15 @@ public class M3Model : GameModel
      */
     public virtual void AddDailyQuest(ITrophy kTrophy)
     {
+        List<string> aQuests = new List<string>(m_kPlayer.m_aDailyQuests);
+        aQuests.Add(kTrophy.GetId());
+        m_kPlayer.m_aDailyQuests = aQuests.ToArray();
     }
 
     /// @internal A daily quest holder
     public virtual M3TrophyData GetDailyQuest(string sKey)
     {
-        return null;
+        return m_kDailyList.ContainsKey(sKey) ? m_kDailyList[sKey] : null;
     }
 
     /// @internal Handle the JSON parsing.
@@ -5069,8 +5076,11 @@ public class M3Model : GameModel
             if (!m_kPlayer.IsCollectionComplete(id))
             {
                 kData = m_collections[id] as M3CollectionData;
-                if (kData != null)
+                if (kData != null && kData.IsComplete(items))
                 {
+                    m_kPlayer.CompleteCollection(id);
+                    if (kData.GetReward() != null)
+                        GrantReward(kData.GetReward());
                 }
             }
         }

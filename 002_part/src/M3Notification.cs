@@ -50,12 +50,26 @@ public class M3Notification
 		}
 	}
 
+	/// <summary>
+	/// Drops the local notifications that an earlier parse scheduled.
+	/// </summary>
 	public static void Initialize()
 	{
+		UnityEngine.NotificationServices.CancelAllLocalNotifications();
 	}
 
+	/// <summary>
+	/// A local notification fires m_hours from now with its localized title (as the action) and text.
+	/// </summary>
 	public virtual void Schedule()
 	{
-
+		if (m_local)
+		{
+			var notification = new UnityEngine.LocalNotification();
+			notification.fireDate = System.DateTime.Now.AddHours(m_hours);
+			notification.alertAction = Mgr<LocalizationMgr>.inst.StringLookup(m_sTitle);
+			notification.alertBody = Mgr<LocalizationMgr>.inst.StringLookup(m_sText);
+			UnityEngine.NotificationServices.ScheduleLocalNotification(notification);
+		}
 	}
 }

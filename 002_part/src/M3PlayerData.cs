@@ -595,8 +595,26 @@ public class M3PlayerData
 
 	#region Daily Quests
 
-	public virtual void CreateDailyQuests() {}
-	public virtual void CheckDailyQuests() {}
+	/// <summary>
+	/// The day's quests are every quest the config does not hide; like the daily stats they are
+	/// not kept in the save.
+	/// </summary>
+	public virtual void CreateDailyQuests()
+	{
+		m_aDailyQuests = new string[0];
+		foreach( var sQuest in M3Model.instance.m_kDailyNames )
+			M3Model.instance.AddDailyQuest( M3Model.instance.GetDailyQuest( sQuest ) );
+	}
+
+	public virtual void CheckDailyQuests()
+	{
+		foreach( var sQuest in m_aDailyQuests )
+		{
+			var kQuest = M3Model.instance.GetDailyQuest( sQuest );
+			if( kQuest != null && !kQuest.IsUnlocked() && kQuest.CheckTrophy( kQuest.sStat, m_kDailyStats.GetStat( kQuest.sStat, 0 ) ) )
+				kQuest.Unlock();
+		}
+	}
 
 	#endregion
 
@@ -1184,10 +1202,10 @@ public class M3PlayerData
 					case "staminaFree":
 					{
 						m_staminaFree = OlMathUtils.TryParse( value, m_staminaFree );
-						// A positive free value becomes a stamina rental of that many minutes,
-						// matching AddFreeStamina.
+						// A positive free value becomes a stamina rental of that many minutes from
+						// now on the server's clock, matching AddFreeStamina.
 						if( m_staminaFree > 0 )
-							m_rentalStamina = new M3Rental( 0, m_staminaFree, 1 );
+							m_rentalStamina = new M3Rental( 0, TimeUtils.UTCDateTimeToUnixTimestamp( DateTime.UtcNow.AddSeconds( M3Server.deltaSeconds ).AddMinutes( m_staminaFree ) ), 1 );
 						break;
 					}
 

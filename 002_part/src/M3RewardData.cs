@@ -457,6 +457,12 @@ public class M3RewardData
 					break;
 				}
 
+				case "keys":
+				{
+					keys		= OlMathUtils.TryParse(sValue, keys);
+					break;
+				}
+
 				case "fpAttacks":
 				{
 					fpAttacks	= OlMathUtils.TryParse(sValue, fpAttacks);

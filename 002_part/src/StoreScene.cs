@@ -256,7 +256,7 @@ public class StoreScene : RBWindow {
 					if (ErrorDialog.inst)
 						ErrorDialog.inst.ShowErrorDialog(ErrorDialogCategory.STORE,
 														 Mgr<LocalizationMgr>.inst.StringLookup("StoreErrorTitle"),
-														 Mgr<LocalizationMgr>.inst.StringLookup(kTran.sType),
+														 Mgr<LocalizationMgr>.inst.StringLookup(kTran.sNote),
 														 CallableWrapper.From(OnErrorClose));
 				}
 			} else {
