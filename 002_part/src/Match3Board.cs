@@ -1349,7 +1349,7 @@ public class Match3Board : InputHandler
 		kSwap.m_kTileB.bSliding = false;
 		m_kSecondTile = kSwap.m_kTileB;
 		
-		bool hyper = IsHyperSwap(kSwap);
+		bool hyper = IsMegaSwap(kSwap) || IsHyperSwap(kSwap);
 		if (hyper)
 		{
 
