@@ -420,3 +420,30 @@ public class CombatJobTestsUpgrades : CombatJobTestsWorld
         Assert.Equal(180, model.GetGold());
     }
 }
+
+/// <summary>J8 over the turns, in a battle with the heroes' rigs (see CombatTest): buffs, and the attack queue display between turns.</summary>
+public class CombatJobTestsTurns : CombatTest
+{
+    [Fact]
+    public void ALevelBuffWithoutResourceArgumentsOutlastsTheTurnAndLeavesAKillsRewardCakeWhole()
+    {
+        // a buff for the whole level (duration -1) naming no cake, wood or stone; a warrior's kill pays cake
+        Delta("\"powerups\":{\"P_RAGE\":{\"special\":\"buff\",\"hero\":\"All\",\"args\":\"damage:2\",\"duration\":-1}},"
+            + "\"store_items\":{\"CONS_RAGE\":{\"powerup\":\"P_RAGE\",\"category\":\"powerup\"}},\"rewards\":{\"REWARD_KILL\":{\"cake\":2}}");
+        Battle();
+        M3Model model = M3Model.instance;
+        M3ConsumableData rage = model.GetConsumableByName("CONS_RAGE");
+        model.m_kPlayer.AddConsumable(rage, -1);
+        Assert.True(model.StartConsumable(rage));
+        Round("cake3");   // the next turn's start updates the buffs
+        M3Mob target = combat.GetNPCTargets(HeroIndex.HERO_WARRIOR, model.GetMatch("sword3"))[0];
+        target.Damage(null, HeroIndex.HERO_NONE, 8, M3AttackType.ATTACK_NORMAL);   // 12 left: the sword's 6, doubled
+        int cake = model.m_kStats.GetStat("cake");
+
+        Match("sword3");
+        Frames(30);
+
+        Assert.True(target.GetHealth() <= 0);
+        Assert.Equal(cake + 2, model.m_kStats.GetStat("cake"));
+    }
+}

@@ -27,7 +27,9 @@ public class M3Buff
 		m_knockbackMultiplier = 1.0f;
 		m_stun = 0;
 		m_kStrike = null;
-		// The cake, wood and stone multipliers start at 0, not 1, when their args are missing.
+		m_cakeMultiplier = 1.0f;
+		m_woodMultiplier = 1.0f;
+		m_stoneMultiplier = 1.0f;
 		m_duration = (int)m_kPowerup.duration;
 				
 		string[] strArray = powerup.specialArgs.Split(',');
@@ -71,12 +73,11 @@ public class M3Buff
 	}
 
 	/// <summary>
-	/// Returns true when the buff has ended. A level buff returns true at once, so the caller must
-	/// treat DURATION_LEVEL apart.
+	/// Returns true when the buff has ended. A level buff never ends here: it lasts the level.
 	/// </summary>
 	public virtual bool UpdateBuff(int delta)
 	{								
-		if (m_duration == DURATION_LEVEL) return true;
+		if (m_duration == DURATION_LEVEL) return false;
 		m_duration -= delta;
 		return m_duration <= 0;								
 	}
