@@ -446,4 +446,23 @@ public class CombatJobTestsTurns : CombatTest
         Assert.True(target.GetHealth() <= 0);
         Assert.Equal(cake + 2, model.m_kStats.GetStat("cake"));
     }
+
+    [Fact]
+    public void AnAttackQueuedBeforeTheAttackQueueShowsAgainStillStrikes()
+    {
+        Battle();
+        GameObject tile = Obj(prefabs, "QueueTile", typeof(Match3Tile));
+        tile.GetComponent<Match3Tile>().spriteScript = Obj(tile.transform, "Sprite", typeof(UISprite)).GetComponent<UISprite>();
+        var display = Obj(null, "AttackQueue", typeof(CombatAttackQueueDisplay)).GetComponent<CombatAttackQueueDisplay>();
+        display.tilePrefab = tile.transform;
+        Frames(1);
+        Round("cake3");   // the turn's end hides the queue
+        var seen = Record();
+
+        Match("sword3");   // in the new turn's first frame, before IQBar shows the queue
+        display.OnShowQueue();
+        Frames(30);
+
+        Assert.Equal(new[] { "strike HERO_WARRIOR", "next" }, seen);
+    }
 }

@@ -178,8 +178,8 @@ public class CombatAttackQueueDisplay : MonoBehaviour
 		m_currentAttack = kAttackEvent.attack;
 		// m_currentAttack is recorded even for hidden attacks, so OnHeroAttackEnd can skip the
 		// matching end.
-		if (kAttackEvent.attack.hidden) return;
-		// Assumes at least one tile is queued; an empty list throws here.
+		// An attack queued while the display was hidden has no tile: it begins and ends without one.
+		if (kAttackEvent.attack.hidden || m_tiles.Count == 0) return;
 		Match3Tile tile = m_tiles[0];
 		iTween.ScaleTo(tile.gameObject, iTween.Hash("scale", new Vector3(1.05f, 1.05f, 1.05f), "time", 0.1f, "easeType", "easeOutQuad"));
 		m_attackStarted = true;
@@ -187,7 +187,7 @@ public class CombatAttackQueueDisplay : MonoBehaviour
 
 	virtual protected void OnHeroAttackEnd(EventData kEvent)
 	{
-		if (m_currentAttack != null && m_currentAttack.hidden) return;
+		if (m_currentAttack != null && m_currentAttack.hidden || !m_attackStarted) return;
 		
 		Match3Tile tile = m_tiles[0];
 		// Removed from the list right away, but it only returns to the pool when the shrink tween
