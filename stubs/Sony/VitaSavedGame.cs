@@ -1,7 +1,8 @@
-// Stand-in for the PS Vita saved-game plugin (Sony.Vita.SavedGame): no memory card here, so slots are kept in memory for the run; a save or load completes, with its event, at the next Main.Update().
+// Stand-in for the PS Vita saved-game plugin (Sony.Vita.SavedGame): no memory card here, so each slot is kept in a file under Application.persistentDataPath (beside PlayerPrefs) and a second run finds it; a save or load completes, with its event, at the next Main.Update().
 #pragma warning disable CS0067 // events only a device would raise
 using System;
-using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
 
 namespace Sony.Vita.SavedGame.Messages
 {
@@ -47,7 +48,6 @@ namespace Sony.Vita.SavedGame
 
         public static event Action<PluginMessage> OnGameSaved, OnGameLoaded, OnCanceled, OnSaveError, OnLoadError, OnLoadNoData;
 
-        static readonly Dictionary<int, byte[]> s_slots = new Dictionary<int, byte[]>();
         static Action s_pending;
         static byte[] s_loaded;
 
@@ -62,10 +62,9 @@ namespace Sony.Vita.SavedGame
         {
             s_pending = () =>
             {
-                byte[] data;
-                if (s_slots.TryGetValue(slot, out data))
+                if (File.Exists(SlotPath(slot)))
                 {
-                    s_loaded = (byte[])data.Clone();
+                    s_loaded = File.ReadAllBytes(SlotPath(slot));
                     OnGameLoaded?.Invoke(Message("OnGameLoaded", slot));
                 }
                 else
@@ -84,7 +83,8 @@ namespace Sony.Vita.SavedGame
             byte[] copy = data == null ? new byte[0] : (byte[])data.Clone();
             s_pending = () =>
             {
-                s_slots[slot] = copy;
+                Directory.CreateDirectory(Application.persistentDataPath);
+                File.WriteAllBytes(SlotPath(slot), copy);
                 OnGameSaved?.Invoke(Message("OnGameSaved", slot));
             };
         }
@@ -97,6 +97,8 @@ namespace Sony.Vita.SavedGame
             s_pending = null;
             if (a != null) a();
         }
+
+        static string SlotPath(int slot) { return Path.Combine(Application.persistentDataPath, "SavedGame" + slot + ".bin"); }
 
         static PluginMessage Message(string type, int slot)
         {
