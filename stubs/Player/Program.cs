@@ -1,6 +1,6 @@
 // Stand-in for the Unity player (the host program): it creates the boot scene's one object, _BootMgr
-// with GameBootMgr, then runs frames in real time until the game quits or the frame limit is reached.
-// The game's log goes to the console.
+// with GameBootMgr (VitaBootMgr when given --vita), then runs frames in real time until the game quits
+// or the frame limit is reached. The game's log goes to the console.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -13,7 +13,7 @@ public static class Program
         int frameLimit = args.Length > 0 ? int.Parse(args[0]) : int.MaxValue;
         const float frameSeconds = 1f / 30f;
 
-        new GameObject("_BootMgr").AddComponent<GameBootMgr>();
+        new GameObject("_BootMgr").AddComponent(Array.IndexOf(args, "--vita") < 0 ? typeof(GameBootMgr) : typeof(VitaBootMgr));
 
         var clock = Stopwatch.StartNew();
         double last = 0;
