@@ -11,11 +11,13 @@ using Xunit;
 public abstract class GameTest : WorldTest
 {
     protected GameBootMgr boot;
+    /// <summary>The boot object's class, as the console player's --vita picks it.</summary>
+    protected Type bootClass = typeof(GameBootMgr);
 
     /// <summary>Creates the boot object and runs frames until boot has completed.</summary>
     protected GameBootMgr Boot(int maxFrames = 200)
     {
-        boot = new GameObject("_BootMgr").AddComponent<GameBootMgr>();
+        boot = (GameBootMgr)new GameObject("_BootMgr").AddComponent(bootClass);
         for (int ii = 0; ii < maxFrames && !boot.ready; ++ii) Host.Step(1f / 30f);
         return boot;
     }

@@ -396,52 +396,21 @@ public class PlatformJobTestsAnalytics : PlatformJobTestsBase
 
 public class PlatformJobTestsVita : PlatformJobTestsBase
 {
-    /// <summary>
-    /// The boot with the console back ends. Nothing in the game selects them (a console build would), so this
-    /// boot registers each one in the boot's per-manager phase, as soon as its manager exists and before the
-    /// default ones (a manager keeps its first platform).
-    /// </summary>
-    class VitaBootMgr : GameBootMgr
-    {
-        public VitaBootMgr() { yieldInit = true; }
-
-        bool Fresh(IMgr mgr) { return mgr != null && mgrList.Contains(mgr); }
-
-        protected override IEnumerator JobPhase(bool bDone)
-        {
-            if (bDone) yieldInit = false;
-            if (Fresh(Mgr<DialogMgr>.inst) && Mgr<DialogMgr>.inst.platform == null) Mgr<DialogMgr>.inst.RegisterPlatform(new DialogPlatformVita());
-            if (Fresh(Mgr<ArchiveMgr>.inst) && Mgr<ArchiveMgr>.inst.platform == null) Mgr<ArchiveMgr>.inst.RegisterPlatform(new ArchivePlatformVita());
-            if (Fresh(Mgr<NetworkMgr>.inst) && Mgr<NetworkMgr>.inst.platform == null) Mgr<NetworkMgr>.inst.RegisterPlatform(new NetworkPlatformVita());
-            if (Fresh(Mgr<SocialMgr>.inst) && Mgr<SocialMgr>.inst.psn == null) Mgr<SocialMgr>.inst.RegisterPlatform(SocialPlatform.Psn, new SocialPlatformVita());
-            if (Fresh(Mgr<StoreMgr>.inst) && Mgr<StoreMgr>.inst.platform == null) Mgr<StoreMgr>.inst.RegisterPlatform(new StorePlatformVita());
-            if (Fresh(Mgr<TrophyMgr>.inst) && Mgr<TrophyMgr>.inst.platform == null) Mgr<TrophyMgr>.inst.RegisterPlatform(new TrophyPlatformVita());
-            yield return null;
-        }
-    }
-
-    // The console SDK stand-in keeps its saved games and its listeners for the whole run, so the console
-    // back ends are booted once, in this one test.
+    // The console SDK stand-in keeps its listeners for the whole process, so the first run's back ends still
+    // hear it after the reboot: the console back ends are booted in this one test, and the dialog is answered
+    // before the reboot.
     [Fact]
-    public void TheGameRunsOnTheConsoleBackEndsKeepsProgressInSavedGamesAndStaysOfflineWithoutTheNetwork()
+    public void TheVitaBootRunsOnTheConsoleBackEndsKeepsProgressInSavedGamesAndTellsThePlayerWhenOffline()
     {
-        boot = new GameObject("_BootMgr").AddComponent<VitaBootMgr>();
-        Assert.True(Until(() => boot.ready));
+        bootClass = typeof(VitaBootMgr);
+        Assert.True(Boot().ready);
         var archive = Assert.IsType<ArchivePlatformVita>(Mgr<ArchiveMgr>.inst.platform);
         Assert.IsType<DialogPlatformVita>(Mgr<DialogMgr>.inst.platform);
+        Assert.IsType<NetworkPlatformVita>(Mgr<NetworkMgr>.inst.platform);
+        Assert.IsType<SocialPlatformVita>(Mgr<SocialMgr>.inst.psn);
         Assert.IsType<StorePlatformVita>(Mgr<StoreMgr>.inst.platform);
+        Assert.IsType<TrophyPlatformVita>(Mgr<TrophyMgr>.inst.platform);
         Assert.Equal(200, M3Model.instance.GetGold());
-
-        // Progress goes to the console's saved games and comes back from them.
-        M3Model.instance.AddGold(50);
-        archive.SetString((int)ArchiveMgr.Slots.Preferences, "name", "Zoë");
-        M3Model.instance.SaveIfDirty();
-        Assert.True(Until(() => !archive.IsDirty()));
-        archive.Load();
-        Assert.True(Until(() => archive.IsReady()));
-        M3Model.instance.RestorePlayer();
-        Assert.Equal(250, M3Model.instance.GetGold());
-        Assert.Equal("Zoë", archive.GetString((int)ArchiveMgr.Slots.Preferences, "name", null));
 
         // A yes/no dialog of the console answers through the dialog manager once it closes.
         int no = 0, closed = 0;
@@ -452,7 +421,17 @@ public class PlatformJobTestsVita : PlatformJobTestsBase
         Assert.Equal(1, no);
         Assert.Equal(1, closed);
 
-        // Without the network, sign-in reports offline and the store cannot start.
+        // Progress goes to the console's saved games and the next run finds it there.
+        M3Model.instance.AddGold(50);
+        archive.SetString((int)ArchiveMgr.Slots.Preferences, "name", "Zoë");
+        M3Model.instance.SaveIfDirty();
+        Assert.True(Until(() => !archive.IsDirty()));
+        Reboot();
+        Assert.Equal(250, M3Model.instance.GetGold());
+        Assert.Equal("Zoë", Mgr<ArchiveMgr>.inst.platform.GetString((int)ArchiveMgr.Slots.Preferences, "name", null));
+
+        // Without the network, sign-in reports offline, the store cannot start and the game says so.
+        ErrorDialog dialog = LevelJobTestsScene.Build<ErrorDialog>("ErrorDialog", null);
         INetworkPlatform network = Mgr<NetworkMgr>.inst.platform;
         int offline = 0, storeFailed = 0;
         network.eventOffline += new DordaZo.EventDelegate(e => ++offline);
@@ -462,5 +441,6 @@ public class PlatformJobTestsVita : PlatformJobTestsBase
         Assert.False(network.IsOnline());
         Assert.Equal(1, offline);
         Assert.Equal(1, storeFailed);
+        Assert.Equal(Mgr<LocalizationMgr>.inst.StringLookup("Unconnected_ErrorText"), dialog.txtMain.text);
     }
 }
