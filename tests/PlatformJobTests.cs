@@ -405,9 +405,6 @@ public class PlatformJobTestsAnalytics : PlatformJobTestsBase
 
 public class PlatformJobTestsVita : PlatformJobTestsBase
 {
-    // The console SDK stand-in keeps its listeners for the whole process, so the first run's back ends still
-    // hear it after the reboot: the console back ends are booted in this one test, and the dialog is answered
-    // before the reboot.
     [Fact]
     public void TheVitaBootRunsOnTheConsoleBackEndsKeepsProgressInSavedGamesAndTellsThePlayerWhenOffline()
     {

@@ -2,6 +2,7 @@
 #pragma warning disable CS0067 // events only a device would raise
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace Sony.NP.Messages
 {
@@ -50,6 +51,16 @@ namespace Sony.NP
         }
 
         internal static void Post(Action a) { s_pending.Add(a); }
+
+        /// <summary>A new run of the app (Host.Reset): the back ends of the run before no longer listen to the SDK, and nothing it posted is pending.</summary>
+        internal static void Reset()
+        {
+            foreach (Type t in typeof(Main).Assembly.GetTypes())
+                if (t.Namespace != null && t.Namespace.StartsWith("Sony"))
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                        if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+            s_pending.Clear();
+        }
 
         internal static PluginMessage Message(string type, string text)
         {

@@ -12,7 +12,7 @@ namespace UnityEngine
             Application.ProcessLevelLoads();
         }
 
-        /// <summary>Destroys every object, drops coroutines, invokes and pending loads, restarts the clock, reloads the saved PlayerPrefs and drops the billing library's listeners and purchases (a new run of the app).</summary>
+        /// <summary>Destroys every object, drops coroutines, invokes and pending loads, restarts the clock, reloads the saved PlayerPrefs and drops the billing library's listeners and purchases and the console SDK's listeners (a new run of the app).</summary>
         public static void Reset()
         {
             World.Reset();
@@ -20,6 +20,7 @@ namespace UnityEngine
             Application.Reset();
             PlayerPrefs.Reload();
             Unibiller.Reset();
+            Sony.NP.Main.Reset();
         }
 
         /// <summary>True once the game asked to quit (Application.Quit).</summary>
