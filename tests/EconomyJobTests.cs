@@ -116,7 +116,7 @@ public class EconomyJobTestsStore : EconomyJobTestsBase
 /// <summary>J16: gold bought with real money is credited only once the server has checked the store's receipt.</summary>
 public class EconomyJobTestsGold : EconomyJobTestsBase
 {
-    /// <summary>Online, with too little gold for a powerup: its offer opens the gold store, and the pack is bought and paid.</summary>
+    /// <summary>Online, with too little gold for a powerup: its offer opens the gold store on the four shipped packs, and the last is bought and paid.</summary>
     GoldStorePrefab BuyGoldPack(string verifyReply)
     {
         replies["verifyReceipt"] = verifyReply;
@@ -128,11 +128,12 @@ public class EconomyJobTestsGold : EconomyJobTestsBase
         EconomyJobTestsStore.Offer(store, "CONS01").OnBuy();
         GoldStorePrefab gold = store.goldStore;
         Assert.True(gold.gameObject.activeSelf);
-        Assert.Equal("GOLD_100", gold.offer1.m_kItem.m_sId);
-        Assert.True(gold.offer1.buyButton.isEnabled);
+        GoldOfferPanel[] offers = { gold.offer1, gold.offer2, gold.offer3, gold.offer4 };
+        Assert.Equal(new[] { "GOLD_100", "GOLD_250", "GOLD_700", "GOLD_1500" }, Array.ConvertAll(offers, o => o.m_kItem.m_sId));
+        Assert.All(offers, o => Assert.True(o.buyButton.isEnabled));
 
-        gold.offer1.OnBuy();
-        Unibiller.CompletePurchaseForTest("GOLD_100", "receipt-1");
+        gold.offer4.OnBuy();
+        Unibiller.CompletePurchaseForTest("GOLD_1500", "receipt-1");
         Assert.Equal(5, M3Model.instance.GetGold());
         Assert.Contains("receipt-1", M3Model.instance.m_kPlayer.GetPendingPurchase());
         Assert.True(gold.inProgressPanel.gameObject.activeSelf);
@@ -147,10 +148,10 @@ public class EconomyJobTestsGold : EconomyJobTestsBase
     {
         GoldStorePrefab gold = BuyGoldPack("{\"verified\":true}");
 
-        Assert.Equal(105, M3Model.instance.GetGold());
-        Assert.Equal(105, SavedInt("gold"));
-        Assert.Equal("105", gold.txtPlayerGold.text);
-        Assert.True(gold.offer1.buyButton.isEnabled);
+        Assert.Equal(1505, M3Model.instance.GetGold());
+        Assert.Equal(1505, SavedInt("gold"));
+        Assert.Equal("1505", gold.txtPlayerGold.text);
+        Assert.True(gold.offer4.buyButton.isEnabled);
         Assert.False(gold.errorPanel.gameObject.activeSelf);
     }
 
