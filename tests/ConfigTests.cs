@@ -20,6 +20,7 @@ public class ConfigTests : GameTest
         Boot();
         foreach (M3LevelData level in Model.m_levels.Values)
         {
+            if (level.bWeekly) continue;   // the weekly slot takes its battle from the week's level (MapScene.OnWeeklyLevel)
             Assert.NotNull(Model.GetMapRegionForLevel(level.iLevel));
             Assert.True(level.next == string.Empty || Model.m_levels.ContainsKey(level.next));
             Assert.NotNull(level.kObjective1);

@@ -291,6 +291,33 @@ public class LevelJobTests : GameTest
         Assert.Equal(215, Model.GetGold());
         Assert.Equal(10f, Model.GetWood());
     }
+
+    // ---- J18 the weekly challenge ----
+
+    [Fact]
+    public void TheWeeklyButtonPlaysTheWeeksLevelInTheWeeklySlotWhoseWinCountsForTheWeekOnly()
+    {
+        Boot();
+        Player.m_weeklyLevel = "LEVEL_2";   // as the server's player record names it
+        MapScene map = Map();
+
+        map.OnWeeklyLevel();
+        Assert.Equal(Text("LEVEL_WEEKLY"), map.txtLevelName.text);
+        Assert.Equal("100%", map.LevelPopup.kWeeklyText.text);
+        Assert.Equal("LEVEL_2", Model.GetLevelByName("LEVEL_1").next);
+        map.OnPlay();
+        Frames(10);
+        Assert.Equal("SceneGame", Loading());
+
+        Assert.True(Model.StartLevel());
+        Assert.Equal("LEVEL_WEEKLY", Model.GetLevelName());
+        Model.CompletedLevel();
+        Frames(2);
+        Assert.Equal(1, Player.m_weeklyWins);
+        Assert.Equal(new[] { true, false, false }, Model.GetPlayerStars(0));
+        Assert.Equal("LEVEL_1", Player.m_nextLevel);
+        Assert.Equal(0, Model.GetUnlockedLevels());
+    }
 }
 
 /// <summary>
