@@ -4,29 +4,16 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// A booted game playing a level without its scene: the battle objects the combat code looks up
+/// A booted game playing a shipped level without its scene: the battle objects the combat code looks up
 /// (CombatActors with enemy, gate and bridge prefabs, the prefabs it asks BootMgr for, the battle
 /// lights and grounds), and CombatHero with no hero rigs, so the model finds no hero actors.
 /// </summary>
 public abstract class CombatJobTestsWorld : GameTest
 {
-    // The tests' levels and what they name; their enemies are of families with no first-time
-    // entry, so no introduction holds the combat.
-    protected const string Data = @"{
+    // A heal for the party, which no shipped consumable gives.
+    protected const string Heal = @"{
 ""powerups"": {""P_HEAL"": {""special"":""heal"",""hero"":""All""}},
-""store_items"": {""CONS_HEAL"": {""powerup"":""P_HEAL"",""category"":""powerup"",""cost"":10,""quantity"":1}},
-""matches"": {""fpstart"": {""special"":""fpstart""}, ""fpend"": {""special"":""fpend""}, ""fpfinal"": {""special"":""fpfinal""}},
-""quickTimeEvents"": {""QTE1"": {""health"":15,""count"":3,""duration"":5,""damage"":2,""reward"":""REWARD_TROPHY"",""penaltyHealth"":4,""penaltyDamage"":3,""decayHealth"":5,""decayCount"":1,""decayDuration"":2}},
-""cells"": {""g"": {""category"":""gate"",""next"":""0""}},
-""spawns"": {""SP"": {""blocks"":""B_BRUTE"",""max"":2}},
-""types"": {""Brute1"": {""base"":""Brute"",""prefab"":""Warrior1"",""health"":20,""qte"":""QTE1""},
-  ""Gate1"": {""base"":""Gate"",""prefab"":""Destruct01"",""onReady"":""grid"",""spawns"":""SP""},
-  ""Bridge1"": {""base"":""Bridge"",""prefab"":""Construct01"",""onReady"":""construct"",""construct"":2}},
-""blocks"": {""B_BRUTE"": {""type"":""Brute1""}, ""B_GATE"": {""type"":""Gate1"",""grid"":""g,g,g""}, ""B_BRIDGE"": {""type"":""Bridge1""}},
-""sequences"": {""S_GATE"": ""B_START;B_GATE;B_END"", ""S_BRIDGE"": ""B_START;B_BRIDGE;B_END"", ""S_BRUTE"": ""B_START;B_BRUTE;B_END""},
-""battles"": {""BATTLE_GATE"": {""sequence"":""S_GATE""}, ""BATTLE_BRIDGE"": {""sequence"":""S_BRIDGE""}, ""BATTLE_BRUTE"": {""sequence"":""S_BRUTE""}},
-""levels"": {""LEVEL_GATE"": {""level"":3,""battle"":""BATTLE_GATE""}, ""LEVEL_BRIDGE"": {""level"":3,""battle"":""BATTLE_BRIDGE""},
-  ""LEVEL_BRUTE"": {""level"":3,""battle"":""BATTLE_BRUTE""}, ""LEVEL_PRINCESS"": {""level"":3,""battle"":""BATTLE_BRUTE"",""princess"":2}}
+""store_items"": {""CONS_HEAL"": {""powerup"":""P_HEAL"",""category"":""powerup"",""cost"":10,""quantity"":1}}
 }";
 
     protected Transform prefabs;
@@ -78,8 +65,8 @@ public abstract class CombatJobTestsWorld : GameTest
         scene.SetActive(true);
     }
 
-    /// <summary>Boots, adds the test's data to the config, builds the battle and starts the level past the walk-in.</summary>
-    protected void Play(string level, string data = Data, Action sceneObjects = null)
+    /// <summary>Boots, adds the test's data (if any) to the config, builds the battle and starts the level past the walk-in.</summary>
+    protected void Play(string level, string data = null, Action sceneObjects = null)
     {
         BootWithPrefabs(data);
         Obj(null, "Battle", typeof(Battlefield), typeof(BattleZone), typeof(Battleground), typeof(Background));
@@ -128,13 +115,42 @@ public abstract class CombatJobTestsWorld : GameTest
     }
 }
 
-/// <summary>J10: gates, bridges, princess levels and quick-time events, on levels the tests add to the config.</summary>
+/// <summary>J10: level 3's gate with its guards' quick-time event and its boss, level 4's bridge and princess tiles.</summary>
 public class CombatJobTestsObstacles : CombatJobTestsWorld
 {
+    /// <summary>Plays level 3 until its gate holds the party with its guards out.</summary>
+    void AtTheGate(string data = null)
+    {
+        Play("LEVEL_3", data);
+        Assert.True(Until(() => combat.m_mobDestruction != null && combat.m_pendingSpawns == 0 && combat.m_state == M3CombatState.PlayerWaitMatch));
+    }
+
+    /// <summary>A move whose match the board hands over (a tile that reached the bottom row is a one-tile match).</summary>
+    void Move(TileType tile, string match, int length)
+    {
+        combat.MakePlayerMove();
+        var attack = new M3HeroAttack();
+        model.MatchAttack(attack, (int)tile, match, length, 0, new M3ChainData("live"));
+        model.QueueAttack(attack);
+        combat.MoveComplete();
+    }
+
+    /// <summary>What the hero actors and the board do: each attack is played at once, and a construction or princess powerup counts its tile.</summary>
+    void PartyAndBoard()
+    {
+        model.eventAttack += new DordaZo.EventDelegate(e => model.eventHeroAttackNext.Dispatch());
+        model.eventPowerup += new DordaZo.EventDelegate(e =>
+        {
+            string special = ((M3PowerupEvent)e).m_kPowerup.special;
+            if (special == "construction") model.ConstructionTileAtBottom();
+            if (special == "princess") model.PrincessTileAtBottom();
+        });
+    }
+
     [Fact]
     public void AGateReachedSendsOutItsGuardsAndFallsWithItsGridEndingTheDestruction()
     {
-        Play("LEVEL_GATE");
+        Play("LEVEL_3");
         int spawned = 0, fallen = 0, ended = 0;
         model.eventSpawnNpc += new DordaZo.EventDelegate(e => ++spawned);
         model.eventGateDestroyed += new DordaZo.EventDelegate(e => ++fallen);
@@ -159,23 +175,21 @@ public class CombatJobTestsObstacles : CombatJobTestsWorld
     [Fact]
     public void ABridgeLetsTheHeroesAttackAndFallsWhenItsConstructionTilesReachTheBottom()
     {
-        Play("LEVEL_BRIDGE");
+        Play("LEVEL_4");
         int attacks = 0, ended = 0;
         model.eventConstructionEnd += new DordaZo.EventDelegate(e => ++ended);
         Assert.True(Until(() => combat.m_mobConstruction != null && combat.m_state == M3CombatState.PlayerWaitMatch));
         M3Mob bridge = combat.m_mobConstruction;
-        // A move whose match the party plays at once (what the board and the hero actors do).
-        model.eventAttack += new DordaZo.EventDelegate(e => { ++attacks; model.eventHeroAttackNext.Dispatch(); });
-        combat.MakePlayerMove();
-        var attack = new M3HeroAttack();
-        model.MatchAttack(attack, (int)TileType.TILE_SWORD, "sword3", 3, 2, null);
-        model.QueueAttack(attack);
-        combat.MoveComplete();
-        Assert.True(Until(() => attacks > 0, 100));
+        model.eventAttack += new DordaZo.EventDelegate(e => ++attacks);
+        PartyAndBoard();
+        Move(TileType.TILE_SWORD, "sword3", 3);
+        Assert.True(Until(() => attacks > 0 && combat.m_state == M3CombatState.PlayerWaitMatch, 100));
 
-        model.ConstructionTileAtBottom();
+        Move(TileType.TILE_CONSTRUCTION, "construction1", 1);
+        Assert.True(Until(() => combat.m_state == M3CombatState.PlayerWaitMatch, 100));
         Assert.Same(bridge, combat.m_mobConstruction);
-        model.ConstructionTileAtBottom();
+        Move(TileType.TILE_CONSTRUCTION, "construction1", 1);
+        Assert.True(Until(() => ended > 0, 100));
         Assert.True(bridge.GetHealth() <= 0);
         Assert.Null(combat.m_mobConstruction);
         Assert.Equal(1, ended);
@@ -184,18 +198,20 @@ public class CombatJobTestsObstacles : CombatJobTestsWorld
     [Fact]
     public void AFailedQuickTimeEventPunishesAndComesBackEasierAndASucceededOneFreesTheBoard()
     {
-        Play("LEVEL_BRUTE");
-        Assert.True(Until(() => combat.m_state == M3CombatState.PlayerWaitMatch));
+        // The guard's shipped event (three taps in five seconds at 10 health, 10 damage), with a reward, penalties and decay.
+        AtTheGate(@"{""quickTimeEvents"": {""QTE_BRUTE"": {""reward"":""REWARD_TROPHY"",""penaltyHealth"":4,""penaltyDamage"":3,""decayHealth"":5,""decayCount"":1,""decayDuration"":2}}}");
         M3Mob brute = combat.m_activeMobs.Find(m => m.GetNPCType() == "Brute1");
         // The board answers each pick with a tile on it, here always a bow.
         model.eventPickQuickTimeTile += new DordaZo.EventDelegate(e => model.SetQuickTimeTile((int)TileType.TILE_BOW));
         int hero = model.GetHealth(HeroIndex.HERO_WARRIOR), gold = model.GetGold();
 
         brute.Damage(null, HeroIndex.HERO_WARRIOR, 6, M3AttackType.ATTACK_NORMAL);
+        Assert.False(model.HasQuickTimeEvent());
+        brute.Damage(null, HeroIndex.HERO_WARRIOR, 5, M3AttackType.ATTACK_NORMAL);
         Assert.True(model.HasQuickTimeEvent());
         Assert.True(model.CheckQuickTimeMatch((int)TileType.TILE_SWORD));
         Assert.False(model.HasQuickTimeEvent());
-        Assert.Equal(18, brute.GetHealth());
+        Assert.Equal(13, brute.GetHealth());
         Assert.Equal(hero - 3, model.GetHealth(HeroIndex.HERO_WARRIOR));
 
         // After a failure the event waits for lower health and asks for fewer taps in longer time.
@@ -209,7 +225,7 @@ public class CombatJobTestsObstacles : CombatJobTestsWorld
         model.CheckQuickTimeMatch((int)TileType.TILE_BOW);
         model.CheckQuickTimeMatch((int)TileType.TILE_BOW);
         Assert.Equal(gold + 10, model.GetGold());
-        Assert.Equal(8, brute.GetHealth());
+        Assert.True(brute.GetHealth() < 0);
         // Done: the board's taps are its own again.
         Assert.False(model.HasQuickTimeEvent());
         Assert.False(model.CheckQuickTimeMatch((int)TileType.TILE_BOW));
@@ -219,20 +235,45 @@ public class CombatJobTestsObstacles : CombatJobTestsWorld
     [Fact]
     public void EnoughPrincessTilesAtTheBottomBringThePrincessAndWinThePrincessLevel()
     {
-        Play("LEVEL_PRINCESS");
+        Play("LEVEL_4");
         int won = 0;
         model.eventLevelCompleted += new DordaZo.EventDelegate(e => ++won);
         Assert.True(Until(() => combat.m_state == M3CombatState.PlayerWaitMatch));
-        // The party plays each attack at once (what the hero actors do).
-        model.eventAttack += new DordaZo.EventDelegate(e => model.eventHeroAttackNext.Dispatch());
-        combat.MakePlayerMove();
-        model.PrincessTileAtBottom();
+        PartyAndBoard();
+        Move(TileType.TILE_PRINCESS, "princess1", 1);
+        Assert.True(Until(() => combat.m_state == M3CombatState.PlayerWaitMatch, 100));
         Assert.True(combat.AllowDeathResponses());
-        model.PrincessTileAtBottom();
-        Assert.False(combat.AllowDeathResponses());
-        combat.MoveComplete();
+        Move(TileType.TILE_PRINCESS, "princess1", 1);
         Assert.True(Until(() => won > 0, 100));
+        Assert.False(combat.AllowDeathResponses());
         Assert.Equal(M3CombatState.End, combat.m_state);
+    }
+
+    [Fact]
+    public void TheBossBehindTheGateIsHurtOnlyAfterAMatchOnItsAreaAndTakesItsAreaWithItWhenItFalls()
+    {
+        AtTheGate();
+        // Past the gate (its guards beaten, its grid matched), the next move walks the party to the boss.
+        foreach (M3Mob guard in combat.m_activeMobs.FindAll(m => m.GetNPCType() == "Brute1"))
+            guard.Damage(null, HeroIndex.HERO_WARRIOR, 20, M3AttackType.ATTACK_NORMAL);
+        for (int col = 0; col < 3; ++col) model.MatchAt("sword", col, 0);
+        PartyAndBoard();
+        Move(TileType.TILE_CAKE, "cake3", 3);
+        Assert.True(Until(() => combat.m_mobDestruction != null && combat.m_state == M3CombatState.PlayerWaitMatch));
+        M3Mob boss = combat.m_mobDestruction;
+        Assert.True(boss.m_boss);
+        Assert.Equal(M3BossMode.ON, combat.GetBossMode());
+        Assert.False(boss.Damage(null, HeroIndex.HERO_WARRIOR, 10, M3AttackType.ATTACK_NORMAL));
+
+        // A match on the boss's area opens it to the heroes' strikes for the turn.
+        combat.MakePlayerMove();
+        Assert.Equal("P_BOSSAREA", model.MatchAt("sword", 1, 0));
+        combat.MoveComplete();
+        Assert.True(Until(() => boss.m_vulnerable > 0, 100));
+        Assert.True(boss.Damage(null, HeroIndex.HERO_WARRIOR, 30, M3AttackType.ATTACK_NORMAL));
+        Assert.True(boss.GetHealth() < 0);
+        Assert.Null(combat.GetCombatCell(1, 0));
+        Assert.Equal(M3BossMode.OFF, combat.GetBossMode());
     }
 }
 
@@ -242,7 +283,7 @@ public class CombatJobTestsConsumables : CombatJobTestsWorld
     [Fact]
     public void AConsumablePressedOnTheHudIsUsedAndAnEmptyOneIsBoughtInTheLevelBothSaved()
     {
-        Play("LEVEL_BRUTE");
+        Play("LEVEL_3");
         // The game scene's part in this job: its board, pause button and buy dialog (its own
         // start-up, the whole HUD, is not part of the job, so the scene object stays inactive).
         GameObject sceneObject = Obj(null, "SceneGame");
@@ -283,7 +324,7 @@ public class CombatJobTestsConsumables : CombatJobTestsWorld
     [Fact]
     public void CakeEarnsAPrincessChargeThatTheBoardSpendsAndAHealingConsumableHealsTheParty()
     {
-        Play("LEVEL_BRUTE");
+        Play("LEVEL_3", Heal);
         var board = new System.Collections.Generic.List<string>();
         model.eventPowerup += new DordaZo.EventDelegate(e => board.Add(((M3PowerupEvent)e).m_kPowerup.special));
         M3ConsumableData charge = model.GetConsumableByName("HIDDEN_FPMODE");

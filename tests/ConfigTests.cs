@@ -57,7 +57,7 @@ public class ConfigTests : GameTest
         Assert.Same(Model.GetMapRegionById("REGION_2"), Model.GetMapRegionForLevel(2));
         Assert.Same(Model.GetMapRegionById("REGION_1"), Model.GetMapRegionForLevel(1));
         Assert.Equal(1, Model.GetMapRegionById("REGION_1").lastLevel);
-        Assert.Null(Model.GetMapRegionForLevel(3));
+        Assert.Null(Model.GetMapRegionForLevel(5));
         Assert.Equal("LEVEL_2", Model.GetLevelByName("LEVEL_1").next);
 
         M3BattleData battle = Model.GetBattleByName(level.battle[0]);
