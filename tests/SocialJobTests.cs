@@ -219,13 +219,19 @@ public class SocialJobTestsBridges : SocialJobTests
         return map;
     }
 
-    /// <summary>Wins level 1 as J13 does: two of its objectives met, two stars, region 2 open.</summary>
-    void WinLevelOne()
+    /// <summary>Wins a level as J13 does, which opens the next region.</summary>
+    void Win(string level)
     {
-        Model.SetNextLevelName("LEVEL_1");
+        Model.SetNextLevelName(level);
         Assert.True(Model.StartLevel());
         Model.CompletedLevel();
         Frames(2);
+    }
+
+    /// <summary>Wins level 1: two of its objectives met, two stars, region 2 open.</summary>
+    void WinLevelOne()
+    {
+        Win("LEVEL_1");
         Assert.Equal(2, Model.GetTotalStars());
     }
 
@@ -257,15 +263,19 @@ public class SocialJobTestsBridges : SocialJobTests
     }
 
     [Fact]
-    public void ARegionNeedingOnlyFriendsOffersFriendsOrGold_GoldPaysTheMissingFriendsOnceAndARefusedBuildCanBeRetried()
+    public void TheThirdRegionNeedsAFriendsTeam_GoldPaysTheMissingFriendsOnceAndARefusedBuildCanBeRetried()
     {
-        BootWith("\"maps\":{\"REGION_2\":{\"friends\":2,\"bridge\":0}}", online: true);
+        BootWith(online: true);
         LogIn();
         WinLevelOne();
+        Win("LEVEL_2");
+        Assert.Equal(3, Player.m_iRegions);
+        M3LevelData levelThree = Model.GetLevelByName("LEVEL_3");
+        Assert.Equal(M3LevelStatus.NEED_REGION_BRIDGE, Model.CanStartLevel(levelThree));
         MapScene map = Map();
         UnlockRegionDialog dialog = map.unlockRegionDialog;
-        map.OnLevel(LevelTwo);
-        Assert.True(StepUntil(() => Player.GetBridgeTeam("REGION_2").status == M3BridgeTeamStatus.STARTED));
+        map.OnLevel(levelThree);
+        Assert.True(StepUntil(() => Player.GetBridgeTeam("REGION_3").status == M3BridgeTeamStatus.STARTED));
         Assert.Contains("required=2", Called("bridgeTeamStart"));
         Assert.Equal(Mgr<LocalizationMgr>.inst.StringLookup("UnlockLevelGoldNeeded", new Hashtable { { "value", "10" } }), dialog.txtGoldAmt.text);
 
@@ -279,19 +289,20 @@ public class SocialJobTestsBridges : SocialJobTests
         map.friendsPopup.OnCancel();
 
         replies["bridgeTeamBuild"] = "{\"error\":\"ErrorNetworkTimeout\"}";
-        map.OnLevel(LevelTwo);
+        map.OnLevel(levelThree);
         dialog.OnGold();
         Assert.True(StepUntil(() => dialog.errorDialog.IsOpen()));
         Assert.Equal(Text("BridgeTeam_ErrorTitle"), dialog.errorDialog.txtTitle.text);
         Assert.False(Player.IsBridgeUnlocked(0));
         Assert.Equal(190, Model.GetGold());
-        Assert.Equal(true, ((Hashtable)((Hashtable)Saved()["bt"])["REGION_2"])["completed"]);
+        Assert.Equal(true, ((Hashtable)((Hashtable)Saved()["bt"])["REGION_3"])["completed"]);
 
         replies.Remove("bridgeTeamBuild");
-        map.OnLevel(LevelTwo);
+        map.OnLevel(levelThree);
         dialog.OnGold();
         Assert.True(StepUntil(() => Player.IsBridgeUnlocked(0)));
         Assert.Equal(190, Model.GetGold());
+        Assert.Equal(M3LevelStatus.OPEN, Model.CanStartLevel(levelThree));
     }
 
     [Fact]
