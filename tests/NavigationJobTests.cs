@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -342,28 +341,22 @@ public class NavigationJobTestsSupportPages : NavigationJobTests
     }
 
     [Fact]
-    public void CreditsListTheCreditsFileRowByRowUnderTheirCategoriesAndCancelReturnsToOptions()
+    public void CreditsListTheShippedCreditsRowByRowUnderTheirCategoriesAndCancelReturnsToOptions()
     {
         Boot();
-        string shipped = Resources.root;
-        Resources.root = dataPath;
-        File.WriteAllText(Path.Combine(dataPath, "credits_English.txt"), "[header]Studio\r\n[header2]Art\r\nAnn\r\n\r\n[Title]Lead\r\n[odd]Bob\r\n");
-        try
-        {
-            HubWith(out CreditsScene credits);
-            credits.kHeader1 = Build<UILabel>("Header1", null, false).transform;
-            credits.kHeader2 = Build<UILabel>("Header2", null, false).transform;
-            credits.kText = Build<UILabel>("Text", null, false).transform;
-            options.OnCredits();
-            Frames(8);
-        }
-        finally { Resources.root = shipped; }
+        HubWith(out CreditsScene credits);
+        credits.kHeader1 = Build<UILabel>("Header1", null, false).transform;
+        credits.kHeader2 = Build<UILabel>("Header2", null, false).transform;
+        credits.kText = Build<UILabel>("Text", null, false).transform;
+        options.OnCredits();
+        Frames(14);
 
         CreditsScene page = (CreditsScene)MasterUIScene.inst.GetCurrentPage();
         Assert.Equal("Credits", page.m_tTitle.text);
         var rows = new List<string>();
         foreach (Transform row in page.kScrollList.transform) rows.Add(row.GetComponent<UILabel>().text + "@" + row.localPosition.y + "x" + row.localScale.x);
-        Assert.Equal(new[] { "Studio@0x1", "Art@-40x1", "Ann@-80x0.8", "Lead@-120x1", "[odd]Bob@-160x0.8" }, rows);
+        Assert.Equal(new[] { "Parts of this project@0x1", "Framework@-40x1", "CyvoRa@-80x0.8", "Game@-120x1", "The match-3 battle game@-160x0.8",
+            "Stand-ins@-200x1", "The engine stand-in@-240x0.8", "The console player@-280x0.8", "The game server stand-in@-320x0.8" }, rows);
         Key(KeyCode.Escape);
         Assert.Equal(SceneName.OPTIONS, MasterUIScene.inst.kCurrSceneName);
     }
