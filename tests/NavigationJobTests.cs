@@ -355,7 +355,7 @@ public class NavigationJobTestsSupportPages : NavigationJobTests
         Assert.Equal("Credits", page.m_tTitle.text);
         var rows = new List<string>();
         foreach (Transform row in page.kScrollList.transform) rows.Add(row.GetComponent<UILabel>().text + "@" + row.localPosition.y + "x" + row.localScale.x);
-        Assert.Equal(new[] { "Parts of this project@0x1", "Framework@-40x1", "CyvoRa@-80x0.8", "Game@-120x1", "The match-3 battle game@-160x0.8",
+        Assert.Equal(new[] { "Parts of this project@0x1", "Framework@-40x1", "The framework of managers and events@-80x0.8", "Game@-120x1", "The match-3 battle game@-160x0.8",
             "Stand-ins@-200x1", "The engine stand-in@-240x0.8", "The console player@-280x0.8", "The game server stand-in@-320x0.8" }, rows);
         Key(KeyCode.Escape);
         Assert.Equal(SceneName.OPTIONS, MasterUIScene.inst.kCurrSceneName);
