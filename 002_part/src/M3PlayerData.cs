@@ -1202,10 +1202,13 @@ public class M3PlayerData
 					case "staminaFree":
 					{
 						m_staminaFree = OlMathUtils.TryParse( value, m_staminaFree );
-						// A positive free value becomes a stamina rental of that many minutes from
-						// now on the server's clock, matching AddFreeStamina.
+						// A positive free value becomes a new stamina rental of that many minutes from
+						// now, through AddFreeStamina.
 						if( m_staminaFree > 0 )
-							m_rentalStamina = new M3Rental( 0, TimeUtils.UTCDateTimeToUnixTimestamp( DateTime.UtcNow.AddSeconds( M3Server.deltaSeconds ).AddMinutes( m_staminaFree ) ), 1 );
+						{
+							m_rentalStamina = new M3Rental( 0, 0, 0 );
+							AddFreeStamina( m_staminaFree );
+						}
 						break;
 					}
 
