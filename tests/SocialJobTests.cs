@@ -477,16 +477,19 @@ public class SocialJobTestsItems : SocialJobTests
     }
 
     [Fact]
-    public void TheStaminaNotificationIsScheduledAnHourAheadWithItsTexts_AndAnotherParseReplacesIt()
+    public void EachNotificationIsScheduledOnceAheadWithItsTexts_AStoredDeltaAddsOneAndAnotherParseReplacesIt()
     {
-        BootWith();
-        LocalNotification scheduled = Assert.Single(NotificationServices.scheduledLocalNotifications);
-        Assert.Equal("Your stamina is full again.", scheduled.alertBody);
-        Assert.Equal("Play", scheduled.alertAction);
-        Assert.InRange((scheduled.fireDate - DateTime.Now).TotalMinutes, 59, 60);
+        BootWith("\"notifications\":{\"N_ECON\":{\"hours\":6,\"text\":\"N_ECON_TEXT\"}}");
+        Assert.Equal(2, NotificationServices.scheduledLocalNotifications.Length);
+        LocalNotification stamina = Assert.Single(NotificationServices.scheduledLocalNotifications, n => n.alertBody == "Your stamina is full again.");
+        Assert.Equal("Play", stamina.alertAction);
+        Assert.InRange((stamina.fireDate - DateTime.Now).TotalMinutes, 59, 60);
+        LocalNotification econ = Assert.Single(NotificationServices.scheduledLocalNotifications, n => n.alertBody == Text("N_ECON_TEXT"));
+        Assert.InRange((econ.fireDate - DateTime.Now).TotalMinutes, 359, 360);
 
         Model.ProcessConfig((Hashtable)MiniJSON.JsonDecode("{\"notifications\":{\"N_STAMINA\":{\"hours\":2}}}"));
-        scheduled = Assert.Single(NotificationServices.scheduledLocalNotifications);
-        Assert.InRange((scheduled.fireDate - DateTime.Now).TotalMinutes, 119, 120);
+        Assert.Equal(2, NotificationServices.scheduledLocalNotifications.Length);
+        stamina = Assert.Single(NotificationServices.scheduledLocalNotifications, n => n.alertBody == "Your stamina is full again.");
+        Assert.InRange((stamina.fireDate - DateTime.Now).TotalMinutes, 119, 120);
     }
 }

@@ -4161,11 +4161,11 @@ public class M3Model : GameModel
 
             kItem.Parse(data[key] as Hashtable);
             m_notifications[key] = kItem;
-            
-            // Each notification is scheduled as soon as it is parsed, so parsing again reschedules
-            // it.
-            kItem.Schedule();
         }
+
+        // Initialize cancelled every schedule, so each notification is scheduled again, once.
+        foreach (M3Notification kNotification in m_notifications.Values)
+            kNotification.Schedule();
     }
 
     /// @internal Handle the JSON parsing.
