@@ -10,7 +10,8 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        int frameLimit = args.Length > 0 ? int.Parse(args[0]) : int.MaxValue;
+        string limit = Array.Find(args, arg => int.TryParse(arg, out _));
+        int frameLimit = limit != null ? int.Parse(limit) : int.MaxValue;
         const float frameSeconds = 1f / 30f;
 
         new GameObject("_BootMgr").AddComponent(Array.IndexOf(args, "--vita") < 0 ? typeof(GameBootMgr) : typeof(VitaBootMgr));
