@@ -238,7 +238,7 @@ namespace CyvoRa {
                     // nLength counts characters, not bytes; the encoded text must fit within quota
                     // or GetBytes throws.
                     int nLength = strData.Length;
-                    System.Text.Encoding.UTF8.GetBytes(strData, 0, nLength, archive.buffer, 0);
+                    nLength = System.Text.Encoding.UTF8.GetBytes(strData, 0, nLength, archive.buffer, 0);
                     yield return null;
 
                     // Fill the remainder with nulls..
@@ -287,9 +287,9 @@ namespace CyvoRa {
             archive.saved = true;
             archive.error = true;
 
-            // dataTooBig queues a new attempt on the same slot at once, with no dialog.
+            // dataTooBig moves on to the next slot at once, with no dialog; the slot stays dirty.
             if(kError.lastError == ErrorCode.dataTooBig) {
-                BootMgr.inst.PushJob(JobSave(m_active, false), BootMgr.JobPriority.Medium);
+                BootMgr.inst.PushJob(JobSave(m_active + 1, false), BootMgr.JobPriority.Medium);
             }
             else {
                 Mgr<DialogMgr>.inst.eventButtonYes += OnSaveRetry;
