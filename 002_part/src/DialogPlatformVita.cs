@@ -75,6 +75,8 @@ public class DialogPlatformVita : IDialogPlatform
 		while (Common.IsDialogOpen)		yield return null;
 		Common.ShowUserMessage3Button(true, strMsg, strButton1, strButton2, strButton3);
 		while (Common.IsDialogOpen)		yield return null;
+		
+		Mgr<DialogMgr>.inst.eventClose.Dispatch();
 	}
 
 	public override void ShowDialogYesNo(string strMsg, BootMgr.JobPriority kPriority)

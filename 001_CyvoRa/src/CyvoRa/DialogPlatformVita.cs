@@ -98,6 +98,8 @@ namespace CyvoRa
       // Keeps the job alive until the dialog closes so later queued jobs do not open over it.
       while (Sony.Vita.Dialog.Common.IsDialogOpen)
         yield return null;
+
+      Mgr<DialogMgr>.inst.eventClose.Dispatch();
     }
 
     public override void ShowDialogYesNo(string strMsg, BootMgr.JobPriority kPriority)
