@@ -4,6 +4,7 @@ using Boo.Lang;
 using UnityEngine;
 using DordaZo;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// A blocking unit in a combat lane. Positions and ranges are stored in thousandths of a config
@@ -197,9 +198,9 @@ public class M3Mob
         onReady = string.Empty;
         // The config values are in whole units. They are scaled by 1000 to match m_position, so an
         // NPCStartRange of 8 gives 8000. The NPCCloseLimit is a count and is not scaled.
-        TRIGGER_RANGE = (int)(float.Parse(M3Model.instance.m_data["NPCStartRange"]) * 1000);
-        CLOSE_NPC_LIMIT = (int)float.Parse(M3Model.instance.m_data["NPCCloseLimit"]);
-        BLOCKING_RANGE = (int)(float.Parse(M3Model.instance.m_data["NPCBlockingRange"]) * 1000);
+        TRIGGER_RANGE = (int)(float.Parse(M3Model.instance.m_data["NPCStartRange"], CultureInfo.InvariantCulture) * 1000);
+        CLOSE_NPC_LIMIT = (int)float.Parse(M3Model.instance.m_data["NPCCloseLimit"], CultureInfo.InvariantCulture);
+        BLOCKING_RANGE = (int)(float.Parse(M3Model.instance.m_data["NPCBlockingRange"], CultureInfo.InvariantCulture) * 1000);
         m_speedMultiplier = 1;
     }
 
@@ -1586,10 +1587,10 @@ public class M3Mob
             switch (m_kAttack.special)
             {
                 case "teleport":
-                    SpecialTeleport(float.Parse(m_kAttack.specialArgs[0]));
+                    SpecialTeleport(float.Parse(m_kAttack.specialArgs[0], CultureInfo.InvariantCulture));
                     break;
                 case "retreat":
-                    SpecialRetreat(float.Parse(m_kAttack.specialArgs[0]));
+                    SpecialRetreat(float.Parse(m_kAttack.specialArgs[0], CultureInfo.InvariantCulture));
                     break;
                 case "heal":
                     SpecialHeal(m_kAttack.specialArgs[0], int.Parse(m_kAttack.specialArgs[1]));

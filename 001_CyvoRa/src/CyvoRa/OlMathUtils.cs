@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace CyvoRa
@@ -108,9 +109,9 @@ namespace CyvoRa
 		public static float TryParse(string sValue, float v)
 		{
 			float f = 0.0f;
-			// Parsing uses the current culture's decimal separator. A null or invalid string
+			// Parsing uses the invariant culture's decimal separator. A null or invalid string
 			// returns v unchanged.
-			if (float.TryParse(sValue, out f))
+			if (float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out f))
 			{
 				v = f;
 			}
