@@ -521,7 +521,7 @@ public class SoundMgr : Mgr<SoundMgr>
             {
                 PlayMusicDef(kSoundSource.soundDef, true);
             }
-            else if(m_strFollowedBy!=null)
+            else if((m_strFollowedBy!=null) && (m_kPlayMusicSource==kSoundSource))
             {
                 PlayMusic(m_strFollowedBy, m_bFollowedByCrossFade);
             }
