@@ -59,7 +59,7 @@ public class DebugLogger
 	/// </summary>
 	public void Log(object message, UnityEngine.Object context = null)
 	{
-        string strLog = DebugInternal.GetLoggingParentMethod() + message.ToString();
+        string strLog = DebugInternal.GetLoggingParentMethod() + (message == null ? "Null" : message.ToString());
         if(eventLog.Dispatch(eventdata.Init(strLog, context)))
         {
 	        string str = "[Log] " + strLog;
@@ -79,7 +79,7 @@ public class DebugLogger
 
 	public void LogEditor(object message, UnityEngine.Object context = null)
 	{
-        string strLog = DebugInternal.GetLoggingParentMethod() + message.ToString();
+        string strLog = DebugInternal.GetLoggingParentMethod() + (message == null ? "Null" : message.ToString());
         if(eventLog.Dispatch(eventdata.Init(strLog, context)))
         {
         	string str = "[Editor] " + strLog;
@@ -90,7 +90,7 @@ public class DebugLogger
 
     public void LogWarning(object message, UnityEngine.Object context = null)
 	{
-        string strLog = DebugInternal.GetLoggingParentMethod() + message.ToString();
+        string strLog = DebugInternal.GetLoggingParentMethod() + (message == null ? "Null" : message.ToString());
         if(eventWarning.Dispatch(eventdata.Init(strLog, context)))
         {
 	        string str = "[Warning] " + strLog;
@@ -104,7 +104,7 @@ public class DebugLogger
 
     public void LogError(object message, UnityEngine.Object context = null)
 	{
-        string strLog = DebugInternal.GetLoggingParentMethod() + message.ToString();
+        string strLog = DebugInternal.GetLoggingParentMethod() + (message == null ? "Null" : message.ToString());
         if(eventError.Dispatch(eventdata.Init(strLog, context)))
         {
 	        string str = "[ERROR] " + strLog;
