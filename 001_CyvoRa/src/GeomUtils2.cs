@@ -28,9 +28,8 @@ public class GeomUtils2
 	// Check whether the specified rectangle is empty or not.
 	public static bool RectEmpty(Rect rc)
 	{
-		// Only an exact zero size counts as empty; a negative size from a disjoint overlap returns
-		// false.
-		return rc.width == 0.0f || rc.height == 0.0f;
+		// A zero or negative size counts as empty; a disjoint overlap has a negative size.
+		return rc.width <= 0.0f || rc.height <= 0.0f;
 	}
 	
 	// Get the physical trajectory for the given point moving under a gravity force.
