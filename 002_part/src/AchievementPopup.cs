@@ -55,6 +55,7 @@ public class AchievementPopup : RBPopup
 			break;
 		}
 		case 0: {
+			OnDone();
 			return;
 		}}
 		Show();
@@ -93,8 +94,9 @@ public class AchievementPopup : RBPopup
 		// order.
 		if( m_list.Count > 0 )
 		{
-			Popup( m_list[0], null );
+			string sNext = m_list[0];
 			m_list.RemoveAt(0);
+			Popup( sNext, null );
 		}
 	}
 }
