@@ -456,7 +456,13 @@ public class AnimationHandler : MonoBehaviour
 		}
 
 		if (kAnimList.Count > 0)
-			FadeIn(kAnimList[0]);
+		{
+			var topmodestate = GetModeState(kAnimList[0].anim);
+			if (topmodestate.current == AnimMode.Stopping && kAnimList[0].marker <= topmodestate.marker)
+				kAnimList.RemoveAt(0);
+			else
+				FadeIn(kAnimList[0]);
+		}
 	}
 
 	protected virtual void FadeIn(LayerAnim kLayerAnim)
