@@ -267,7 +267,7 @@ public class ArchivePlatformVita : IArchivePlatform
 				int nLength = strData.Length;
 
 				// blit str to buffer
-				System.Text.Encoding.UTF8.GetBytes(strData, 0, nLength, archive.buffer, 0);
+				nLength = System.Text.Encoding.UTF8.GetBytes(strData, 0, nLength, archive.buffer, 0);
 				yield return null;
 
 				// clear out the rest of the buffer in atomic chunks
