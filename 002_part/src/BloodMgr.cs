@@ -62,13 +62,16 @@ public class BloodMgr : Mgr< BloodMgr >
 	}
 	
 	/// <summary>
-	/// Creates the decals object once; a set decalsPrefab field means this step is skipped.
+	/// Creates the decals object once; decalsPrefab is looked up by name only when not set.
 	/// </summary>
 	protected virtual void InitDecal()
 	{
-		if( decalsPrefab == null )
+		if( m_Decals == null )
 		{	
-			decalsPrefab = BootMgr.inst.FindPrefab( "BloodDecals" );
+			if( decalsPrefab == null )
+			{
+				decalsPrefab = BootMgr.inst.FindPrefab( "BloodDecals" );
+			}
 			
 			if( decalsPrefab != null )
 			{
