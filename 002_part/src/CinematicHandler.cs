@@ -42,8 +42,8 @@ public class CinematicHandler
 		
 		// The resting position is captured at Awake, so the layout position set in the scene is
 		// where Begin slides to.
-		moveTo = uiCinematic.transform.localPosition;
-		moveFrom = uiCinematic.transform.localPosition;
+		moveTo = transform.localPosition;
+		moveFrom = transform.localPosition;
 		
 		switch (slideType)
 		{
@@ -85,8 +85,8 @@ public class CinematicHandler
 		if (audioOnBeginStart)
 			Mgr<SoundMgr>.inst.PlayFx(audioOnBeginStart.ToString());
 		
-		// Moves the assigned transform, which can differ from the UICinematic's own object whose
-		// position was captured.
+		// Moves the assigned transform, which can differ from the UICinematic's own object and
+		// whose own position was captured.
 		iTween.MoveTo(transform.gameObject, 
             	iTween.Hash(
 					"position", moveTo,
