@@ -39,7 +39,7 @@ public class MaterialHandler : PerformanceHandler
 			{
 				Material kMaterial = kMaterialArray[ii];
 				kMaterial.shader = Mgr<MaterialMgr>.inst.GetPerformanceShader(kMaterial.shader);
-				kMaterial.renderQueue = Mgr<MaterialMgr>.inst.GetUniqueRendererQueue(kSharedMaterialArray[ii], array[i].material.shader);
+				kMaterial.renderQueue = Mgr<MaterialMgr>.inst.GetUniqueRendererQueue(kSharedMaterialArray[ii], kMaterial.shader);
 			}
 			// The edited array is assigned back so the renderer takes the changed materials.
 			array[i].materials = kMaterialArray;

@@ -55,7 +55,7 @@ public class PerformanceShader : PerformanceHandler
 					material.shader = shader;
 					// The queue is looked up from the original shared material, not from the
 					// instance.
-					material.renderQueue = Mgr<MaterialMgr>.inst.GetUniqueRendererQueue(sharedMaterials[i], renderer.material.shader);
+					material.renderQueue = Mgr<MaterialMgr>.inst.GetUniqueRendererQueue(sharedMaterials[i], material.shader);
 					result = true;
 				}
 				renderer.materials = materials;
