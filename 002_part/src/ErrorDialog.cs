@@ -84,7 +84,7 @@ public class ErrorDialog : MonoBehaviour
 	public virtual void HideIf(ErrorDialogCategory category)
 	{
 		// Lets callers dismiss only errors of their own category without closing unrelated ones.
-		if (m_category == category) HideErrorDialog();
+		if (m_category == category && IsOpen()) HideErrorDialog();
 	}
 	
 	public virtual void HideErrorDialog()
