@@ -32,7 +32,7 @@ public class FactionEscort : FactionHero
         // villagers and VillagerRevive puts it back here.
         grandparent = this.transform.parent.parent;
         // Heroes shown in the UI get no health bar, so healthBar stays null for them and
-        // ShowHealthUi would throw.
+        // ShowHealthUi does nothing.
         if (healthstate.state != VillagerHealthState.HealthState.ui)
         {
             Component prop = (Component)RigUtils.AttachProp(BootMgr.inst.FindPrefab("HeroHealthBar"), this.transform.parent.parent, false);
@@ -146,6 +146,7 @@ public class FactionEscort : FactionHero
 
     public override void ShowHealthUi(bool bShow)
     {
-        healthBar.gameObject.SetActive(bShow);
+        if (healthBar != null)
+            healthBar.gameObject.SetActive(bShow);
     }
 }
