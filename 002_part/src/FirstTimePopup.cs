@@ -55,6 +55,7 @@ public class FirstTimePopup : RBPopup
 		// destroyed while a hint is open.
 		M3Model.instance.eventCombatState -= OnCombatState;
 		M3Model.instance.eventFPMode -= OnFPMode;
+		M3Model.instance.eventConsumable -= OnConsumable;
 		M3Model.instance.eventHideFirstTime -= OnHide;
 		M3Model.instance.eventCancelFirstTime -= OnCancel;
 	}
