@@ -273,6 +273,7 @@ public virtual void UpdateBT()
 	int i;
 	int paidCount = 0;
 	int acceptedCount = 0;
+	int invitedIndex = 0;
 	int iBuyFriend = M3Model.instance.GetBridgeExtraFriendGold();
 	int iMaxFriends = m_aFriends.Length;
 	BridgeTeamFriend bridgeFriend = null;
@@ -308,19 +309,20 @@ public virtual void UpdateBT()
 		else
 		{
 			bridgeFriend.SetEmpty(iBuyFriend);
-			// Skips invitees who already accepted, since they were shown above; paidCount doubles
-			// as the count of skipped entries.
-			while(m_bt.aInvited.Count > i - paidCount)
+			// Skips invitees who already accepted, since they were shown above; invitedIndex
+			// tracks the next invitee not yet placed or skipped.
+			while(m_bt.aInvited.Count > invitedIndex)
 			{
-				ISocialUser friend = m_bt.aInvited[i - paidCount];
+				ISocialUser friend = m_bt.aInvited[invitedIndex];
 				
 				if(m_bt.aAccepted.Contains(friend))
 				{
-					paidCount++;
+					invitedIndex++;
 				}
 				else
 				{
 					bridgeFriend.SetInvited(iBuyFriend, friend);
+					invitedIndex++;
 					break;
 				}
 			}
