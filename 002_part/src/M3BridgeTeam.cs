@@ -42,6 +42,10 @@ public class M3BridgeTeam
 	/// </summary>
 	public virtual void Update()
 	{
+		if (status == M3BridgeTeamStatus.FINAL)
+		{
+			return;
+		}
 		if (iRequiredStars > 0)
 		{
 			if (M3Model.instance.GetTotalStars() >= iRequiredStars)
