@@ -84,8 +84,8 @@ public class M3DotData
             // carried over.
             m_next = (int)m_frequency;
             m_remaining--;
-            // If remaining started at zero it goes negative here and this never returns true.
-            if (m_remaining == 0)
+            // If remaining started at zero it goes negative here, which also counts as complete.
+            if (m_remaining <= 0)
                 return true;
         }
         return false;
