@@ -157,9 +157,9 @@ public class M3Hero
         if ( m_health > 0 )
             return 0;
 
-        // Inactive and off heroes (HERO_INACTIVE is -999, HERO_OFF is -888, both below this bound)
+        // Inactive and off heroes (HERO_INACTIVE is -999, HERO_OFF is -888, both at or below this bound)
         // cannot be revived.
-        if ( m_health <= HERO_INACTIVE )
+        if ( m_health <= HERO_OFF )
             return 0;
         
         // Revive points are applied only up to the remaining debt. With health at -10 and an
