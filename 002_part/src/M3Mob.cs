@@ -678,7 +678,7 @@ public class M3Mob
                         {
                             SetState(STATE_IDLE);
                         }
-                        else if (m_range <= m_kAttack.dmgMinRange)
+                        else if (m_kAttack != null && m_range <= m_kAttack.dmgMinRange)
                         {
                             ShiftPosition(distance);
                             eventMove.Dispatch(new M3Events(distance.ToString()));
@@ -956,10 +956,10 @@ public class M3Mob
     public virtual HeroIndex GetAttackTarget()
     {
         bool[] aTargets = GetHeroTargets(m_kCurrentAttack);
-        // Index 0 maps to HERO_RANGER here, while GetHeroTargets writes the warrior to index 0, so
-        // the returned hero may differ from the slot chosen. 9999 means there is no target.
-        return aTargets[0] ? HeroIndex.HERO_RANGER
-                : (aTargets[1] ? HeroIndex.HERO_WARRIOR
+        // Index 0 maps to HERO_WARRIOR here, matching the order GetHeroTargets writes. 9999 means
+        // there is no target.
+        return aTargets[0] ? HeroIndex.HERO_WARRIOR
+                : (aTargets[1] ? HeroIndex.HERO_RANGER
                 : (aTargets[2] ? HeroIndex.HERO_WORKER
                 : (aTargets[3] ? HeroIndex.HERO_PRIEST
                 : ((HeroIndex)9999))));
