@@ -77,11 +77,13 @@ public class M3TrophyData : ITrophy
         if (bRepeatable)
         {
             SetBestByType();
+            fProgress = 0;
             bUnlocked = false;
         }
         else if (!bUnlocked)
         {
             SetBestByType();
+            fProgress = 0;
         }
     }
     public virtual int GetIndex() 
