@@ -366,6 +366,7 @@ public class M3TypeData
             for(i = 0; i < count; i++)
             {
                 attack = m_attacks[i];
+                used = 0;
                 if (kUses != null && kUses.ContainsKey(attack.sId))
                     used = kUses[attack.sId];
                 if (used < attack.ammo && range <= attack.dmgMaxRange && range >= attack.dmgMinRange)
