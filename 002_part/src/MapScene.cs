@@ -637,12 +637,15 @@ public class MapLevel : MonoBehaviour
 			break;
 			case 1:
 				kBonusStars.spriteName = "level_Complete1";
+				kBonusStars.alpha = 1;
 			break;
 			case 2:
 				kBonusStars.spriteName = "level_Complete2";
+				kBonusStars.alpha = 1;
 			break;
 			case 3:
 				kBonusStars.spriteName = "level_Complete3";
+				kBonusStars.alpha = 1;
 			break;
 		}
 		
