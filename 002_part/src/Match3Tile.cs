@@ -687,15 +687,15 @@ public class Match3Tile : InputHandler
 	
 	public virtual Vector3[] CreateCurve(Vector3 p1, Vector3 p2, Vector3 p3, Vector3 p4, int iterations)
 	{
-		// The array always has 20 slots whatever iterations is; the float loop runs from 0 up to 1
-		// in steps of 1/iterations, so iterations must stay where the step count fits 20 entries.
+		// The array always has 20 slots whatever iterations is; the points are spread evenly from
+		// 0 to 1 inclusive over those 20 entries.
 		Vector3[] curve = new Vector3[20];
-        float INV_PER_POINT = 1.0f / iterations;
         int c = 0;
         
 		// Evaluates a cubic Bezier through p1..p4 by repeated linear interpolation (de Casteljau).
-		for (float i = 0; i <= 1.0f; i += INV_PER_POINT)
+		for (c = 0; c < curve.Length; c++)
         {
+            float i = (float)c / (curve.Length - 1);
             Vector3 ab = Vector3.Lerp(p1, p2, i);
             Vector3 bc = Vector3.Lerp(p2, p3, i);
             Vector3 cd = Vector3.Lerp(p3, p4, i);
@@ -705,7 +705,6 @@ public class Match3Tile : InputHandler
 
             Vector3 dest = Vector3.Lerp(abbc, bccd, i);
             curve[c] = dest;
-            c++;
         }
 		return curve;
 	}
