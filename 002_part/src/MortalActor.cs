@@ -371,12 +371,14 @@ public class MortalActor : VillagerActor
 		if(fourthwall)
 		{
 			if(enemy != null)
+			{
 				if(parent != null)
 				{
 					transform.parent = parent;
 					healthstate.state = VillagerHealthState.HealthState.ghosting;
 				}
-				else healthstate.state = VillagerHealthState.HealthState.deactive;
+			}
+			else healthstate.state = VillagerHealthState.HealthState.deactive;
 			BattleCamera.inst.deaths--;
 		}
 	}
