@@ -34,6 +34,7 @@ public class NPCHealthBar : MonoBehaviour
 
 	public virtual void OnDestroy()
 	{
+		SetMob(null);
 	}
 
 	/// <summary>
@@ -65,6 +66,11 @@ public class NPCHealthBar : MonoBehaviour
 		m_mob = mob;
 		if (m_mob != null)
 		{
+			if (!m_bShowable)
+			{
+				m_bShowable = true;
+				gameObject.SetActive(true);
+			}
 			m_mob.eventDamage += OnDamage;
 			m_mob.eventKilled += OnKilled;
 			m_mob.eventHeal += OnHeal;		
