@@ -37,6 +37,13 @@ public class PathGridMap
 	public virtual void Init(uint nWidth, uint nHeight)
 	{
 		m_kMap = (PathGrid[,])System.Array.CreateInstance(typeof(PathGrid), (int)nWidth, (int)nHeight);
+		for (int i = 0; i < (int)nWidth; ++i)
+		{
+			for (int j = 0; j < (int)nHeight; ++j)
+			{
+				m_kMap[i, j] = new PathGrid();
+			}
+		}
 	}
 
 	public virtual void ResetWeight(int nWeight)
