@@ -88,7 +88,7 @@ public class RndMgr : Mgr< RndMgr >
 	// ----------------------------------------------------------------------
 	public virtual float			RandomRangeFloat( float nMin, float nMax )
 	{
-		// The + 1 carries over from the int range, so for 0 and 1 the results span [0, 2).
-		return Random() * (nMax - nMin + 1) + nMin;
+		// The span is max minus min, so for 0 and 1 the results span [0, 1).
+		return Random() * (nMax - nMin) + nMin;
 	}
 }
