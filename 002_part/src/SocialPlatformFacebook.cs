@@ -139,7 +139,7 @@ public partial class SocialPlatformFacebook : ISocialPlatform
 
   /// <summary>
   /// This adds to the existing list without clearing it. The dictionary keeps the last user seen
-  /// for each id, while the list keeps every entry.
+  /// for each id, and the list holds that same user once per id.
   /// </summary>
   protected virtual void ParseFBFriends(Hashtable friends) {
     var callResult = friends["data"] as ArrayList;
@@ -167,7 +167,9 @@ public partial class SocialPlatformFacebook : ISocialPlatform
             user.m_image = DEFAULT_PROFILE_URL;
           }
 
-          m_friendsList.Add(user);
+          ISocialUser previous;
+          var index = m_friendsDict.TryGetValue(user.m_id, out previous) ? m_friendsList.IndexOf(previous) : -1;
+          if (index >= 0) m_friendsList[index] = user; else m_friendsList.Add(user);
           m_friendsDict[user.m_id] = user;
         }
       }
