@@ -18,7 +18,7 @@ public class StoreCategoryPanel : MonoBehaviour
 		int iMax = M3Model.instance.GetStoreItemCount(iCategory);
 		for (int n = 0; n < iMax && n < kItems.length; n++)
 		{
-			GameObject kOffer = NGUITools.AddChild(m_kParent.gameObject, kOfferPrefab.gameObject);
+			GameObject kOffer = NGUITools.AddChild(gameObject, kOfferPrefab.gameObject);
 			StoreOffer kOne = kOffer.GetComponent<StoreOffer>();
 			kOne.SetStoreItem(kItems[n] as M3ConsumableData, m_kStore);
 		}
