@@ -148,7 +148,7 @@ public class StoreOffer : MonoBehaviour
 			if (m_frame > 60)
 			{
 				if (CheckExcluded() == false)
-					buyButton.isEnabled = true;
+					UpdateItem();
 				m_frame = 0;
 			}
 		}
@@ -214,7 +214,10 @@ public class StoreOffer : MonoBehaviour
 		}
 
 		if (!bExcluded)
+		{
 			txtDesc.text = Mgr<LocalizationMgr>.inst.StringLookup(m_kItem.m_sId + "_desc");
+			buyButton.gameObject.SetActive(true);
+		}
 		else
 		{
 			// An excluded item hides its buy button and shows the remaining rental or status text
