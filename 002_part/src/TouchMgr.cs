@@ -80,8 +80,12 @@ public class TouchMgr : Mgr<TouchMgr> {
     // Only touches that are present are reported and always as down; a lifted finger is seen as up
     // because no touch arrives and the mouse path below reports the button state.
     if (Input.multiTouchEnabled && c > 0) {
-      for (int i = 0; i < c; ++i)
-        UpdateTouchData(i, GetMultiTouch(i).position, true);
+      for (int i = 0; i < c; ++i) {
+        Touch touch = GetMultiTouch(i);
+        // With a single tracked touch and no finger followed or adopted, nothing is reported.
+        if (maxTouches > 1 || lastTouchId != -1)
+          UpdateTouchData(i, touch.position, true);
+      }
     }
     else {
       UpdateTouchData(0, Input.mousePosition, Input.GetMouseButton(0));
