@@ -17,7 +17,6 @@ public class UIHudSpacer : MonoBehaviour
 	{
 		// Delayed so the labels have their final text and size before widths are measured.
 		Invoke("UpdateWidth",0.5f);
-		Invoke("Tester",2);
 	}
   
 	protected virtual void UpdateWidth()
