@@ -298,7 +298,7 @@ public class SoundMgr : Mgr<SoundMgr>
             {
                 this.PlayMusicDef(target.soundDef, true);
             }
-            else if (this.m_strFollowedBy != null)
+            else if ((this.m_strFollowedBy != null) && (this.m_kPlayMusicSource == target))
             {
                 this.PlayMusic(this.m_strFollowedBy, this.m_bFollowedByCrossFade);
             }
