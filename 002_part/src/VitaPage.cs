@@ -42,8 +42,8 @@ public class VitaPage : MonoBehaviour
 		// leave both unset.
 		if(kPSNLogin != null)
 		{
-			kConnectText.gameObject.SetActive(false);
-			kPSNLogin.gameObject.SetActive(false);
+			kConnectText.gameObject.SetActive(bShowPSNLogin);
+			kPSNLogin.gameObject.SetActive(bShowPSNLogin);
 		}
 	}
 	
