@@ -252,6 +252,29 @@ public class EconomyJobTestsStamina : EconomyJobTestsBase
         Assert.Equal(10, SavedInt("stamina"));
         Assert.False(refill.buyButton.gameObject.activeSelf);
         Assert.Equal(Text("STORE_FULLSTAMINA"), refill.m_kTimeLeft.text);
+
+        // Once stamina is spent again the offer's recheck brings its buy button back.
+        StartLevel1();
+        Frames(62);
+        Assert.True(refill.buyButton.gameObject.activeSelf);
+        Assert.True(refill.buyButton.isEnabled);
+    }
+
+    [Fact]
+    public void AnOfferAtItsLimitStaysDisabledWhenItsExclusionEnds()
+    {
+        BootWith("\"store_items\":{\"STAMINA_REFILL\":{\"category\":\"stamina\",\"cost\":5,\"immediate\":true,\"reward\":\"REWARD_STAMINA_FULL\",\"exclusive\":\"FullStamina\",\"limit\":1}}");
+        StartLevel1();
+        StoreScene store = EconomyJobTestsStore.BuildStore(SceneName.MAP);
+        LevelDialog popup = Build<LevelDialog>(MasterUIScene.inst.transform);
+        Frames(2);
+        popup.OnStamina();
+        StoreOffer refill = EconomyJobTestsStore.Offer(store, "STAMINA_REFILL");
+        refill.OnBuy();
+
+        StartLevel1();
+        Frames(62);
+        Assert.False(refill.buyButton.isEnabled);
     }
 
     [Fact]

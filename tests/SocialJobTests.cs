@@ -52,6 +52,20 @@ public class SocialJobTestsTrophies : SocialJobTests
     }
 
     [Fact]
+    public void TheStatsOfTheServersPlayerRecordAreMergedWithTheLocalOnesAndBothComeBackAfterARestart()
+    {
+        replies["login"] = "{\"session\":\"s1\",\"player\":{\"totalStats\":\"{\\\"deaths\\\":2}\"}}";
+        BootWith(online: true);
+        Model.IncrementStat(M3Stats.KILL);
+        Player.ForceSave();
+
+        LogIn();
+        Reboot();
+        Assert.Equal(1, Model.m_kStats.GetStat(M3Stats.KILL));
+        Assert.Equal(2, Model.m_kStats.GetStat("deaths"));
+    }
+
+    [Fact]
     public void ALevelsObjectivesCountOnlyItsOwnStatsEachMetOneShowsItsPopupAndEarnsAStarAndTheyLockAgainNextLevel()
     {
         BootWith();
