@@ -656,7 +656,7 @@ public class M3Mob
                 }
                 else
                 {
-                    // T457: Change attack type if we moved out of _this_ kAttack's range
+                    // Change attack type if we moved out of _this_ kAttack's range
                     m_kAttack = GetAttack();
 
                     // see if the attack type changed.
@@ -664,7 +664,7 @@ public class M3Mob
                     {
                         SetState(STATE_IDLE);
                         m_lastAttack = 0;
-                        m_nextAction = m_type.actionInterval;  // T1921: Should not get an attack immediately after changing type
+                        m_nextAction = m_type.actionInterval;  // Should not get an attack immediately after changing type
                         eventNextAction.Dispatch();
                         eventPrepAttack.Dispatch(new M3Events("0"));
                     }
@@ -840,7 +840,7 @@ public class M3Mob
                 bool[] targets = GetHeroTargets(kAttack);
                 M3Model.instance.DamageHeroes(targets, damage, kAttack.GetStunChance(), this);
 
-                // T476: Make sure that secondary damage is included in the initial attack
+                // Make sure that secondary damage is included in the initial attack
                 int secDamage = kAttack.GetSecondaryDamage();
                 if (secDamage > 0)
                 {
@@ -1053,7 +1053,7 @@ public class M3Mob
         // dispatches the shield event.
         bool bBlocks = BlocksAttack();
 
-        // T704: Set this guy as our most recent attacker before queueing responses
+        // Set this guy as our most recent attacker before queueing responses
         m_lastAttacker = iHero;
 
         // Knockback / Stun 
