@@ -39,7 +39,7 @@ public class FactionEnemy : VillagerFaction
 
     public override VillagerActor GetVictim()
     {
-        // The hero the mob aims at; GetActor gives null when there is none (target 9999).
+        // The hero the mob aims at; GetActor gives null when there is none (target HERO_NONE).
         return (mob != null ? CombatHero.inst.GetActor(mob.GetAttackTarget()) : null);
     }
 

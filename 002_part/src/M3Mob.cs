@@ -956,13 +956,13 @@ public class M3Mob
     public virtual HeroIndex GetAttackTarget()
     {
         bool[] aTargets = GetHeroTargets(m_kCurrentAttack);
-        // Index 0 maps to HERO_WARRIOR here, matching the order GetHeroTargets writes. 9999 means
-        // there is no target.
+        // Index 0 maps to HERO_WARRIOR here, matching the order GetHeroTargets writes. HERO_NONE
+        // means there is no target.
         return aTargets[0] ? HeroIndex.HERO_WARRIOR
                 : (aTargets[1] ? HeroIndex.HERO_RANGER
                 : (aTargets[2] ? HeroIndex.HERO_WORKER
                 : (aTargets[3] ? HeroIndex.HERO_PRIEST
-                : ((HeroIndex)9999))));
+                : HeroIndex.HERO_NONE)));
     }
 
     protected virtual HeroIndex TargetHeroSlot(int slot, int next, int next2)
