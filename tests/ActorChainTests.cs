@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The actor layer (#6) carrying attacks, damage and deaths between the combat model and the
+/// The actor layer carrying attacks, damage and deaths between the combat model and the
 /// characters, in a battle of the booted game on the shipped config (see CombatTest).
 /// </summary>
 public class ActorChainTests : CombatTest
@@ -16,7 +16,7 @@ public class ActorChainTests : CombatTest
         return actor.transform.parent.GetComponentsInChildren<UILabel>(true).Select(label => label.text);
     }
 
-    // The chain of #6, hero side: M3Combat dispatches each queued attack, CombatHero has the hero
+    // The chain, hero side: M3Combat dispatches each queued attack, CombatHero has the hero
     // attack, its strike reaches M3Combat.OnWeaponStrike, and its end lets the next attack start.
     [Fact]
     public void HeroMatchesStrikeTheirTargetsThroughOnWeaponStrikeOneAttackAfterTheOther()
@@ -33,7 +33,7 @@ public class ActorChainTests : CombatTest
         Assert.Equal(new[] { "strike HERO_WARRIOR", "hit 6", "next", "strike HERO_RANGER", "hit 6", "next" }, seen);
     }
 
-    // The chain of #6, enemy side: M3Mob raises eventAttack, CombatEnemy has the enemy attack, its
+    // The chain, enemy side: M3Mob raises eventAttack, CombatEnemy has the enemy attack, its
     // strike reaches M3Mob.UpdateStrike and its end M3Mob.EndAttack.
     [Fact]
     public void AnEnemyAttackHurtsAHeroThroughUpdateStrikeAndEndsTheEnemyTurn()

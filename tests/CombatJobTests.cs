@@ -115,7 +115,7 @@ public abstract class CombatJobTestsWorld : GameTest
     }
 }
 
-/// <summary>J10: level 3's gate with its guards' quick-time event and its boss, level 4's bridge and princess tiles.</summary>
+/// <summary>Level 3's gate with its guards' quick-time event and its boss, level 4's bridge and princess tiles.</summary>
 public class CombatJobTestsObstacles : CombatJobTestsWorld
 {
     /// <summary>Plays level 3 until its gate holds the party with its guards out.</summary>
@@ -277,7 +277,7 @@ public class CombatJobTestsObstacles : CombatJobTestsWorld
     }
 }
 
-/// <summary>J11: consumables from the HUD, buying one in a level, princess mode earned with cake.</summary>
+/// <summary>Consumables from the HUD, buying one in a level, princess mode earned with cake.</summary>
 public class CombatJobTestsConsumables : CombatJobTestsWorld
 {
     [Fact]
@@ -348,7 +348,7 @@ public class CombatJobTestsConsumables : CombatJobTestsWorld
     }
 }
 
-/// <summary>J36: the first enemy of a family met is introduced with the spotlight and its card.</summary>
+/// <summary>The first enemy of a family met is introduced with the spotlight and its card.</summary>
 public class CombatJobTestsIntroductions : CombatJobTestsWorld
 {
     [Fact]
@@ -380,7 +380,7 @@ public class CombatJobTestsIntroductions : CombatJobTestsWorld
     }
 }
 
-/// <summary>J14: hero upgrades on the upgrade page.</summary>
+/// <summary>Hero upgrades on the upgrade page.</summary>
 public class CombatJobTestsUpgrades : CombatJobTestsWorld
 {
     /// <summary>
@@ -462,7 +462,7 @@ public class CombatJobTestsUpgrades : CombatJobTestsWorld
     }
 }
 
-/// <summary>J8 over the turns, in a battle with the heroes' rigs (see CombatTest): buffs, and the attack queue display between turns.</summary>
+/// <summary>Combat over the turns, in a battle with the heroes' rigs (see CombatTest): buffs, and the attack queue display between turns.</summary>
 public class CombatJobTestsTurns : CombatTest
 {
     [Fact]

@@ -13,7 +13,7 @@ public abstract class EconomyJobTestsBase : SceneTest
     protected static int SavedInt(string key) { return Convert.ToInt32(Saved()[key]); }
 }
 
-/// <summary>J15: the store spends gold or keys.</summary>
+/// <summary>The store spends gold or keys.</summary>
 public class EconomyJobTestsStore : EconomyJobTestsBase
 {
     /// <summary>The hub with its store page (named "Store", as StoreOffer finds it) and a store offer prefab in each category.</summary>
@@ -113,7 +113,7 @@ public class EconomyJobTestsStore : EconomyJobTestsBase
     }
 }
 
-/// <summary>J16: gold bought with real money is credited only once the server has checked the store's receipt.</summary>
+/// <summary>Gold bought with real money is credited only once the server has checked the store's receipt.</summary>
 public class EconomyJobTestsGold : EconomyJobTestsBase
 {
     /// <summary>Online, with too little gold for a powerup: its offer opens the gold store on the four shipped packs, and the last is bought and paid.</summary>
@@ -183,7 +183,7 @@ public class EconomyJobTestsGold : EconomyJobTestsBase
     }
 }
 
-/// <summary>J17: stamina is spent on a level start, refills over time and is bought in the store.</summary>
+/// <summary>Stamina is spent on a level start, refills over time and is bought in the store.</summary>
 public class EconomyJobTestsStamina : EconomyJobTestsBase
 {
     static void StartLevel1()
@@ -297,7 +297,7 @@ public class EconomyJobTestsStamina : EconomyJobTestsBase
     }
 }
 
-/// <summary>J18: the daily reward slot machine, the Facebook login reward, the daily quest.</summary>
+/// <summary>The daily reward slot machine, the Facebook login reward, the daily quest.</summary>
 public class EconomyJobTestsRewards : EconomyJobTestsBase
 {
     [Fact]
@@ -387,7 +387,7 @@ public class EconomyJobTestsRewards : EconomyJobTestsBase
     }
 }
 
-/// <summary>J22: a voucher earned in play needs a Facebook login and a store region before the server assigns its code.</summary>
+/// <summary>A voucher earned in play needs a Facebook login and a store region before the server assigns its code.</summary>
 public class EconomyJobTestsVoucher : EconomyJobTestsBase
 {
     [Fact]

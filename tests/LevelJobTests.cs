@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Choosing, starting, losing and winning a level (jobs J5, J6, J12, J13), through the booted game.
+/// Choosing, starting, losing and winning a level, through the booted game.
 /// The map and the game scene have no scene file here, so a test builds the smallest world their
 /// code looks up: the scene class with every inspector field it reads given an object of its own
 /// (LevelJobTestsScene), the hub around the map page, the battle's CombatActors, and the few objects
@@ -73,7 +73,7 @@ public class LevelJobTests : GameTest
         return game;
     }
 
-    // ---- J5 choose a level ----
+    // ---- choose a level ----
 
     [Fact]
     public void ChoosingAnOpenLevelOnTheMapShowsItAndPlayLoadsTheGameScene()
@@ -120,7 +120,7 @@ public class LevelJobTests : GameTest
         Assert.Null(Loading());
     }
 
-    // ---- J6 start a level ----
+    // ---- start a level ----
 
     [Fact]
     public void StartingALevelSpendsItsStaminaSavesAndStartsCombatOnceTheWholeBoardIsBuilt()
@@ -158,7 +158,7 @@ public class LevelJobTests : GameTest
         Assert.Equal(0, Player.m_levelBonusDamage);
     }
 
-    // ---- J12 lose, continue, give up, quit, restart ----
+    // ---- lose, continue, give up, quit, restart ----
 
     /// <summary>Plays the rounds past the level's limit, as BeginPlayerTurn does each turn, and waits for the game-over menu.</summary>
     static void RunOutOfRounds()
@@ -231,7 +231,7 @@ public class LevelJobTests : GameTest
         Assert.Equal("MasterUIScene", Loading());
     }
 
-    // ---- J13 win ----
+    // ---- win ----
 
     [Fact]
     public void WinningRecordsTheLevelOpensTheNextLevelAndRegionAndEarnsItsStars()
@@ -292,7 +292,7 @@ public class LevelJobTests : GameTest
         Assert.Equal(10f, Model.GetWood());
     }
 
-    // ---- J18 the weekly challenge ----
+    // ---- the weekly challenge ----
 
     [Fact]
     public void TheWeeklyButtonPlaysTheWeeksLevelInTheWeeklySlotWhoseWinCountsForTheWeekOnly()

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs J3, J4, J25, J32, J35: main menu, scene and page navigation, pause and options, support
+/// Main menu, scene and page navigation, pause and options, support
 /// pages, top bar and subnav. No scenes exist, so each test builds the objects the scene class looks
 /// up (its inspector fields get plain widgets) and stands in for a scene's content when it loads.
 /// </summary>
@@ -117,7 +117,7 @@ public abstract class NavigationJobTests : GameTest
     }
 }
 
-/// <summary>J3: the main menu.</summary>
+/// <summary>The main menu.</summary>
 public class NavigationJobTestsMainMenu : NavigationJobTests
 {
     [Fact]
@@ -176,7 +176,7 @@ public class NavigationJobTestsMainMenu : NavigationJobTests
     }
 }
 
-/// <summary>J4: level loads through the loading screen, and the hub's pages.</summary>
+/// <summary>Level loads through the loading screen, and the hub's pages.</summary>
 public class NavigationJobTestsNavigation : NavigationJobTests
 {
     [Fact]
@@ -234,7 +234,7 @@ public class NavigationJobTestsNavigation : NavigationJobTests
     }
 }
 
-/// <summary>J25: the hub's options page and the pause menu of a level.</summary>
+/// <summary>The hub's options page and the pause menu of a level.</summary>
 public class NavigationJobTestsPauseAndOptions : NavigationJobTests
 {
     [Fact]
@@ -321,7 +321,7 @@ public class NavigationJobTestsPauseAndOptions : NavigationJobTests
     }
 }
 
-/// <summary>J32: the credits, EULA, support and debug pages of the hub, the error dialog, the developer login scene.</summary>
+/// <summary>The credits, EULA, support and debug pages of the hub, the error dialog, the developer login scene.</summary>
 public class NavigationJobTestsSupportPages : NavigationJobTests
 {
     OptionsScene options;
@@ -449,7 +449,7 @@ public class NavigationJobTestsSupportPages : NavigationJobTests
     }
 }
 
-/// <summary>J35: the hub's top bar (UIPlayerStuff) and subnav bar.</summary>
+/// <summary>The hub's top bar (UIPlayerStuff) and subnav bar.</summary>
 public class NavigationJobTestsTopBar : NavigationJobTests
 {
     [Fact]

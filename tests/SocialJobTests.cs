@@ -6,14 +6,14 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs J19 (trophies, level objectives), J20 (sign-in, friends, high scores, sharing), J21 (friend
-/// bridge teams, region unlock), J34 (offline and reconnect), J37 (items).
+/// Trophies and level objectives; sign-in, friends, high scores and sharing; friend bridge teams and
+/// region unlock; offline and reconnect; items.
 /// </summary>
 public abstract class SocialJobTests : SceneTest
 {
 }
 
-/// <summary>J19: trophies (achievements) and level objectives.</summary>
+/// <summary>Trophies (achievements) and level objectives.</summary>
 public class SocialJobTestsTrophies : SocialJobTests
 {
     [Fact]
@@ -101,7 +101,7 @@ public class SocialJobTestsTrophies : SocialJobTests
     }
 }
 
-/// <summary>J20: Facebook sign-in, friends, high scores and sharing. The sign-in stand-in signs nobody in, so a test signs the player in at the SDK, as its dialog would.</summary>
+/// <summary>Facebook sign-in, friends, high scores and sharing. The sign-in stand-in signs nobody in, so a test signs the player in at the SDK, as its dialog would.</summary>
 public class SocialJobTestsFacebook : SocialJobTests
 {
     static ISocialPlatform Facebook { get { return Mgr<SocialMgr>.inst.facebook; } }
@@ -220,7 +220,7 @@ public class SocialJobTestsFacebook : SocialJobTests
     }
 }
 
-/// <summary>J21: friend bridge teams and region unlock, on the map page with the bridge dialogs it holds (online: every step goes through the server).</summary>
+/// <summary>Friend bridge teams and region unlock, on the map page with the bridge dialogs it holds (online: every step goes through the server).</summary>
 public class SocialJobTestsBridges : SocialJobTests
 {
     /// <summary>The map page, its party and bridge dialogs, and the node of level 2 that the party walks to.</summary>
@@ -233,7 +233,7 @@ public class SocialJobTestsBridges : SocialJobTests
         return map;
     }
 
-    /// <summary>Wins a level as J13 does, which opens the next region.</summary>
+    /// <summary>Wins a level as the win job does, which opens the next region.</summary>
     void Win(string level)
     {
         Model.SetNextLevelName(level);
@@ -388,7 +388,7 @@ public class SocialJobTestsBridges : SocialJobTests
     }
 }
 
-/// <summary>J34: offline handling and reconnect.</summary>
+/// <summary>Offline handling and reconnect.</summary>
 public class SocialJobTestsOffline : SocialJobTests
 {
     [Fact]
@@ -454,7 +454,7 @@ public class SocialJobTestsOffline : SocialJobTests
     }
 }
 
-/// <summary>J37: items, collections and local notifications.</summary>
+/// <summary>Items, collections and local notifications.</summary>
 public class SocialJobTestsItems : SocialJobTests
 {
     [Fact]
