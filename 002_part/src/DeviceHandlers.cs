@@ -27,14 +27,13 @@ public class MaterialHandler : PerformanceHandler
 		// Passing true includes renderers on inactive children as well.
 		Renderer[] kRendererArray = GetComponentsInChildren<Renderer>(true);
 		int i = 0;
-		Renderer[] array = kRendererArray;
-		int kRendererArrayLen = array.Length;
+		int kRendererArrayLen = kRendererArray.Length;
 		while (i < kRendererArrayLen)
 		{
-			Material[] kSharedMaterialArray = array[i].sharedMaterials;
+			Material[] kSharedMaterialArray = kRendererArray[i].sharedMaterials;
 			// Reading materials gives per-renderer instances, so the edits below do not touch the
 			// shared assets. The shared array keeps the asset to use for the queue lookup.
-			Material[] kMaterialArray = array[i].materials;
+			Material[] kMaterialArray = kRendererArray[i].materials;
 			for (int ii = 0; ii < kMaterialArray.Length; ii++)
 			{
 				Material kMaterial = kMaterialArray[ii];
@@ -42,7 +41,7 @@ public class MaterialHandler : PerformanceHandler
 				kMaterial.renderQueue = Mgr<MaterialMgr>.inst.GetUniqueRendererQueue(kSharedMaterialArray[ii], kMaterial.shader);
 			}
 			// The edited array is assigned back so the renderer takes the changed materials.
-			array[i].materials = kMaterialArray;
+			kRendererArray[i].materials = kMaterialArray;
 			i++;
 		}
 	}
@@ -262,10 +261,9 @@ public class Waypoint : MonoBehaviour
 	/// </summary>
 	protected virtual void OnDrawGizmosSelected()
 	{
-		Waypoint[] array = connectToWaypoints;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < connectToWaypoints.Length; i++)
 		{
-			Waypoint waypoint = array[i];
+			Waypoint waypoint = connectToWaypoints[i];
 			Gizmos.color = Color.green;
 			GizmoUtils2.DrawArrowGizmo(transform.position, waypoint.transform.position);
 		}

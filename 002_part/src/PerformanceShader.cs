@@ -43,10 +43,9 @@ public class PerformanceShader : PerformanceHandler
 			// Includes inactive children. The call returns true only if at least one material was
 			// changed.
 			Renderer[] componentsInChildren = kDeviceHandler.GetComponentsInChildren<Renderer>(true);
-			Renderer[] array = componentsInChildren;
-			for (int ii = 0; ii < array.Length; ii++)
+			for (int ii = 0; ii < componentsInChildren.Length; ii++)
 			{
-				Renderer renderer = array[ii];
+				Renderer renderer = componentsInChildren[ii];
 				Material[] sharedMaterials = renderer.sharedMaterials;
 				Material[] materials = renderer.materials;
 				for (int i = 0; i < materials.Length; i++)
