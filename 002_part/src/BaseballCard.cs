@@ -61,8 +61,8 @@ public class BaseballCard : MonoBehaviour
 			Transform prefab = CombatActors.inst.GetPrefab(kMob.m_type.sPrefab);
 			if( prefab != null )
 			{
-				Transform obj = (Transform)GameObject.Instantiate(prefab, Vector3.zero, Quaternion.identity);
-				ParticleSystem[] particles = obj.gameObject.GetComponentsInChildren<ParticleSystem>(true);
+				Transform actorTransform = (Transform)GameObject.Instantiate(prefab, Vector3.zero, Quaternion.identity);
+				ParticleSystem[] particles = actorTransform.gameObject.GetComponentsInChildren<ParticleSystem>(true);
 				for( int i = 0; i < particles.Length; i++ )
 				{
 					SetRenderQueue queue = particles[i].gameObject.AddComponent<SetRenderQueue>();
@@ -71,7 +71,7 @@ public class BaseballCard : MonoBehaviour
 					queue.renderQueue = 4000;
 				}
 				
-				CombatActor newActor = obj.GetComponent<CombatActor>();
+				CombatActor newActor = actorTransform.GetComponent<CombatActor>();
 				newActor.actor.toon.SetMaterialOutline(0.005f);
 				if( newActor.actor.healthstate != null ) newActor.actor.healthstate.state = VillagerHealthState.HealthState.ui;
 				

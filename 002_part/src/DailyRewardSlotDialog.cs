@@ -106,10 +106,10 @@ public class DailyRewardSlotDialog : RBPopup
 		if(gameObject.activeSelf) return false;
 
 		string[] Rewards = M3Model.instance.GetPendingRewards();
-		int num = Rewards.Length;
+		int rewardCount = Rewards.Length;
 		m_reward = string.Empty;
 
-		for(int i=0; i<num; ++i) 
+		for(int i=0; i<rewardCount; ++i) 
 		{
 			string rewardId = Rewards[i];
 			// The first reward whose daily count is above zero wins; the streak shown is the

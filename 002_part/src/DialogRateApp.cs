@@ -38,7 +38,7 @@ public class DialogRateApp : RBPopup
         {
             // Pushed under the GOLDSTORE input slot; intercepted buttons count as "Later". OnClose
             // pops the same slot, so pushes and pops must stay paired.
-            Mgr<InputMgr>.inst.PushDialog(InputDialog.GOLDSTORE, new BooCallable(index0 => OnInterceptButtons()));
+            Mgr<InputMgr>.inst.PushDialog(InputDialog.GOLDSTORE, new BooCallable(args => OnInterceptButtons()));
             Mgr<RatingMgr>.inst.Show();
             m_source = source;
             M3Model.instance.GetAnalytics().SubmitAnalytics(M3Analytics.GA_DESIGN, "RatingDialogOpen" + '.' + m_source);
@@ -88,7 +88,7 @@ public class DialogRateApp : RBPopup
 	protected virtual void SendPoll(int rank)
 	{
 		// The server call runs as a coroutine on this object; errors are only logged.
-		StartCoroutine(M3Server.inst.SetPollResult(m_source, rank, new BooCallable(index1 => OnServerDone()), new BooCallable(index2 => OnServerError((string)index2))));
+		StartCoroutine(M3Server.inst.SetPollResult(m_source, rank, new BooCallable(args => OnServerDone()), new BooCallable(error => OnServerError((string)error))));
 	}
 	
 	protected virtual void OnServerDone()

@@ -34,18 +34,18 @@ public class ErrorDialog : MonoBehaviour
 	{
 		// The default callback is a no-op, so closing without a callback stays on the current
 		// scene.
-		ShowErrorDialog(category, sTitle, sMain, new BooCallable(index0 => OnClose()));
+		ShowErrorDialog(category, sTitle, sMain, new BooCallable(args => OnClose()));
 	}
 
 	public virtual void ShowErrorDialog(ErrorDialogCategory category, string sTitle, string sMain, Boo.Lang.ICallable callback)
 	{
 		// Input-driven close goes through CloseErrorDialog and the same hide path.
-		Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, new BooCallable(index0 => CloseErrorDialog()));
+		Mgr<InputMgr>.inst.PushDialog(InputDialog.ERROR, new BooCallable(args => CloseErrorDialog()));
 		m_kCallback = callback;
 		m_category = category;
 		
 		// Only an explicitly null callback falls back to returning to the main menu.
-		if (m_kCallback == null) m_kCallback = new BooCallable(index1 => GotoMain());
+		if (m_kCallback == null) m_kCallback = new BooCallable(args => GotoMain());
 		
 		gameObject.SetActive(true);
 		

@@ -115,7 +115,7 @@ public class GameBits
 	{
 		int[] bytes = new int[(m_bits.Count >> 5) + 1];
 		m_bits.CopyTo(bytes, 0);
-		int num = 0;
+		int count = 0;
 		// Masks off the bits past Count in the last int. For example, Count 40 keeps the low 8
 		// bits. When Count is a multiple of 32, the extra int is zeroed.
 		bytes[(bytes).Length - 1] &= ~(-1 << m_bits.Count % 32);
@@ -128,9 +128,9 @@ public class GameBits
 			c = (c & 858993459) + ((c >> 2) & 858993459);
 			c = (c + (c >> 4)) & 252645135;
 			c = (c * 16843009) >> 24;
-			num += c;
+			count += c;
 		}
-		return (num);
+		return (count);
 	}
 
 	public virtual void Dump()

@@ -139,9 +139,9 @@ public class GameStatsHandler
 		{
 			m_hash = new Hashtable();
 			string key;
-			foreach( string key_bad in m_stats.Keys )
+			foreach( string entry in m_stats.Keys )
 			{
-				key = key_bad as string;
+				key = entry as string;
 				if( key != null )
 				{
 					m_hash[key] = m_stats[key];
@@ -167,9 +167,9 @@ public class GameStatsHandler
 			m_hash = hash;
 			string key;
 			int newValue;
-			foreach( object key_bad in hash.Keys )
+			foreach( object entry in hash.Keys )
 			{
-				key = key_bad.ToString();
+				key = entry.ToString();
 				if( key != null )
 				{
 					try

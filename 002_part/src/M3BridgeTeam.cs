@@ -127,12 +127,12 @@ public class M3BridgeTeam
 	{		  
 		SocialPlatformFacebook kSPF = (SocialPlatformFacebook)Mgr<SocialMgr>.inst.facebook;
 		string aID = null;
-		object obj = null;
+		object kEntry = null;
 		
 		for(int i = 0; i < sValue.Count; i++)
 		{						
-			obj = sValue[i];
-			aID = obj.ToString();
+			kEntry = sValue[i];
+			aID = kEntry.ToString();
 			ISocialUser friend = null;
 			
 			M3Friend m3friend = M3Server.inst.GetFriendById(aID);

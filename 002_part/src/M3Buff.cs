@@ -34,8 +34,8 @@ public class M3Buff
 				
 		string[] strArray = powerup.specialArgs.Split(',');
 		int i = 0;
-		int num = strArray.Length;
-		for (i = 0; i < num; i++)
+		int count = strArray.Length;
+		for (i = 0; i < count; i++)
 		{
 			// An entry without a colon throws when a known key reads entry[1]; unknown keys are
 			// skipped.

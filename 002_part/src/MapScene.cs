@@ -466,8 +466,8 @@ public class MapChars_old : MonoBehaviour
 	{
 		// Percent is index over last index; with 11 path points, index 5 gives 5 / 10 = 0.5. A
 		// path with one point divides by zero.
-		float num = kCurrPath.kPath.Length - 1;
-		return (float)iLevel / num;
+		float fLastIndex = kCurrPath.kPath.Length - 1;
+		return (float)iLevel / fLastIndex;
 	}
 	
 	/***

@@ -126,9 +126,9 @@ public class PauseMenu : MonoBehaviour
 		var pos = gameObject.transform.localPosition;
 		pos.x = hideX;
 		gameObject.transform.localPosition = pos;
-		var num = 0;
+		var originY = 0;
 		pos = gameObject.transform.localPosition;
-		pos.y = num;
+		pos.y = originY;
 		gameObject.transform.localPosition = pos;
 		gameObject.SetActive(true);
 	}

@@ -28,13 +28,13 @@ public class QuitDialog : MonoBehaviour
 		// Registered so a back action routes to OnCancel.
 		Mgr<InputMgr>.inst.PushDialog(InputDialog.QUIT,new CallableAction(OnCancel));
 		gameObject.SetActive(true);
-		var num = 0;
+		var coord = 0;
 		var pos = gameObject.transform.localPosition;
-		pos.x = num;
+		pos.x = coord;
 		gameObject.transform.localPosition = pos;
-		num = 0;
+		coord = 0;
 		pos = gameObject.transform.localPosition;
-		pos.y = num;
+		pos.y = coord;
 		gameObject.transform.localPosition = pos;
 		txtTitle.text = Mgr<LocalizationMgr>.inst.StringLookup("quitTitle");
 		txtHeader1.text = Mgr<LocalizationMgr>.inst.StringLookup("quitHeader1");

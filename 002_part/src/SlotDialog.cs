@@ -368,17 +368,17 @@ public class SlotDialog : MonoBehaviour
 		string key;
 		// The activity text is built in two passes so all unlocked trophies come before all
 		// updated ones.
-		foreach (object obj in trophies.m_kActivity.Keys)
+		foreach (object entry in trophies.m_kActivity.Keys)
 		{
-			key = obj as string;
+			key = entry as string;
 			if (trophies.m_kActivity[key] == TrophyMgr.ACTIVITY_UNLOCKED)
 			{
 				activityString += Mgr<LocalizationMgr>.inst.StringLookup(key) + " UNLOCKED. ";
 			}
 		}
-		foreach (object obj in trophies.m_kActivity.Keys)
+		foreach (object entry in trophies.m_kActivity.Keys)
 		{
-			key = obj as string;
+			key = entry as string;
 			if (trophies.m_kActivity[key] == TrophyMgr.ACTIVITY_UPDATED)
 			{
 				activityString += Mgr<LocalizationMgr>.inst.StringLookup(key) + " UPDATED. ";

@@ -100,8 +100,8 @@ public class TrophiesScene : RBWindow
         for (var i = 0; i < sortCount; i++)
         {
             trophyData = _sortList[i];
-            var obj = NGUITools.AddChild(((Component)trophyGrid).gameObject, ((Component)trophyPrefab).gameObject);
-            var component = obj.GetComponent<TrophyDisplay>();
+            var child = NGUITools.AddChild(((Component)trophyGrid).gameObject, ((Component)trophyPrefab).gameObject);
+            var component = child.GetComponent<TrophyDisplay>();
             component.Set(trophyData);
         }
 

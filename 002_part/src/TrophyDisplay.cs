@@ -29,8 +29,8 @@ public class TrophyDisplay : MonoBehaviour
         {
             // The percentage is floored, so 7 of 9 shows 77% and 100% appears only at the full
             // count.
-            var num = (int)Mathf.Floor(100f * trophy.GetRecorded() / trophy.GetRequired());
-            txtPoints.text = num + "%";
+            var percent = (int)Mathf.Floor(100f * trophy.GetRecorded() / trophy.GetRequired());
+            txtPoints.text = percent + "%";
         }
     }
 }

@@ -104,8 +104,8 @@ public class UnlockRegionDialog : MonoBehaviour
         });
         // Gold covers only the friends still missing: required minus paid minus accepted. With 3
         // required, 1 paid, 1 accepted and 50 gold each, that is 50.
-        int num = m_bt.iRequiredFriends - (m_bt.iPaid + m_bt.aAccepted.Count);
-        m_iGoldNeeded = num * M3Model.instance.GetBridgeExtraFriendGold();
+        int missingFriends = m_bt.iRequiredFriends - (m_bt.iPaid + m_bt.aAccepted.Count);
+        m_iGoldNeeded = missingFriends * M3Model.instance.GetBridgeExtraFriendGold();
         txtGoldAmt.text = Mgr<LocalizationMgr>.inst.StringLookup("UnlockLevelGoldNeeded", new Hash
         {
             {
@@ -171,8 +171,8 @@ public class UnlockRegionDialog : MonoBehaviour
         }
         else
         {
-            string text2 = Mgr<LocalizationMgr>.inst.StringLookup("UnlockLevelNeedStars");
-            ShowMessage(text2);
+            string needStarsText = Mgr<LocalizationMgr>.inst.StringLookup("UnlockLevelNeedStars");
+            ShowMessage(needStarsText);
         }
     }
 

@@ -46,14 +46,14 @@ public class VillagerShadowOutline : MonoBehaviour
 		// Step is 2*PI/19 so that 20 vertices end where the first began, closing the ring.
 		fStep = Mathf.PI * 0.105263157f; //2 * PI / 19
 		
-		for( int index2 = 0; index2 < 20 ; ++index2 )
+		for( int iVertex = 0; iVertex < 20 ; ++iVertex )
 		{
-			fAngle = fStep * index2;
+			fAngle = fStep * iVertex;
 			
 			float x = Mathf.Cos( fAngle ) * scale;
 			float y = Mathf.Sin( fAngle ) * scale;
 
-			linerenderer.SetPosition( index2, new Vector3( x, y, rise ) );
+			linerenderer.SetPosition( iVertex, new Vector3( x, y, rise ) );
 		}
 		
 		RigUtils.AttachToParent( child.transform, transform);
