@@ -1569,7 +1569,6 @@ public class Match3Board : InputHandler
             int len = numRows * numCols;
             int i;
             Match3Tile kTile = null;
-			List<Match3Tile> aMatch = null;
 
             for (i = 0; i < len; i++)
             {
@@ -1673,7 +1672,6 @@ public class Match3Board : InputHandler
     /// </summary>
     protected virtual void ConvertWildcards(List<Match3Tile> aMatch)
 	{
-		bool hasErrors = false;
 		int i = 1;
 		int cnt = aMatch.Count;
 		Match3Tile kTile = aMatch[0];
@@ -2008,7 +2006,6 @@ public class Match3Board : InputHandler
 			// match of 5 uses index 2.
 			Match3Tile middleTile = aMatch[matchLength / 2];
 			kTile = middleTile;
-			int bTileCreated = 0;
 				
 			// Clear the Tiles in the match, and setup the tiles to fly to the queue, while the rest fall down
 			for (j = 0; j < matchLength; j++)
@@ -2338,7 +2335,6 @@ public class Match3Board : InputHandler
 		
 		
         // setup the tile fall delays
-        float fVertDelay = 0f;
 
         float[] aColDelay = new float[numCols];
 
