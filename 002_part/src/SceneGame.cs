@@ -404,13 +404,13 @@ public class SceneGame : RBWindow
 		M3Combat combat = M3Model.instance.GetCombat();
 		if (combat != null && combat.m_mobConstruction != null)
 		{
-			int num = combat.m_mobConstruction.m_construction;
-			int num2 = combat.m_mobConstruction.m_constructionRequired;
+			int construction = combat.m_mobConstruction.m_construction;
+			int constructionRequired = combat.m_mobConstruction.m_constructionRequired;
 			// Shows remaining tiles over required tiles. Example: 10 required and 4 built shows
 			// "6/10". A requirement of zero or less hides the HUD.
-			txtTowerTilesLeft.text = (object)(num2 - num) + "/" + num2;
+			txtTowerTilesLeft.text = (constructionRequired - construction) + "/" + constructionRequired;
 			m_kTowerHUD.Pulse();
-			if (num2 <= 0)
+			if (constructionRequired <= 0)
 			{
 				m_kTowerHUD.gameObject.SetActive(false);
 			}
@@ -427,12 +427,12 @@ public class SceneGame : RBWindow
 		if (M3Model.instance.GetCombat() != null)
 		{
 			int a_valueCurr = M3Model.instance.GetCombat().GetPrincessTilesCollected();
-			int num = M3Model.instance.GetCurrentLevel().requiredPrincessTiles;
+			int requiredPrincessTiles = M3Model.instance.GetCurrentLevel().requiredPrincessTiles;
 			// Unlike the tower HUD, this shows collected tiles over required tiles, not the number
 			// remaining.
-			txtPrincessTilesLeft.text = (object)a_valueCurr + "/" + num;
+			txtPrincessTilesLeft.text = a_valueCurr + "/" + requiredPrincessTiles;
 			// Levels that need no princess tiles hide the HUD and return before the pulse.
-			if (num <= 0)
+			if (requiredPrincessTiles <= 0)
 			{
 				m_kPrincessHUD.gameObject.SetActive(false);
 				return;
@@ -503,13 +503,13 @@ public class SceneGame : RBWindow
 			{
 				Transform transform;
 				Vector3 position = (transform = m_kRoundsLeftHUD).position;
-				float num2 = (position.x = 1000f);
+				float x = (position.x = 1000f);
 				Vector3 vector4 = (transform.position = position);
 			}
 			// Example: limit 20 and 17 rounds played gives 3 left, which is 4 or fewer, so the
 			// label turns red and punches.
-			int num3 = roundsLimit - rounds;
-			if (num3 <= 4)
+			int roundsLeft = roundsLimit - rounds;
+			if (roundsLeft <= 4)
 			{
 				iTween.PunchScale(txtRoundsLeft.gameObject, iTween.Hash("x", 0.4f, "y", 0.4f, "islocal", true, "time", 1.5f, "easetype", "easeOutBounce"));
 				txtRoundsLeft.color = Color.red;
@@ -520,11 +520,11 @@ public class SceneGame : RBWindow
 			}
 			// The roundsLimit > 0 check stops levels without a limit from being marked out of
 			// moves. The flag picks the message shown in ShowGameOverMenu.
-			if (num3 <= 0 && roundsLimit > 0)
+			if (roundsLeft <= 0 && roundsLimit > 0)
 			{
 				m_bOutOfMoves = true;
 			}
-			txtRoundsLeft.text = num3.ToString();
+			txtRoundsLeft.text = roundsLeft.ToString();
 		}
 		else
 		{
@@ -549,15 +549,15 @@ public class SceneGame : RBWindow
 		float maxPosition = M3Model.instance.GetCombat().GetMaxPosition();
 		// Maps battle positions onto a 240-unit track. Example: a max position of 120 gives 2
 		// units per step, so a battle at 60 places its tick at local x = 120.
-		float num = 240f / maxPosition;
+		float unitsPerStep = 240f / maxPosition;
 		for (int i = 0; i < battlePositions.Count; i++)
 		{
 			Transform transform = (Transform)Object.Instantiate(m_kTickMarkPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
 			transform.parent = m_kTickMarkParent.transform;
 			transform.transform.localPosition = new Vector3(0f, 0f, 0f);
-			float num2 = battlePositions[i] * num;
+			float tickX = battlePositions[i] * unitsPerStep;
 			Vector3 localPosition = (transform = transform.transform).localPosition;
-			float num4 = (localPosition.x = num2);
+			float x = (localPosition.x = tickX);
 			Vector3 vector = (transform.localPosition = localPosition);
 			transform.transform.localScale = new Vector3(1.2f, 1f, 1f);
 		}
@@ -694,15 +694,15 @@ public class SceneGame : RBWindow
 	public override void ShowLoading()
 	{
 		m_kRestartDialog.gameObject.SetActive(true);
-		int num = 0;
+		int centerX = 0;
 		Transform transform;
 		// Centres the restart dialog at local x = 0 and y = 0 before the store loads.
 		Vector3 localPosition = (transform = m_kRestartDialog.transform).localPosition;
-		float num3 = (localPosition.x = num);
+		float x = (localPosition.x = centerX);
 		Vector3 vector = (transform.localPosition = localPosition);
-		int num4 = 0;
+		int centerY = 0;
 		localPosition = (transform = m_kRestartDialog.transform).localPosition;
-		float num5 = (localPosition.y = num4);
+		float y = (localPosition.y = centerY);
 		vector = (transform.localPosition = localPosition);
 	}
 
@@ -829,11 +829,11 @@ public class SceneGame : RBWindow
 		Transform transform;
 		// The HUD starts at 0.1 scale and grows to full size over 0.2 seconds.
 		Vector3 localScale = (transform = m_kMultiplierHUD.transform).localScale;
-		float num = (localScale.x = 0.1f);
+		float x = (localScale.x = 0.1f);
 		Vector3 vector = (transform.localScale = localScale);
-		float num2 = 0.1f;
+		float startScale = 0.1f;
 		localScale = (transform = m_kMultiplierHUD.transform).localScale;
-		float num4 = (localScale.y = num2);
+		float y = (localScale.y = startScale);
 		vector = (transform.localScale = localScale);
 		iTween.ScaleTo(m_kMultiplierHUD.gameObject, iTween.Hash("x", 1, "y", 1, "time", 0.2f));
 	}
