@@ -51,24 +51,24 @@ public class FacebookReward : MonoBehaviour
 		if (open) return true;
 		string[] rewards = M3Model.instance.GetPendingRewards();
 		
-		int num = 0;
-		while (num < rewards.Length) {
-			m_reward = rewards[num];
+		int i = 0;
+		while (i < rewards.Length) {
+			m_reward = rewards[i];
 			
 			// Only REWARD_FACEBOOK entries are handled, and only the first match is processed;
 			// other entries are skipped.
 			if (m_reward == "REWARD_FACEBOOK") {
 				DebugInternal.LogWarning("ShowFBReward - " + m_reward);
-				Mgr<InputMgr>.inst.PushNavigation(InputDialog.FBREWARD, new BooCallable(index1 => OnNavigation((InputNavigation)index1)));
+				Mgr<InputMgr>.inst.PushNavigation(InputDialog.FBREWARD, new BooCallable(navigation => OnNavigation((InputNavigation)navigation)));
 				// The reward is granted and shown once the server has consumed it (onSuccess); the
 				// call runs on the server's object, since this popup stays inactive until then.
-				M3Server.inst.StartCoroutine(M3Server.inst.ConsumePendingReward(m_reward, new BooCallable(index3 => onSuccess((Hashtable)index3)), new BooCallable(index2 => onFailure((string)index2))));
+				M3Server.inst.StartCoroutine(M3Server.inst.ConsumePendingReward(m_reward, new BooCallable(result => onSuccess((Hashtable)result)), new BooCallable(error => onFailure((string)error))));
 				open = true;
 				M3Model.instance.eventFBRewardOpen.Dispatch();
 				return true;
 			}
 			
-			num++;
+			i++;
 		}
 		
 		HideReward();
@@ -118,16 +118,16 @@ public class FacebookReward : MonoBehaviour
 		// The punch waits until the popup has appeared.
 		Invoke("PunchReward", 0.4f);
 		
-		int num = 0;
+		int centerX = 0;
 		// Centers the popup at local (0,0) before showing it.
 		Vector3 localPosition = gameObject.transform.localPosition;
-		float x = (float)num;
+		float x = (float)centerX;
 		localPosition.x = x;
 		gameObject.transform.localPosition = localPosition;
-		int num2 = 0;
+		int centerY = 0;
 		Vector3 localPosition2 = gameObject.transform.localPosition;
-		float num3 = (float)num2;
-		localPosition2.y = num3;
+		float y = (float)centerY;
+		localPosition2.y = y;
 		gameObject.transform.localPosition = localPosition2;
 		gameObject.SetActive(true);
 	}
@@ -154,8 +154,8 @@ public class FacebookReward : MonoBehaviour
 	protected virtual void PunchReward()
 	{
 		// Punch amount is 1.6 times the current x scale, e.g. 1 gives 1.6 on both axes.
-		float num = kIcon.gameObject.transform.localScale.x * 1.6f;
-		Hashtable args = iTween.Hash(new object[] { "x", num, "y", num, "time", 0.7f });
+		float punchAmount = kIcon.gameObject.transform.localScale.x * 1.6f;
+		Hashtable args = iTween.Hash(new object[] { "x", punchAmount, "y", punchAmount, "time", 0.7f });
         iTween.PunchScale(kIcon.gameObject, args);
 		kParticles.gameObject.SetActive(true);
 		kParticles.Emit(40);
