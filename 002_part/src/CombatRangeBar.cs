@@ -27,20 +27,20 @@ public class CombatRangeBar : MonoBehaviour
 		M3Model.instance.eventAttack += OnAttack;
 		Match3Board.instance.eventAttackRange += OnAttackRange;
 		
-		int num = 0;
+		int tick0X = 0;
 		Vector3 localPosition = transform.Find("Tick0").localPosition;
-		float num2 = (float)num;
-		localPosition.x = num2;
+		float x = (float)tick0X;
+		localPosition.x = x;
 		transform.Find("Tick0").localPosition = localPosition;
 		// Ticks use the same msec-to-distance scale as the bar, so a range of 3000 msec lines up
 		// with Tick3.
-		float num3 = (float)3000 * M3Model.DISTANCE_PER_MSEC;
+		float tick3X = (float)3000 * M3Model.DISTANCE_PER_MSEC;
 		Vector3 localPosition2 = transform.Find("Tick3").localPosition;
-		localPosition2.x = num3;
+		localPosition2.x = tick3X;
 		transform.Find("Tick3").localPosition = localPosition2;
-		float num4 = (float)6000 * M3Model.DISTANCE_PER_MSEC;
+		float tick6X = (float)6000 * M3Model.DISTANCE_PER_MSEC;
 		Vector3 localPosition3 = transform.Find("Tick6").localPosition;
-		localPosition3.x = num4;
+		localPosition3.x = tick6X;
 		transform.Find("Tick6").localPosition = localPosition3;
 	}
 	
@@ -64,8 +64,8 @@ public class CombatRangeBar : MonoBehaviour
 			localPosition.x = x;
 			bar.transform.localPosition = localPosition;
 			Vector3 localScale = bar.transform.localScale;
-			float num = vMax - vMin;
-			localScale.x = num / (float)1;
+			float width = vMax - vMin;
+			localScale.x = width / (float)1;
 			bar.transform.localScale = localScale;
 			bar.enabled = true;
 		} else {
@@ -92,8 +92,8 @@ public class CombatRangeBar : MonoBehaviour
 				localPosition.x = x;
 				bar.transform.localPosition = localPosition;
 				Vector3 localScale = bar.transform.localScale;
-				float num = vMax - vMin;
-				localScale.x = num / (float)1;
+				float width = vMax - vMin;
+				localScale.x = width / (float)1;
 				bar.transform.localScale = localScale;
 				bar.enabled = true;
 			}
