@@ -46,20 +46,20 @@ public class FallingCake : MonoBehaviour
 			
 			float y = vStartLoc.y;
 			Vector3 position = cake.transform.position;
-			float num = y;
-			position.y = num;
+			float newY = y;
+			position.y = newY;
 			cake.transform.position = position;
 			
 			float x = UnityEngine.Random.Range(-300f, 300f);
 			Vector3 localPosition = cake.transform.localPosition;
-			float num3 = x;
-			localPosition.x = num3;
+			float newX = x;
+			localPosition.x = newX;
 			cake.transform.localPosition = localPosition;
 			
-			float num4 = UnityEngine.Random.Range(3f, 4.5f);
-			int num6 = 0;
+			float fallTime = UnityEngine.Random.Range(3f, 4.5f);
+			int resetZ = 0;
 			Quaternion rotation = cake.transform.rotation;
-			float z = (float)num6;
+			float z = (float)resetZ;
 			// Sets the raw quaternion z component, not an Euler angle; a value of 0 only partly
 			// resets the rotation.
 			rotation.z = z;
@@ -67,9 +67,9 @@ public class FallingCake : MonoBehaviour
 			
 			// Fall time of 3 to 4.5 seconds is shared with the 180-degree spin so that both finish
 			// together.
-			Hashtable args = iTween.Hash(new object[]{"y", endLocY, "time", num4, "islocal", true, "easeType", "linear"});
+			Hashtable args = iTween.Hash(new object[]{"y", endLocY, "time", fallTime, "islocal", true, "easeType", "linear"});
 			iTween.MoveTo(cake.gameObject, args);
-			Hashtable args2 = iTween.Hash(new object[]{"z", 180, "time", num4, "easeType", "linear"});
+			Hashtable args2 = iTween.Hash(new object[]{"z", 180, "time", fallTime, "easeType", "linear"});
 			iTween.RotateTo(cake.gameObject, args2);
 			++iCounter;
 			
