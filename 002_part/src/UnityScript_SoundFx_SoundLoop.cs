@@ -639,13 +639,13 @@ public class SoundSequencer : SoundDef
 
     protected virtual int GetRandomNext(int nPrevIndex)
     {
-        int num = 0;
+        int nIndex = 0;
         // Draws again until the pick differs from nPrevIndex. With a single child and nPrevIndex 0
         // this never ends. Pulse only calls it when there are two or more children.
-        for (num = OlMathUtils.RandomInt(this.soundDefList.Count); nPrevIndex == num; num = OlMathUtils.RandomInt(this.soundDefList.Count))
+        for (nIndex = OlMathUtils.RandomInt(this.soundDefList.Count); nPrevIndex == nIndex; nIndex = OlMathUtils.RandomInt(this.soundDefList.Count))
         {
         }
-        return num;
+        return nIndex;
     }
 
     protected virtual IEnumerator Intermission(SoundSource kSoundSource, float nWait)
@@ -693,7 +693,7 @@ public class SoundSequencer : SoundDef
     public override void Pulse(SoundSource kSoundSource, bool bLoop, float nFadeInTime)
     {
         SoundSequenceInstance o = (SoundSequenceInstance) kSoundSource.data[base.name];
-        int num = 0;
+        int nIndex = 0;
         // With zero or one child the index stays 0. With zero children the list lookup below
         // throws.
         if (this.soundDefList.Count > 1)
@@ -701,27 +701,27 @@ public class SoundSequencer : SoundDef
             switch (this.pattern)
             {
                 case Pattern.RandomEveryLoop:
-                    num = this.GetRandomNext(this.lastIndex);
+                    nIndex = this.GetRandomNext(this.lastIndex);
                     break;
 
                 case Pattern.RandomFirstLoop:
-                    num = (o.lastIndex != -1) ? o.lastIndex : this.GetRandomNext(this.lastIndex);
+                    nIndex = (o.lastIndex != -1) ? o.lastIndex : this.GetRandomNext(this.lastIndex);
                     break;
 
                 case Pattern.SequentialEveryLoop:
                     // Steps on cyclically. With 3 children, after index 2 comes 0.
-                    num = OlMathUtils.WrapInt(this.lastIndex + 1, this.soundDefList.Count);
+                    nIndex = OlMathUtils.WrapInt(this.lastIndex + 1, this.soundDefList.Count);
                     break;
 
                 case Pattern.SequentialFirstLoop:
-                    num = (o.lastIndex != -1) ? o.lastIndex : OlMathUtils.WrapInt(this.lastIndex + 1, this.soundDefList.Count);
+                    nIndex = (o.lastIndex != -1) ? o.lastIndex : OlMathUtils.WrapInt(this.lastIndex + 1, this.soundDefList.Count);
                     break;
             }
         }
-        this.lastIndex = num;
-        o.lastIndex = num;
+        this.lastIndex = nIndex;
+        o.lastIndex = nIndex;
         o.loopCount++;
-        SoundDef def = this.soundDefList[num];
+        SoundDef def = this.soundDefList[nIndex];
         SoundSource kSource = kSoundSource;
         // The chosen child loops natively under the same rule as SoundLoop, and the sequencer's
         // own finish handling then moves to the next pick.
