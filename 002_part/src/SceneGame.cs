@@ -126,40 +126,23 @@ public class SceneGame : RBWindow
 		// handler left behind would keep this destroyed scene object referenced and still being
 		// called.
 		instance.eventGameOver += OnGameOver;
-		M3Model instance2 = M3Model.instance;
-		instance2.eventLevelCompleted += OnLevelCompleted;
-		M3Model instance3 = M3Model.instance;
-		instance3.eventPrincessTile += OnPrincessTilesLeft;
-		M3Model instance4 = M3Model.instance;
-		instance4.eventConstructionTile += OnTowerTilesLeft;
-		M3Model instance5 = M3Model.instance;
-		instance5.eventConsumable += OnConsumable;
-		M3Model instance6 = M3Model.instance;
-		instance6.eventCombatRounds += OnCombatRounds;
-		M3Model instance7 = M3Model.instance;
-		instance7.eventMove += OnUpdateDistanceMeter;
-		M3Model instance8 = M3Model.instance;
-		instance8.eventEnemyIntroductionBegin += OnEnemyIntroductionBegin;
-		M3Model instance9 = M3Model.instance;
-		instance9.eventEnemySpotLightBegin += OnEnemySpotLightBegin;
-		M3Model instance10 = M3Model.instance;
-		instance10.eventEnemyIntroductionEnd += OnEnemyIntroductionEnd;
-		M3Model instance11 = M3Model.instance;
-		instance11.eventConstructionBegin += OnTowerModeBegin;
-		M3Model instance12 = M3Model.instance;
-		instance12.eventConstructionEnd += OnTowerModeEnd;
-		M3Model instance13 = M3Model.instance;
-		instance13.eventPowerup += OnPowerup;
-		M3Model instance14 = M3Model.instance;
-		instance14.eventFPMode += StartFPMode;
-		M3Model instance15 = M3Model.instance;
-		instance15.eventGateDestroyed += OnGateDestroyed;
-		M3Model instance16 = M3Model.instance;
-		instance16.eventTowerDestroyed += OnTowerDestroyed;
-		M3Model instance17 = M3Model.instance;
-		instance17.eventBossDestroyed += OnBossDestroyed;
-		M3Model instance18 = M3Model.instance;
-		instance18.eventCelebration += ShowEndOfLevelDialog;
+		M3Model.instance.eventLevelCompleted += OnLevelCompleted;
+		M3Model.instance.eventPrincessTile += OnPrincessTilesLeft;
+		M3Model.instance.eventConstructionTile += OnTowerTilesLeft;
+		M3Model.instance.eventConsumable += OnConsumable;
+		M3Model.instance.eventCombatRounds += OnCombatRounds;
+		M3Model.instance.eventMove += OnUpdateDistanceMeter;
+		M3Model.instance.eventEnemyIntroductionBegin += OnEnemyIntroductionBegin;
+		M3Model.instance.eventEnemySpotLightBegin += OnEnemySpotLightBegin;
+		M3Model.instance.eventEnemyIntroductionEnd += OnEnemyIntroductionEnd;
+		M3Model.instance.eventConstructionBegin += OnTowerModeBegin;
+		M3Model.instance.eventConstructionEnd += OnTowerModeEnd;
+		M3Model.instance.eventPowerup += OnPowerup;
+		M3Model.instance.eventFPMode += StartFPMode;
+		M3Model.instance.eventGateDestroyed += OnGateDestroyed;
+		M3Model.instance.eventTowerDestroyed += OnTowerDestroyed;
+		M3Model.instance.eventBossDestroyed += OnBossDestroyed;
+		M3Model.instance.eventCelebration += ShowEndOfLevelDialog;
 		FPSCounter.inst().SetVisible(false);
 		m_kVictoryConfetti.gameObject.SetActive(false);
 		m_kBurstConfetti.gameObject.SetActive(false);
@@ -202,40 +185,23 @@ public class SceneGame : RBWindow
 		// -= matches on method and target, so a new delegate for the same method
 		// removes the one added in Start. Keep this list identical to the one in Start.
 		instance.eventGameOver -= OnGameOver;
-		M3Model instance2 = M3Model.instance;
-		instance2.eventLevelCompleted -= OnLevelCompleted;
-		M3Model instance3 = M3Model.instance;
-		instance3.eventPrincessTile -= OnPrincessTilesLeft;
-		M3Model instance4 = M3Model.instance;
-		instance4.eventConstructionTile -= OnTowerTilesLeft;
-		M3Model instance5 = M3Model.instance;
-		instance5.eventConsumable -= OnConsumable;
-		M3Model instance6 = M3Model.instance;
-		instance6.eventCombatRounds -= OnCombatRounds;
-		M3Model instance7 = M3Model.instance;
-		instance7.eventMove -= OnUpdateDistanceMeter;
-		M3Model instance8 = M3Model.instance;
-		instance8.eventEnemyIntroductionBegin -= OnEnemyIntroductionBegin;
-		M3Model instance9 = M3Model.instance;
-		instance9.eventEnemySpotLightBegin -= OnEnemySpotLightBegin;
-		M3Model instance10 = M3Model.instance;
-		instance10.eventEnemyIntroductionEnd -= OnEnemyIntroductionEnd;
-		M3Model instance11 = M3Model.instance;
-		instance11.eventConstructionBegin -= OnTowerModeBegin;
-		M3Model instance12 = M3Model.instance;
-		instance12.eventConstructionEnd -= OnTowerModeEnd;
-		M3Model instance13 = M3Model.instance;
-		instance13.eventPowerup -= OnPowerup;
-		M3Model instance14 = M3Model.instance;
-		instance14.eventFPMode -= StartFPMode;
-		M3Model instance15 = M3Model.instance;
-		instance15.eventGateDestroyed -= OnGateDestroyed;
-		M3Model instance16 = M3Model.instance;
-		instance16.eventTowerDestroyed -= OnTowerDestroyed;
-		M3Model instance17 = M3Model.instance;
-		instance17.eventBossDestroyed -= OnBossDestroyed;
-		M3Model instance18 = M3Model.instance;
-		instance18.eventCelebration -= ShowEndOfLevelDialog;
+		M3Model.instance.eventLevelCompleted -= OnLevelCompleted;
+		M3Model.instance.eventPrincessTile -= OnPrincessTilesLeft;
+		M3Model.instance.eventConstructionTile -= OnTowerTilesLeft;
+		M3Model.instance.eventConsumable -= OnConsumable;
+		M3Model.instance.eventCombatRounds -= OnCombatRounds;
+		M3Model.instance.eventMove -= OnUpdateDistanceMeter;
+		M3Model.instance.eventEnemyIntroductionBegin -= OnEnemyIntroductionBegin;
+		M3Model.instance.eventEnemySpotLightBegin -= OnEnemySpotLightBegin;
+		M3Model.instance.eventEnemyIntroductionEnd -= OnEnemyIntroductionEnd;
+		M3Model.instance.eventConstructionBegin -= OnTowerModeBegin;
+		M3Model.instance.eventConstructionEnd -= OnTowerModeEnd;
+		M3Model.instance.eventPowerup -= OnPowerup;
+		M3Model.instance.eventFPMode -= StartFPMode;
+		M3Model.instance.eventGateDestroyed -= OnGateDestroyed;
+		M3Model.instance.eventTowerDestroyed -= OnTowerDestroyed;
+		M3Model.instance.eventBossDestroyed -= OnBossDestroyed;
+		M3Model.instance.eventCelebration -= ShowEndOfLevelDialog;
 	}
 
 	public override void StartScene()
@@ -819,7 +785,6 @@ public class SceneGame : RBWindow
 
 	public override void UpdateConsumableEventCount(M3ConsumableEvent kItem)
 	{
-		int num = 1;
 	}
 
 	public override void ShowMultiplierHUD(int iCooldown)
