@@ -346,17 +346,17 @@ public class M3Combat
             case "TUTORIAL02":
                 SetupTutorial02();
                 {
-                    DordaZo.EventAgent eventSetup2 = M3Model.instance.eventSetup;
-                    Hash data2 = new Hash { { "setup", m_kLevel.setup } };
-                    eventSetup2.Dispatch(new EventData(data2));
+                    DordaZo.EventAgent eventSetup = M3Model.instance.eventSetup;
+                    Hash data = new Hash { { "setup", m_kLevel.setup } };
+                    eventSetup.Dispatch(new EventData(data));
                 }
                 break;
             case "TUTORIAL03":
                 SetupTutorial03();
                 {
-                    DordaZo.EventAgent eventSetup3 = M3Model.instance.eventSetup;
-                    Hash data3 = new Hash { { "setup", m_kLevel.setup } };
-                    eventSetup3.Dispatch(new EventData(data3));
+                    DordaZo.EventAgent eventSetup = M3Model.instance.eventSetup;
+                    Hash data = new Hash { { "setup", m_kLevel.setup } };
+                    eventSetup.Dispatch(new EventData(data));
                 }
                 break;
             case "TUTORIAL04":
@@ -375,9 +375,9 @@ public class M3Combat
             case M3LevelType.PRINCESS:
                 {
                     SetupPrincessLevel();
-                    DordaZo.EventAgent eventSetup4 = M3Model.instance.eventSetup;
-                    Hash data4 = new Hash { { "setup", "PRINCESS_LEVEL" } };
-                    eventSetup4.Dispatch(new EventData(data4));
+                    DordaZo.EventAgent eventSetup = M3Model.instance.eventSetup;
+                    Hash data = new Hash { { "setup", "PRINCESS_LEVEL" } };
+                    eventSetup.Dispatch(new EventData(data));
                     break;
                 }
             case M3LevelType.BONUS:
@@ -665,12 +665,12 @@ public class M3Combat
         M3ConsumableData m3ConsumableData = null;
         // The list is walked backwards so that RemoveAt does not shift entries that have not yet
         // been visited. An item is dropped once Cooldown() reports it is finished.
-        for (int num = m_aConsumables.Count; num > 0; num--)
+        for (int i = m_aConsumables.Count; i > 0; i--)
         {
-            m3ConsumableData = m_aConsumables[num - 1];
+            m3ConsumableData = m_aConsumables[i - 1];
             if (m3ConsumableData != null && m3ConsumableData.Cooldown())
             {
-                m_aConsumables.RemoveAt(num - 1);
+                m_aConsumables.RemoveAt(i - 1);
             }
         }
         switch (m_tutorial)
@@ -959,15 +959,15 @@ public class M3Combat
     public virtual int GetFPTurns()
     {
         int levelFP = M3Model.instance.m_kPlayer.m_levelFP;
-        int num;
+        int turns;
         if (levelFP == 1)
         {
-            num = m_kLevel.fpTurns;
-            return num + M3Model.instance.m_kPlayer.m_fpAttacks;
+            turns = m_kLevel.fpTurns;
+            return turns + M3Model.instance.m_kPlayer.m_fpAttacks;
         }
-        num = m_kLevel.fpTurns;
-        num += (levelFP - 1) * m_kLevel.fpTurnsAdd;
-        return num + M3Model.instance.m_kPlayer.m_fpAttacks;
+        turns = m_kLevel.fpTurns;
+        turns += (levelFP - 1) * m_kLevel.fpTurnsAdd;
+        return turns + M3Model.instance.m_kPlayer.m_fpAttacks;
     }
 
     public virtual string GetFPAttack()
@@ -977,11 +977,11 @@ public class M3Combat
         // ceil(4.5) = 5, so "fpcake5".
         if (m_kLevel.bWeekly && m_kLevel.fpAttack != string.Empty)
         {
-            int num = OlMathUtils.TryParse(m_kLevel.fpAttack.Substring(6), 1);
-            int num2 = (int)Mathf.Ceil((float)num * m_kLevel.npcMultiplier);
-            num2 = Mathf.Max(1, Mathf.Min(8, num2));
-            DebugInternal.LogWarning("GetFPAttack ... " + num + " -> " + num2);
-            return "fpcake" + num2;
+            int fpLevel = OlMathUtils.TryParse(m_kLevel.fpAttack.Substring(6), 1);
+            int scaledLevel = (int)Mathf.Ceil((float)fpLevel * m_kLevel.npcMultiplier);
+            scaledLevel = Mathf.Max(1, Mathf.Min(8, scaledLevel));
+            DebugInternal.LogWarning("GetFPAttack ... " + fpLevel + " -> " + scaledLevel);
+            return "fpcake" + scaledLevel;
         }
         DebugInternal.LogWarning("GetFPAttack ... using player " + M3Model.instance.m_kPlayer.m_sFPAttack);
         return M3Model.instance.m_kPlayer.m_sFPAttack;
@@ -1167,16 +1167,16 @@ public class M3Combat
 
     public virtual void CreateBackings(string[] tileBackings)
     {
-        int num = 0;
-        for (int length = tileBackings.Length; num < length; num++)
+        int cellIndex = 0;
+        for (int length = tileBackings.Length; cellIndex < length; cellIndex++)
         {
-            M3CellData cell = M3Model.instance.GetCell(tileBackings[num]);
+            M3CellData cell = M3Model.instance.GetCell(tileBackings[cellIndex]);
             // A backing is placed only where no cell exists or where the existing cell is empty.
             // Cells already set are kept.
-            if (!m_grid.ContainsKey(num) || m_grid[num].IsEmpty())
+            if (!m_grid.ContainsKey(cellIndex) || m_grid[cellIndex].IsEmpty())
             {
-                M3CombatCell kValue = new M3CombatCell(cell.sId, cell, cell.sTileType, num);
-                m_grid[num] = kValue;
+                M3CombatCell kValue = new M3CombatCell(cell.sId, cell, cell.sTileType, cellIndex);
+                m_grid[cellIndex] = kValue;
             }
         }
     }
@@ -1298,13 +1298,13 @@ public class M3Combat
             return 0f;
         }
         int count = m_buffs.Count;
-        float num = m_woodMultiplier;
+        float result = m_woodMultiplier;
         for (int i = 0; i < count; i++)
         {
             M3Buff m3Buff = m_buffs[i];
-            num *= m3Buff.m_woodMultiplier;
+            result *= m3Buff.m_woodMultiplier;
         }
-        return num;
+        return result;
     }
 
     public virtual void UpdateCombat()
@@ -1323,15 +1323,15 @@ public class M3Combat
         {
             // The frame time is turned into milliseconds, at least 1, so a zero deltaTime still
             // moves the delay timers forward.
-            float num = Mathf.Max(1f, Time.deltaTime * 1000f);
-            num *= m_speedMultiplier;
-            UpdateMobs(num);
-            UpdateCombatState(num);
+            float delta = Mathf.Max(1f, Time.deltaTime * 1000f);
+            delta *= m_speedMultiplier;
+            UpdateMobs(delta);
+            UpdateCombatState(delta);
             // UpdateMobs or UpdateCombatState may have killed the last hero, so m_iAlive is
             // checked again before the heroes update.
             if (m_iAlive > 0)
             {
-                UpdateHeroes(num);
+                UpdateHeroes(delta);
             }
         }
     }
@@ -1347,29 +1347,29 @@ public class M3Combat
             return;
         }
         int count = m_dots.Count;
-        for (int num = count - 1; num >= 0; num--)
+        for (int i = count - 1; i >= 0; i--)
         {
-            M3DotData m3DotData = m_dots[num];
+            M3DotData m3DotData = m_dots[i];
             if (m3DotData.UpdateDot(1000))
             {
-                m_dots.RemoveAt(num);
+                m_dots.RemoveAt(i);
             }
         }
         count = m_buffs.Count;
-        for (int num = count - 1; num >= 0; num--)
+        for (int i = count - 1; i >= 0; i--)
         {
-            M3Buff m3Buff = m_buffs[num];
+            M3Buff m3Buff = m_buffs[i];
             if (m3Buff.UpdateBuff(1000))
             {
                 M3Model.instance.eventConsumable.Dispatch(new M3ConsumableEvent(M3ConsumableEvent.EVENT_DONE, m3Buff.m_kItem));
-                m_buffs.RemoveAt(num);
+                m_buffs.RemoveAt(i);
             }
         }
     }
 
     public virtual int GetNPCAttacksThisTurn()
     {
-        int num = 0;
+        int attackCount = 0;
         M3Mob m3Mob = null;
         for (int i = 0; i < NPC_LIMIT; i++)
         {
@@ -1380,10 +1380,10 @@ public class M3Combat
             }
             if (m3Mob != null && m3Mob.WillAttack())
             {
-                num++;
+                attackCount++;
             }
         }
-        return num;
+        return attackCount;
     }
 
     /// <summary>
@@ -1393,40 +1393,40 @@ public class M3Combat
     protected virtual void UpdateMobs(float delta)
     {
         M3Mob m3Mob = null;
-        float num2 = (m_advance = delta);
-        int num4 = 0;
-        for (int num = 0; num < NPC_LIMIT; num++)
+        float positionDelta = (m_advance = delta);
+        int newMobCount = 0;
+        for (int activeIndex = 0; activeIndex < NPC_LIMIT; activeIndex++)
         {
             m3Mob = null;
-            bool flag = true;
-            if (num < m_activeMobs.Count)
+            bool isSlotFree = true;
+            if (activeIndex < m_activeMobs.Count)
             {
-                m3Mob = m_activeMobs[num];
+                m3Mob = m_activeMobs[activeIndex];
                 if (m3Mob != null)
                 {
                     // A true result means the mob has finished and frees its slot, which is then
                     // set to null and can be refilled.
-                    flag = m3Mob.UpdateMob(num, delta, m_position, num2, m_state, m_npcTurn);
-                    if (flag)
+                    isSlotFree = m3Mob.UpdateMob(activeIndex, delta, m_position, positionDelta, m_state, m_npcTurn);
+                    if (isSlotFree)
                     {
-                        m_activeMobs[num] = null;
+                        m_activeMobs[activeIndex] = null;
                     }
                 }
                 // During NPCPick, this moves the turn past a slot whose mob was handled or is
                 // missing.
-                if (m_state == M3CombatState.NPCPick && num == m_npcTurn)
+                if (m_state == M3CombatState.NPCPick && activeIndex == m_npcTurn)
                 {
                     m_npcTurn++;
                 }
             }
-            if (flag)
+            if (isSlotFree)
             {
                 // At most one new mob is brought in from the sequence each frame, even if several
                 // slots are free.
-                if (num4 < 1)
+                if (newMobCount < 1)
                 {
-                    CreateActiveMob(num);
-                    num4++;
+                    CreateActiveMob(activeIndex);
+                    newMobCount++;
                 }
                 continue;
             }
@@ -1746,14 +1746,14 @@ public class M3Combat
     protected virtual int GetOpenSpawnSlot(int preference, int position, int limit, int start)
     {
         int result = -1;
-        int num = preference;
-        if (num == M3BlockData.SLOT_ANY)
+        int firstSlot = preference;
+        if (firstSlot == M3BlockData.SLOT_ANY)
         {
-            num = UnityEngine.Random.Range(0, NUM_SLOTS);
+            firstSlot = UnityEngine.Random.Range(0, NUM_SLOTS);
         }
         // There are four entries but only NUM_SLOTS of them are searched. Each m_slot value of an
         // existing mob must stay within this array.
-        bool[] array = new bool[]
+        bool[] freeSlots = new bool[]
         {
             true,
             true,
@@ -1764,36 +1764,36 @@ public class M3Combat
         {
             start = m_mobs.Count - 1;
         }
-        int num2 = Mathf.Max(0, start - limit);
-        for (int num3 = start; num3 >= num2; num3--)
+        int lowestIndex = Mathf.Max(0, start - limit);
+        for (int mobIndex = start; mobIndex >= lowestIndex; mobIndex--)
         {
-            if (num3 >= m_mobs.Count)
+            if (mobIndex >= m_mobs.Count)
             {
                 continue;
             }
-            M3Mob m3Mob = m_mobs[num3];
+            M3Mob m3Mob = m_mobs[mobIndex];
             if (m3Mob.m_inanimate || m3Mob.m_health <= 0)
             {
                 continue;
             }
-            int position2 = (int)m3Mob.m_position;
+            int mobPosition = (int)m3Mob.m_position;
             int width = m3Mob.m_type.width;
             // A mob at 5000 with width 1000 overlaps positions 4001 to 5999. Mobs that only touch
             // the edge leave the slot free.
-            if (position2 + width <= position || position2 >= position + width)
+            if (mobPosition + width <= position || mobPosition >= position + width)
             {
                 continue;
             }
-            array[m3Mob.m_slot] = false;
+            freeSlots[m3Mob.m_slot] = false;
         }
         // The search starts at the preferred slot and wraps around. With a preference of 2 and 3
         // slots, the order is 2, 0, 1.
         for (int i = 0; i < NUM_SLOTS; i++)
         {
-            int num4 = (num + i) % NUM_SLOTS;
-            if (array[num4])
+            int slot = (firstSlot + i) % NUM_SLOTS;
+            if (freeSlots[slot])
             {
-                result = num4;
+                result = slot;
                 break;
             }
         }
@@ -1802,14 +1802,14 @@ public class M3Combat
 
     protected virtual void DumpActive()
     {
-        int num = 0;
-        string text = string.Empty;
-        for (num = 0; num < m_activeMobs.Count; num++)
+        int i = 0;
+        string dump = string.Empty;
+        for (i = 0; i < m_activeMobs.Count; i++)
         {
-            M3Mob m3Mob = m_activeMobs[num];
+            M3Mob m3Mob = m_activeMobs[i];
             if (m3Mob != null)
             {
-                text = text + "," + m3Mob.ToString();
+                dump = dump + "," + m3Mob.ToString();
             }
         }
     }
@@ -1897,13 +1897,13 @@ public class M3Combat
         {
             return 1;
         }
-        float damagePerTurn = a.GetDamagePerTurn();
-        float damagePerTurn2 = b.GetDamagePerTurn();
-        if (damagePerTurn < damagePerTurn2)
+        float damagePerTurnA = a.GetDamagePerTurn();
+        float damagePerTurnB = b.GetDamagePerTurn();
+        if (damagePerTurnA < damagePerTurnB)
         {
             return -1;
         }
-        if (damagePerTurn > damagePerTurn2)
+        if (damagePerTurnA > damagePerTurnB)
         {
             return 1;
         }
@@ -1950,10 +1950,10 @@ public class M3Combat
             eventActivateNpc.Dispatch(new EventData(hash));
 
             DordaZo.EventAgent eventSpawnNpc = M3Model.instance.eventSpawnNpc;
-            Hash hash2 = new Hash { 
+            Hash spawnHash = new Hash { 
                 { "mob", m3Mob }
              };
-            eventSpawnNpc.Dispatch(new EventData(hash2));
+            eventSpawnNpc.Dispatch(new EventData(spawnHash));
         }
         return m3Mob;
     }
@@ -1967,7 +1967,7 @@ public class M3Combat
     {
         M3Mob m3Mob = null;
         M3BlockData m3BlockData = M3Model.instance.m_blocks[sBlock];
-        bool flag = false;
+        bool isNewMob = false;
         // The slot search looks back at most 50 mobs from m_sequenceIndex.
         int openSpawnSlot = GetOpenSpawnSlot(m3BlockData.slot, position, 50, m_sequenceIndex);
         if (openSpawnSlot != -1)
@@ -1979,12 +1979,12 @@ public class M3Combat
             else
             {
                 m3Mob = new M3Mob(this);
-                flag = true;
+                isNewMob = true;
             }
             // Spawned mobs get ids of 2000 and up, which NpcPositionSort relies on. The position
             // is divided by 1000 to convert to world units, so 7000 becomes 7.
             m3Mob.SetNPCType(2000 + m_mobs.Count, m3BlockData.GetNPCType(), m3BlockData, (float)position / 1000f, m3BlockData.duration, openSpawnSlot, m_kLevel.npcMultiplier);
-            if (flag)
+            if (isNewMob)
             {
                 DordaZo.EventAgent eventCreateNpc = M3Model.instance.eventCreateNpc;
                 Hash hash = new Hash();
@@ -2176,32 +2176,32 @@ public class M3Combat
     protected virtual void ProcessImmediate(M3HeroAttack kAttack)
     {
         M3Model instance = M3Model.instance;
-        int num2 = kAttack.aPowerups.Count;
-        int num3 = 0;
-        for (int num4 = 0; num4 < num2; num4++)
+        int powerupCount = kAttack.aPowerups.Count;
+        int deathCount = 0;
+        for (int i = 0; i < powerupCount; i++)
         {
-            M3PowerupData kPowerup = kAttack.aPowerups[num4];
-            int num5 = 0;
+            M3PowerupData kPowerup = kAttack.aPowerups[i];
+            int bonus = 0;
             // The bonus count adds only to the first powerup's resource. For example, (3 + 2) * 2
             // gives 10 cake.
-            if (num4 == 0)
+            if (i == 0)
             {
-                num5 = kAttack.m_bonusCount;
+                bonus = kAttack.m_bonusCount;
             }
             if (kPowerup.cake > 0)
             {
                 if (m_allowCake)
                 {
-                    instance.AddCake((kPowerup.cake + num5) * kAttack.m_bonusMultiplier);
+                    instance.AddCake((kPowerup.cake + bonus) * kAttack.m_bonusMultiplier);
                 }
             }
             else if (kPowerup.stone > 0)
             {
-                instance.AddLevelStone((kPowerup.stone + num5) * kAttack.m_bonusMultiplier);
+                instance.AddLevelStone((kPowerup.stone + bonus) * kAttack.m_bonusMultiplier);
             }
             else if (kPowerup.wood > 0 && m_allowWood)
             {
-                instance.AddLevelWood((kPowerup.wood + num5) * kAttack.m_bonusMultiplier);
+                instance.AddLevelWood((kPowerup.wood + bonus) * kAttack.m_bonusMultiplier);
             }
             if (kPowerup.special == string.Empty)
             {
@@ -2213,12 +2213,12 @@ public class M3Combat
                     SpecialBossAreaHit();
                     break;
                 case "death":
-                    num3++;
+                    deathCount++;
                     // Death tiles are counted across the attack, and damage is applied once, on
                     // the last powerup, as damage times that count.
-                    if (num4 == num2 - 1)
+                    if (i == powerupCount - 1)
                     {
-                        SpecialDeathTile(kPowerup, num3);
+                        SpecialDeathTile(kPowerup, deathCount);
                     }
                     break;
                 case "construction":
@@ -2306,24 +2306,24 @@ public class M3Combat
 
     protected virtual List<M3Mob> GetMobsInRange(List<M3Mob> mobs, int nMinRange, int nMaxRange)
     {
-        List<M3Mob> list = new List<M3Mob>();
+        List<M3Mob> inRange = new List<M3Mob>();
         int count = mobs.Count;
         for (int i = 0; i < count; i++)
         {
             M3Mob m3Mob = mobs[i];
             if (m3Mob.InRange(nMinRange, nMaxRange))
             {
-                list.Add(m3Mob);
+                inRange.Add(m3Mob);
             }
         }
-        return list;
+        return inRange;
     }
 
     public virtual List<M3Mob> GetNPCTargets(HeroIndex iHero, M3PowerupData kPowerup)
     {
         int count = m_activeMobs.Count;
-        List<M3Mob> list = new List<M3Mob>();
-        M3Mob[] array = new M3Mob[NUM_SLOTS];
+        List<M3Mob> targets = new List<M3Mob>();
+        M3Mob[] slotTargets = new M3Mob[NUM_SLOTS];
         if (kPowerup.reverseRange)
         {
             DebugInternal.LogError("GetNPCTargets - powerup is set to reverse order. Not implemented. " + kPowerup.sId);
@@ -2338,14 +2338,14 @@ public class M3Combat
                 {
                     // With column targeting, collection stops at the first mob that is not
                     // positioned past the first target by at least its own width.
-                    if (kPowerup.targets == M3PowerupData.TARGET_COLUMN && list.Count > 0 && m3Mob.m_position < list[0].m_position + (float)m3Mob.GetWidth())
+                    if (kPowerup.targets == M3PowerupData.TARGET_COLUMN && targets.Count > 0 && m3Mob.m_position < targets[0].m_position + (float)m3Mob.GetWidth())
                     {
                         break;
                     }
-                    list.Add(m3Mob);
-                    if (array[m3Mob.m_slot] == null)
+                    targets.Add(m3Mob);
+                    if (slotTargets[m3Mob.m_slot] == null)
                     {
-                        array[m3Mob.m_slot] = m3Mob;
+                        slotTargets[m3Mob.m_slot] = m3Mob;
                     }
                 }
                 // A blocking mob ends the scan, so mobs behind it cannot be targeted.
@@ -2358,30 +2358,30 @@ public class M3Combat
         // A targets value of 0 or less means every mob in range is hit.
         if (kPowerup.targets <= 0)
         {
-            return list;
+            return targets;
         }
         if (kPowerup.onlyStrongest)
         {
-            list.Sort(NpcBestTargetSort);
-            if (list.Count > kPowerup.targets)
+            targets.Sort(NpcBestTargetSort);
+            if (targets.Count > kPowerup.targets)
             {
-                list.RemoveRange(kPowerup.targets, list.Count - kPowerup.targets);
+                targets.RemoveRange(kPowerup.targets, targets.Count - kPowerup.targets);
             }
         }
         else if (kPowerup.targets == 1)
         {
-            list = new List<M3Mob>();
-            M3Mob m3Mob2 = TargetByHeroSlot(array, iHero, HeroIndex.HERO_ALL);
-            if (m3Mob2 != null)
+            targets = new List<M3Mob>();
+            M3Mob target = TargetByHeroSlot(slotTargets, iHero, HeroIndex.HERO_ALL);
+            if (target != null)
             {
-                list.Add(m3Mob2);
+                targets.Add(target);
             }
         }
         else
         {
             DebugInternal.LogError("GetNPCTargets - powerup is set to targets=2+. Not implemented. " + kPowerup.sId);
         }
-        return list;
+        return targets;
     }
 
     /// <summary>
@@ -2390,24 +2390,24 @@ public class M3Combat
     /// </summary>
     protected virtual M3Mob TargetByHeroSlot(M3Mob[] mobs, HeroIndex iHero, HeroIndex next)
     {
-        int num = 1;
+        int slot = 1;
         switch (iHero)
         {
             case HeroIndex.HERO_RANGER:
-                num = 0;
+                slot = 0;
                 break;
             case HeroIndex.HERO_WARRIOR:
             case HeroIndex.HERO_PRIEST:
-                num = 1;
+                slot = 1;
                 break;
             case HeroIndex.HERO_WORKER:
-                num = 2;
+                slot = 2;
                 break;
         }
-        M3Mob m3Mob = mobs[num];
+        M3Mob m3Mob = mobs[slot];
         if (m3Mob == null && next != HeroIndex.HERO_NONE)
         {
-            m3Mob = ((next == HeroIndex.HERO_ALL) ? ((num != 1) ? ((num != 0) ? TargetByHeroSlot(mobs, HeroIndex.HERO_WARRIOR, HeroIndex.HERO_RANGER) : TargetByHeroSlot(mobs, HeroIndex.HERO_WARRIOR, HeroIndex.HERO_WORKER)) : TargetByHeroSlot(mobs, HeroIndex.HERO_WORKER, HeroIndex.HERO_RANGER)) : TargetByHeroSlot(mobs, next, HeroIndex.HERO_NONE));
+            m3Mob = ((next == HeroIndex.HERO_ALL) ? ((slot != 1) ? ((slot != 0) ? TargetByHeroSlot(mobs, HeroIndex.HERO_WARRIOR, HeroIndex.HERO_RANGER) : TargetByHeroSlot(mobs, HeroIndex.HERO_WARRIOR, HeroIndex.HERO_WORKER)) : TargetByHeroSlot(mobs, HeroIndex.HERO_WORKER, HeroIndex.HERO_RANGER)) : TargetByHeroSlot(mobs, next, HeroIndex.HERO_NONE));
         }
         return m3Mob;
     }
@@ -2418,40 +2418,40 @@ public class M3Combat
         // multipliers. Base 10, powerup 5 and a 1.5 buff give 22 per target.
         HeroStrikeEvent heroStrikeEvent = kEvent as HeroStrikeEvent;
         M3Hero m3Hero = m_aHero[(int)heroStrikeEvent.hero];
-        int num = m3Hero.m_heal;
-        int num2 = 0;
-        int num3 = 0;
-        int num4 = 0;
-        int num5 = m3Hero.m_damage;
-        float num6 = m3Hero.m_knockback;
-        int num7 = m3Hero.m_stun;
-        float num8 = 1f;
-        float num9 = 1f;
-        float num10 = 1f;
+        int heroHeal = m3Hero.m_heal;
+        int healAmount = 0;
+        int revive = 0;
+        int extraTurns = 0;
+        int heroDamage = m3Hero.m_damage;
+        float heroKnockback = m3Hero.m_knockback;
+        int heroStun = m3Hero.m_stun;
+        float damageMultiplier = 1f;
+        float knockbackMultiplier = 1f;
+        float stunMultiplier = 1f;
         int count = m_buffs.Count;
         M3Buff m3Buff = null;
-        for (int num11 = 0; num11 < count; num11++)
+        for (int i = 0; i < count; i++)
         {
-            m3Buff = m_buffs[num11];
-            num8 *= m3Buff.m_damageMultiplier;
-            num9 *= m3Buff.m_knockbackMultiplier;
-            num7 = (int)(num7 + m3Buff.m_stun);
+            m3Buff = m_buffs[i];
+            damageMultiplier *= m3Buff.m_damageMultiplier;
+            knockbackMultiplier *= m3Buff.m_knockbackMultiplier;
+            heroStun = (int)(heroStun + m3Buff.m_stun);
         }
         List<M3Buff> buffs = m3Hero.GetBuffs();
         count = buffs.Count;
-        for (int num11 = 0; num11 < count; num11++)
+        for (int i = 0; i < count; i++)
         {
-            m3Buff = buffs[num11];
-            num8 *= m3Buff.m_damageMultiplier;
-            num9 *= m3Buff.m_knockbackMultiplier;
-            num7 = (int)(num7 + m3Buff.m_stun);
+            m3Buff = buffs[i];
+            damageMultiplier *= m3Buff.m_damageMultiplier;
+            knockbackMultiplier *= m3Buff.m_knockbackMultiplier;
+            heroStun = (int)(heroStun + m3Buff.m_stun);
         }
-        List<M3Mob> list = null;
-        int num12 = 0;
+        List<M3Mob> targets = null;
+        int targetCount = 0;
         if (heroStrikeEvent.powerup_list.Count > 0)
         {
-            list = GetNPCTargets(heroStrikeEvent.hero, heroStrikeEvent.powerup_list[0]);
-            num12 = list.Count;
+            targets = GetNPCTargets(heroStrikeEvent.hero, heroStrikeEvent.powerup_list[0]);
+            targetCount = targets.Count;
         }
         foreach (M3PowerupData powerup in heroStrikeEvent.powerup_list)
         {
@@ -2459,52 +2459,52 @@ public class M3Combat
             {
                 DebugInternal.LogError("HeroStrikeEvent - all powerups must be the same");
             }
-            num2 += powerup.health;
+            healAmount += powerup.health;
             if (powerup.heroHealthMultiplier > 0)
             {
-                num2 = (int)(num2 + Math.Max(1f, (float)num * powerup.heroHealthMultiplier));
+                healAmount = (int)(healAmount + Math.Max(1f, (float)heroHeal * powerup.heroHealthMultiplier));
             }
-            num3 += powerup.revive;
-            num4 += powerup.extraTurn;
-            if (num12 > 0)
+            revive += powerup.revive;
+            extraTurns += powerup.extraTurn;
+            if (targetCount > 0)
             {
-                int num13 = (int)((float)(num5 + powerup.damage) * num8);
+                int damage = (int)((float)(heroDamage + powerup.damage) * damageMultiplier);
                 if (powerup.heroDamageMultiplier > 0)
                 {
                     // A hero damage multiplier replaces the added powerup damage and is at least 1
                     // before buffs: base 10 times 0.05 gives 1.
-                    num13 = (int)(Math.Max(1f, (float)num5 * powerup.heroDamageMultiplier) * num8);
+                    damage = (int)(Math.Max(1f, (float)heroDamage * powerup.heroDamageMultiplier) * damageMultiplier);
                 }
-                int num14 = (int)((num6 + powerup.knockbackAmt) * num9);
-                int num15 = (int)((float)(num7 + powerup.stun) * num10);
+                int knockback = (int)((heroKnockback + powerup.knockbackAmt) * knockbackMultiplier);
+                int stun = (int)((float)(heroStun + powerup.stun) * stunMultiplier);
                 if (heroStrikeEvent.chain != null)
                 {
-                    num13 = (int)((float)num13 * heroStrikeEvent.chain.damageMultiplier);
-                    num14 = (int)((float)num14 * heroStrikeEvent.chain.knockbackMultiplier);
-                    num15 = (int)((float)num15 * heroStrikeEvent.chain.stunMultiplier);
+                    damage = (int)((float)damage * heroStrikeEvent.chain.damageMultiplier);
+                    knockback = (int)((float)knockback * heroStrikeEvent.chain.knockbackMultiplier);
+                    stun = (int)((float)stun * heroStrikeEvent.chain.stunMultiplier);
                 }
-                int num16 = 0;
+                int targetIndex = 0;
                 M3Mob m3Mob;
-                while (num16 < num12)
+                while (targetIndex < targetCount)
                 {
-                    m3Mob = list[num16];
-                    if (num13 > 0)
+                    m3Mob = targets[targetIndex];
+                    if (damage > 0)
                     {
-                        m3Mob.m_iAttackDamage += num13;
+                        m3Mob.m_iAttackDamage += damage;
                     }
                     if (powerup.bVsBoss)
                     {
                         m3Mob.m_iAttackType = M3AttackType.ATTACK_INVULNERABLE;
                     }
-                    m3Mob.m_iAttackKnockback += num14;
-                    m3Mob.m_iAttackStun += num15;
-                    num16++;
+                    m3Mob.m_iAttackKnockback += knockback;
+                    m3Mob.m_iAttackStun += stun;
+                    targetIndex++;
                 }
             }
         }
-        for (int num11 = 0; num11 < num12; num11++)
+        for (int i = 0; i < targetCount; i++)
         {
-            M3Mob m3Mob = list[num11];
+            M3Mob m3Mob = targets[i];
             m3Hero.StrikeMob(m3Mob);
             // A defending mob that answers true ends the strike for the rest of the targets.
             if (m3Mob.UpdateDefend(m3Hero.iHero, heroStrikeEvent.strikeid))
@@ -2514,18 +2514,18 @@ public class M3Combat
         }
         if (heroStrikeEvent.chain != null)
         {
-            num2 = (int)((float)num2 * heroStrikeEvent.chain.healthMultiplier);
+            healAmount = (int)((float)healAmount * heroStrikeEvent.chain.healthMultiplier);
         }
-        if (num2 > 0)
+        if (healAmount > 0)
         {
             // The player's level revive bonus is added both to the heal amount and to the revive
             // value.
-            int heal = num3 + M3Model.instance.m_kPlayer.m_levelBonusRevive;
-            num2 += M3Model.instance.m_kPlayer.m_levelBonusRevive;
-            M3Model.instance.AddHealth(num2, heal, HeroIndex.HERO_ALL);            
+            int heal = revive + M3Model.instance.m_kPlayer.m_levelBonusRevive;
+            healAmount += M3Model.instance.m_kPlayer.m_levelBonusRevive;
+            M3Model.instance.AddHealth(healAmount, heal, HeroIndex.HERO_ALL);            
             CheckForNPCResponse(m3Hero.iHero, "onEnemyHeal");
         }
-        if (num4 > 0)
+        if (extraTurns > 0)
         {
             AddPlayerMove(true);
         }
@@ -2533,12 +2533,12 @@ public class M3Combat
 
     protected virtual void CheckForNPCResponse(HeroIndex iHero, string type)
     {
-        int num = 0;
+        int i = 0;
         int count = m_activeMobs.Count;
         M3Mob m3Mob = null;
-        for (num = 0; num < count; num++)
+        for (i = 0; i < count; i++)
         {
-            m3Mob = m_activeMobs[num];
+            m3Mob = m_activeMobs[i];
             if (m3Mob != null)
             {
                 m3Mob.CheckResponse(iHero, type);
@@ -2558,30 +2558,30 @@ public class M3Combat
 
     public virtual void HealAll(int value, int maxRange)
     {
-        int num = 0;
+        int i = 0;
         int count = m_activeMobs.Count;
-        float kPlayer_m_levelBonusHealth = M3Model.instance.m_kPlayer.m_levelBonusHealth;
+        float healthBonus = M3Model.instance.m_kPlayer.m_levelBonusHealth;
         // With value 10 and a health bonus of 1.25, mobs heal ceil(12.5) = 13, and always at least
         // 1.
-        int value2 = (int)Mathf.Max(1f, Mathf.Ceil((float)value * kPlayer_m_levelBonusHealth));
-        DebugInternal.LogWarning("HealNPC: " + value + " -> " + value2 + " m=" + kPlayer_m_levelBonusHealth);
-        for (num = 0; num < count; num++)
+        int healAmount = (int)Mathf.Max(1f, Mathf.Ceil((float)value * healthBonus));
+        DebugInternal.LogWarning("HealNPC: " + value + " -> " + healAmount + " m=" + healthBonus);
+        for (i = 0; i < count; i++)
         {
-            M3Mob m3Mob = m_activeMobs[num];
+            M3Mob m3Mob = m_activeMobs[i];
             if (m3Mob != null && m3Mob.InRange(0, maxRange))
             {
-                m3Mob.Heal(value2);
+                m3Mob.Heal(healAmount);
             }
         }
     }
 
     public virtual bool KnockbackAll(int value, int minRange, int maxRange)
     {
-        int num = 0;
+        int i = 0;
         bool result = false;
-        for (num = 0; num < NPC_LIMIT && num < m_activeMobs.Count; num++)
+        for (i = 0; i < NPC_LIMIT && i < m_activeMobs.Count; i++)
         {
-            M3Mob m3Mob = m_activeMobs[num];
+            M3Mob m3Mob = m_activeMobs[i];
             if (m3Mob != null && m3Mob.InRange(minRange, maxRange) && m3Mob.Knockback(value))
             {
                 result = true;
@@ -2592,12 +2592,12 @@ public class M3Combat
 
     public virtual bool DamageAll(M3Mob mobAttacker, int value, M3AttackType iType, int minRange, int maxRange)
     {
-        int num = 0;
+        int i = 0;
         bool result = false;
         int count = m_activeMobs.Count;
-        for (num = 0; num < count; num++)
+        for (i = 0; i < count; i++)
         {
-            M3Mob m3Mob = m_activeMobs[num];
+            M3Mob m3Mob = m_activeMobs[i];
             if (m3Mob != null && m3Mob.InRange(minRange, maxRange) && m3Mob.Damage(mobAttacker, HeroIndex.HERO_NONE, value, iType))
             {
                 result = true;
@@ -2608,12 +2608,12 @@ public class M3Combat
 
     public virtual bool StunAll(int chance, int minRange, int maxRange)
     {
-        int num = 0;
+        int i = 0;
         bool result = false;
         int count = m_activeMobs.Count;
-        for (num = 0; num < count; num++)
+        for (i = 0; i < count; i++)
         {
-            M3Mob m3Mob = m_activeMobs[num];
+            M3Mob m3Mob = m_activeMobs[i];
             if (m3Mob != null && m3Mob.InRange(minRange, maxRange) && m3Mob.Stun(chance))
             {
                 result = true;
@@ -2723,19 +2723,19 @@ public class M3Combat
         m_aBattlePositions = new List<float>();
         m_aHero = new M3Hero[4 + 2];
         M3Model instance = M3Model.instance;
-        int num = instance.m_kPlayer.m_boostHealth;
-        int num2 = instance.m_kPlayer.m_boostDamage;
-        int num3 = instance.m_kPlayer.m_levelBonusHealth;
-        int num4 = instance.m_kPlayer.m_levelBonusDamage;
+        int boostHealth = instance.m_kPlayer.m_boostHealth;
+        int boostDamage = instance.m_kPlayer.m_boostDamage;
+        int healthPercent = instance.m_kPlayer.m_levelBonusHealth;
+        int damagePercent = instance.m_kPlayer.m_levelBonusDamage;
 
-        num3 += instance.m_kPlayer.m_boostHealthPercent;
-        num4 += instance.m_kPlayer.m_boostDamagePercent;
-        m_aHero[0] = instance.CreateHero(HeroIndex.HERO_WARRIOR, instance.GetHeroRank(HeroIndex.HERO_WARRIOR), num, num3, num2, num4);
-        m_aHero[1] = instance.CreateHero(HeroIndex.HERO_RANGER, instance.GetHeroRank(HeroIndex.HERO_RANGER), num, num3, num2, num4);
-        m_aHero[2] = instance.CreateHero(HeroIndex.HERO_WORKER, instance.GetHeroRank(HeroIndex.HERO_WORKER), num, num3, num2, num4);
+        healthPercent += instance.m_kPlayer.m_boostHealthPercent;
+        damagePercent += instance.m_kPlayer.m_boostDamagePercent;
+        m_aHero[0] = instance.CreateHero(HeroIndex.HERO_WARRIOR, instance.GetHeroRank(HeroIndex.HERO_WARRIOR), boostHealth, healthPercent, boostDamage, damagePercent);
+        m_aHero[1] = instance.CreateHero(HeroIndex.HERO_RANGER, instance.GetHeroRank(HeroIndex.HERO_RANGER), boostHealth, healthPercent, boostDamage, damagePercent);
+        m_aHero[2] = instance.CreateHero(HeroIndex.HERO_WORKER, instance.GetHeroRank(HeroIndex.HERO_WORKER), boostHealth, healthPercent, boostDamage, damagePercent);
         // The priest gets no damage bonus.
-        m_aHero[3] = instance.CreateHero(HeroIndex.HERO_PRIEST, instance.GetHeroRank(HeroIndex.HERO_PRIEST), num, num3, 0, 0);
-        m_aHero[5] = instance.CreateHero(HeroIndex.HERO_PRINCESS, 1, num, 0, 0, 0);
+        m_aHero[3] = instance.CreateHero(HeroIndex.HERO_PRIEST, instance.GetHeroRank(HeroIndex.HERO_PRIEST), boostHealth, healthPercent, 0, 0);
+        m_aHero[5] = instance.CreateHero(HeroIndex.HERO_PRINCESS, 1, boostHealth, 0, 0, 0);
         m_grid = new Dictionary<int, M3CombatCell>();
         if (m_kLevel.tileBackings != null)
         {
@@ -2761,20 +2761,20 @@ public class M3Combat
     {
         bool result = true;
         m_debugDuration = new DebugDuration2();
-        int num = m_kLevel.battle.Length;
-        if (battleIndex >= num)
+        int battleCount = m_kLevel.battle.Length;
+        if (battleIndex >= battleCount)
         {
             result = false;
         }
         else
         {
-            string text = m_kLevel.battle[battleIndex];
-            if (M3Model.instance.m_battles.ContainsKey(text))
+            string battleId = m_kLevel.battle[battleIndex];
+            if (M3Model.instance.m_battles.ContainsKey(battleId))
             {
-                M3BattleData m3BattleData = M3Model.instance.m_battles[text];
+                M3BattleData m3BattleData = M3Model.instance.m_battles[battleId];
                 string[] sequence = m3BattleData.sequence;
-                int num2 = sequence.Length;
-                for (int i = 0; i < num2; i++)
+                int sequenceCount = sequence.Length;
+                for (int i = 0; i < sequenceCount; i++)
                 {
                     CreateSequenceWork(sequence[i]);
                 }
@@ -2792,40 +2792,40 @@ public class M3Combat
         {
             M3SequenceData m3SequenceData = M3Model.instance.m_sequences[sequenceId];
             string[] blocks = m3SequenceData.blocks;
-            int num = blocks.Length;
-            for (int i = 0; i < num; i++)
+            int blockCount = blocks.Length;
+            for (int i = 0; i < blockCount; i++)
             {
-                string text = blocks[i];
-                if (M3Model.instance.m_blocks.ContainsKey(text))
+                string entry = blocks[i];
+                if (M3Model.instance.m_blocks.ContainsKey(entry))
                 {
-                    M3BlockData kBlock = M3Model.instance.m_blocks[text];
+                    M3BlockData kBlock = M3Model.instance.m_blocks[entry];
                     AddMob(kBlock);
                     continue;
                 }
                 // An entry that is not a block must be written as name(a,b,...). The last
                 // character is dropped as the closing bracket.
-                int num2 = text.IndexOf("(");
-                if (num2 > 0)
+                int bracketIndex = entry.IndexOf("(");
+                if (bracketIndex > 0)
                 {
-                    string text2 = text.Substring(0, num2);
-                    string text3 = text.Substring(num2 + 1, text.Length - num2 - 2);
-                    string[] list = text3.Split(","[0]);
-                    switch (text2)
+                    string funcName = entry.Substring(0, bracketIndex);
+                    string argText = entry.Substring(bracketIndex + 1, entry.Length - bracketIndex - 2);
+                    string[] args = argText.Split(","[0]);
+                    switch (funcName)
                     {
                         case "repeat":
-                            func_repeat(list);
+                            func_repeat(args);
                             break;
                         case "random":
-                            func_random(list);
+                            func_random(args);
                             break;
                         case "special":
-                            func_special(list);
+                            func_special(args);
                             break;
                     }
                 }
                 else
                 {
-                    DebugInternal.LogError("missing block: ." + text + ". in " + sequenceId);
+                    DebugInternal.LogError("missing block: ." + entry + ". in " + sequenceId);
                 }
             }
         }
@@ -2885,27 +2885,27 @@ public class M3Combat
 
     protected virtual void CreateSpawners(M3Mob mob)
     {
-        int num = 0;
-        int num2 = mob.m_type.spawns.FirstSpawnIndex(M3Model.instance.GetSpawn(mob.m_type.spawns.sBase));
-        int num3 = num2;
+        int i = 0;
+        int firstIndex = mob.m_type.spawns.FirstSpawnIndex(M3Model.instance.GetSpawn(mob.m_type.spawns.sBase));
+        int spawnIndex = firstIndex;
         // Ten mobs are pre-built for each spawner, one for each successive spawn id, and they wait
         // in the pool without a slot.
-        for (num = 0; num < 10; num++)
+        for (i = 0; i < 10; i++)
         {
-            string text = mob.m_type.spawns.NextSpawn(num3);
-            if (!m_availableSpawnMob.ContainsKey(text))
+            string blockId = mob.m_type.spawns.NextSpawn(spawnIndex);
+            if (!m_availableSpawnMob.ContainsKey(blockId))
             {
-                m_availableSpawnMob[text] = new Queue<M3Mob>();
+                m_availableSpawnMob[blockId] = new Queue<M3Mob>();
             }
-            M3BlockData m3BlockData = M3Model.instance.m_blocks[text];
+            M3BlockData m3BlockData = M3Model.instance.m_blocks[blockId];
             M3Mob m3Mob = new M3Mob(this);
             m3Mob.SetNPCType(m_mobs.Count, m3BlockData.GetNPCType(), m3BlockData, m_nextPosition, 0f, -1, m_kLevel.npcMultiplier);
             DordaZo.EventAgent eventCreateNpc = M3Model.instance.eventCreateNpc;
             Hash hash = new Hash();
             hash.Add("mob", m3Mob);
             eventCreateNpc.Dispatch(new EventData(hash));
-            m_availableSpawnMob[text].Enqueue(m3Mob);
-            num3++;
+            m_availableSpawnMob[blockId].Enqueue(m3Mob);
+            spawnIndex++;
         }
     }
 
@@ -2921,33 +2921,33 @@ public class M3Combat
 
     protected virtual void func_repeat(string[] list)
     {
-        int num = list.Length;
+        int argCount = list.Length;
         // The first argument is the repeat count, defaulting to 1. The remaining entries are block
         // ids, and unknown ones are skipped.
-        int num2 = OlMathUtils.TryParse(list[0], 1);
-        int num3 = 0;
-        int num4 = 0;
-        while (num4 < num2)
+        int repeatCount = OlMathUtils.TryParse(list[0], 1);
+        int argIndex = 0;
+        int repeat = 0;
+        while (repeat < repeatCount)
         {
-            for (num3 = 1; num3 < num; num3++)
+            for (argIndex = 1; argIndex < argCount; argIndex++)
             {
-                string text = list[num3];
-                if (M3Model.instance.m_blocks.ContainsKey(text))
+                string blockId = list[argIndex];
+                if (M3Model.instance.m_blocks.ContainsKey(blockId))
                 {
-                    M3BlockData kBlock = M3Model.instance.m_blocks[text];
+                    M3BlockData kBlock = M3Model.instance.m_blocks[blockId];
                     AddMob(kBlock);
                 }
             }
-            num4++;
+            repeat++;
         }
     }
 
     protected virtual void func_random(string[] list)
     {
         int length = list.Length;
-        int num = UnityEngine.Random.Range(0, length);
-        string text = list[num];
-        M3BlockData kBlock = M3Model.instance.m_blocks[text];
+        int choice = UnityEngine.Random.Range(0, length);
+        string blockId = list[choice];
+        M3BlockData kBlock = M3Model.instance.m_blocks[blockId];
         if (kBlock != null)
         {
             AddMob(kBlock);
@@ -2963,15 +2963,15 @@ public class M3Combat
 
     protected virtual void ExecuteSpecial(int col, int row, M3PowerupData powerup, M3ConsumableData kItem)
     {
-        // flag controls whether the consumable's done event is sent; buffs send it later, when
-        // they expire. flag2 controls whether the item is used up now; the listed board actions
+        // sendDone controls whether the consumable's done event is sent; buffs send it later, when
+        // they expire. useItem controls whether the item is used up now; the listed board actions
         // leave that to their handler.
-        bool flag = true;
-        bool flag2 = true;
+        bool sendDone = true;
+        bool useItem = true;
         switch (powerup.special)
         {
             case "buff":
-                flag = false;
+                sendDone = false;
                 special_buff(powerup, kItem);
                 M3Model.instance.eventPowerup.Dispatch(new M3PowerupEvent(powerup, col, row));
                 break;
@@ -3013,7 +3013,7 @@ public class M3Combat
             case "pickcol":
             case "smash":
             case "revive":
-                flag2 = false;
+                useItem = false;
                 M3Model.instance.eventPowerup.Dispatch(new M3PowerupEvent(powerup, col, row));
                 break;
             case "addcell":
@@ -3033,11 +3033,11 @@ public class M3Combat
         }
         if (kItem != null)
         {
-            if (flag2)
+            if (useItem)
             {
                 M3Model.instance.UseConsumable(kItem);
             }
-            if (flag)
+            if (sendDone)
             {
                 M3Model.instance.eventConsumable.Dispatch(new M3ConsumableEvent(M3ConsumableEvent.EVENT_DONE, kItem));
             }
@@ -3067,9 +3067,9 @@ public class M3Combat
     {
         if (powerup.hero == HeroIndex.HERO_ALL)
         {
-            for (uint num = 0u; num < 4; num++)
+            for (uint hero = 0u; hero < 4; hero++)
             {
-                M3Model.instance.AddHealth(HEAL_FULL, 0, (HeroIndex)num);
+                M3Model.instance.AddHealth(HEAL_FULL, 0, (HeroIndex)hero);
             }
         }
         else
@@ -3085,36 +3085,36 @@ public class M3Combat
 
     protected virtual void special_addcell(M3PowerupData powerup)
     {
-        string[] array = powerup.specialArgs.Split(","[0]);
-        string sId = array[0];
-        int num = OlMathUtils.TryParse(array[1], 1);
+        string[] args = powerup.specialArgs.Split(","[0]);
+        string sId = args[0];
+        int addCount = OlMathUtils.TryParse(args[1], 1);
         M3CellData cell = M3Model.instance.GetCell(sId);
-        int num3 = 0;
-        int num4 = 0;
-        num4 = NUM_ROWS * NUM_COLS;
-        num3 = 0;
+        int added = 0;
+        int gridSize = 0;
+        gridSize = NUM_ROWS * NUM_COLS;
+        added = 0;
         // Cells are placed by linear probing from a random index to the next cell without a live
         // type. If all NUM_ROWS * NUM_COLS cells are taken, it stops early.
-        while (num3 < num)
+        while (added < addCount)
         {
-            int num5 = UnityEngine.Random.Range(0, num4);
-            int num6 = 0;
-            int num7 = (num5 + num6) % num4;
-            while (m_grid.ContainsKey(num7) && m_grid[num7].type != "0")
+            int cellIndex = UnityEngine.Random.Range(0, gridSize);
+            int offset = 0;
+            int probeIndex = (cellIndex + offset) % gridSize;
+            while (m_grid.ContainsKey(probeIndex) && m_grid[probeIndex].type != "0")
             {
-                num6++;
-                if (num6 >= num4)
+                offset++;
+                if (offset >= gridSize)
                 {
                     EndNPCBonusAttack();
                     return;
                 }
-                num7 = (num5 + num6) % num4;
+                probeIndex = (cellIndex + offset) % gridSize;
             }
-            num5 = (num5 + num6) % num4;
-            M3CombatCell kValue = new M3CombatCell(cell.sId, cell, cell.sTileType, num5);
-            m_grid[num5] = kValue;
+            cellIndex = (cellIndex + offset) % gridSize;
+            M3CombatCell kValue = new M3CombatCell(cell.sId, cell, cell.sTileType, cellIndex);
+            m_grid[cellIndex] = kValue;
             M3Model.instance.eventCellUpdate.Dispatch(new M3CellEvent(M3CellAction.CREATE, kValue));
-            num3++;
+            added++;
         }
         EndNPCBonusAttack();
     }
@@ -3126,29 +3126,29 @@ public class M3Combat
 
     protected virtual void special_ice(M3PowerupData powerup)
     {
-        string[] array = powerup.specialArgs.Split(","[0]);
-        string sId = array[0];
+        string[] args = powerup.specialArgs.Split(","[0]);
+        string sId = args[0];
         M3CellData cell = M3Model.instance.GetCell(sId);
-        int num = 0;
-        int num2 = 0;
+        int row = 0;
+        int col = 0;
         // The edge column is picked at random: a roll of 0 to 50 (51 of 100 values) chooses the
         // last column, otherwise column 0.
-        num2 = ((UnityEngine.Random.Range(0, 100) <= 50) ? (NUM_COLS - 1) : 0);
-        num = 0;
-        while (num < NUM_ROWS)
+        col = ((UnityEngine.Random.Range(0, 100) <= 50) ? (NUM_COLS - 1) : 0);
+        row = 0;
+        while (row < NUM_ROWS)
         {
             // On a 7-column grid, column 6 at row 2 gives index 20. Occupied, non-empty cells are
             // kept.
-            int num4 = num2 + num * NUM_COLS;
-            if (m_grid.ContainsKey(num4) && !m_grid[num4].IsEmpty())
+            int cellIndex = col + row * NUM_COLS;
+            if (m_grid.ContainsKey(cellIndex) && !m_grid[cellIndex].IsEmpty())
             {
-                num++;
+                row++;
                 continue;
             }
-            M3CombatCell kValue = new M3CombatCell(cell.sId, cell, cell.sTileType, num4);
-            m_grid[num4] = kValue;
+            M3CombatCell kValue = new M3CombatCell(cell.sId, cell, cell.sTileType, cellIndex);
+            m_grid[cellIndex] = kValue;
             M3Model.instance.eventCellUpdate.Dispatch(new M3CellEvent(M3CellAction.CREATE, kValue));
-            num++;
+            row++;
         }
         Mgr<SoundMgr>.inst.PlayFx("IceTile");
         EndNPCBonusAttack();
@@ -3156,16 +3156,16 @@ public class M3Combat
 
     protected virtual bool MeltIce()
     {
-        int num = 0;
-        int num2 = NUM_ROWS * NUM_COLS;
+        int cellIndex = 0;
+        int gridSize = NUM_ROWS * NUM_COLS;
         bool result = false;
-        for (num = 0; num < num2; num++)
+        for (cellIndex = 0; cellIndex < gridSize; cellIndex++)
         {
-            if (!m_grid.ContainsKey(num))
+            if (!m_grid.ContainsKey(cellIndex))
             {
                 continue;
             }
-            M3CombatCell m3CombatCell = m_grid[num];
+            M3CombatCell m3CombatCell = m_grid[cellIndex];
             // Only cells with a melt count advance, and an update is sent only when Next() reports
             // a change.
             if (m3CombatCell.iMelt <= 0 || !m3CombatCell.Next())
@@ -3207,24 +3207,24 @@ public class M3Combat
     /// </summary>
     protected virtual bool CheckGridDone()
     {
-        int num = 0;
-        int num2 = NUM_ROWS * NUM_COLS;
-        for (num = 0; num < num2; num++)
+        int cellIndex = 0;
+        int gridSize = NUM_ROWS * NUM_COLS;
+        for (cellIndex = 0; cellIndex < gridSize; cellIndex++)
         {
-            if (m_grid.ContainsKey(num))
+            if (m_grid.ContainsKey(cellIndex))
             {
-                M3CombatCell m3CombatCell = m_grid[num];
+                M3CombatCell m3CombatCell = m_grid[cellIndex];
                 if (m3CombatCell.category == M3CellCategory.TYPE_GATE || m3CombatCell.category == M3CellCategory.TYPE_BOSS)
                 {
                     return false;
                 }
             }
         }
-        int num3 = 0;
+        int i = 0;
         M3Mob m3Mob = null;
-        for (num3 = 0; num3 < m_activeMobs.Count; num3++)
+        for (i = 0; i < m_activeMobs.Count; i++)
         {
-            m3Mob = m_activeMobs[num3];
+            m3Mob = m_activeMobs[i];
             if (m3Mob != null)
             {
                 m3Mob.GridDone();
@@ -3254,10 +3254,10 @@ public class M3Combat
             return string.Empty;
         }
         string result = string.Empty;
-        int num = col + row * NUM_COLS;
-        if (m_grid.ContainsKey(num))
+        int cellIndex = col + row * NUM_COLS;
+        if (m_grid.ContainsKey(cellIndex))
         {
-            M3CombatCell m3CombatCell = m_grid[num];
+            M3CombatCell m3CombatCell = m_grid[cellIndex];
             if (m3CombatCell.tileType == "any" || m3CombatCell.IsTileMatch(tile))
             {
                 string powerup = m3CombatCell.GetPowerup();
@@ -3342,34 +3342,34 @@ public class M3Combat
     public virtual void AreaClear(string type)
     {
         M3CombatCell m3CombatCell = null;
-        int num = 0;
-        List<int> list = new List<int>();
+        int i = 0;
+        List<int> removeKeys = new List<int>();
         int key;
         // Keys are collected first and removed after the loop, because a Dictionary cannot be
         // changed while it is being enumerated.
-        foreach (int key2 in m_grid.Keys)
+        foreach (int gridKey in m_grid.Keys)
         {
-            key = key2;
+            key = gridKey;
             m3CombatCell = m_grid[key];
             if (m3CombatCell.type == type || type == M3CellData.TYPE_ALL)
             {
                 M3Model.instance.eventCellUpdate.Dispatch(new M3CellEvent(M3CellAction.REMOVE, m3CombatCell));
-                list.Add(key);
+                removeKeys.Add(key);
             }
             else if (type == "gate" && m3CombatCell.category == M3CellCategory.TYPE_GATE)
             {
                 M3Model.instance.eventCellUpdate.Dispatch(new M3CellEvent(M3CellAction.REMOVE, m3CombatCell));
-                list.Add(key);
+                removeKeys.Add(key);
             }
             else if (type == "boss" && m3CombatCell.category == M3CellCategory.TYPE_BOSS)
             {
                 M3Model.instance.eventCellUpdate.Dispatch(new M3CellEvent(M3CellAction.REMOVE, m3CombatCell));
-                list.Add(key);
+                removeKeys.Add(key);
             }
         }
-        for (num = 0; num < list.Count; num++)
+        for (i = 0; i < removeKeys.Count; i++)
         {
-            m_grid.Remove(list[num]);
+            m_grid.Remove(removeKeys[i]);
         }
     }
 }
