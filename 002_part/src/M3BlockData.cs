@@ -61,7 +61,7 @@ public class M3BlockData
 				case "type": type = sValue; break;
 				// A failed TryParse writes the default (0, false) and not the earlier value, e.g.
 				// a bad slot becomes 0, not SLOT_ANY.
-				case "duration": float.TryParse(sValue, NumberStyles.Float, CultureInfo.InvariantCulture, out duration); break;
+				case "duration": float.TryParse(sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out duration); break;
 				// slot = -1 slot = any other int specific
 				case "slot": int.TryParse(sValue,out slot); break;				
 				case "startingTurn": int.TryParse(sValue,out startingActionInterval); break;
