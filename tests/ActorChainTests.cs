@@ -52,6 +52,21 @@ public class ActorChainTests : CombatTest
         Assert.Equal(M3CombatState.PlayerWaitMatch, combat.m_state);
     }
 
+    [Fact]
+    public void AnEnemyKnockedOutOfItsAttacksRangeTakesTheAttackThatSuitsItsNewRange()
+    {
+        Battle();
+        M3Model.instance.ProcessConfig((System.Collections.Hashtable)MiniJSON.JsonDecode(
+            "{\"attacks\":{\"A_FAR\":{\"damage\":\"1-2\",\"dmgRange\":\"3-5\",\"targets\":\"front\"}},\"types\":{\"Warrior1\":{\"attacks\":\"A_MELEE,A_FAR\"}}}"));
+        M3Mob mob = combat.m_activeMobs.First(m => m != null && m.m_kAttack != null);
+        Assert.Same(M3Model.instance.GetAttack("A_MELEE"), mob.m_kAttack);
+
+        mob.Knockback(4000 - mob.m_range);
+        Frames(5);
+
+        Assert.Same(M3Model.instance.GetAttack("A_FAR"), mob.m_kAttack);
+    }
+
     [Theory, InlineData(false), InlineData(true)]
     public void EachAttackStrikesOnceBeforeItEnds(bool clipsCarryTheStrike)
     {

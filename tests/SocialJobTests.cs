@@ -401,7 +401,10 @@ public class SocialJobTestsOffline : SocialJobTests
         Assert.False(hud.gameObject.activeSelf);
 
         replies["incrementDiamonds"] = "500";
+        bool busyShown = false;
+        M3Server.inst.eventBusy += new DordaZo.EventDelegate(e => busyShown = hud.m_kBusy.gameObject.activeSelf);
         Model.AddWoodFromReward(3);
+        Assert.True(busyShown);
         Assert.True(StepUntil(() => !M3Server.inst.IsConnected()));
         Assert.True(hud.m_kOffline.gameObject.activeSelf);
         Assert.False(hud.m_kOnline.gameObject.activeSelf);

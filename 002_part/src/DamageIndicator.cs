@@ -52,10 +52,10 @@ public class DamageIndicator : MonoBehaviour
 
 	protected virtual IEnumerator JobPlay(string sResult, float nDelay)
 	{
+		yield return new WaitForSeconds(nDelay);
 		// Checks whether this component was destroyed during the wait.
 		if (this != null)
 		{
-			yield return new WaitForSeconds(nDelay);
 			transform.position = transform.parent.position;
 			yield return null;
 			

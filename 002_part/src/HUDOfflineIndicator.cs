@@ -66,8 +66,9 @@ public class HUDOfflineIndicator : MonoBehaviour
 	public virtual void ShowBusy(EventData kEvent)
 	{
 		gameObject.SetActive(true);
-		m_kBusy.gameObject.SetActive(true);
+		// The offline sprite goes off first, as it is also the busy sprite.
 		m_kOffline.gameObject.SetActive(false);
+		m_kBusy.gameObject.SetActive(true);
 		m_kOnline.gameObject.SetActive(false);
 	}
 }

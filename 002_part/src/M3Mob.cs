@@ -1561,7 +1561,8 @@ public class M3Mob
 
     protected virtual M3AttackData GetAttack()
     {
-        return (m_kAttack == null) ? m_type.GetAttack(m_range) : m_kAttack;
+        // An attack that suits the range replaces the current one; without one the current attack stays.
+        return m_type.GetAttack(m_range) ?? m_kAttack;
     }
 
     protected virtual bool BonusAttack()

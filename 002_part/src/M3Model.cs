@@ -1987,7 +1987,7 @@ public class M3Model : GameModel
         // Defense always applies to hero 0; the config value is in seconds and is passed on in
         // milliseconds, e.g. 1.5 becomes 1500.
         int heroId = 0;
-        float value = OlMathUtils.TryParse(m_data[type], 0);
+        float value = OlMathUtils.TryParse(m_data[type], 0f);
         m_kCombat.m_aHero[heroId].Defense((int)(value * 1000));
     }
 

@@ -627,8 +627,11 @@ public class Match3Board : InputHandler
 	// take in the number of rows and cols, actually only supports 7x7
 	protected virtual void CreateBoard(M3LevelData kLevel)
 	{
-		
+		// A board that exists is only shuffled, so it keeps its pools and backings.
+		bool bShuffle = m_aGrid != null;
 		StartCoroutine(JobCreateBoard(kLevel));
+		if (bShuffle)
+			return;
 		
         StartCoroutine(JobCreateFlyTiles(49));
         StartCoroutine(JobCreateDamageIndicators(10));
@@ -3488,10 +3491,11 @@ public class Match3Board : InputHandler
 	// handles col/row powerups
     protected virtual void SpecialRow(M3PowerupData powerup, int col, int row)
     {
-        TileType type = TileType.TILE_EMPTY;
+        // Defaults to cake when the centre tile is not a basic tile or one of its variants.
+        TileType type = TileType.TILE_CAKE;
         Match3Tile centerTile = m_aGrid[col + (row * numCols)];
-        if ((int)centerTile.tileType < (int)Match3Tile.TILE_SIMPLE_COUNT)
-            type = centerTile.tileType;
+        if ((int)centerTile.GetBaseTileType() < (int)Match3Tile.TILE_SIMPLE_COUNT)
+            type = centerTile.GetBaseTileType();
 
         for (int iCol = 0; iCol < numCols; iCol++)
         {
